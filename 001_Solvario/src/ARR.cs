@@ -1262,6 +1262,16 @@ namespace Solvario
 				return (T)Marshal.PtrToStructure((IntPtr)(b+at), typeof(T));
 		}
 
+		/// <summary>
+		/// The marshalled layout of the struct as bytes; the inverse of ToStruct.
+		/// </summary>
+		public static unsafe byte[] ToByteArray<T>(this T it) where T : struct {
+			var array = new byte[Marshal.SizeOf(typeof(T))];
+			fixed (byte* b = array)
+				Marshal.StructureToPtr(it, (IntPtr)b, false);
+			return array;
+		}
+
 		public static void Write<T>(this Stream s, T it) where T : struct {
 			byte[] arr = it.ToByteArray();
 			s.Write(arr, 0, arr.Length);

@@ -24,7 +24,7 @@ namespace Solvario
             [Display("SerialPort", XX = "serial")]
             SERIAL = 2,
         };
-        public static IMPL Implementation;
+        public static IMPL Implementation = WinApi.WinVer == WinVer.Unix ? IMPL.SERIAL : IMPL.NATIVE;
         public static bool UseFileStream
         {
             get { return Implementation == IMPL.STREAM; }

@@ -32,11 +32,6 @@ namespace Solvario
         string GetLongName();
     }
 
-    public interface INamed
-    {
-        string Name { get; }
-    }
-
     public interface IMassUpdate
     {
         /// <summary>

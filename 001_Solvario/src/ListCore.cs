@@ -381,19 +381,19 @@ namespace Solvario {
     }
 
     protected int LastIndexOfCore(T item) {
-      // For an empty list this passes start -1 and count 0.
+      if (size == 0) return -1;
       return items.LastIndexOf(item, size - 1, size);
     }
 
     protected int LastIndexOfCore(T item, int startIndex) {
-      if (startIndex < 0 || startIndex > size) throw new ArgumentOutOfRangeException("startIndex");
+      if (startIndex < 0 || startIndex >= size) throw new ArgumentOutOfRangeException("startIndex");
       // The search runs backward from startIndex over startIndex + 1 elements, down to index 0.
       return items.LastIndexOf(item, startIndex, startIndex + 1);
     }
 
     protected int LastIndexOfCore(T item, int startIndex, int count) {
-      if (startIndex < 0 || startIndex > size) throw new ArgumentOutOfRangeException("startIndex");
-      if (count < 0 || count > size - startIndex) throw new ArgumentOutOfRangeException("count");
+      if (startIndex < 0 || startIndex >= size) throw new ArgumentOutOfRangeException("startIndex");
+      if (count < 0 || count > startIndex + 1) throw new ArgumentOutOfRangeException("count");
       return items.LastIndexOf(item, startIndex, count);
     }
 
@@ -405,8 +405,7 @@ namespace Solvario {
 
     protected int SearchCore(T item, int index, int count) {
       if (index < 0 || index > size) throw new ArgumentOutOfRangeException("index");
-      // count is limited by index + 1, not by size - index.
-      if (count < 0 || count > index + 1) throw new ArgumentOutOfRangeException("count");
+      if (count < 0 || count > size - index) throw new ArgumentOutOfRangeException("count");
       return Array.BinarySearch(items, index, count, item);
     }
 
@@ -416,7 +415,7 @@ namespace Solvario {
 
     protected int SearchCore(T item, int index, int count, IComparer<T> cmp) {
       if (index < 0 || index > size) throw new ArgumentOutOfRangeException("index");
-      if (count < 0 || count > index + 1) throw new ArgumentOutOfRangeException("count");
+      if (count < 0 || count > size - index) throw new ArgumentOutOfRangeException("count");
       return Array.BinarySearch(items, index, count, item, cmp);
     }
 
@@ -426,7 +425,7 @@ namespace Solvario {
 
     protected int SearchCore(T item, int index, int count, IComparer cmp) {
       if (index < 0 || index > size) throw new ArgumentOutOfRangeException("index");
-      if (count < 0 || count > index + 1) throw new ArgumentOutOfRangeException("count");
+      if (count < 0 || count > size - index) throw new ArgumentOutOfRangeException("count");
       return Array.BinarySearch(items, index, count, item, cmp);
     }
 

@@ -499,12 +499,6 @@ namespace Solvario
 	#endregion
 	#region Morphable
 
-	/// <summary>
-	/// Event handler that receives the MorphEventArgs for morph event
-	/// </summary>
-	/// <param name="sender"></param>
-	/// <param name="e"></param>
-	public delegate void MorphEventHandler(object sender, MorphEventArgs e);
 
 	/// <summary>
 	/// Arguments for morph event
@@ -534,24 +528,6 @@ namespace Solvario
 		}
 	}
 
-	/// <summary>
-	/// Interface for notifying when a morph has occured.
-	/// </summary>
-	public interface IMorphable
-	{
-		/// <summary>
-		/// Fired when object is morped to a different object.
-		///
-		/// Unlike standard Disposed event, this event is only fired when
-		/// object is morphed, remains reachable, and no real disposal is
-		/// being done. Asper Morph documentation, it is up to the receiver
-		/// to remove this object from any lists both upon Morph or Dispose.
-		///
-		/// The new object should replace the old object in any lists etc.
-		/// After this event, the old object should be ignored completely.
-		/// </summary>
-		event MorphEventHandler Morphed;
-	}
 
 	public abstract class Morphable<E, T> : Named, IMorphable where T:class
 	{
@@ -1578,7 +1554,7 @@ namespace Solvario
 	/// Binding list that follows morphing and disposal of its items.
 	/// </summary>
 	[Props("")]
-	public class MorphList<T, L> : BindingList<T>, IFireList<T> where L: FireList<T>, new()
+	public class MorphList<T, L> : BindingList<T>, IFireList<T>, IFireList where L: FireList<T>, new()
 	{
 		/// <summary>
 		/// Underlying containing list.

@@ -99,6 +99,7 @@ namespace Solvario
          /// <param name="s">The string.</param>
          [MethodImpl(MethodImplOptions.AggressiveInlining)]
          public Guard Append(string s) { builder.Append(s); return this; }
+         public Guard Append(char c) { builder.Append(c); return this; }
 
          /// <summary>
          /// Appends the specified string if we are not at the beginning.

@@ -70,7 +70,10 @@ namespace Solvario
                     result += '.' + obj.GetDisplayName(prop);
                 return result.RemoveWhite();
             }
+            set { throw new NotSupportedException(); }
         }
+
+        event EventHandler INamed.NameChanged { add { } remove { } }
 
         /// <summary>
         /// Validation error bodytext.

@@ -119,7 +119,7 @@ namespace Solvario {
       }
       if(names != null && names.Length == 0) {
         v = EmptyDescArray;
-        lock(xcache) { xcache[type] = v; acache[type] = v; ecache[type] = v; edict[type] = emptyStrDescDict; adict[type] = emptyStrDescDict; }
+        lock(xcache) { xcache[type] = v; acache[type] = v; ecache[type] = v; XmlPropsAttribute.edict[type] = emptyStrDescDict; XmlPropsAttribute.adict[type] = emptyStrDescDict; }
         return v;
       }
 

@@ -4,7 +4,7 @@ protected virtual void OnPropertyChanged(string prop){PropertyChangedEventHandle
 /// The string overload treats null as empty, so a string field never becomes null through Set.
 /// Returns true only if the value changed and a notification was raised.
 /// </summary>
-protected bool Set<T>(string prop,ref T field,T value){if (object.Equals(field,value)) return false;field=value;this.OnPropertyChanged(prop);return true;}protected bool Set(string prop,ref string field,string value){if (value==null) value=string.Empty;if (field!=null && field.Equals(value)) return false;field=value;this.OnPropertyChanged(prop);return true;}
+protected bool Set<T>(string prop,ref T field,T value){if (object.Equals(field,value)) return false;field=value;this.OnPropertyChanged(prop);return true;}protected bool Set<T>(ref T field,T value,[System.Runtime.CompilerServices.CallerMemberName]string prop=null){return this.Set(prop,ref field,value);}protected bool Set(string prop,ref string field,string value){if (value==null) value=string.Empty;if (field!=null && field.Equals(value)) return false;field=value;this.OnPropertyChanged(prop);return true;}
 protected bool Set(string prop,ref string field,string value,string regex,bool allowEmpty){return this.Set(prop,ref field,value,new Regex(regex),allowEmpty);}
 /// <summary>
 /// An empty value skips the regex and is checked only against allowEmpty. The regex applies to
@@ -45,7 +45,7 @@ public bool IsDirty
 protected override void OnPropertyChanged(string prop){this.dirty=true;base.OnPropertyChanged(prop);}}}
 public class ObjectBase<R>:ObjectBase<R,ObjectBase<R>> where R:IValidationLog,IDirtyFlag,IValidating{}
 public class ObjectBase<R,T>:Validating,IDeserializationCallback,ILongNamed,INamed where R:IValidationLog,IDirtyFlag,IValidating where T:ObjectBase<R,T>{[NonSerialized]protected internal R root;[NonSerialized]protected internal T parent;
-string INamed.Name{get {this.inGetName=true;string res=this.GetLongName();this.inGetName=false;return res;}}
+string INamed.Name{get {this.inGetName=true;string res=this.GetLongName();this.inGetName=false;return res;}set {throw new NotSupportedException();}}event EventHandler INamed.NameChanged{add {}remove {}}
 /// <summary>
 /// inGetName guards against recursion: INamed.Name calls GetLongName, which reads Name again. While
 /// the guard is set, the type's display name is used instead. The parent prefix is skipped when the
@@ -197,6 +197,11 @@ public X A {get {return this.a;}}
 public Y B {get {return this.b;}}
 public Pair(X a,Y b){this.a=a;this.b=b;}
 public override string ToString(){return STR.Invariant("<{0}; {1}>",this.a,this.b);}}
+public struct Triplet<X,Y,Z>
+{public X a;
+public Y b;
+public Z c;
+public Triplet(X a,Y b,Z c){this.a=a;this.b=b;this.c=c;}}
 public class FltConverter:SingleConverter{public static string Convert(float f){return Convert(f,null);}
 /// <summary>
 /// Output matches what Convert parses back: "-" for NaN and ±inf for infinity. G6 keeps 6

@@ -7,7 +7,7 @@ namespace Solvario
 
 		(
 
-		"Source,Inherit,Specialize,Source2,Inherit2Render,Font,ForeColor,BlurColor,BlurAlpha,"
+		"Source,Inherit,Specialize,Source2,Inherit2,Render,Font,ForeColor,BlurColor,BlurAlpha,"
 
 			+ "FillColor,FillGradient,FillSplit,"
 

@@ -79,7 +79,7 @@ namespace Solvario
 		public void Push(Color color, string fmt, params object[] args)
 		{
 			if (args.Length != 0)
-				fmt = STR.fmt(fmt, args);
+				fmt = STR.Invariant(fmt, args);
 			queue.Push(new KeyValuePair<Color, string>(color, fmt));
 		}
 
@@ -91,32 +91,32 @@ namespace Solvario
 		public void Push(int kind, string fmt, params object[] args)
 		{
 			if (args.Length != 0)
-				fmt = STR.fmt(fmt, args);
+				fmt = STR.Invariant(fmt, args);
 			queue.Push(new KeyValuePair<Color, string>(GetColor(kind), fmt));
 		}
 
 		public void Push(DateTime time, Color color, string str)
 		{
-			queue.Push(new KeyValuePair<Color, string>(color, STR.fmt(LineFormat, time, str)));
+			queue.Push(new KeyValuePair<Color, string>(color, STR.Invariant(LineFormat, time, str)));
 		}
 
 		public void Push(DateTime time, Color color, string fmt, params object[] args)
 		{
 			if (args.Length != 0)
-				fmt = STR.fmt(fmt, args);
-			queue.Push(new KeyValuePair<Color, string>(color, STR.fmt(LineFormat, time, fmt)));
+				fmt = STR.Invariant(fmt, args);
+			queue.Push(new KeyValuePair<Color, string>(color, STR.Invariant(LineFormat, time, fmt)));
 		}
 
 		public void Push(DateTime time, int kind, string str)
 		{
-			queue.Push(new KeyValuePair<Color, string>(GetColor(kind), STR.fmt(LineFormat, time, str)));
+			queue.Push(new KeyValuePair<Color, string>(GetColor(kind), STR.Invariant(LineFormat, time, str)));
 		}
 
 		public void Push(DateTime time, int kind, string fmt, params object[] args)
 		{
 			if (args.Length != 0)
-				fmt = STR.fmt(fmt, args);
-			queue.Push(new KeyValuePair<Color, string>(GetColor(kind), STR.fmt(LineFormat, time, fmt)));
+				fmt = STR.Invariant(fmt, args);
+			queue.Push(new KeyValuePair<Color, string>(GetColor(kind), STR.Invariant(LineFormat, time, fmt)));
 		}
 
 		/// <summary>
@@ -130,8 +130,8 @@ namespace Solvario
 		public virtual void Print(object who, int kind, StringWrapper fmt, params object[] args)
 		{
 			if (args.Length != 0)
-				fmt = STR.fmt(fmt.String, args);
-			queue.Push(new KeyValuePair<Color, string>(GetColor(kind), STR.fmt(LineFormat, DateTime.Now, fmt)));
+				fmt = STR.Invariant(fmt.String, args);
+			queue.Push(new KeyValuePair<Color, string>(GetColor(kind), STR.Invariant(LineFormat, DateTime.Now, fmt)));
 		}
 
 		public void Print(object who, int kind, FormattableString fmt)
@@ -194,7 +194,7 @@ namespace Solvario
 
 		public void AppendText(Color color, string fmt, params object[] args)
 		{
-			AppendText(color, STR.fmt(fmt, args));
+			AppendText(color, STR.Invariant(fmt, args));
 		}
 
 		/// <summary>
@@ -247,7 +247,7 @@ namespace Solvario
 
 		public void AppendLine(string txt, params object[] args)
 		{
-			base.AppendText(STR.fmt(txt + "\r\n", args));
+			base.AppendText(STR.Invariant(txt + "\r\n", args));
 		}
 
 		/// <summary>

@@ -872,18 +872,31 @@ public static class Draw
 
 /// <summary>
 /// Only the values up to SunkenTn are drawn by RoundRect. The couple values are ignored there.
+/// Each Display attribute gives an English name, a Czech name and the XX key; the order of
+/// members sets their byte values, so new members go at the end.
 /// </summary>
+[System.ComponentModel.TypeConverter( typeof( FireEnum ) )]
 public enum Border : byte
 {
+    [Display( "None", "Žádný", XX = "none" )]
     None = 0,
+    [Display( "Solid", "Plný", XX = "solid" )]
     Solid = 1,      // Line using Color.Main
+    [Display( "Raised", "Zvýšený", XX = "raised" )]
     Raised,         // Raise Border based on Color.Main
+    [Display( "Sunken", "Propadlý", XX = "sunken" )]
     Sunken,         // Sunken Border based on Color.Main
+    [Display( "Extra Raised", "Extra zvýšený", XX = "raisedex" )]
     RaisedEx,       // Extreme raise Border based on Color.Main
+    [Display( "Extra Sunken", "Extra propadlý", XX = "sunkenex" )]
     SunkenEx,       // Extreme Sunken Border based on Color.Main
+    [Display( "Little Raised", "Truchu zvýšený", XX = "raisedlt" )]
     RaisedLt,       // Light raise Border based on Color.Main
+    [Display( "Little Sunken", "Trochu propadlý", XX = "sunkenlt" )]
     SunkenLt,       // Light Sunken Border based on Color.Main
+    [Display( "Tiny Raised", "Malinko zvýšený", XX = "raisedtn" )]
     RaisedTn,       // Tenue raise Border based on Color.Main
+    [Display( "Tiny Sunken", "Malinko propadlý", XX = "sunkentn" )]
     SunkenTn,       // Tenue Sunken Border based on Color.Main
     // Couples
     BoldLt,         // Bold Light border based on Color.Main

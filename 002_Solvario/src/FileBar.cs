@@ -237,7 +237,7 @@ namespace Solvario {
 		protected virtual string GetMruString(string name, string path) {
 			// The four spaces and '@' are parsed back by GetPathForMru, so the two must change
 			// together.
-			return STR.fmt("{0}    @{1}", name, Path.GetDirectoryName(path));
+			return STR.Invariant("{0}    @{1}", name, Path.GetDirectoryName(path));
 		}
 
 		///<summary>

@@ -4,34 +4,6 @@ using System.ComponentModel;
 
 namespace Solvario
 {
-    /// <summary>
-    /// Each Display attribute gives an English name, a Czech name and the XX key; the order of
-    /// members sets their byte values, so new members go at the end.
-    /// </summary>
-    [TypeConverter( typeof( FireEnum ) )]
-    public enum Border : byte
-    {
-        [Display( "None", "Žádný", XX = "none" )]
-        None = 0,
-        [Display( "Solid", "Plný", XX = "solid" )]
-        Solid,
-        [Display( "Raised", "Zvýšený", XX = "raised" )]
-        Raised,
-        [Display( "Sunken", "Propadlý", XX = "sunken" )]
-        Sunken,
-        [Display( "Extra Raised", "Extra zvýšený", XX = "raisedex" )]
-        RaisedEx,
-        [Display( "Extra Sunken", "Extra propadlý", XX = "sunkenex" )]
-        SunkenEx,
-        [Display( "Little Raised", "Truchu zvýšený", XX = "raisedlt" )]
-        RaisedLt,
-        [Display( "Little Sunken", "Trochu propadlý", XX = "sunkenlt" )]
-        SunkenLt,
-        [Display( "Tiny Raised", "Malinko zvýšený", XX = "raisedtn" )]
-        RaisedTn,
-        [Display( "Tiny Sunken", "Malinko propadlý", XX = "sunkentn" )]
-        SunkenTn,
-    };
 
     /// <summary>
     /// Each bit marks one button style property taken from the parent scheme; the trailing comment

@@ -40,7 +40,7 @@ namespace Solvario
             {
 			base.DetectUrls = false;
 			SetStyle(ControlStyles.AllPaintingInWmPaint, true);
-            if(WinApi.WinVer == WinVer.Prior)
+            if(WinApi.WinVer == WinVer.Win9x)
                 Font = ArialUnicode;
             }
         public new ScrollBars ScrollBars { get { return (ScrollBars)base.ScrollBars; } set { base.ScrollBars = (RichTextBoxScrollBars)value; } }

@@ -135,7 +135,7 @@ public class FireSplit: Control {
       // it.
       if (r!=ratio) {
         Weight=r;
-        InvokeUtil.Invoke(Events,EVT_SplitterMoved,this,EventArgs.Empty);
+        InvokeUtils.Invoke(Events,EVT_SplitterMoved,this,EventArgs.Empty);
       }
     }
     base.OnMouseMove(e);

@@ -22,7 +22,7 @@ namespace Solvario
             var type = value.GetType();
             // The enum is widened to ulong so every bit of StyleInherit, up to bit 63, survives
             // editing.
-            this.value = ((Enum)value).ToUint64();
+            this.value = FireEnum.ToUint64((Enum)value);
             if (provider != null)
             {
                 IWindowsFormsEditorService svr;

@@ -524,7 +524,7 @@ namespace Solvario {
 
       if(c == Color.Transparent) { c = this.style.BackColor; if(c == Color.Transparent) c = this.BackColor; }
       StyleExMode m = this.style.ExMode;
-      if(m != StyleExMode.None) {
+      if(m != StyleExMode.Off) {
         if(this.TableMode ? (hdr != null && hdr.Extra) : item.IsExtra(m)) {
           // BackExOdd falls back to BackEx when it is unset.
           Color ce = o ? this.style.BackExOdd : this.style.BackEx; if(o && ce == Color.Transparent) ce = this.style.BackEx;
@@ -544,7 +544,7 @@ namespace Solvario {
 
       if(c == Color.Transparent) { c = this.style.ForeColor; if(c == Color.Transparent) c = this.ForeColor; }
       StyleExMode m = this.style.ExMode;
-      if(m != StyleExMode.None) {
+      if(m != StyleExMode.Off) {
         if(this.TableMode ? (hdr != null && hdr.Extra) : item.IsExtra(m)) {
           Color ce = o ? this.style.ForeExOdd : this.style.ForeEx; if(o && ce == Color.Transparent) ce = this.style.ForeEx;
           if(ce != Color.Transparent) c = ce;

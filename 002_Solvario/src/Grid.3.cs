@@ -29,8 +29,6 @@ public partial class Grid : Control, ILangAware, IServiceProvider, IWindowsForms
 	private int			rowHeight = -1;
 	private int			xspace = -1;
 	private Rectangle	inner = new Rectangle( HitNone, HitNone, 0, 0 );
-	private const UInt32	fIsOdd		= 0x00000004;
-	private const UInt32	fReadOnly	= 0x00000008;
 
 	public	Grid()
 	{
@@ -279,9 +277,9 @@ public partial class Grid : Control, ILangAware, IServiceProvider, IWindowsForms
 		int		sp = xspace;
 		if ( sp < 0 ) {
 			sp = 0;
-			if ( outborder != Border.NONE && outcol != Color.Transparent )
+			if ( outborder != Border.None && outcol != Color.Transparent )
 				sp++;
-			if ( inborder != Border.NONE && incol != Color.Transparent )
+			if ( inborder != Border.None && incol != Color.Transparent )
 				sp++;
 			xspace = sp;
 		}
@@ -302,9 +300,9 @@ public partial class Grid : Control, ILangAware, IServiceProvider, IWindowsForms
 		int		lgrad = style.LabelGrad, lgradex = style.LabelGradEx, hgrad = style.HeaderGrad, cgrad = style.ComboGrad;
 		int		width = Width - ScrollBarWidth;
 		Rectangle	blockrc = new Rectangle( 0, -1, width, rowHeight );
-		if ( outborder != Border.NONE && outcol != Color.Transparent )
+		if ( outborder != Border.None && outcol != Color.Transparent )
 			blockrc.Y++;
-		if ( inborder != Border.NONE && incol != Color.Transparent )
+		if ( inborder != Border.None && incol != Color.Transparent )
 			blockrc.Y++;
 		Color	oddColor = forecolor == Color.Transparent ? defcolor : forecolor;
 		Brush	backbr = backcol == Color.Transparent ? null : new SolidBrush( backcol ), 
@@ -322,7 +320,7 @@ public partial class Grid : Control, ILangAware, IServiceProvider, IWindowsForms
 		Color	deflfoddcolor = lfOddColor;
 		// Extended mode swaps in alternate colours for cells flagged Extra; a transparent odd
 		// colour falls back to the even one, so the same brush may be shared.
-		if ( style.ExMode ) {
+		if ( style.ExMode != StyleExMode.Off ) {
 			Color	backalt = style.BackEx, forealt = style.ForeEx, backoddalt = style.BackExOdd,
 					foreoddalt = style.ForeExOdd;
 			if ( backalt != Color.Transparent ) {
@@ -657,9 +655,9 @@ public partial class Grid : Control, ILangAware, IServiceProvider, IWindowsForms
 		get {
 			if ( xspace < 0 ) {
 				xspace = 0;
-				if ( style.OuterBorder != Border.NONE && style.OuterColor != Color.Transparent )
+				if ( style.OuterBorder != Border.None && style.OuterColor != Color.Transparent )
 					xspace++;
-				if ( style.InnerBorder != Border.NONE && style.InnerColor != Color.Transparent )
+				if ( style.InnerBorder != Border.None && style.InnerColor != Color.Transparent )
 					xspace++;
 			}
 			return xspace;
@@ -693,7 +691,7 @@ public partial class Grid : Control, ILangAware, IServiceProvider, IWindowsForms
 		// Restore state and draw borders
 		pe.Graphics.TextRenderingHint = hint;
 		pe.Graphics.Restore( gs );
-		Draw.RoundRect( pe.Graphics, ClientRectangle, style.OuterBorder, style.OuterColor, style.InnerBorder, style.InnerColor );
+		Draw.RoundRect( pe.Graphics, ClientRectangle, style.OuterBorder, style.OuterColor, style.InnerBorder, style.InnerColor, 0f );
 		base.OnPaint( pe );
 	}
 }

@@ -90,14 +90,14 @@ namespace Solvario {
             /// Default inherits nothing (inherit = 0) and so holds the base values of every
             /// property.
             /// </summary>
-            public static readonly Behave Default = new Behave("Default") { inherit = 0, expand = ClickMode.DoubleClick, drop = ClickMode.Click,
+            public static readonly Behave Default = new Behave("Default") { inherit = 0, expand = ClickMode.Double, drop = ClickMode.Single,
                 auto = AutoCompleteMode.Suggest, propag = true, combos = true, less = true };
             /// <summary>
             /// Each preset specializes only the bits cleared in its mask and inherits the rest
             /// along the Editors then Default chain.
             /// </summary>
             public static readonly Behave Editors = new Behave("Editors", Default) { inherit = ~0x30u, combos = false, less = false };
-            public static readonly Behave Standard = new Behave("Dynamic", Editors) { inherit = ~0x09u, expand = ClickMode.Click,
+            public static readonly Behave Standard = new Behave("Dynamic", Editors) { inherit = ~0x09u, expand = ClickMode.Single,
                 auto = AutoCompleteMode.SuggestAppend };
             public static readonly UserStyle User = new UserStyle();
 
@@ -108,7 +108,7 @@ namespace Solvario {
                 /// straight from Default.
                 /// </summary>
                 bool IXmlOptional.IsDefault { get { return inherit == uint.MaxValue && ReferenceEquals(Source, Behave.Default); } }
-                TriState IXmlOptional.IsPropDefault(string name) { return TriState.Mixed; }
+                TriState IXmlOptional.IsPropDefault(string name) { return TriState.Unspecified; }
                 public UserStyle() { }
             }
         }
@@ -219,17 +219,17 @@ namespace Solvario {
             /// </summary>
             protected override void OnTextChanged(EventArgs e) { if (updating) return; if(!dirty) dirty = true; base.OnTextChanged(e); }
             /// <summary>Zda se kliknutí myší předávají Gridu; po opětovném povolení se po dobu dvojkliku ještě ignorují.</summary>
-            TriState mouse = TriState.True;
+            TriState mouse = TriState.Yes;
             /// <summary>
             /// Mixed is the state just after clicks are re-enabled: clicks stay ignored until the
             /// double-click time has passed since then, after which the state settles to True.
             /// </summary>
-            public bool Mouse { get { switch (mouse) { case TriState.False: return false; case TriState.True: return true; } if ((DateTime.UtcNow - notime).
-                        TotalMilliseconds < SystemInformation.DoubleClickTime) return false; mouse = TriState.True; return true; } 
+            public bool Mouse { get { switch (mouse) { case TriState.No: return false; case TriState.Yes: return true; } if ((DateTime.UtcNow - notime).
+                        TotalMilliseconds < SystemInformation.DoubleClickTime) return false; mouse = TriState.Yes; return true; } 
                     // Disabling takes effect at once; enabling from False only starts the Mixed
                     // grace period, and enabling while already Mixed keeps the earlier start time.
-                    set { if (value == (mouse != TriState.False)) return; if (!value) { mouse = TriState.False; return; }
-                        if (mouse == TriState.False) { mouse = TriState.Mixed; notime = DateTime.UtcNow; } } }
+                    set { if (value == (mouse != TriState.No)) return; if (!value) { mouse = TriState.No; return; }
+                        if (mouse == TriState.No) { mouse = TriState.Unspecified; notime = DateTime.UtcNow; } } }
             /// <summary>Pokud je myš povolena a není nic vybráno, předá kliknutí Gridu (ClickAction).</summary>
             protected override void OnMouseClick(MouseEventArgs e) { if (Mouse && SelectionLength == 0) { var pt = grid.PointToClient(PointToScreen(e.Location));
                     // The point passed to ClickAction is a cell: in table mode it is (selected
@@ -253,7 +253,7 @@ namespace Solvario {
                     // so only in table mode, and only with Ctrl or when the caret is already at
                     // that end of the text.
                     if (code == Keys.Down || code == Keys.Up) { if (mods == 0) { e.Handled = true; grid.AsyncMessage(code == Keys.Up ? Grid.MSG.SelectPrev : Grid.MSG.SelectNext); }
-                        else if (mods == Keys.Control) { e.Handled = true; grid.AsyncMessage(code == Keys.Up ? Grid.MSG.SelectUp : Grid.MSG.SelectDown); } }
+                        else if (mods == Keys.Control) { e.Handled = true; grid.AsyncMessage(code == Keys.Up ? Grid.MSG.SelectPrev : Grid.MSG.SelectNext); } }
                     else if (grid.TableMode) { if (code == Keys.Left && (mods == Keys.Control || SelectionStart == 0)) { e.Handled = true; grid.AsyncMessage(Grid.MSG.SelectLeft); }
                         else if (code == Keys.Right && (mods == Keys.Control || SelectionStart + SelectionLength == TextLength)) { e.Handled = true; grid.AsyncMessage(Grid.MSG.SelectRight); } } } base.OnKeyDown(e); }
         }

@@ -11,13 +11,11 @@ using System.Windows.Forms.Design;
 using System.ComponentModel;
 using System.Collections.Generic;
 using Microsoft.Win32;
-using static Solvario.TRACE;
 using static Solvario.Throw;
 using static System.Threading.Timeout;
 #endregion
 
 namespace Solvario {
-  using static UNSAFE;   
 
   public partial class Grid :  System.Windows.Forms.Control,  ILangAware, IServiceProvider,  IWindowsFormsEditorService {
 
@@ -512,7 +510,7 @@ namespace Solvario {
       #region ι .fn ToString/hook ::ObjectEvents/unhook 
 
       public override string ToString() {
-        return descriptor != null ? STR.fmt("#{0}/{1}",index, descriptor.Name) : "Root";
+        return descriptor != null ? STR.Invariant("#{0}/{1}",index, descriptor.Name) : "Root";
       }
       protected virtual void Hook(object value) {
         if(value is INotifyPropertyChanged)

@@ -268,7 +268,7 @@ namespace Solvario
 				font = new Font("Tahoma",10.5f),
 				fntHeader = new Font("Tahoma", 10.5f, FontStyle.Bold),
 				fntSelect = new Font("Tahoma", 10.5f, FontStyle.Bold),
-				fntValue = WinApi.WinVer == WinVer.Xp ? new Font("Lucida Console",9.75f) : new Font("Consolas",10.5f),
+				fntValue = WinApi.WinVer == WinVer.XP ? new Font("Lucida Console",9.75f) : new Font("Consolas",10.5f),
 				hint = TextRenderingHint.ClearTypeGridFit,
 				vhint = TextRenderingHint.ClearTypeGridFit,
 				hhint = TextRenderingHint.ClearTypeGridFit,
@@ -328,7 +328,7 @@ namespace Solvario
 				/// </summary>
 				TriState IXmlOptional.IsPropDefault(string name)
 				{
-					return TriState.Default;
+					return TriState.Unspecified;
 				}
 			}
 
@@ -1029,7 +1029,7 @@ namespace Solvario
 			/// </summary>
 			public override string ToString()
 			{
-				return STR.fmt("#{0}/{1}", index, this.Label);
+				return STR.Invariant("#{0}/{1}", index, this.Label);
 			}
 
 			#endregion - ToString -

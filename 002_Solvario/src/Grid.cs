@@ -279,25 +279,25 @@ namespace Solvario {
 			if (pt.Y + withBorder.Height + rect.Height > screen.Y + screen.Height) {
 				// oben hat Vorrang!
 				pt.Y -= withBorder.Height;
-				ab = TriState.True;
+				ab = TriState.Yes;
 			} else
 				pt.Y += rect.Height;
 
 			if (pt.Y <= screen.Y) {
 				withBorder.Height += pt.Y - screen.Y;
 				pt.Y = screen.Y;
-				ab = TriState.False;
+				ab = TriState.No;
 			}
 
 			// Height is cut to what remains below. Up stays false only when the list was pushed
 			// down from the top.
 			if (pt.Y + withBorder.Height > screen.Bottom) {
 				withBorder.Height = screen.Bottom - pt.Y;
-				if (ab != TriState.False)
-					ab = TriState.True;
+				if (ab != TriState.No)
+					ab = TriState.Yes;
 			}
 
-			dropdown.Up = ab == TriState.True;
+			dropdown.Up = ab == TriState.Yes;
 			dropdown.SetBounds(pt.X, pt.Y, withBorder.Width, withBorder.Height);
 			dropdown.It = ctl;
 			dropdown.Show(FindForm());
@@ -769,7 +769,7 @@ namespace Solvario {
 						break;
 
 					if (Action != null)
-						InvokeUtil.TestedInvoke(Action, new object[] { this, new ActionArgs(selected, btn, clicks) });
+						InvokeUtils.TestedInvoke(Action, new object[] { this, new ActionArgs(selected, btn, clicks) });
 					break;
 				case MSG.SelectNext:
 					AcceptEditor(false);
@@ -853,14 +853,14 @@ namespace Solvario {
 
 		protected internal virtual void OnSelect() {
 			if (Selection != null)
-				InvokeUtil.TestedInvoke(Selection, new object[] { this, new RowArgs(selected) });
+				InvokeUtils.TestedInvoke(Selection, new object[] { this, new RowArgs(selected) });
 		}
 
 		protected internal virtual void OnValueChange(Row row) {
 			if (InSetValue)
 				return;
 			if (ValueChange != null)
-				InvokeUtil.TestedInvoke(ValueChange, new object[] { this, new RowArgs(row) });
+				InvokeUtils.TestedInvoke(ValueChange, new object[] { this, new RowArgs(row) });
 		}
 
 		#endregion Events
@@ -1007,7 +1007,7 @@ namespace Solvario {
                 if (hit.X >= HitValue) {
                     // A click on the button opens the drop-down for both click kinds, but only
                     // when the editor currently takes mouse input.
-                    ClickMode dropDown = hit.X == HitButton ? (EditorMouse ? ClickMode.Both : ClickMode.None) : behave.ClickDropDown;
+                    ClickMode dropDown = hit.X == HitButton ? (EditorMouse ? ClickMode.Any : ClickMode.None) : behave.ClickDropDown;
                     if (dropDown != ClickMode.None && selected.Button != UITypeEditorEditStyle.None) {
                         if (dropDown == ClickMode.Hybrid) {
                             if (!dn && !Selected.Exclusive)

@@ -29,68 +29,68 @@ namespace Solvario
 				ulong dif = inherit & ~value;
 				// Each flag is a single bit of a ulong, so every StyleInherit value used here must
 				// be below 64. A larger value would shift into the wrong bit.
-				if ((dif & (1ul<<(int)StyleInherit.ExpandImage)) != 0) imgExpand = src.ExpandImage;
-				if ((dif & (1ul<<(int)StyleInherit.CollapseImage)) != 0) imgCollapse = src.CollapseImage;
-				if ((dif & (1ul<<(int)StyleInherit.Font)) != 0) font = src.Font;
-				if ((dif & (1ul<<(int)StyleInherit.ValueFont)) != 0) { fntValue = src.ValueFont; }
-				if ((dif & (1ul<<(int)StyleInherit.HeaderFont)) != 0) { fntHeader = src.HeaderFont; }
-				if ((dif & (1ul<<(int)StyleInherit.Selected)) != 0) { fntSelect = src.Selected; }
-				if ((dif & (1ul<<(int)StyleInherit.FontHint)) != 0) hint = src.FontHint;
-				if ((dif & (1ul<<(int)StyleInherit.ValueHint)) != 0) vhint = src.ValueHint;
-				if ((dif & (1ul<<(int)StyleInherit.HeaderHint)) != 0) hhint = src.HeaderHint;
-				if ((dif & (1ul<<(int)StyleInherit.SelectHint)) != 0) shint = src.SelectHint;
-				if ((dif & (1ul<<(int)StyleInherit.Indentation)) != 0) indent = src.Indentation;
-				if ((dif & (1ul<<(int)StyleInherit.ExtraSpacing)) != 0){ exSpacing = src.ExtraSpacing;}
-				if ((dif & (1ul<<(int)StyleInherit.FirstAsEven)) != 0) fstEven = src.FirstAsEven;
-				if ((dif & (1ul<<(int)StyleInherit.PreserveOddEven)) != 0) noBackOdd = src.PreserveOddEven;
-				if ((dif & (1ul<<(int)StyleInherit.ForceOddEven)) != 0) forceOdd = src.ForceOddEven;
-				if ((dif & (1ul<<(int)StyleInherit.BackColor)) != 0) back = src.BackColor;
-				if ((dif & (1ul<<(int)StyleInherit.BackEven)) != 0) back1 = src.BackEven;
-				if ((dif & (1ul<<(int)StyleInherit.ForeColor)) != 0) fore = src.ForeColor;
-				if ((dif & (1ul<<(int)StyleInherit.BackOdd)) != 0) back2 = src.BackOdd;
-				if ((dif & (1ul<<(int)StyleInherit.ForeOdd)) != 0) fore2 = src.ForeOdd;
-				if ((dif & (1ul<<(int)StyleInherit.SelBack)) != 0) selBack = src.SelBack;
-				if ((dif & (1ul<<(int)StyleInherit.SelFore)) != 0) selFore = src.SelFore;
-				if ((dif & (1ul<<(int)StyleInherit.SelValBack)) != 0) selBack2 = src.SelValBack;
-				if ((dif & (1ul<<(int)StyleInherit.SelValFore)) != 0) selFore2 = src.SelValFore;
-				if ((dif & (1ul<<(int)StyleInherit.PseBack)) != 0) pseBack = src.SelPBack;
-				if ((dif & (1ul<<(int)StyleInherit.PseFore)) != 0) pseFore = src.SelPFore;
-				if ((dif & (1ul<<(int)StyleInherit.PseValBack)) != 0) pseBack2 = src.SelPValBack;
-				if ((dif & (1ul<<(int)StyleInherit.PseValFore)) != 0) pseFore2 = src.SelPValFore;
-				if ((dif & (1ul<<(int)StyleInherit.SelGrad)) != 0) selGrad = src.SelGrad;
-				if ((dif & (1ul<<(int)StyleInherit.LblBack)) != 0) lblBack = src.LabelBack;
-				if ((dif & (1ul<<(int)StyleInherit.LblFore)) != 0) lblFore = src.LabelFore;
-				if ((dif & (1ul<<(int)StyleInherit.LblOddBack)) != 0) lblBack2 = src.OddLabelBack;
-				if ((dif & (1ul<<(int)StyleInherit.LblOddFore)) != 0) lblFore2 = src.OddLabelFore;
-				if ((dif & (1ul<<(int)StyleInherit.LblGrad)) != 0) lblGrad = src.LabelGrad;
-				if ((dif & (1ul<<(int)StyleInherit.ExMode)) != 0) ex = src.ExMode;
-				if ((dif & (1ul<<(int)StyleInherit.BackEx)) != 0) backX = src.BackEx;
-				if ((dif & (1ul<<(int)StyleInherit.ForeEx)) != 0) foreX = src.ForeEx;
-				if ((dif & (1ul<<(int)StyleInherit.BackExOdd)) != 0) backY = src.BackExOdd;
-				if ((dif & (1ul<<(int)StyleInherit.ForeExOdd)) != 0) foreY = src.ForeExOdd;
-				if ((dif & (1ul<<(int)StyleInherit.LblBackEx)) != 0) lblBackX = src.LabelBackEx;
-				if ((dif & (1ul<<(int)StyleInherit.LblForeEx)) != 0) lblForeX = src.LabelForeEx;
-				if ((dif & (1ul<<(int)StyleInherit.LblBackExOdd)) != 0) lblBackY = src.OddLabelBackEx;
-				if ((dif & (1ul<<(int)StyleInherit.LblForeExOdd)) != 0) lblForeY = src.OddLabelForeEx;
-				if ((dif & (1ul<<(int)StyleInherit.LblGradEx)) != 0) lblGradEx = src.LabelGradEx;
-				if ((dif & (1ul<<(int)StyleInherit.HdrBack)) != 0) hdrBack = src.HeaderBack;
-				if ((dif & (1ul<<(int)StyleInherit.HdrFore)) != 0) hdrFore = src.HeaderFore;
-				if ((dif & (1ul<<(int)StyleInherit.HdrGrad)) != 0) hdrGrad = src.HeaderGrad;
-				if ((dif & (1ul<<(int)StyleInherit.CmbGrad)) != 0) cmbGrad = src.ComboGrad;
-				if ((dif & (1ul<<(int)StyleInherit.BoxBack)) != 0) boxBack = src.ListBack;
-				if ((dif & (1ul<<(int)StyleInherit.BoxFore)) != 0) boxFore = src.ListFore;
-				if ((dif & (1ul<<(int)StyleInherit.LeftColor)) != 0) left = src.LeftColor;
-				if ((dif & (1ul<<(int)StyleInherit.LeftOdd)) != 0) left2 = src.LeftOdd;
-				if ((dif & (1ul<<(int)StyleInherit.LineColor)) != 0) line = src.LineColor;
-				if ((dif & (1ul<<(int)StyleInherit.LeftLine)) != 0) line2 = src.LeftLine;
-				if ((dif & (1ul<<(int)StyleInherit.LineIndented)) != 0) lineIndented = src.LineIndented;
-				if ((dif & (1ul<<(int)StyleInherit.MiddleLine)) != 0) mline = src.MiddleLine;
-				if ((dif & (1ul<<(int)StyleInherit.NavLineColor)) != 0) nline = src.NavLineColor;
-				if ((dif & (1ul<<(int)StyleInherit.NavLineWidth)) != 0) nwidth = src.NavLineWidth;
-				if ((dif & (1ul<<(int)StyleInherit.OuterBorder)) != 0) bOuter = src.OuterBorder;
-				if ((dif & (1ul<<(int)StyleInherit.OuterColor)) != 0) outer = src.OuterColor;
-				if ((dif & (1ul<<(int)StyleInherit.InnerBorder)) != 0) bInner = src.InnerBorder;
-				if ((dif & (1ul<<(int)StyleInherit.InnerColor)) != 0) inner = src.InnerColor;
+				if ((dif & (ulong)StyleInherit.ExpandImage) != 0) imgExpand = src.ExpandImage;
+				if ((dif & (ulong)StyleInherit.CollapseImage) != 0) imgCollapse = src.CollapseImage;
+				if ((dif & (ulong)StyleInherit.Font) != 0) font = src.Font;
+				if ((dif & (ulong)StyleInherit.ValueFont) != 0) { fntValue = src.ValueFont; }
+				if ((dif & (ulong)StyleInherit.HeaderFont) != 0) { fntHeader = src.HeaderFont; }
+				if ((dif & (ulong)StyleInherit.Selected) != 0) { fntSelect = src.Selected; }
+				if ((dif & (ulong)StyleInherit.FontHint) != 0) hint = src.FontHint;
+				if ((dif & (ulong)StyleInherit.ValueHint) != 0) vhint = src.ValueHint;
+				if ((dif & (ulong)StyleInherit.HeaderHint) != 0) hhint = src.HeaderHint;
+				if ((dif & (ulong)StyleInherit.SelectHint) != 0) shint = src.SelectHint;
+				if ((dif & (ulong)StyleInherit.Indentation) != 0) indent = src.Indentation;
+				if ((dif & (ulong)StyleInherit.ExtraSpacing) != 0){ exSpacing = src.ExtraSpacing;}
+				if ((dif & (ulong)StyleInherit.FirstAsEven) != 0) fstEven = src.FirstAsEven;
+				if ((dif & (ulong)StyleInherit.PreserveOddEven) != 0) noBackOdd = src.PreserveOddEven;
+				if ((dif & (ulong)StyleInherit.ForceOddEven) != 0) forceOdd = src.ForceOddEven;
+				if ((dif & (ulong)StyleInherit.BackColor) != 0) back = src.BackColor;
+				if ((dif & (ulong)StyleInherit.BackEven) != 0) back1 = src.BackEven;
+				if ((dif & (ulong)StyleInherit.ForeColor) != 0) fore = src.ForeColor;
+				if ((dif & (ulong)StyleInherit.BackOdd) != 0) back2 = src.BackOdd;
+				if ((dif & (ulong)StyleInherit.ForeOdd) != 0) fore2 = src.ForeOdd;
+				if ((dif & (ulong)StyleInherit.SelBack) != 0) selBack = src.SelBack;
+				if ((dif & (ulong)StyleInherit.SelFore) != 0) selFore = src.SelFore;
+				if ((dif & (ulong)StyleInherit.SelValBack) != 0) selBack2 = src.SelValBack;
+				if ((dif & (ulong)StyleInherit.SelValFore) != 0) selFore2 = src.SelValFore;
+				if ((dif & (ulong)StyleInherit.SelPBack) != 0) pseBack = src.SelPBack;
+				if ((dif & (ulong)StyleInherit.SelPFore) != 0) pseFore = src.SelPFore;
+				if ((dif & (ulong)StyleInherit.SelPValBack) != 0) pseBack2 = src.SelPValBack;
+				if ((dif & (ulong)StyleInherit.SelPValFore) != 0) pseFore2 = src.SelPValFore;
+				if ((dif & (ulong)StyleInherit.SelGrad) != 0) selGrad = src.SelGrad;
+				if ((dif & (ulong)StyleInherit.LblBack) != 0) lblBack = src.LabelBack;
+				if ((dif & (ulong)StyleInherit.LblFore) != 0) lblFore = src.LabelFore;
+				if ((dif & (ulong)StyleInherit.LblOddBack) != 0) lblBack2 = src.OddLabelBack;
+				if ((dif & (ulong)StyleInherit.LblOddFore) != 0) lblFore2 = src.OddLabelFore;
+				if ((dif & (ulong)StyleInherit.LblGrad) != 0) lblGrad = src.LabelGrad;
+				if ((dif & (ulong)StyleInherit.ExMode) != 0) ex = src.ExMode;
+				if ((dif & (ulong)StyleInherit.BackEx) != 0) backX = src.BackEx;
+				if ((dif & (ulong)StyleInherit.ForeEx) != 0) foreX = src.ForeEx;
+				if ((dif & (ulong)StyleInherit.BackExOdd) != 0) backY = src.BackExOdd;
+				if ((dif & (ulong)StyleInherit.ForeExOdd) != 0) foreY = src.ForeExOdd;
+				if ((dif & (ulong)StyleInherit.LblBackEx) != 0) lblBackX = src.LabelBackEx;
+				if ((dif & (ulong)StyleInherit.LblForeEx) != 0) lblForeX = src.LabelForeEx;
+				if ((dif & (ulong)StyleInherit.LblOddBackEx) != 0) lblBackY = src.OddLabelBackEx;
+				if ((dif & (ulong)StyleInherit.LblOddForeEx) != 0) lblForeY = src.OddLabelForeEx;
+				if ((dif & (ulong)StyleInherit.LblGradEx) != 0) lblGradEx = src.LabelGradEx;
+				if ((dif & (ulong)StyleInherit.HdrBack) != 0) hdrBack = src.HeaderBack;
+				if ((dif & (ulong)StyleInherit.HdrFore) != 0) hdrFore = src.HeaderFore;
+				if ((dif & (ulong)StyleInherit.HdrGrad) != 0) hdrGrad = src.HeaderGrad;
+				if ((dif & (ulong)StyleInherit.ComboGrad) != 0) cmbGrad = src.ComboGrad;
+				if ((dif & (ulong)StyleInherit.ListBack) != 0) boxBack = src.ListBack;
+				if ((dif & (ulong)StyleInherit.ListFore) != 0) boxFore = src.ListFore;
+				if ((dif & (ulong)StyleInherit.LeftColor) != 0) left = src.LeftColor;
+				if ((dif & (ulong)StyleInherit.LeftOdd) != 0) left2 = src.LeftOdd;
+				if ((dif & (ulong)StyleInherit.LineColor) != 0) line = src.LineColor;
+				if ((dif & (ulong)StyleInherit.LeftLine) != 0) line2 = src.LeftLine;
+				if ((dif & (ulong)StyleInherit.LineIndented) != 0) lineIndented = src.LineIndented;
+				if ((dif & (ulong)StyleInherit.MiddleLine) != 0) mline = src.MiddleLine;
+				if ((dif & (ulong)StyleInherit.NavLineColor) != 0) nline = src.NavLineColor;
+				if ((dif & (ulong)StyleInherit.NavLineWidth) != 0) nwidth = src.NavLineWidth;
+				if ((dif & (ulong)StyleInherit.OuterBorder) != 0) bOuter = src.OuterBorder;
+				if ((dif & (ulong)StyleInherit.OuterColor) != 0) outer = src.OuterColor;
+				if ((dif & (ulong)StyleInherit.InnerBorder) != 0) bInner = src.InnerBorder;
+				if ((dif & (ulong)StyleInherit.InnerColor) != 0) inner = src.InnerColor;
 				// The mask is stored only after the copies. The values were read from src, which
 				// does not depend on this style's mask, so each local field already holds the
 				// parent's value when its flag is switched off.

@@ -347,17 +347,17 @@ namespace Solvario
 
 		protected virtual void OnAddNewClick(EventArgs e)
 		{
-			InvokeUtil.Invoke(Events, EVENT_ADDNEWCLICK, this, e);
+			InvokeUtils.Invoke(Events, EVENT_ADDNEWCLICK, this, e);
 		}
 
 		protected virtual void OnDataSourceChanged(EventArgs e)
 		{
-			InvokeUtil.Invoke(Events, EVENT_DATASOURCECHANGED, this, e);
+			InvokeUtils.Invoke(Events, EVENT_DATASOURCECHANGED, this, e);
 		}
 
 		protected virtual void OnDataMemberChanged(EventArgs e)
 		{
-			InvokeUtil.Invoke(Events, EVENT_DATAMEMBERCHANGED, this, e);
+			InvokeUtils.Invoke(Events, EVENT_DATAMEMBERCHANGED, this, e);
 		}
 		#endregion
 	}

@@ -123,7 +123,7 @@ namespace Solvario {
           var wg = false;
           var lc = false;
           var lw = false;
-          var k = ObjEdKind.Default;
+          var k = ObjEdKind.Auto;
           // A type-level ObjEdAttribute can force the kind and widths. wg and lw record whether a
           // width really changed, so splitter distances are reset only then.
           var a = TYPE.GetAttribute<ObjEdAttribute>(value.GetType());
@@ -144,7 +144,7 @@ namespace Solvario {
           // A grid is used for non-list objects, for lists marked with PropsAttribute, or when the
           // attribute asks for Props or Combo. A list can therefore get both a grid and a list
           // view.
-          if ((k == ObjEdKind.Default && ((!(value is IList) && !(value is IListSource)) || value.GetType().IsDefined(typeof(PropsAttribute), true))) || k == ObjEdKind.Props || k == ObjEdKind.Combo) {
+          if ((k == ObjEdKind.Auto && ((!(value is IList) && !(value is IListSource)) || value.GetType().IsDefined(typeof(PropsAttribute), true))) || k == ObjEdKind.Grid || k == ObjEdKind.GridAndList) {
             if (grid == null) {
               grid = new PropGrid {
                 Width = gridWidth,
@@ -154,7 +154,7 @@ namespace Solvario {
             grid.SelectedObject = value;
             gc = true;
           }
-          if ((k == ObjEdKind.Default && (value is IList || value is IListSource)) || k == ObjEdKind.List || k == ObjEdKind.Combo) {
+          if ((k == ObjEdKind.Auto && (value is IList || value is IListSource)) || k == ObjEdKind.List || k == ObjEdKind.GridAndList) {
             if (listCtl == null) {
               listCtl = new ListCtl {
                 Width = listWidth,
@@ -389,7 +389,7 @@ namespace Solvario {
     private void chRel() { ch.Dispose(); }
     private int chDec() { return --ch.refs; }
     protected virtual void OnEditedObjectChanged(EventArgs e) {
-      InvokeUtil.Invoke(Events, ObjEditor.eEditedObject, this, e);
+      InvokeUtils.Invoke(Events, ObjEditor.eEditedObject, this, e);
       OnEditedChainChanged(e);
     }
     public event EventHandler EditedObjectChanged {
@@ -401,7 +401,7 @@ namespace Solvario {
     /// chain.
     /// </summary>
     protected virtual void OnEditedChainChanged(EventArgs e) {
-      InvokeUtil.Invoke(Events, ObjEditor.eEditedChain, this, e);
+      InvokeUtils.Invoke(Events, ObjEditor.eEditedChain, this, e);
       var p = Parent as ObjEditor;
       if (p != null) { p.OnEditedChainChanged(e); }
     }
@@ -409,22 +409,22 @@ namespace Solvario {
       add { Events.AddHandler(eEditedChain, value); }
       remove { Events.RemoveHandler(eEditedChain, value); }
     }
-    protected virtual void OnChildEditorsCountChanged(EventArgs e) { InvokeUtil.Invoke(Events, ObjEditor.eChildEditorsCount, this, e); }
+    protected virtual void OnChildEditorsCountChanged(EventArgs e) { InvokeUtils.Invoke(Events, ObjEditor.eChildEditorsCount, this, e); }
     public event EventHandler ChildEditorsCountChanged {
       add { Events.AddHandler(eChildEditorsCount, value); }
       remove { Events.RemoveHandler(eChildEditorsCount, value); }
     }
-    protected virtual void OnPartsCountChanged(EventArgs e) { InvokeUtil.Invoke(Events, ObjEditor.ePartsCount, this, e); }
+    protected virtual void OnPartsCountChanged(EventArgs e) { InvokeUtils.Invoke(Events, ObjEditor.ePartsCount, this, e); }
     public event EventHandler PartsCountChanged {
       add { Events.AddHandler(ePartsCount, value); }
       remove { Events.RemoveHandler(ePartsCount, value); }
     }
-    protected virtual void OnCanExpandChanged(EventArgs e) { InvokeUtil.Invoke(Events, ObjEditor.eCanExpand, this, e); }
+    protected virtual void OnCanExpandChanged(EventArgs e) { InvokeUtils.Invoke(Events, ObjEditor.eCanExpand, this, e); }
     public event EventHandler CanExpandChanged {
       add { Events.AddHandler(eCanExpand, value); }
       remove { Events.RemoveHandler(eCanExpand, value); }
     }
-    protected virtual void OnCanShrinkChanged(EventArgs e) { InvokeUtil.Invoke(Events, ObjEditor.eCanShrink, this, e); }
+    protected virtual void OnCanShrinkChanged(EventArgs e) { InvokeUtils.Invoke(Events, ObjEditor.eCanShrink, this, e); }
     public event EventHandler CanShrinkChanged {
       add { Events.AddHandler(eCanShrink, value); }
       remove { Events.RemoveHandler(eCanShrink, value); }

@@ -239,7 +239,7 @@ public class ProgressLabel : ProgressBar {
     if (render == ProgressRender.Theme && !ProgressBarRenderer.IsSupported)
       render = ProgressRender.Custom;
     if (render != 0) {
-      if (render > ProgressRender.Default) {
+      if (render > ProgressRender.Theme) {
         if (render != ProgressRender.Clean)
           g.SmoothingMode = SmoothingMode.AntiAlias;
         Border outerBorder, innerBorder;
@@ -261,7 +261,7 @@ public class ProgressLabel : ProgressBar {
         int space = style.InnerSpace;
         bounds.Inflate(-space, -space);
       }
-      else if (WinApi.WinVer <= WinApi.WinVersion.Win2000) {
+      else if (WinApi.WinVer <= WinVer.NT) {
         // On older systems the native frame is thicker, so the bar is inset by 3 at the top and
         // left and by 2 at the bottom and right.
         bounds.X += 3;
@@ -300,7 +300,7 @@ public class ProgressLabel : ProgressBar {
         // A positive MarqueeWidth is a percent of the track that remains, a negative one is
         // pixels, and zero means a square block the height of the bar.
         bw = bw > 0 ? w * bw / 100 : bw < 0 ? -bw : bounds.Height;
-        if (render == ProgressRender.Theme && WinApi.WinVer <= WinApi.WinVersion.Win2000) {
+        if (render == ProgressRender.Theme && WinApi.WinVer <= WinVer.NT) {
           int b = 8, s = 2, bs = b + s;
           // On older themes the marquee width is rounded up to whole 8-pixel chunks with 2-pixel
           // gaps. For example, 25 becomes 28.

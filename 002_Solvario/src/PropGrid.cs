@@ -10,7 +10,6 @@ using System.Windows.Forms.Design;
 
 namespace Solvario
 {
-    using TYPE = TYPE<System.Type>;
 
     /// <summary>
     /// The designer category keeps the forms designer from opening this class in its own design
@@ -554,7 +553,7 @@ namespace Solvario
                 if (GET_LabelWidth == null)
                 {
                     GET_LabelWidth = view.GetType().GetMethod("GetLabelWidth",  BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, 
-                        null, TYPE.EmptyArray, (ParameterModifier[]) null);
+                        null, TYPE<System.Type>.EmptyArray, (ParameterModifier[]) null);
                 }
                 return (int) GET_LabelWidth.Invoke(view, null);
             }
@@ -574,7 +573,7 @@ namespace Solvario
 
                 if (GET_EntryHeight == null)
                 {
-                    GET_EntryHeight = view.GetType().GetMethod("GetGridEntryHeight",  BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, TYPE.EmptyArray, (ParameterModifier[]) null);
+                    GET_EntryHeight = view.GetType().GetMethod("GetGridEntryHeight",  BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, TYPE<System.Type>.EmptyArray, (ParameterModifier[]) null);
                 }
                 return (int) GET_EntryHeight.Invoke(view, null) + 1;
             }
@@ -615,7 +614,7 @@ namespace Solvario
                     FLD_peMain = typeof(PropertyGrid).GetField   ("peMain",               BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                     if (FLD_peMain == null)
                     {
-                        GET_DefaultGridEntry = typeof(PropertyGrid).GetMethod("GetDefaultGridEntry", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, TYPE.EmptyArray, (ParameterModifier[]) null);
+                        GET_DefaultGridEntry = typeof(PropertyGrid).GetMethod("GetDefaultGridEntry", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, TYPE<System.Type>.EmptyArray, (ParameterModifier[]) null);
                     }
                 }
             
@@ -650,7 +649,7 @@ namespace Solvario
             
             if (GET_ScrollOffset == null)
             {
-                GET_ScrollOffset = view.GetType().GetMethod("GetScrollOffset", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, TYPE.EmptyArray, (ParameterModifier[]) null);
+                GET_ScrollOffset = view.GetType().GetMethod("GetScrollOffset", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, TYPE<System.Type>.EmptyArray, (ParameterModifier[]) null);
             }
             // The reflected call counts rows from the top of the visible area. Adding the scroll
             // offset gives the row in the whole list; for example, visible row 2 with an offset of
@@ -716,7 +715,7 @@ namespace Solvario
             if(e.Button == MouseButtons.Middle)
             {
                 // A middle click on a label raises Navigate in place of expanding the entry.
-                InvokeUtil.Invoke(Events, EVT_NAVIGATE, this, e);
+                InvokeUtils.Invoke(Events, EVT_NAVIGATE, this, e);
             }
             else if(xonclick && e.Button == MouseButtons.Left)
             {

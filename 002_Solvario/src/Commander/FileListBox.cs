@@ -290,7 +290,7 @@ namespace Solvario.Commander
             // An empty format shows the name unchanged; otherwise {0} is replaced, so "[{0}]"
             // turns "src" into "[src]".
             if (fmt.Length > 0)
-                name = STR.fmt( fmt, name );
+                name = STR.Invariant( fmt, name );
             infos.Add( info );
             Items.Add( name );
         }
@@ -305,7 +305,7 @@ namespace Solvario.Commander
             // DirectoryFormat.
             string fmt = info is FileInfo ? FileFormat : DirectoryFormat;
             if (fmt.Length > 0)
-                name = STR.fmt( fmt, name );
+                name = STR.Invariant( fmt, name );
             if (addToInfos)
                 infos.Add( info );
             Items.Add( name );
