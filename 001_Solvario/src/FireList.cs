@@ -17,7 +17,23 @@ namespace Solvario {
 
     public FireList(IEnumerable<T> src): base(src) {}
 
-    public int Count => size;
+    /// <summary>
+    /// Setting a smaller count removes the items past it from the end; a larger one adds new
+    /// items.
+    /// </summary>
+    public int Count {
+      get { return size; }
+      set {
+        while (size > value) RemoveAt(size - 1);
+        while (size < value) AddNew();
+      }
+    }
+
+    public virtual T AddNew() {
+      T item = (T)Activator.CreateInstance(typeof(T), true);
+      Add(item);
+      return item;
+    }
 
     public T this[int index] {
       get { return GetCore(index); }
@@ -162,12 +178,6 @@ namespace Solvario {
       protected override void OnItemChanged(T item, int index, T old) { OnListChanged(new ListChangedEventArgs(ListChangedType.ItemChanged, index)); }
 
       protected override void OnItemMoved(T item, int index, int from) { OnListChanged(new ListChangedEventArgs(ListChangedType.ItemMoved, index, from)); }
-
-      public virtual T AddNew() {
-        T item = (T)Activator.CreateInstance(typeof(T), true);
-        Add(item);
-        return item;
-      }
 
       object IBindingList.AddNew() => AddNew();
       bool IBindingList.AllowNew => true;

@@ -184,7 +184,7 @@ namespace Level
             else answer = size == 1 ? items[0] : null;
             // Ok, Error and CmeError are logged with kind 0. Every other result, including None,
             // is logged with -1.
-            Print((result >= 0 && result <= AtResult.CmeError) ? 0 : -1, line);
+            Print((result > 0 && result <= AtResult.CmeError) ? 0 : -1, line);
             return result;
         }
 

@@ -68,17 +68,17 @@ namespace Level {
             /// </summary>
             public Trk(IEnumerable<Record> recs) {
                 Seg seg = null;
-                TriState is1 = TriState.Unknown;
+                TriState is1 = TriState.Unspecified;
                 foreach(var r in recs) {
                     var rp = r as Record.LatLon;
                     if(rp == null || !rp.valid) continue;
-                    TriState is2 = TriState.Unknown;
+                    TriState is2 = TriState.Unspecified;
                     // Bit 0 of io is taken as the ignition state.
-                    if(r is Record.SmallIoTacho) is2 = (((Record.SmallIoTacho)r).io & 1) == 0 ? TriState.False : TriState.True;
-                    else if(r is Record.State3) is2 = (((Record.State3)r).io & 1) == 0 ? TriState.False : TriState.True;
-                    else if(r is Record.CanKey) is2 = (((Record.CanKey)r).io & 1) == 0 ? TriState.False : TriState.True;
-                    else if(r is Record.CanHist) is2 = (((Record.CanHist)r).io & 1) == 0 ? TriState.False : TriState.True;
-                    if(is2 == TriState.True && is1 == TriState.False && seg != null) {
+                    if(r is Record.SmallIoTacho) is2 = (((Record.SmallIoTacho)r).io & 1) == 0 ? TriState.No : TriState.Yes;
+                    else if(r is Record.State3) is2 = (((Record.State3)r).io & 1) == 0 ? TriState.No : TriState.Yes;
+                    else if(r is Record.CanKey) is2 = (((Record.CanKey)r).io & 1) == 0 ? TriState.No : TriState.Yes;
+                    else if(r is Record.CanHist) is2 = (((Record.CanHist)r).io & 1) == 0 ? TriState.No : TriState.Yes;
+                    if(is2 == TriState.Yes && is1 == TriState.No && seg != null) {
                         Add(seg); seg = null;
                     }
                     is1 = is2;

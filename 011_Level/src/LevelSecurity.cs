@@ -44,10 +44,10 @@ namespace Level
         /// These instances are created with an empty password, no key and a fixed protocol, and are
         /// shared through the unique set like any other Create result.
         /// </summary>
-        internal static readonly LevelSecurity Text = Create("", PROTOCOL.Text);
-        internal static readonly LevelSecurity Nmea = Create("", PROTOCOL.Nmea);
-        internal static readonly LevelSecurity Ubx = Create("", PROTOCOL.Ubx);
-        internal static readonly LevelSecurity XModem = Create("", PROTOCOL.XModem);
+        internal static readonly LevelSecurity Text = Create("", PROTOCOL.TEXT);
+        internal static readonly LevelSecurity Nmea = Create("", PROTOCOL.NMEA);
+        internal static readonly LevelSecurity Ubx = Create("", PROTOCOL.UBX);
+        internal static readonly LevelSecurity XModem = Create("", PROTOCOL.XMODEM);
 
         /// <summary>
         /// Bit mask tested in flg by UseMark.

@@ -560,7 +560,7 @@ namespace Level
 				aport = this.port = port; this.rate = rate; Handshake = flow;
 				this.phone = phone;
 				var tx = new Thread(TxLoop);
-				tx.Name = Invariant("COM{0} TX", port);
+				tx.Name = STR.Invariant("COM{0} TX", port);
 				tx.IsBackground = true;
 				tx.Start();
 			}
@@ -586,12 +586,12 @@ namespace Level
 				this.phone = phone;
 				lastDevId = 0;
 				rxT = new Thread(RxLoop);
-				rxT.Name = Invariant("COM{0} RX", port);
+				rxT.Name = STR.Invariant("COM{0} RX", port);
 				rxT.IsBackground = true;
 				rxT.Start(com);
 
 				var tx = new Thread(TxLoop);
-				tx.Name = Invariant("COM{0} TX", port);
+				tx.Name = STR.Invariant("COM{0} TX", port);
 				tx.IsBackground = true;
 				tx.Start();
 			}
@@ -673,7 +673,7 @@ namespace Level
 			}
 
 
-			bool IsConnected() { return connected == TriState.T; }
+			bool IsConnected() { return connected == TriState.Yes; }
 			protected bool Wait(double sec, Func<bool> until = null, bool needCom = true)
 				=> this.Wait((int)Math.Round(sec * 1000), until, needCom);
 
@@ -702,7 +702,7 @@ namespace Level
 			}
 
 			bool IsCallChanged() { return acceptState != AcceptState.Waiting; }
-			bool IsCallResolved() { return connected != TriState.X; }
+			bool IsCallResolved() { return connected != TriState.Unspecified; }
 
 			protected void TxLoop()
 			{
@@ -714,7 +714,7 @@ namespace Level
 					{
 						if (com == null)
 						{
-							connected = TriState.X;
+							connected = TriState.Unspecified;
 							if (IsDisposed) return;
 							if (rxT != null)
 							{
@@ -796,11 +796,11 @@ namespace Level
 								// starts, because HandleTxtPkt reads these fields from that
 								// thread.
 								lastDevId = 0;
-								connected = TriState.X;
+								connected = TriState.Unspecified;
 								acceptState = AcceptState.Waiting;
 								waitForOK = false;
 								rxT = new Thread(RxLoop);
-								rxT.Name = Invariant("COM{0} RX", mport);
+								rxT.Name = STR.Invariant("COM{0} RX", mport);
 								rxT.IsBackground = true;
 								rxT.Start(com);
 								NotifyOn();
@@ -809,12 +809,12 @@ namespace Level
 							if (phone != null && phone.Length > 0)
 							{
 								DebugPrint(2, "Dialing {0}", phone);
-								com.Write(Encoding.UTF8.GetBytes(Invariant("\r\nATD{0}\r", phone)));
+								com.Write(Encoding.UTF8.GetBytes(STR.Invariant("\r\nATD{0}\r", phone)));
 								// Dialing succeeds only when HandleTxtPkt sees CONNECT within 60
 								// s. BUSY, NO CARRIER, an error reply or a timeout throw, which
 								// closes the stream and starts a new open attempt.
 								if (!Wait(60.0, IsConnected))
-									throw new IOException(Invariant("Dialing {0} Failed", phone));
+									throw new IOException(STR.Invariant("Dialing {0} Failed", phone));
 							}
 							else if (AcceptCall)
 							{
@@ -824,7 +824,7 @@ namespace Level
 								// The modem is polled with AT+CLCC every 3 s for up to 600 s.
 								// HandleTxtPkt moves acceptState to Ringing on a +CLCC or +CRING
 								// reply, which ends the wait early.
-								while (swatch.Elapsed.TotalSeconds < 600 && !IsDisposed && this.com != null && connected == TriState.X)
+								while (swatch.Elapsed.TotalSeconds < 600 && !IsDisposed && this.com != null && connected == TriState.Unspecified)
 								{
 									com.Write(Encoding.UTF8.GetBytes("\r\nAT+CLCC\r"));
 									if (Wait(3.0, IsCallChanged)) break;
@@ -834,12 +834,12 @@ namespace Level
 								acceptState = AcceptState.Accepting; // prevent extra watch point from CLCC
 								com.Write(Encoding.UTF8.GetBytes("\r\nATA\r"));
 								Wait(60.0, IsCallResolved);
-								if (connected != TriState.T)
+								if (connected != TriState.Yes)
 									throw new IOException("Accept Failed");
 							}
 							// From here on connected is T, so HandleTxtPkt passes all text to the
 							// packet handlers instead of reading it as modem replies.
-							connected = TriState.T;
+							connected = TriState.Yes;
 							// A keep-alive goes out right after connecting whenever keep-alives
 							// are enabled or a modem call is in use. The same condition is
 							// repeated for the idle case below.
@@ -933,18 +933,18 @@ namespace Level
 			{
 				// Before the connection is established, received text is read as modem replies and
 				// is never passed to the packet handlers.
-				if (connected == TriState.T)
+				if (connected == TriState.Yes)
 				{
 					Handle(pkt);
 					return;
 				}
-				if (connected == TriState.X)
+				if (connected == TriState.Unspecified)
 				{
 					var s = pkt.text;
 					if (s.Length == 0) return;
 					if (s.StartsWithOIC("CONNECT"))
 					{
-						connected = TriState.T;
+						connected = TriState.Yes;
 						acceptState = AcceptState.Connected;
 						wait.Set();
 						DebugPrint(1, "Connected: {0}", pkt.text);
@@ -958,7 +958,7 @@ namespace Level
 						if (AcceptCall && s.EqualsOIC("+CME ERROR: 100")) return;
 						// Any of these failure replies ends a dial or answer attempt and wakes the
 						// waiting TX thread through wait.Set().
-						connected = TriState.F;
+						connected = TriState.No;
 						acceptState = AcceptState.Failed;
 						wait.Set();
 						DebugPrint(-1, "Received: {0}", pkt.text);
@@ -1224,7 +1224,7 @@ namespace Level
 			{
 				this.port = port;
 				var tx = new Thread(TxLoop);
-				tx.Name = Invariant("UDP{0} TX", port);
+				tx.Name = STR.Invariant("UDP{0} TX", port);
 				tx.IsBackground = true;
 				tx.Start();
 			}
@@ -1312,7 +1312,7 @@ namespace Level
 								sock = res; erfreq = false;
 								DebugPrint(2, "UDP{0} opened", truePort);
 								rxT = new Thread(RxLoop);
-								rxT.Name = Invariant("UDP{0} RX", truePort);
+								rxT.Name = STR.Invariant("UDP{0} RX", truePort);
 								rxT.IsBackground = true;
 								rxT.Start(sock);
 								NotifyOn();
@@ -1447,7 +1447,7 @@ namespace Level
 				this.port = port;
 				this.addr = addr;
 				var tx = new Thread(TxLoop);
-				tx.Name = Invariant("TCP{0}:{1} TX", port, addr);
+				tx.Name = STR.Invariant("TCP{0}:{1} TX", port, addr);
 				tx.IsBackground = true;
 				tx.Start();
 			}
@@ -1535,7 +1535,7 @@ namespace Level
 								sock = s; erfreq = false;
 								DebugPrint(2, "TCP{0}:{1} opened", port, addr);
 								rxT = new Thread(RxLoop);
-								rxT.Name = Invariant("TCP{0}:{1} RX", port, addr);
+								rxT.Name = STR.Invariant("TCP{0}:{1} RX", port, addr);
 								rxT.IsBackground = true;
 								rxT.Start(sock);
 								NotifyOn();
@@ -1854,7 +1854,7 @@ namespace Level
 					// The connect command is encoded once as a text payload: the service byte
 					// followed by the encoded text.
 					concmd = new byte[Payload.Encoding.GetByteCount(conncmd) + 1];
-					concmd[0] = (byte)SERVICE.text;
+					concmd[0] = (byte)SERVICE.txt;
 					Payload.Encoding.GetBytes(conncmd, 0, conncmd.Length, concmd, 1);
 				}
 
@@ -2174,7 +2174,8 @@ namespace Level
 											uopen = new bool[units.Length];
 										for (int i = 0; i < units.Length; i++)
 										{
-											if (units[i] == dat) uopen[i] = true;
+											if (units[i] != dat) continue;
+											uopen[i] = true;
 											if (!string.IsNullOrEmpty(conncmd))
 												Push(new Packet(Link, dat, new TextLoad(conncmd)));
 											if (AutoKeep)
@@ -2251,7 +2252,8 @@ namespace Level
 		/// <summary>
 		/// The name that can be appear in LogForm.
 		/// </summary>
-		public virtual string Name { get { return name ?? ToString(); } set { name = value; } }
+		public virtual string Name { get { return name ?? ToString(); } set { name = value; NameChanged?.Invoke(this, EventArgs.Empty); } }
+		public event EventHandler NameChanged;
 
 		/// <summary>
 		/// The name that can be appear in LogForm.
@@ -2622,7 +2624,7 @@ namespace Level
 				}
 			}
 
-			public override string ToString() { return Invariant("COM{0}", port); }
+			public override string ToString() { return STR.Invariant("COM{0}", port); }
 
 			/// <summary>
 			/// Start the comm queue.
@@ -2691,7 +2693,7 @@ namespace Level
 
 			public override string ToString()
 			{
-				return Invariant(port == 0 ? "TCP:{1}" : "TCP{0}:{1}", port, addr);
+				return STR.Invariant(port == 0 ? "TCP:{1}" : "TCP{0}:{1}", port, addr);
 			}
 
 			protected bool autoKeep = true;
@@ -2716,7 +2718,7 @@ namespace Level
 
 			#region Implementation
 
-			public override string ToString() { return Invariant("UDP{0}", (txQ as UdpQueue)?.TruePort ?? port); }
+			public override string ToString() { return STR.Invariant("UDP{0}", (txQ as UdpQueue)?.TruePort ?? port); }
 
 			/// <summary>
 			/// <see cref="Link.Udp.Limiting"/> can automatically drop Tx
@@ -3050,9 +3052,9 @@ namespace Level
 				return tunnel != ""
 					? "TUNNEL"
 					: addr != null
-					? (port != 0 ? Invariant("TCP{0}", port) : "TCP")
-					: port >= 100 ? Invariant("UDP{0}", port)
-					: Invariant("COM{0}", TruePort);
+					? (port != 0 ? STR.Invariant("TCP{0}", port) : "TCP")
+					: port >= 100 ? STR.Invariant("UDP{0}", port)
+					: STR.Invariant("COM{0}", TruePort);
 			}
 
 			private ushort TruePort
@@ -3473,7 +3475,7 @@ namespace Level
 				/// </summary>
 				public override LevelSecurity GetLevelSecurity(uint devid) { return SecurityProvider.GetLevelSecurity(devid); }
 
-				public override string ToString() { return Invariant("EUDP{0}", port); }
+				public override string ToString() { return STR.Invariant("EUDP{0}", port); }
 			}
 
 			#endregion

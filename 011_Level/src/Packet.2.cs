@@ -25,6 +25,12 @@ public enum PROTOCOL : sbyte
     /// Hidden from property grids and editors, like the pseudo-protocols below.
     /// </summary>
     [Browsable(false)] GB060 = 4,
+    // C7 transmit modes (003): NG/tcp is the standard, udp and meiga the alternatives  //
+    [Display("NG (TCP)", "NG (TCP)", "ng", Alt="tcp|p00p07")] NG = 5,
+    [Browsable(false)] tcp = NG,
+    [Browsable(false)] p00p07 = NG,
+    [Display("UDP", "UDP", "udp")] udp = 6,
+    [Display("Meiga", "Meiga", "meiga")] meiga = 7,
 
     // Special/extended types (pseudo-protocols)  //
     [Browsable(false)] TEXT = -1,
@@ -53,6 +59,32 @@ public enum UT : byte
     DAC55= 3,
     [Display("GC09x TF/TT (Battery Powered)", "GC09x TF/TT (s integrovanou baterií)", XX="gc92", Alt="gc092|92|092|finder|gc095|95|095|gc09x|9x|09x"), Browsable(false)]
     GC92 = 4,
+    // C7 unit types (003); the order matters: FW thresholds MI200..MI400 and the T series come last  //
+    [Display("VaR5 (old layout)", XX="var5"), Browsable(false)] VaR5 = 6,
+    [Display("VaR6 (old layout)", XX="var6"), Browsable(false)] VaR6 = 7,
+    [Display("GC054", XX="gc54", Alt="gc054|54|054")] GC54 = 8,
+    [Display("GC075 Extended", XX="gc75x")] GC75 = 9,
+    [Display("GC082", XX="gc82", Alt="gc082|82|082")] GC82 = 10,
+    [Display("SD4", XX="sd4")] SD4 = 11,
+    [Display("SD8 EX", XX="sd8ex", Alt="sd8")] SD8EX = 12,
+    [Display("OpenCAN", XX="opencan")] OpenCan = 13,
+    [Display("CM4G", XX="cm4g")] CM4G = 14,
+    [Display("OpenCAN 2", XX="opencan2")] OpenCan2 = 15,
+    [Display("VISION", XX="vision")] VISION = 16,
+    [Display("P700", XX="p700")] P700 = 17,
+    [Display("AKL96", XX="akl96")] AKL96 = 18,
+    [Display("ExpF", XX="expf")] ExpF = 19,
+    [Display("GSM56", XX="gsm56")] GSM56 = 20,
+    [Display("GSM65", XX="gsm65")] GSM65 = 21,
+    [Browsable(false)] GC7 = GC73,
+    [Browsable(false)] VaR2 = GC55,
+    [Browsable(false)] VaR3 = DAC55,
+    [Browsable(false)] VaR4 = GC73,
+    [Browsable(false)] MI200 = SD4,
+    [Browsable(false)] MI250 = OpenCan,
+    [Browsable(false)] MI300 = OpenCan2,
+    [Browsable(false)] MI400 = P700,
+    [Browsable(false)] T__FIRST = AKL96,
     }
 
 /// <summary>
@@ -260,6 +292,12 @@ public enum SERVICE : short
 	gfFirst = 0x00c1,
 	gfLast = 0x00c2,
 	gfOne = 0x00c3,
+
+	/// <summary>
+	/// Bit masks on the report services: orInner|first = orFirst, |last = orLast, both = orOne.
+	/// </summary>
+	first = 0x0001,
+	last = 0x0002,
 
 	/// <summary>
 	/// These low codes sit below the 0x0020 block despite being declared late.

@@ -296,7 +296,7 @@ namespace Level
 				}
 
 				// Normal header
-				else if (lsec.Protocol != PROTOCOL.Null && lsec.Protocol != PROTOCOL.Tunnel) lsec = LevelSecurity.Packet;
+				else if (lsec.Protocol != PROTOCOL.Packet && lsec.Protocol != PROTOCOL.Tunnel) lsec = LevelSecurity.Packet;
 
 				// Get service header
 				if (buf.Length > i)
@@ -446,7 +446,7 @@ namespace Level
 					}
 					// A Null descriptor is replaced by the shared Stream descriptor, so later
 					// replies use ASCII framing.
-					if (lsec.Protocol == PROTOCOL.Null) lsec = LevelSecurity.Stream;
+					if (lsec.Protocol == PROTOCOL.Packet) lsec = LevelSecurity.Stream;
 				}
 
 				// Decode service header
@@ -557,7 +557,7 @@ namespace Level
 			}
 
 			// Binary full size
-			if (lsec.Protocol == PROTOCOL.Null || lsec.Protocol == PROTOCOL.Tunnel)
+			if (lsec.Protocol == PROTOCOL.Packet || lsec.Protocol == PROTOCOL.Tunnel)
 			{
 				// Channel prefix
 				if (user != 0)
@@ -572,8 +572,8 @@ namespace Level
 					ms.b((byte)SERVICE.mark);
 					// This is the inverse of the parsing constructor. For example, 7560258 is
 					// written as 0x0102, and 7590005 as 0x800005. Ids at or above 70000000 are
-					// passed through this same formula.
-					if (devid < 7590000) ms.bigw((ushort)(devid-7560000u)); else ms.big3(devid+0x800000-7590000u);
+					// written from 0x900000, so 70000005 is 0x900005.
+					if (devid < 7590000) ms.bigw((ushort)(devid-7560000u)); else ms.big3(devid < 70000000 ? devid+0x800000-7590000u : devid-70000000u+0x900000);
 				}
 
 				// Security parameters - password / set access groups
@@ -655,7 +655,7 @@ namespace Level
 					}
 					else
 					{
-						i += 0x800000-7590000;
+						i = i < 70000000 ? i+0x800000-7590000 : i-70000000+0x900000;
 						a = (byte)(i>>16);
 						b = (byte)(i>>8);
 						c = (byte)(i);
@@ -759,7 +759,7 @@ namespace Level
 					}
 					else
 					{
-						i += 0x800000-7590000;
+						i = i < 70000000 ? i+0x800000-7590000 : i-70000000+0x900000;
 						a = (byte)(i>>16);
 						b = (byte)(i>>8);
 						c = (byte)i;
@@ -961,7 +961,7 @@ namespace Level
 		{
 			// Device version
 			{SERVICE.version,	typeof(Versions)},
-			{SERVICE.versionP,	typeof(Versions.ID)},
+			{SERVICE.getID,	typeof(Versions.ID)},
 
 			// Send text message
 			{SERVICE.txt,		typeof(TextLoad)},
@@ -969,103 +969,103 @@ namespace Level
 
 			// Request full disconnect
 			{SERVICE.access,	typeof(Payload.X)},
-			{SERVICE.disc,		typeof(Payload.X)},
-			{SERVICE.idle,		typeof(Payload.X)},
+			{SERVICE.clrAccess,		typeof(Payload.X)},
+			{SERVICE.disconnect,		typeof(Payload.X)},
 			{SERVICE.keep,		typeof(Payload.X)},
 
 			// Ping load
 			{SERVICE.ping,		typeof(PingLoad)},
 
 			// Get oldest record
-			{SERVICE.getRec2,	typeof(ReportState.Old)},
-			{SERVICE.logInf,	typeof(ReportState)},
+			{SERVICE.getLOG,	typeof(ReportState.Old)},
+			{SERVICE.llInfo,	typeof(ReportState)},
 
 			// External report read
-			{SERVICE.logRep,	typeof(ReportBulk.Old)},
-			{SERVICE.logDel,	typeof(Payload.X)},
-			{SERVICE.xInner,	typeof(ReportBulk)},
-			{SERVICE.xFirst,	typeof(ReportBulk)},
-			{SERVICE.xLast,		typeof(ReportBulk)},
-			{SERVICE.xOne,		typeof(ReportBulk)},
-			{SERVICE.cInner,	typeof(ReportBulk)},
-			{SERVICE.cBegin,	typeof(ReportBulk)},
-			{SERVICE.cCurrent,	typeof(ReportBulk)},
-			{SERVICE.cAlone,	typeof(ReportBulk)},
-			{SERVICE.cEnd,		typeof(ReportBulk)},
+			{SERVICE.llStart,	typeof(ReportBulk.Old)},
+			{SERVICE.llDel,	typeof(Payload.X)},
+			{SERVICE.orInner,	typeof(ReportBulk)},
+			{SERVICE.orFirst,	typeof(ReportBulk)},
+			{SERVICE.orLast,		typeof(ReportBulk)},
+			{SERVICE.orOne,		typeof(ReportBulk)},
+			{SERVICE.crInner,	typeof(ReportBulk)},
+			{SERVICE.crBegin,	typeof(ReportBulk)},
+			{SERVICE.crCurrent,	typeof(ReportBulk)},
+			{SERVICE.crAlone,	typeof(ReportBulk)},
+			{SERVICE.records,		typeof(ReportBulk)},
 
 			// Firmware load
-			{SERVICE.flash,		typeof(FirmState)},
-			{SERVICE.bin,		typeof(FirmReply)},
-			{SERVICE.update,	typeof(Payload.X)},
-			{SERVICE.xload,		typeof(XfRead)},
-			{SERVICE.xfsave,	typeof(XfState)},
-			{SERVICE.xfreply,	typeof(XfReply)},
-			{SERVICE.xfcls,		typeof(XfState)},
+			{SERVICE.openFWS,		typeof(FirmState)},
+			{SERVICE.writeFWS,		typeof(FirmReply)},
+			{SERVICE.closeFWS,	typeof(Payload.X)},
+			{SERVICE.xfRead,		typeof(XfRead)},
+			{SERVICE.xfOpen,	typeof(XfState)},
+			{SERVICE.xfWrite,	typeof(XfReply)},
+			{SERVICE.xfClose,		typeof(XfState)},
 
 			// Configuration
-			{SERVICE.cfgopen,	typeof(Payload.X)},
-			{SERVICE.cfggetS,	typeof(CfgRead)},
-			{SERVICE.cfgsend,	typeof(CfgRead)},
-			{SERVICE.cfggetI,	typeof(CfgRead)},
-			{SERVICE.cfggetD,	typeof(CfgRead)},
-			{SERVICE.cfgext,	typeof(Payload.X)},
-			{SERVICE.cfgset,	typeof(GetObject)},
-			{SERVICE.cfgput,	typeof(SetObject)},
-			{SERVICE.gpsPing,	typeof(GpsSmall)},
+			{SERVICE.openCFG,	typeof(Payload.X)},
+			{SERVICE.getCFG,	typeof(CfgRead)},
+			{SERVICE.setCFG,	typeof(CfgRead)},
+			{SERVICE.getExCFG,	typeof(CfgRead)},
+			{SERVICE.setExCFG,	typeof(CfgRead)},
+			{SERVICE.closeCFG,	typeof(Payload.X)},
+			{SERVICE.getObj,	typeof(GetObject)},
+			{SERVICE.setObj,	typeof(SetObject)},
+			{SERVICE.smallGPS,	typeof(GpsSmall)},
 
 			// System info
 			{SERVICE.status,	typeof(Status)},
-			{SERVICE.io,		typeof(Payload.X)},
-			{SERVICE.iostate,	typeof(IoState)},
-			{SERVICE.counters,	typeof(Payload.X)},
+			{SERVICE.setIO,		typeof(Payload.X)},
+			{SERVICE.getIO,	typeof(IoState)},
+			{SERVICE.setCounter,	typeof(Payload.X)},
 
 			// Group switch
-			{SERVICE.group,		typeof(SetGroup)},
+			{SERVICE.setGroup,		typeof(SetGroup)},
 
 			// Get memory buffer state
-			{SERVICE.memory,	typeof(MemoryState)},
+			{SERVICE.mem,	typeof(MemoryState)},
 
 			// Full info
-			{SERVICE.full,		typeof(GPS)},
-			{SERVICE.gsm,		typeof(GetGsm)},
-			{SERVICE.gpsData,	typeof(IGPS)},
-			{SERVICE.log,		typeof(RunLog)},
+			{SERVICE.getGps,		typeof(GPS)},
+			{SERVICE.getGsm,		typeof(GetGsm)},
+			{SERVICE.getIGPS,	typeof(IGPS)},
+			{SERVICE.runlog,		typeof(RunLog)},
 
 			// Misc
-			{SERVICE.analog,	typeof(AnalogValues)},
-			{SERVICE.analog2,	typeof(AnalogValues2)},
-			{SERVICE.iButton,	typeof(Payload.X)},
-			{SERVICE.iAddress,	typeof(DallasFound)},
-			{SERVICE.keys,		typeof(DallasKeys)},
-			{SERVICE.time,		typeof(TimeState)},
-			{SERVICE.setTime,	typeof(TimeState)},
+			{SERVICE.getAIN,	typeof(AnalogValues)},
+			{SERVICE.listAins,	typeof(AnalogValues2)},
+			{SERVICE.owbSearch,	typeof(Payload.X)},
+			{SERVICE.owbNew,	typeof(DallasFound)},
+			{SERVICE.getKey,		typeof(DallasKeys)},
+			{SERVICE.getRTC,		typeof(TimeState)},
+			{SERVICE.setRTC,	typeof(TimeState)},
 
 			// Get file
-			{SERVICE.fI,		typeof(GetFile)},
-			{SERVICE.fF,		typeof(GetFile)},
-			{SERVICE.fL,		typeof(GetFile)},
-			{SERVICE.fO,		typeof(GetFile)},
+			{SERVICE.gfInner,		typeof(GetFile)},
+			{SERVICE.gfFirst,		typeof(GetFile)},
+			{SERVICE.gfLast,		typeof(GetFile)},
+			{SERVICE.gfOne,		typeof(GetFile)},
 
 			// Some extensions
-			{SERVICE.userText,	typeof(TxtMsg)},
+			{SERVICE.txtMsg,	typeof(TxtMsg)},
 			{SERVICE.sleep,		typeof(Payload.X)},
-			{SERVICE.cmd,		typeof(Payload.X)},
+			{SERVICE.specCmd,		typeof(Payload.X)},
 
 			// CAN
-			{SERVICE.canconf,	typeof(CanConfig)},
-			{SERVICE.canstate,	typeof(CanState)},
-			{SERVICE.canmsg,	typeof(CanMessage)},
-			{SERVICE.canms2,	typeof(CanMessage)},
-			{SERVICE.canrx,		typeof(CanReceive)},
-			{SERVICE.cancp,		typeof(CanCapture)},
-			{SERVICE.caned,		typeof(CanCapture)},
+			{SERVICE.canConfig,	typeof(CanConfig)},
+			{SERVICE.canState,	typeof(CanState)},
+			{SERVICE.canBoxCfg,	typeof(CanMessage)},
+			{SERVICE.canMessage,	typeof(CanMessage)},
+			{SERVICE.canReceive,		typeof(CanReceive)},
+			{SERVICE.canCapture,		typeof(CanCapture)},
+			{SERVICE.canCaptured,		typeof(CanCapture)},
 
 			// Motion state
-			{SERVICE.motion,	typeof(MotionState)},
+			{SERVICE.motionState,	typeof(MotionState)},
 
 			// Sensors
-			{SERVICE.sensors,	typeof(SensorData)},
-			{SERVICE.tachodat,	typeof(TachoReader)}
+			{SERVICE.sensorData,	typeof(SensorData)},
+			{SERVICE.tachoReader,	typeof(TachoReader)}
 		};
 
 		/// <summary>
@@ -1074,136 +1074,136 @@ namespace Level
 		public static Dictionary<SERVICE, string> ServiceNames = new Dictionary<SERVICE, string>(128)
 		{
 			// i layer
-			{SERVICE.cmd,		"Internal CMD"},
-			{SERVICE.req,		"Internal REQ"},
-			{SERVICE.ans,		"Internal ANS"},
+			{SERVICE.specCmd,		"Internal CMD"},
+			{SERVICE.specReq,		"Internal REQ"},
+			{SERVICE.specAns,		"Internal ANS"},
 
 			// Device version
 			{SERVICE.version,	"Version"},
 			{SERVICE.access,	"Access"},
-			{SERVICE.disc,		"Disconnect"},
-			{SERVICE.versionP,	"ID"},
+			{SERVICE.clrAccess,		"Disconnect"},
+			{SERVICE.getID,	"ID"},
 
 			// Information bit
 			{SERVICE.status,	"Status"},
-			{SERVICE.io,		"Set IO"},
-			{SERVICE.iostate,	"IO"},
-			{SERVICE.cfgsend,	"Write Static CFG"},
-			{SERVICE.cfggetS,	"Read Static CFG"},
-			{SERVICE.sms,		"Read SMS"},
-			{SERVICE.delsms,	"Delete SMS"},
-			{SERVICE.sendsms,	"Send SMS"},
-			{SERVICE.smsans,	"Send SMS Response"},
+			{SERVICE.setIO,		"Set IO"},
+			{SERVICE.getIO,	"IO"},
+			{SERVICE.setCFG,	"Write Static CFG"},
+			{SERVICE.getCFG,	"Read Static CFG"},
+			{SERVICE.readSMS,		"Read SMS"},
+			{SERVICE.delSMS,	"Delete SMS"},
+			{SERVICE.sendSMS,	"Send SMS"},
+			{SERVICE.sendSMSX,	"Send SMS Response"},
 			{SERVICE.notify,	"Notify"},
 			{SERVICE.ping,		"Ping"},
 			{SERVICE.negative,	"Negative Response"},
-			{SERVICE.time,		"RTC"},
-			{SERVICE.setTime,	"Set RTC"},
-			{SERVICE.gpsData,	"GPS Internal Data"},
-			{SERVICE.log,		"Run Log"},
-			{SERVICE.keys,		"DALLAS iButton"},
-			{SERVICE.init,		"Initialize CFG"},
+			{SERVICE.getRTC,		"RTC"},
+			{SERVICE.setRTC,	"Set RTC"},
+			{SERVICE.getIGPS,	"GPS Internal Data"},
+			{SERVICE.runlog,		"Run Log"},
+			{SERVICE.getKey,		"DALLAS iButton"},
+			{SERVICE.iniCFG,		"Initialize CFG"},
 
 			// Binary data
-			{SERVICE.cfgset,	"Get Object Data"},
-			{SERVICE.cfgput,	"Set Object Data"},
-			{SERVICE.analog,	"Analog Values"},
-			{SERVICE.iButton,	"DALLAS Device Search"},
-			{SERVICE.iAddress,	"DALLAS Device Address"},
-			{SERVICE.full,		"GPS Data"},
-			{SERVICE.gsm,		"GSM State"},
-			{SERVICE.adapter,	"Adapter ID"},
-			{SERVICE.counters,	"Set Counter"},
-			{SERVICE.sms2,		"Read SMS v2"},
-			{SERVICE.delsms2,	"Delete SMS v2"},
-			{SERVICE.delsms2s,	"Delete SMS v2 Response"},
-			{SERVICE.cfgopen,	"Open Configuration"},
-			{SERVICE.cfggetI,	"Read Dynamic CFG"},
-			{SERVICE.cfggetD,	"Write Dynamic CFG"},
-			{SERVICE.cfgext,	"Close Configuration"},
-			{SERVICE.cfggetX,	"Write INIT CFG"},
+			{SERVICE.getObj,	"Get Object Data"},
+			{SERVICE.setObj,	"Set Object Data"},
+			{SERVICE.getAIN,	"Analog Values"},
+			{SERVICE.owbSearch,	"DALLAS Device Search"},
+			{SERVICE.owbNew,	"DALLAS Device Address"},
+			{SERVICE.getGps,		"GPS Data"},
+			{SERVICE.getGsm,		"GSM State"},
+			{SERVICE.getAdapterID,	"Adapter ID"},
+			{SERVICE.setCounter,	"Set Counter"},
+			{SERVICE.readExSMS,		"Read SMS v2"},
+			{SERVICE.delExSMS,	"Delete SMS v2"},
+			{SERVICE.delExSMSX,	"Delete SMS v2 Response"},
+			{SERVICE.openCFG,	"Open Configuration"},
+			{SERVICE.getExCFG,	"Read Dynamic CFG"},
+			{SERVICE.setExCFG,	"Write Dynamic CFG"},
+			{SERVICE.closeCFG,	"Close Configuration"},
+			{SERVICE.setIniCFG,	"Write INIT CFG"},
 
-			{SERVICE.flash,		"Open Firmware Store"},
-			{SERVICE.bin,		"Write Firmware"},
-			{SERVICE.update,	"Close Firmware Store"},
-			{SERVICE.xload,		"Read Extra File"},
-			{SERVICE.xfsave,	"Open Extra File"},
-			{SERVICE.xfreply,	"Write Extra File"},
-			{SERVICE.xfcls,		"Close Extra File"},
+			{SERVICE.openFWS,		"Open Firmware Store"},
+			{SERVICE.writeFWS,		"Write Firmware"},
+			{SERVICE.closeFWS,	"Close Firmware Store"},
+			{SERVICE.xfRead,		"Read Extra File"},
+			{SERVICE.xfOpen,	"Open Extra File"},
+			{SERVICE.xfWrite,	"Write Extra File"},
+			{SERVICE.xfClose,		"Close Extra File"},
 
 			{SERVICE.mark,		"Device ID Prefix"},
 			{SERVICE.psw,		"Password Prefix"},
-			{SERVICE.gap,		"Report Gaps"},
-			{SERVICE.xRec,		"External Record"},
+			{SERVICE.gaps,		"Report Gaps"},
+			{SERVICE.record,		"External Record"},
 			{SERVICE.terminal,	"Text Terminal Packet"},
-			{SERVICE.analog2,	"Analog Values (v2)"},
-			{SERVICE.sensors,	"Sensor Data"},
-			{SERVICE.tachodat,	"Tacho Reader"},
+			{SERVICE.listAins,	"Analog Values (v2)"},
+			{SERVICE.sensorData,	"Sensor Data"},
+			{SERVICE.tachoReader,	"Tacho Reader"},
 
 			// On-line records
-			{SERVICE.getRec2,	"Get Oldest Record"},
-			{SERVICE.delRec2,	"Delete Oldest Record"},
-			{SERVICE.logClr,	"Clear LOG"},
-			{SERVICE.logChk,	"Write Record"},
-			{SERVICE.logCls,	"Close LOG"},
-			{SERVICE.logGet,	"Send LOG"},
-			{SERVICE.logOpn,	"Open LOG"},
-			{SERVICE.logMov,	"Move LOG"},
-			{SERVICE.logInf,	"LOG Info"},
-			{SERVICE.logRep,	"LOG Data v3"},
-			{SERVICE.logStp,	"Stop LOG Transmit"},
-			{SERVICE.logDel,	"Delete LOG Portion"},
+			{SERVICE.getLOG,	"Get Oldest Record"},
+			{SERVICE.delLOG,	"Delete Oldest Record"},
+			{SERVICE.clrLOG,	"Clear LOG"},
+			{SERVICE.putLOG,	"Write Record"},
+			{SERVICE.closeLOG,	"Close LOG"},
+			{SERVICE.sendLOG,	"Send LOG"},
+			{SERVICE.openLOG,	"Open LOG"},
+			{SERVICE.llMove,	"Move LOG"},
+			{SERVICE.llInfo,	"LOG Info"},
+			{SERVICE.llStart,	"LOG Data v3"},
+			{SERVICE.llStop,	"Stop LOG Transmit"},
+			{SERVICE.llDel,	"Delete LOG Portion"},
 
-			{SERVICE.xInner,	"On-line Report Inner"},
-			{SERVICE.xFirst,	"On-line Report First"},
-			{SERVICE.xLast,		"On-line Report Last"},
-			{SERVICE.xOne,		"On-line Report One"},
+			{SERVICE.orInner,	"On-line Report Inner"},
+			{SERVICE.orFirst,	"On-line Report First"},
+			{SERVICE.orLast,		"On-line Report Last"},
+			{SERVICE.orOne,		"On-line Report One"},
 
-			{SERVICE.cInner,	"Confirmed Report Inner"},
-			{SERVICE.cBegin,	"Confirmed Report Begin"},
-			{SERVICE.cCurrent,	"Confirmed Report Current"},
-			{SERVICE.cAlone,	"Confirmed Report Alone"},
+			{SERVICE.crInner,	"Confirmed Report Inner"},
+			{SERVICE.crBegin,	"Confirmed Report Begin"},
+			{SERVICE.crCurrent,	"Confirmed Report Current"},
+			{SERVICE.crAlone,	"Confirmed Report Alone"},
 	
 			// Calls
-			{SERVICE.call,		"Make Call"},
-			{SERVICE.answer,	"Answer Call"},
-			{SERVICE.hangup,	"Drop Call"},
+			{SERVICE.makeCall,		"Make Call"},
+			{SERVICE.answerCall,	"Answer Call"},
+			{SERVICE.dropCall,	"Drop Call"},
 
 			{SERVICE.sleep,		"Sleep"},
-			{SERVICE.clero,		"Power Off"},
-			{SERVICE.sppeed,	"Set COM Speed"},
-			{SERVICE.tacho,		"Set Tacho"},
-			{SERVICE.group,		"Set Group Switch"},
+			{SERVICE.powerOff,		"Power Off"},
+			{SERVICE.setCOM,	"Set COM Speed"},
+			{SERVICE.setTacho,		"Set Tacho"},
+			{SERVICE.setGroup,		"Set Group Switch"},
 			{SERVICE.keep,		"Keep Alive / Connect / GPS Big Data"},
-			{SERVICE.idle,		"Disconnect"},
+			{SERVICE.disconnect,		"Disconnect"},
 			{SERVICE.reset,		"Reset"},
-			{SERVICE.memory,	"Memory"},
+			{SERVICE.mem,	"Memory"},
 			{SERVICE.txt,		"Text Packet"},
-			{SERVICE.gpsPing,	"GPS Small Data"},
-			{SERVICE.gpsState,	"GPS Data with Relative Time"},
-			{SERVICE.gpsGglData,"GPS Latitude and Longitude"},
+			{SERVICE.smallGPS,	"GPS Small Data"},
+			{SERVICE.relGPS,	"GPS Data with Relative Time"},
+			{SERVICE.latlon,"GPS Latitude and Longitude"},
 
-			{SERVICE.fI,		"Get File Inner"},
-			{SERVICE.fF,		"Get File First"},
-			{SERVICE.fL,		"Get File Last"},
-			{SERVICE.fO,		"Get File One"},
+			{SERVICE.gfInner,		"Get File Inner"},
+			{SERVICE.gfFirst,		"Get File First"},
+			{SERVICE.gfLast,		"Get File Last"},
+			{SERVICE.gfOne,		"Get File One"},
 
 			// Extensions
-			{SERVICE.userText,	"Text Message"},
-			{SERVICE.fleetOrder,"Fleet Order"},
-			{SERVICE.fleetStatus,"Fleet Order Status"},
+			{SERVICE.txtMsg,	"Text Message"},
+			{SERVICE.order,"Fleet Order"},
+			{SERVICE.orderSta,"Fleet Order Status"},
 
-			{SERVICE.canconf,	"CAN Config"},
-			{SERVICE.canstate,	"CAN State"},
-			{SERVICE.canmsg,	"CAN Box Config"},
-			{SERVICE.canms2,	"CAN Message"},
+			{SERVICE.canConfig,	"CAN Config"},
+			{SERVICE.canState,	"CAN State"},
+			{SERVICE.canBoxCfg,	"CAN Box Config"},
+			{SERVICE.canMessage,	"CAN Message"},
 
-			{SERVICE.canrx,		"CAN Receive"},
-			{SERVICE.cancp,		"CAN Capture"},
-			{SERVICE.caned,		"CAN Captured"},
+			{SERVICE.canReceive,		"CAN Receive"},
+			{SERVICE.canCapture,		"CAN Capture"},
+			{SERVICE.canCaptured,		"CAN Captured"},
 
 			// Sensors
-			{SERVICE.motion,	"Motion State"}
+			{SERVICE.motionState,	"Motion State"}
 		};
 
 		/// <summary>
@@ -1625,7 +1625,7 @@ namespace Level
 			// matches when its cmd/req/ans service equals the high byte of this two-byte service.
 			return ProcessAccepts(rx, payload != null ?
 				payload.Accepts(rx) :
-				rx.service == service || (rx.conf > 0 && (ushort)service >= 0x100 && rx.service >= SERVICE.cmd && rx.service <= SERVICE.ans &&	((ushort)service>>8) == (ushort)rx.service));
+				rx.service == service || (rx.conf > 0 && (ushort)service >= 0x100 && rx.service >= SERVICE.specCmd && rx.service <= SERVICE.specAns &&	((ushort)service>>8) == (ushort)rx.service));
 		}
 
 		/// <summary>
@@ -1884,7 +1884,7 @@ namespace Level
 				}
 
 				// Binary packet
-				if (lsec.Protocol == PROTOCOL.Null || lsec.Protocol == PROTOCOL.AES)
+				if (lsec.Protocol == PROTOCOL.Packet || lsec.Protocol == PROTOCOL.AES)
 				{
 					int axe;
 					if (devid < 7590000)
@@ -1929,7 +1929,7 @@ namespace Level
 					}
 
 					// Binary protocol?
-					if (lsec.Protocol == PROTOCOL.Null)
+					if (lsec.Protocol == PROTOCOL.Packet)
 					{
 						// Service suffix
 						if (conf == 0 || (ushort)service>= 0x100) ms.WriteByte((byte)service);
@@ -1980,7 +1980,7 @@ namespace Level
 					ms.WriteByte(0x05);
 
 					// Direction and OOS
-					byte clr = (service == SERVICE.keep || (service >= SERVICE.gpsPing && service <= SERVICE.gpsGglData)) ? (byte)192 : (byte)160;
+					byte clr = (service == SERVICE.keep || (service >= SERVICE.smallGPS && service <= SERVICE.latlon)) ? (byte)192 : (byte)160;
 					byte step = (byte)(-clr);
 					ms.WriteByte(clr);
 
@@ -2086,7 +2086,7 @@ namespace Level
 					}
 
 					// Other protocol
-					else if (lsec.Protocol != PROTOCOL.Null) lsec = LevelSecurity.Packet;
+					else if (lsec.Protocol != PROTOCOL.Packet) lsec = LevelSecurity.Packet;
 
 					// Service code
 					if (buf.Length > i) service = (SERVICE)buf[i++];
@@ -2094,8 +2094,8 @@ namespace Level
 					// Device id mark prefix
 					if (service == SERVICE.mark)
 					{
-						i += (raw[i] & 0x80)!=0 ? 3 : 2;
-						service = (SERVICE)raw[i++];
+						i += (buf[i] & 0x80)!=0 ? 3 : 2;
+						service = (SERVICE)buf[i++];
 					}
 
 					// Negative answer
@@ -2163,7 +2163,7 @@ namespace Level
 					if (m < 5) Packet.TooShort();
 
 					// It's GB0607 packet
-					if (lsec.Protocol == PROTOCOL.Null) lsec = LevelSecurity.Stream;
+					if (lsec.Protocol == PROTOCOL.Packet) lsec = LevelSecurity.Stream;
 
 					// Decode service header
 					service = (SERVICE)buff[1];
@@ -2249,7 +2249,7 @@ namespace Level
 			{
 				if (!(payload != null ?
 					payload.Accepts(tx) :
-					tx.service == service || (tx.conf > 0 && (ushort)service >= 0x100 && tx.service >= SERVICE.cmd && tx.service <= SERVICE.ans && ((ushort)service>>8) == (ushort)tx.service)))
+					tx.service == service || (tx.conf > 0 && (ushort)service >= 0x100 && tx.service >= SERVICE.specCmd && tx.service <= SERVICE.specAns && ((ushort)service>>8) == (ushort)tx.service)))
 					return false;
 				if (tx.Incomming == Incomming || tx.Incomming) return true;
 				if (acc == null) acc = tx;

@@ -3704,7 +3704,7 @@ namespace Level
       {
         // The scale is picked per precision. Each factor converts the 16-bit left-aligned sample
         // into g for its range.
-        double scale = ((prec == MotionState.P.G4_12 || prec == MotionState.P.G4_16) ? f4 : ((prec == MotionState.P.G16) ? f1 : ((prec != MotionState.P.G2_16) ? f8 : f2)));
+        double scale = ((prec == MotionState.P.G4_12 || prec == MotionState.P.G4_16) ? f4 : ((prec == MotionState.P.G2_8) ? f1 : ((prec != MotionState.P.G2_16) ? f8 : f2)));
         return Format("{0,6:F3}/{1,6:F3},{2,6:F3}/{3,6:F3},{4,6:F3}/{5,6:F3}; {6,6:F3}/{7,6:F3}", maxX * scale, minX * scale, maxY * scale, minY * scale, maxZ * scale, minZ * scale, maxG * scale, minG * scale);
       }
     }

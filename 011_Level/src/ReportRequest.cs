@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Solvario;
 
@@ -15,10 +16,10 @@ namespace Level {
 		}
 
 		/// <summary>
-		/// Answers to a request can arrive as any service from orOne through lostConf.
+		/// Answers to a request can arrive as any service from orInner through orOne.
 		/// </summary>
 		public override bool Accepts(Packet rx) {
-			return rx.service >= SERVICE.orOne && rx.service <= SERVICE.lostConf;
+			return rx.service >= SERVICE.orInner && rx.service <= SERVICE.orOne;
 		}
 	}
 	public class ReportConfirm : Payload.Tx {
@@ -33,10 +34,10 @@ namespace Level {
 		}
 
 		/// <summary>
-		/// Any confirmation service from crCurrent through crHybrid answers this message.
+		/// Any confirmation service from crInner through records answers this message.
 		/// </summary>
 		public override bool Accepts(Packet rx) {
-			return rx.service >= SERVICE.crCurrent && rx.service <= SERVICE.crHybrid;
+			return rx.service >= SERVICE.crInner && rx.service <= SERVICE.records;
 		}
 	}
 	public class ReportReply : Payload.Tx {
@@ -61,7 +62,7 @@ namespace Level {
 			now = Packet.ConvertP2Time(ARR.bigu(data, 9));
 		}
 		public override string ToString() {
-			return STR.Invariant("offset: {0:D}, devid: {1:D}, flags: {2}", offset, devid, flags.Invariant());
+			return STR.Invariant("offset: {0:D}, devid: {1:D}, flags: {2}", offset, devid, FireEnum.Invariant(flags));
 		}
 	}
 	public class ReportBulk : Payload.Rx {
@@ -176,8 +177,8 @@ namespace Level {
 
 		#region ReportArray
 		public uint   DeviceId { get { return null != Packet ? Packet.devid : 0; } }
-		public bool   Online   { get { return this.service >= SERVICE.orOne && this.service <= SERVICE.lostConf; } }
-		public bool   Confirmed{ get { return this.service >= SERVICE.crCurrent && this.service <= SERVICE.crHybrid; } }
+		public bool   Online   { get { return this.service >= SERVICE.orInner && this.service <= SERVICE.orOne; } }
+		public bool   Confirmed{ get { return this.service >= SERVICE.crInner && this.service <= SERVICE.records; } }
 		public bool   Hybrid   { get { return this.service == SERVICE.records; } }
 		public bool   HybridConfirm { get { return (flags & ReportFlags.Confirm) != 0; } }
 		public bool   First    { get { return first; } }

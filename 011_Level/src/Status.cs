@@ -397,6 +397,15 @@ namespace Level
 				default: return reg.ToInvariantString();
 		}	}
 
+		/// <summary>
+		/// A status reply opens with the memory state; sys is set on every parse so ToString can
+		/// print it.
+		/// </summary>
+		public override void Parse(byte[] data)
+		{	base.Parse(data);
+			sys = new SystemBlock();
+		}
+
 		public override string ToString()
 		{
 			var b = new StringBuilder();

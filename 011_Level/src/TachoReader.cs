@@ -258,8 +258,8 @@ namespace Level
 		/// type byte: bit 5 Repeat, bit 6 Last, other bits the kind. Setting Type keeps bits 5-7.
 		/// </summary>
 		public T Type { get { return (T)(this.type & ~0xE0); } set { this.type = (byte)((this.type & 0xE0) | (byte)value); } }
-		public bool Repeat { get { return (this.type & 0x20) != 0; } set { this.type.SetBit(0x20, value); } }
-		public bool Last { get { return (this.type & 0x40) != 0; } set { this.type.SetBit(0x40, value); } }
+		public bool Repeat { get { return (this.type & 0x20) != 0; } set { BitUtils.SetBit(ref this.type, 0x20, value); } }
+		public bool Last { get { return (this.type & 0x40) != 0; } set { BitUtils.SetBit(ref this.type, 0x40, value); } }
 		public byte[] Data { get; set; }
 
 		/// <summary>

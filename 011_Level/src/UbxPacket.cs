@@ -90,7 +90,7 @@ public	class UbxPacket : Packet
 
   protected override void CreatePayload()   // use table for request payload loading
   {
-    if (conf != PacketCode.UbxReq) return;
+    if (conf == PacketCode.UbxAck || conf == PacketCode.UbxNak) return;
     Type type;
     if (UbxTable.TryGetValue(msg, out type)) {
       if (data.Length == 0 && typeof(Payload.X).IsAssignableFrom(type)) return;
@@ -107,7 +107,7 @@ public	class UbxPacket : Packet
 
   public  override string ToString()
   {
-    return conf == PacketCode.None ?
+    return conf == PacketCode.OK || conf == PacketCode.UbxReq ?
 	STR.Invariant("{0,-8} {1:HH:mm:ss.fff} {7:D8} {2}X UBX {3:X4}:{4:X4}({5:X4}) {6}",
 		link != null ? link.ToString() : "NEW",
 		stime, (sbyte)state > 0 ? 'R' : 'T',

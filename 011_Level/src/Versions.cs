@@ -257,7 +257,7 @@ namespace Level
       {
         UT r = (UT)(combined>>8);
         // When the type byte only says "by protocol", the id picks the type.
-        if (r == UT.TypeNetByProtocol)
+        if (r == UT.GC73)
         {
           switch (id)
           {

@@ -235,7 +235,7 @@ namespace Level
 
           if (i > 0)
             {
-              ln.len = bi.addr - bi.addr;
+              ln.len = bi.addr - ln.addr;
               list.Add (ln);
               ln = bi;
             }

@@ -463,7 +463,7 @@ namespace Level
 						Progress (ProgressState.FirmOpen, rcv);
 						SetAccess();
 						fwLast = fw.CreateOpen();
-						rcv = Send (new Packet (MarkFlags, rcv, SERVICE.fwOpen, fwLast));
+						rcv = Send (new Packet (MarkFlags, rcv, SERVICE.openFWS, fwLast));
 						if (rcv == null || !rcv.Good) {
 							DebugPrint (-1, "{0:D8}: Could not open firmware store (conf: {1})", devid, (short)(rcv == null ? PacketCode.Lost : rcv.conf));
 						} else {
@@ -483,7 +483,7 @@ namespace Level
 												break;
 											if (CountAhead == 0)
 												Thread.Sleep (10);
-											SendAhead (new Packet (MarkFlags, rcv, SERVICE.fwWrite, fwLast));
+											SendAhead (new Packet (MarkFlags, rcv, SERVICE.writeFWS, fwLast));
 										}
 									if (CountAhead == 0)
 										break;
@@ -540,7 +540,7 @@ namespace Level
 											// place.
 											if (prv is FirmOpen)
 												prv = fwLast;
-											rcv = Send (new Packet (MarkFlags, link, devid, SERVICE.fwWrite, prv));
+											rcv = Send (new Packet (MarkFlags, link, devid, SERVICE.writeFWS, prv));
 											if (rcv != null && rcv.Good) {
 												fwLast = prv;
 												break;
@@ -556,7 +556,7 @@ namespace Level
 											// If the older block fails, the newer one is tried on
 											// its own; a good reply to it covers both.
 											if (prv != fwLast) {
-												rcv = Send (new Packet (MarkFlags, link, devid, SERVICE.fwWrite, fwLast));
+												rcv = Send (new Packet (MarkFlags, link, devid, SERVICE.writeFWS, fwLast));
 												if (rcv != null && rcv.Good) {
 													prv = fwLast;
 													break;
@@ -598,7 +598,7 @@ namespace Level
 									int trycount = 0;
 									for (;;) {
 										Progress (ProgressState.FirmWrite, fw.Size, fwLast.offset, rcv);
-										rcv = Send (new Packet (MarkFlags, rcv, SERVICE.fwWrite, fwLast));
+										rcv = Send (new Packet (MarkFlags, rcv, SERVICE.writeFWS, fwLast));
 										if (rcv != null && rcv.Good)
 											break;	//next data packet
 										trycount++;
@@ -646,7 +646,7 @@ namespace Level
 							// A null rcv here means writing was given up; the close is skipped and
 							// the outer loop starts another pass.
 							if (rcv != null) {
-								rcv = Send (new Packet (MarkFlags, rcv, SERVICE.fwClose, fwLast));
+								rcv = Send (new Packet (MarkFlags, rcv, SERVICE.closeFWS, fwLast));
 								if (rcv == null || !rcv.Good) {
 									DebugPrint (-1, "{0:D8}: Firmware close rejected (conf: {1})", devid, (short)(rcv == null ? PacketCode.Lost : rcv.conf));
 									Progress (ProgressState.FirmError, fw.Size, fwLast.offset, rcv);
@@ -714,7 +714,7 @@ namespace Level
 						Progress (ProgressState.CfgOpen, rcv);
 						SetAccess();
 						cfgLast = Configuration.CreateOpen();
-						rcv = Send (new Packet (MarkFlags, rcv, SERVICE.cfgOpen, cfgLast));
+						rcv = Send (new Packet (MarkFlags, rcv, SERVICE.openCFG, cfgLast));
 						if (rcv == null || !rcv.Good) {
 							DebugPrint (-1, "{0:D8}: Could not open configuration store (conf: {1})", devid, (short)(rcv == null ? PacketCode.Lost : rcv.conf));
 							continue;
@@ -811,7 +811,7 @@ namespace Level
 						}
 						if (rcv != null) {
 							((CfgClose)cfgLast).asnew = !ctx.SyncWrite;
-							rcv = Send (new Packet (MarkFlags, rcv, SERVICE.cfgClose, cfgLast));
+							rcv = Send (new Packet (MarkFlags, rcv, SERVICE.closeCFG, cfgLast));
 							if (rcv == null || !rcv.Good) {
 								DebugPrint (-1, "{0:D8}: Configuration close rejected (conf: {1})", devid, (short)(rcv == null ? PacketCode.Lost : rcv.conf));
 								Progress (ProgressState.CfgError, totalSize, totalSize, rcv);
@@ -863,7 +863,7 @@ namespace Level
 							// s and so on; a missing reply stops this after the fourth try.
 							for (int c = 0; c < 7; c++) {
 								Progress (ProgressState.GpsIGPSVer, rcv);
-								rcv = Send (new Packet (link, devid, SERVICE.igps));
+								rcv = Send (new Packet (link, devid, SERVICE.getIGPS));
 								IGPS igps = rcv != null && rcv.Good? rcv.payload as IGPS: null;
 								if (igps == null || igps.swWord == 0) {
 									DebugPrint (-2, igps == null?	"{0:D8}: Internal GPS data not received (conf: {1}; try: {2}/7)":

@@ -1,0 +1,178 @@
+// Tests of the unit protocol (011_Level) through the project's own code: stream framing between a host
+// link and the unit side, configuration files, GPX export, the checksums and the SMS PDU codec.
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Level;
+using Solvario;
+using Xunit;
+using Record = Level.Record;
+
+public class ProtocolTests
+{
+	const uint Id = 7560042;
+
+	static Packet Feed(Packet.Parser p, byte[] raw)
+	{
+		Packet got = null;
+		p.Rx += (s, a) => got = a;
+		p.Write(raw, 0, raw.Length);
+		return got;
+	}
+
+	[Fact]
+	public void RequestAndReplyOverStreamFraming()
+	{
+		var host = new Link.Com(1); // a stream link: frames with 0x05 head, 0x09 escapes, checksum, 0x0A end
+		// 0x0A, 0x05 and 0x09 in the body must be escaped to keep the frame whole
+		var req = new Packet(host, Id, new ReportRequest(0x0A050900, 0x0A0A0A0A));
+		Assert.Equal(0x05, req.Raw[0]); Assert.Equal(0x0A, req.Raw[req.Raw.Length - 1]);
+		Assert.Contains((byte)0x09, req.Raw);
+
+		var rx = Feed(new Packet.EmulParser(), req.Raw); // the unit side
+		Assert.NotNull(rx);
+		Assert.Equal(SERVICE.orOne, rx.Service); // the host's stream frame carries no id; the unit's reply does
+		var rq = Assert.IsType<ReportRequest>(rx.Payload);
+		Assert.Equal(0x0A050900u, rq.start); Assert.Equal(0x0A0A0A0Au, rq.stop);
+
+		var reply = new Packet.Emul(LevelSecurity.Stream, Id, SERVICE.llInfo, 0, PacketCode.OK, new ReportState(0x0509, 0x0A0A, 3));
+		var back = Feed(new Packet.Parser { Link = host }, reply.Raw); // the host side
+		Assert.NotNull(back);
+		Assert.Equal(Id, back.DeviceId); Assert.Equal(SERVICE.llInfo, back.Service); Assert.Equal(PacketCode.OK, back.ConfCode);
+		var st = Assert.IsType<ReportState>(back.Payload);
+		Assert.Equal(0x0509u, st.begin); Assert.Equal(0x0A0Au, st.end); Assert.Equal(3u, st.count);
+	}
+
+	[Fact]
+	public void StreamFrameWithBadChecksumIsRejected()
+	{
+		var host = new Link.Com(1);
+		var reply = new Packet.Emul(LevelSecurity.Stream, Id, SERVICE.setGroup, 0, PacketCode.OK, new SetGroup(3, true)).Raw;
+		Assert.NotNull(Feed(new Packet.Parser { Link = host }, reply));
+		reply[2] ^= 0x01; // one byte changes, the sum over the frame is no longer 0
+		Assert.Null(Feed(new Packet.Parser { Link = host }, reply));
+		Assert.ThrowsAny<Exception>(() => new Packet(host, reply));
+		var req = new Packet(host, Id, new SetGroup(3, true)).Raw;
+		Assert.NotNull(Feed(new Packet.EmulParser(), req));
+		req[2] ^= 0x01;
+		Assert.Null(Feed(new Packet.EmulParser(), req));
+	}
+
+	[Fact]
+	public void ConfigurationFileWrittenAndReadBack()
+	{
+		var basic = new byte[400]; new Random(3).NextBytes(basic);
+		// extended block: count 1, table at 0x104 (0x100 bias) holding 0x108, the version text at 0x10A
+		var ext = new byte[64];
+		ARR.setw(ext, 0, 1); ARR.setw(ext, 2, 0x104); ARR.setw(ext, 4, 0x108);
+		var ver = System.Text.Encoding.ASCII.GetBytes("CFG 7.1\0"); Array.Copy(ver, 0, ext, 10, ver.Length);
+		var ms = new MemoryStream();
+		ms.bigu(CfgFile.MAGIC).bigu(0).writew(3).writeu((uint)basic.Length).Write(basic);
+		ms.writeu((uint)ext.Length).Write(ext);
+		var path = Path.GetTempFileName();
+		try
+		{
+			File.WriteAllBytes(path, ms.ToArray());
+			var cfg = new CfgFile(path);
+			Assert.Equal((ushort)3, cfg.ver);
+			Assert.Equal(basic, cfg.Basic); Assert.Equal(ext, cfg.Extended);
+			Assert.Equal("CFG 7.1", cfg.Version);
+			File.WriteAllBytes(path, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18 });
+			Assert.ThrowsAny<Exception>(() => new CfgFile(path)); // bad signature
+		}
+		finally { File.Delete(path); }
+	}
+
+	static Record Rec(int i, byte io)
+	{
+		var r = new Record.State2 { type = Record.TYPE.STATE2, time = new DateTime(2024, 5, 1, 8, i, 0, DateTimeKind.Utc), valid = true, lat = 50 + i * 0.01, lon = 14 + i * 0.01, speed = 36, io = io };
+		r.gpsTime = r.time; r.Build();
+		return Record.ParseRecord(r.data, 0);
+	}
+
+	[Fact]
+	public void GpxSavedFromRecordsSplitsTracksWhenIgnitionComesOn()
+	{
+		// ignition on, on, off, then on again: the off-to-on change opens a second track
+		var recs = new[] { Rec(0, 1), Rec(1, 1), Rec(2, 0), Rec(3, 1), Rec(4, 1) };
+		var ms = new MemoryStream();
+		new Gpx(recs).Save(ms);
+		XNamespace g = "http://www.topografix.com/GPX/1/1";
+		var doc = XDocument.Parse(System.Text.Encoding.UTF8.GetString(ms.ToArray()).TrimStart('\uFEFF'));
+		var trks = doc.Root.Elements(g + "trk").ToList();
+		Assert.Equal(2, trks.Count);
+		var pts = doc.Descendants(g + "trkpt").ToList();
+		Assert.Equal(5, pts.Count);
+		Assert.Equal(((Record.LatLon)recs[3]).Latitude, double.Parse(pts[3].Attribute("lat").Value, System.Globalization.CultureInfo.InvariantCulture), 5);
+		Assert.Equal("2024-05-01T08:03:00", trks[1].Descendants(g + "time").First().Value);
+	}
+
+	[Fact]
+	public void RecordStoreKeepsRecordsAcrossRestart()
+	{
+		var path = Path.GetTempFileName(); File.Delete(path);
+		try
+		{
+			var recs = Enumerable.Range(0, 30).Select(i => Rec(i % 60, 1)).ToArray();
+			var store = new RecordStore<object>(path);
+			store.Add(Id, recs.Take(20).ToArray());
+			store.Add(Id, 77u, recs.Skip(20).ToArray());
+			store.Stop(); // the manager writes what is queued before it ends
+			store = new RecordStore<object>(path);
+			var unit = store[Id];
+			Assert.NotNull(unit);
+			Assert.Equal(recs.Sum(r => (long)r.data.Length), unit.TotalSize);
+			var got = unit.Get(unit.MinimalOffset, unit.TopOffset).WaitForData();
+			Assert.Equal(30, got.Length);
+			Assert.Equal(recs.Select(r => r.time), got.Select(r => r.time));
+			store.Stop();
+		}
+		finally { File.Delete(path); }
+	}
+
+	[Fact]
+	public void ChecksumCheckValues()
+	{
+		var s = System.Text.Encoding.ASCII.GetBytes("123456789");
+		Assert.Equal(0x31C3, CRC.crc16c(s)); // CRC-16/XMODEM
+		Assert.Equal(CRC.crc16c(s), CRC.crc16c(s, 4, 5, CRC.crc16c(s, 0, 4)));
+		Assert.Equal(0xCBF43926u, CRC.crc32(s, 0, 9)); // CRC-32, chained through the seed
+		Assert.Equal(0xCBF43926u, CRC.crc32(s, 3, 6, CRC.crc32(s, 0, 3)));
+		Assert.Equal(0xA2, CRC.crc8d(0x0000000001B81C02UL, 7)); // 1-Wire ROM 02 1C B8 01 00 00 00
+	}
+
+	[Fact]
+	public void ReceivedUbxVersionFrameGetsItsPayload()
+	{
+		var body = new byte[70];
+		System.Text.Encoding.ASCII.GetBytes("7.03 (45969)").CopyTo(body, 0);
+		System.Text.Encoding.ASCII.GetBytes("00040007").CopyTo(body, 30);
+		var f = new MemoryStream();
+		f.b(0xB5).b(0x62).b(0x0A).b(0x04).writew((ushort)body.Length).Write(body);
+		byte a = 0, c = 0; var raw = f.ToArray();
+		for (int i = 2; i < raw.Length; i++) c += a += raw[i]; // UBX Fletcher checksum
+		f.b(a).b(c); raw = f.ToArray();
+		var rx = new UbxPacket(null, raw);
+		Assert.True(rx.Good); // the GPS update takes the version only from a good frame
+		var ver = Assert.IsType<UbxVer>(rx.Payload);
+		Assert.Equal(0x0703, ver.swWord); Assert.Equal(0x0407, ver.hwWord);
+	}
+
+	[Fact]
+	public unsafe void SmsPduDecodedAndAddressesRoundTrip()
+	{
+		// SMS-DELIVER from +31641600986 via +31624000000, 7-bit text
+		var hex = "07911326040000F0040B911346610089F60000208062917314080CC8F71D14969741F977FD07";
+		var raw = Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).ToArray();
+		var sms = Assert.IsType<Sms.Text>(Sms.Parse(raw));
+		Assert.Equal("How are you?", sms.text);
+		Assert.Equal("+31641600986", sms.addr); Assert.Equal("+31624000000", sms.smsc);
+		Assert.Equal(new DateTime(2002, 8, 26), sms.time.Date);
+		Sms.PDU pdu;
+		sms.Build(out pdu);
+		var again = new Sms.Raw(&pdu);
+		Assert.Equal(sms.addr, again.addr); Assert.Equal(sms.smsc, again.smsc);
+		Assert.Equal(Sms.PDU.SUBMIT, pdu.type);
+	}
+}
