@@ -4,7 +4,7 @@
 // Packet.Emul builds the replies (stream framing, escape, checksum, device id), CRC gives the firmware
 // block checksums and the payload classes of Level.dll give the bodies. Every answer comes from what it
 // was sent or from its own state. For the serial line, see stubs/unit.sh (socat PTY + ptyioctl.so).
-// Usage: LevelUnit.exe PORT DEVID [PASSWORD] [HW major.minor, e.g. 7300.02] [FW major.minor, e.g. 5.23]
+// Usage: LevelUnit.exe PORT DEVID [PASSWORD] [HW major.minor, e.g. 7300.02] [FW major.minor, e.g. 5.23] [product type, e.g. 73]
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -43,12 +43,13 @@ namespace LevelUnit
 
 		public static int Main(string[] args)
 		{
-			if (args.Length < 2) { Console.Error.WriteLine("usage: LevelUnit PORT DEVID [PASSWORD] [HW 7300.02] [FW 5.23]"); return 2; }
+			if (args.Length < 2) { Console.Error.WriteLine("usage: LevelUnit PORT DEVID [PASSWORD] [HW 7300.02] [FW 5.23] [PRODUCT TYPE 73]"); return 2; }
 			uint id = uint.Parse(args[1], CultureInfo.InvariantCulture);
 			if (id < 7560000 || id > 7999999) { Console.Error.WriteLine("DEVID must be in 7560000..7999999"); return 2; }
 			var u = new Unit(id, args.Length > 2 ? args[2] : "");
 			if (args.Length > 3) Ver(args[3], out u.hwmajor, out u.hwminor);
 			if (args.Length > 4) { uint m; Ver(args[4], out m, out u.fwminor); u.fwmajor = (ushort)m; }
+			if (args.Length > 5) u.ptid = ushort.Parse(args[5], CultureInfo.InvariantCulture);
 			u.MakeRecords(20);
 			int port = u.Listen(int.Parse(args[0], CultureInfo.InvariantCulture));
 			Console.WriteLine("Level unit stand-in {0:D8} on 127.0.0.1:{1}", id, port);
@@ -119,7 +120,6 @@ namespace LevelUnit
 			var ms = new MemoryStream();
 			switch (rx.Service)
 			{
-				case SERVICE.version: return Reply(rx, VersionBody());
 				case SERVICE.access:
 					ses.access = ARR.str(d) == psw;
 					return Reply(rx, ses.access ? PacketCode.OK : PacketCode.Denied);
@@ -128,6 +128,7 @@ namespace LevelUnit
 			if (psw.Length != 0 && !ses.access) return Reply(rx, PacketCode.Denied);
 			switch (rx.Service)
 			{
+				case SERVICE.version: return Reply(rx, VersionBody());
 				// configuration: open starts a new one, writes keep the bytes at their offsets, reads return what it holds
 				case SERVICE.openCFG: basic = new byte[0]; extended = new byte[0]; return Reply(rx, PacketCode.OK);
 				case SERVICE.setCFG: case SERVICE.setExCFG:
