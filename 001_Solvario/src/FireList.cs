@@ -17,6 +17,8 @@ namespace Solvario {
 
     public FireList(IEnumerable<T> src): base(src) {}
 
+    public FireList(T[] src, int from, int count): base(src, from, count) {}
+
     /// <summary>
     /// Setting a smaller count removes the items past it from the end; a larger one adds new
     /// items.
@@ -30,10 +32,12 @@ namespace Solvario {
     }
 
     public virtual T AddNew() {
-      T item = (T)Activator.CreateInstance(typeof(T), true);
+      T item = CreateNew();
       Add(item);
       return item;
     }
+
+    protected virtual T CreateNew() { return (T)Activator.CreateInstance(typeof(T), true); }
 
     public T this[int index] {
       get { return GetCore(index); }
@@ -56,6 +60,11 @@ namespace Solvario {
     public void Insert(int index, T item) {
       InsertCore(index, item);
       OnItemInserted(item, index);
+    }
+
+    public void RemoveRange(int index, int count) {
+      if (index < 0 || count < 0 || count > size - index) throw new ArgumentOutOfRangeException("count");
+      while (count-- > 0) RemoveAt(index);
     }
 
     public bool Remove(T item) {
@@ -203,12 +212,35 @@ namespace Solvario {
     public class Hooking: Binding {
 
       protected virtual void HookItem(T item) {
-        if (item is INotifyPropertyChanged n) n.PropertyChanged += ItemPropertyChanged;
+        DisposedHook(item);
+        PropChangedHook(item);
       }
 
       protected virtual void UnhookItem(T item) {
+        DisposedUnhook(item);
+        PropChangedUnhook(item);
+      }
+
+      protected void PropChangedHook(T item) {
+        if (item is INotifyPropertyChanged n) n.PropertyChanged += ItemPropertyChanged;
+      }
+
+      protected void PropChangedUnhook(T item) {
         if (item is INotifyPropertyChanged n) n.PropertyChanged -= ItemPropertyChanged;
       }
+
+      /// <summary>
+      /// A component that is disposed while in the list leaves it.
+      /// </summary>
+      protected void DisposedHook(T item) {
+        if (item is IComponent c) c.Disposed += ItemDisposed;
+      }
+
+      protected void DisposedUnhook(T item) {
+        if (item is IComponent c) c.Disposed -= ItemDisposed;
+      }
+
+      void ItemDisposed(object sender, EventArgs e) { Remove((T)sender); }
 
       protected virtual void ItemPropertyChanged(object sender, PropertyChangedEventArgs a) {
         int index = IndexOf((T)sender);
