@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 using static Level.C7.OID;
 
 namespace Level
@@ -32,7 +32,7 @@ namespace Level
 			public override void Read(Stream s)
 			{
 				ReadName(s);
-				nxoff = w(s);
+				nxoff = ARR.w(s);
 				mac = new MAC(s);
 				beat.Read(s);
 				batt.Read(s);
@@ -43,7 +43,7 @@ namespace Level
 			{
 				// WriteHead writes the BLE_FUEL header, and the next-offset word follows it
 				// straight away, as Read expects after ReadName.
-				w(WriteHead(s, BLE_FUEL), nxoff);
+				ARR.w(WriteHead(s, BLE_FUEL), nxoff);
 				mac.Write(s);
 				beat.Write(s);
 				batt.Write(s);
@@ -111,12 +111,12 @@ namespace Level
 			public EyeSensor()
 			{
 				minver = 614;
-				beat = new Ref<Level.Program>(this, "Beat");
-				magYes = new Ref<Level.Program>(this, "MagYes");
-				magNo = new Ref<Level.Program>(this, "MagNo");
-				moveYes = new Ref<Level.Program>(this, "MoveYes");
-				moveNo = new Ref<Level.Program>(this, "MoveNo");
-				moveChg = new Ref<Level.Program>(this, "MoveChg");
+				beat = new Ref<Program>(this, "Beat");
+				magYes = new Ref<Program>(this, "MagYes");
+				magNo = new Ref<Program>(this, "MagNo");
+				moveYes = new Ref<Program>(this, "MoveYes");
+				moveNo = new Ref<Program>(this, "MoveNo");
+				moveChg = new Ref<Program>(this, "MoveChg");
 				batt = new BattAnalog(this);
 				humid = new Analog(this) { to = 100, prec = 0 };
 				temp = new Analog(this) { from = -128, to = 127, prec = 1 };
@@ -188,13 +188,13 @@ namespace Level
 			public override void Read(Stream s)
 			{
 				ReadName(s);
-				nxoff = w(s);
+				nxoff = ARR.w(s);
 				mac = new MAC(s);
 				beat.Read(s);
 				batt.Read(s);
 				// Skips the mag, move and counter fields of RAW (byte, byte, word), which are not
 				// kept in this model.
-				b(s); b(s); w(s); // unused analog sensors
+				ARR.b(s); ARR.b(s); ARR.w(s); // unused analog sensors
 				magYes.Read(s);
 				magNo.Read(s);
 				moveYes.Read(s);
@@ -202,19 +202,19 @@ namespace Level
 				moveChg.Read(s);
 				// The flags byte decides which optional Analog records follow, so it has to be
 				// read before them. The byte after it is skipped.
-				ains = (AINS)b(s); b(s); // reserved
+				ains = (AINS)ARR.b(s); ARR.b(s); // reserved
 				if ((ains & AINS.TEMP) != 0) temp.Read(s);
 				if ((ains & AINS.HUMID) != 0) humid.Read(s);
 			}
 			public override void Write(Stream s)
 			{
-				w(WriteHead(s, EYE_SENSOR), nxoff);
+				ARR.w(WriteHead(s, EYE_SENSOR), nxoff);
 				mac.Write(s);
 				beat.Write(s);
 				batt.Write(s);
 				// Writes zeros for mag, move and counter, so that the layout stays the same as in
 				// Read.
-				w(b(b(s,2),2),0);// unused analog sensors
+				ARR.w(ARR.b(ARR.b(s,2),2),0);// unused analog sensors
 				magYes.Write(s);
 				magNo.Write(s);
 				moveYes.Write(s);
@@ -222,7 +222,7 @@ namespace Level
 				moveChg.Write(s);
 				// Writes the flags byte (ains) and then a zero reserved byte. The ains value
 				// written here must agree with the value Prepare used to compute the size.
-				b(b(s, ains), 0);// reserved
+				ARR.b(ARR.b(s, ains), 0);// reserved
 				if ((ains & AINS.TEMP) != 0) temp.Write(s);
 				if ((ains & AINS.HUMID) != 0) humid.Write(s);
 			}
@@ -328,10 +328,10 @@ namespace Level
 		[Display("BLE Multi Sensor")]
 		public partial class BleMultiSense  : Device
 		{
-			protected Ref<Level.Program> beat;
-			protected Ref<Level.Program> motion;
-			protected Ref<Level.Program> close;
-			protected Ref<Level.Program> open;
+			protected Ref<Program> beat;
+			protected Ref<Program> motion;
+			protected Ref<Program> close;
+			protected Ref<Program> open;
 			protected internal ushort nxoff;
 			protected MAC mac;
 			protected readonly EyeSensor.BattAnalog batt;
@@ -354,10 +354,10 @@ namespace Level
 			public BleMultiSense()
 			{
 				minver = 615;
-				beat = new Ref<Level.Program>(this, "Beat");
-				motion = new Ref<Level.Program>(this, "Motion");
-				close = new Ref<Level.Program>(this, "Close");
-				open = new Ref<Level.Program>(this, "Open");
+				beat = new Ref<Program>(this, "Beat");
+				motion = new Ref<Program>(this, "Motion");
+				close = new Ref<Program>(this, "Close");
+				open = new Ref<Program>(this, "Open");
 				batt = new EyeSensor.BattAnalog(this);
 				humid = new Analog(this) { to = 100, prec = 0 };
 				temp = new Analog(this) { from = -128, to = 128, prec = 1 };

@@ -194,7 +194,7 @@ namespace Level
 				macs = new MacRange[capacity];
 			}
 
-			[XmlNoAttribute()]
+			[XmlNo()]
 			[DefaultAttribute((Program) null)]
 			[DisplayAttribute("Signal accepted", "Přijetí signálu")]
 			public Program Beat { set { beat.Set(value); } get { return (Program) beat; } }
@@ -203,7 +203,7 @@ namespace Level
 			[DefaultAttribute("")]
 			public string BeatName { set { beat.Name = value; } get { return beat.Name; } }
 
-			[XmlNoAttribute()]
+			[XmlNo()]
 			[DefaultAttribute((Program) null)]
 			[DisplayAttribute("Login (first seen)", "Přihlášení (první detekce)")]
 			public Program Login { set { login.Set(value); } get { return (Program) login; } }
@@ -212,7 +212,7 @@ namespace Level
 			[DefaultAttribute("")]
 			public string LoginName { set { login.Name = value; } get { return login.Name; } }
 
-			[XmlNoAttribute()]
+			[XmlNo()]
 			[DefaultAttribute((Program) null)]
 			[DisplayAttribute("ID change (stronger beacon)", "Změna ID (silnější signál)")]
 			public Program Change { set { change.Set(value); } get { return (Program) change; } }
@@ -221,7 +221,7 @@ namespace Level
 			[DefaultAttribute("")]
 			public string ChangeName { set { change.Name = value; } get { return change.Name; } }
 
-			[XmlNoAttribute()]
+			[XmlNo()]
 			[DefaultAttribute((Program) null)]
 			[DisplayAttribute("Logout (no signal)", "Odhlášení (bez signálu)")]
 			public Program Logout { set { logout.Set(value); } get { return (Program) logout; } }

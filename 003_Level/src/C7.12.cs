@@ -646,7 +646,7 @@ namespace Level
             }
 
             /// <summary>"tvar 00000-00000,00000-00000;00000-00000,00"</summary>
-            [XmlA("mrk")]
+            [XmlA("ldgrp")]
             [Grid(Odd = false)]
             [Default("00000-00000,00000-00000;00000-00000,00")]
             [Display("Loaded Groups", "Obnovované skupiny")]
@@ -771,7 +771,7 @@ namespace Level
             }
 
 
-            [XmlA("dbgReduce")]
+            [XmlA("dbgMore")]
             [Default(false)]
             [Sms("ldbgMore")]
             [Display("More Debug Records", "Více debug záznamamů")]

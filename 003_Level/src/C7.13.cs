@@ -7,15 +7,7 @@ using System.Xml.Serialization;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 using Solvario;
-using Solvario.Driver;
-using Solvario.GuiProps;
-using Sys = Solvario.SYS;
 using STR = Solvario.STR;
-using Std = Solvario.STD;
-using FIG = Solvario.FireFigure;
-using LevelIface;
-using GC7 = Level.GC7;
-using UT = Level.UnitType;
 
 
 namespace Level {

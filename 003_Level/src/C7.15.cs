@@ -4,17 +4,12 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing.Design;
 using System.IO;
-using System.Task;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Solvario;
-using Solvario.Notifying;
-using Solvario.RemObj;
-using Solvario.Task;
+using static Solvario.Notifying;
 
-using static System.Diag;
-using static System.Ex;
 
 namespace Level
 {
@@ -38,7 +33,7 @@ namespace Level
 
 			#region Access
 
-			[XmlNo("code"), Default(null), Display("Signal accepted", "Přijetí signálu")]
+			[XmlNo, Default(null), Display("Signal accepted", "Přijetí signálu")]
 			public Program Beat
 			{
 				get => (Program)beat;

@@ -8,7 +8,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 
 namespace Level
 {

@@ -425,7 +425,7 @@ namespace Level {
 					val.Write (s);												// value
 				}
 				public override string ToString () {
-					return string.Format ("{0}({1})", code.ToString().ToLower(TextLower.Invariant), val);
+					return string.Format ("{0}({1})", code.ToString().ToLowerInvariant(), val);
 				}
 			}
 
@@ -503,8 +503,8 @@ namespace Level {
 					foreach (var nd in nodes) nd.Write (s);
 				}
 				public override string ToString () {
-					if (Count == 2) return string.Format ("{0}({1};{2})", code.ToString().ToLower(TextLower.Invariant), nodes[0], nodes[1]);
-					var ret = new System.Text.StringBuilder (code.ToString().ToLower(TextLower.Invariant));
+					if (Count == 2) return string.Format ("{0}({1};{2})", code.ToString().ToLowerInvariant(), nodes[0], nodes[1]);
+					var ret = new System.Text.StringBuilder (code.ToString().ToLowerInvariant());
 					for (int i=0,sz=nodes.Count; i<sz; i++) {
 						ret.Append (i==0 ? '(' : ';');
 						ret.Append (nodes[i].ToString ());

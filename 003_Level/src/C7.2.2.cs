@@ -6,16 +6,11 @@ using System.Drawing.Design;
 using System.Globalization;
 using System.IO;
 using System.Runtime.Serialization;
-using System.Task;
-using System.Task.Signals;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Solvario;
-using Solvario.RemObj;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 
-using static System.Diag;
-using static System.Ex;
 
 namespace Level
 {

@@ -4,12 +4,7 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using Solvario;
-using Solvario.DDT;
-using Solvario.Elem;
-using Solvario.Graph;
-using Solvario.Notifying;
-using Solvario.Tasks;
-using Solvario.Tube;
+using static Solvario.Notifying;
 
 namespace Level
 {
@@ -63,8 +58,8 @@ public partial class C7 : WithDirtyFlag, IDeserializationCallback, IMassUpdate, 
                 case OID.DEX: node = new IoExpander(); break;
                 case OID.LOGIC: node = Logic.Create(s); break;
                 case OID.TIMER: node = new Timer(); break;
-                case OID.PTIMER: node = new Timer(Timer.MODE.PULSE); break;
-                case OID.SECTMR: node = new Timer(Timer.MODE.STEP); break;
+                case OID.PTIMER: node = new Timer(Timer.MODE.Precise); break;
+                case OID.SECTMR: node = new Timer(Timer.MODE.Big); break;
                 case OID.RTS: node = new Schedule(); break;
                 case OID.BLINKER: node = new Blinker(); break;
                 case OID.TSWITCH: node = new TimeSwitch(); break;

@@ -11,14 +11,7 @@ using U32 = System.UInt32;
 using FLT = System.Single;
 
 using Solvario;
-using Solvario.Notifying;
-using Firpub;
-using Firview;
-using Firejd;
-using Firelf;
-using FiAPI;
-using Lang = Level.Language;
-using Lib = Level.Library;
+using static Solvario.Notifying;
 
 #pragma warning disable CS0612
 namespace Level
@@ -136,7 +129,7 @@ namespace Level
                 canBusWarn = new Ref<Program>(this, "CanBusWarn");
                 drvIdChg = new Ref<Program>(this, "DrvIdChg");
                 drvId1Chg = new Ref<Program>(this, "DrvId1Chg");
-                drvId2Chg = new Ref<Program>(this, "DrvId1Chg");
+                drvId2Chg = new Ref<Program>(this, "DrvId2Chg");
                 writeReset = new Ref<Program>(this, "WriteReset");
                 gotCredit = new Ref<Program>(this, "GotCredit");
                 lean = new Ref<Program>(this, "Lean");
@@ -172,7 +165,7 @@ namespace Level
             //-----------------------------------------------------------------------
             [Display("After Reset", "Po resetu")]
             [Sms("onReset"), XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             [Grid(Ex=true)]
             [Help("Action executed first after unit reset (or configuration write).",
                "Akce spuštěná první po resetu jednotky (nebo po zápise konfigurace).")]
@@ -201,7 +194,7 @@ namespace Level
             //-----------------------------------------------------------------------
             [Display("Reset after Config. Write", "Reset po zápise konfigurace")]
             [XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             [Grid(Odd=false)]
             [Help("Executed after configuration write as second action",
                "Akce spuštěna po zápise konfigurace jako druhá")]
@@ -227,7 +220,7 @@ namespace Level
             //-----------------------------------------------------------------------
             [Display("Power reset", "Reset napájením")]
             [XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             [Grid(Odd = false)]
             [Help("Executed after power-up as second action",
                "Akce spuštěna po resetu připojením napájení (jako druhá)")]
@@ -252,7 +245,7 @@ namespace Level
             //-----------------------------------------------------------------------
             [Display("Wakeup by hit", "Probuzení nárazem")]
             [XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             [Grid(Odd = false)]
             [Help("Executed after hit (high G) wakeup as second action, third will be wakeup for different reason " +
                 "than motion unless changed by option: Hit as Motion.",
@@ -278,7 +271,7 @@ namespace Level
             //-----------------------------------------------------------------------
             [Display("Woken by Motion Sensor", "Probuzení pohybem")]
             [XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             [Help("Executed after waking up by motion (as second action, unless after hit).",
                "Akce spuštěná po probuzení pohybem (jako druhá akce, pokud nešlo o náraz).")]
             public Program MotWake
@@ -302,7 +295,7 @@ namespace Level
             //-----------------------------------------------------------------------
             [Display("Reset/Wakeup for different reason than motion", "Reset/probuzení jinak než pohybem")]
             [XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             [Grid(Odd=false)]
             [Help("Executed in GC092+ if not executing the action above (second or third).",
                "Akce spuštěná v GC092+, pokud se nespouští ta uvedena výše (druhá nebo třetí).")]
@@ -327,7 +320,7 @@ namespace Level
             //-----------------------------------------------------------------------
             [Display("RTC Alarm", "Budík")]
             [XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             [Grid(Odd = false)]
             [Help("Executed after 'Alarm Wakeup' (before above motion/no-motion actions) and when wakeup without " +
                 "motion period is reached (during normal run).",
@@ -354,7 +347,7 @@ namespace Level
             //-----------------------------------------------------------------------
             [Display("RTC Alarm #2", "Budík #2")]
             [XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             [Grid(Odd = false)]
             [Help("Executed periodically if the action is enabled. Will wakeup the device.",
                "Akce spuštěna pravidelně, pokud je akce povolena. Probudí zařízení.")]
@@ -390,7 +383,7 @@ namespace Level
             //-----------------------------------------------------------------------
             [Display("CAN BUS / EXT settings changed (canprofile)", "Změna nastavení CAN BUS / EXT (canprofile)")]
             [XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             public Program CanProfile
             {
                 // Runs when the CAN BUS / EXT settings change.
@@ -411,7 +404,7 @@ namespace Level
             //-----------------------------------------------------------------------
             [Display("Lean Detected", "Detekován náklon")]
             [XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             public Program Lean
             {
                 // Runs when a lean is detected.
@@ -433,7 +426,7 @@ namespace Level
             //-----------------------------------------------------------------------
             [Display("First GPS position", "První GPS pozice")]
             [Sms("onFirstGps"), XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             [Help("First valid GPS position after wakeup", "První platná GPS pozice po probuzení")]
             public Program FirstGps
             {
@@ -459,7 +452,7 @@ namespace Level
             [Help("Executed whenever new SIM credit/balance is received (even if not changed)",
                "Akce spuštěna při zjištění kreditu SIM (i když se nezměnil)")]
             [XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             public Program GotCredit
             {
                 // Runs on every SIM credit or balance report, even when the value has not changed.
@@ -483,7 +476,7 @@ namespace Level
             /// </summary>
             [Display("Incomming Be-On-Road UDP", "Příchozí Be-On-Road UDP")]
             [XmlNo]
-            [Default(null as Program), Grid(Advanced = true)]
+            [Default((Program)null), Grid(Advanced = true)]
             public Program BeOnRoad
             {
                 // Runs for an incoming Be-On-Road UDP packet.
@@ -502,7 +495,7 @@ namespace Level
 
             [Display("Incomming WizFi Packet", "Příchozí WizFi paket")]
             [XmlNo]
-            [Default(null as Program), Grid(Advanced = true)]
+            [Default((Program)null), Grid(Advanced = true)]
             public Program WizFiPkt
             {
                 // The field is named wizfi, but the XML key is also "wizfi", while the property is
@@ -537,7 +530,7 @@ namespace Level
             /// </summary>
             [Display("nRF Card Beat Signal", "Signál nRF karty")]
             [XmlNo]
-            [Default(null as Program), Grid(Ex = true)]
+            [Default((Program)null), Grid(Ex = true)]
             public Program NrfBeat
             {
                 get { return nrfBeat; }
@@ -555,7 +548,7 @@ namespace Level
 
             [Display("nRF Card Reset", "Reset nRF karty")]
             [XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             public Program NrfReset
             {
                 get { return nrfReset; }
@@ -573,7 +566,7 @@ namespace Level
            
             [Display("nRF Card Added", "Nová nRF karta")]
             [XmlNo]
-            [Default(null as Program), Grid(Odd = false)]
+            [Default((Program)null), Grid(Odd = false)]
             public Program NrfAdded
             {
                 get { return nrfAdded; }
@@ -595,7 +588,7 @@ namespace Level
             /// </summary>
             [Display("Different nRF Card Detected", "Detekována jiná nRF karta (než posleně)")]
             [XmlNo]
-            [Default(null as Program), Grid(Odd = false)]
+            [Default((Program)null), Grid(Odd = false)]
             public Program NrfFirst
             {
                 get { return nrfFirst; }
@@ -613,7 +606,7 @@ namespace Level
 
             [Display("Same nRF Card Detected", "Detekována stejná nRF karta (jako posledně)")]
             [XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             public Program NrfSecond
             {
                 get { return nrfSecond; }
@@ -634,7 +627,7 @@ namespace Level
             /// </summary>
             [Display("nRF Card Signal Lost", "Žádná nRF karta v dosahu")]
             [XmlNo]
-            [Default(null as Program), Grid(Odd = false)]
+            [Default((Program)null), Grid(Odd = false)]
             public Program NrfLost
             {
                 get { return nrfLost; }
@@ -678,7 +671,7 @@ namespace Level
             /// </summary>
             [Display("Bad PING", "Neúspěšný PING")]
             [Sms("onPingErr"), XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             public Program BadPing
             {
                 get { return badPing; }
@@ -696,7 +689,7 @@ namespace Level
 
             [Display("PING Successful", "Úspěšný PING")]
             [Sms("onPingOk"), XmlNo]
-            [Default(null as Program), Grid(Odd = false)]
+            [Default((Program)null), Grid(Odd = false)]
             public Program PingOk
             {
                 get { return pingOk; }
@@ -714,7 +707,7 @@ namespace Level
 
             [Display("Conf. Report Packet Sent", "Odeslán paket potvrzovaného reportu")]
             [XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             public Program CrSent
             {
                 // CrSent runs when a confirmed-report packet is sent, and CrConf runs when the
@@ -735,7 +728,7 @@ namespace Level
 
             [Display("Report Packet Confirmed", "Paket reportu potvrzen")]
             [XmlNo]
-            [Default(null as Program), Grid(Odd = false)]
+            [Default((Program)null), Grid(Odd = false)]
             public Program CrConf
             {
                 get { return crConf; }
@@ -764,7 +757,7 @@ namespace Level
 
             [Display("Home Network", "Domácí síť")]
             [Sms("onRegHome"), XmlNo]
-            [Default(null as Program)]
+            [Default((Program)null)]
             public Program Home
             {
                 // Runs when the unit registers in its home network; its Sms name is "onRegHome".

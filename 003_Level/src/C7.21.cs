@@ -5,10 +5,8 @@ using System.Runtime.Serialization;
 using System.Xml.Schema;
 
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 
-using Level.Controller;
-using Level.Server;
 
 namespace Level
 {

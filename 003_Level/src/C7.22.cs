@@ -24,7 +24,7 @@ namespace Level
 
 
 
-	public partial class C7 : WithDirtyFlag, srs.IDeserializationCallback, IMassUpdate, INamed, IC7
+	public partial class C7 : Notifying.WithDirtyFlag, srs.IDeserializationCallback, IMassUpdate, INamed, IC7
 	{
 		public partial class SystemActions : Params, IClearable
 		{
@@ -243,7 +243,7 @@ namespace Level
 				set {
 					// For _55 and P700 the count is fixed, and assignments, including those from
 					// XML or Read, are ignored.
-					if(root.utype == UT._55 || root.utype == UT.P700)
+					if(root.utype == UT.GC55 || root.utype == UT.P700)
 						return;
 					// Clamped to [2,24], so 0 becomes 2 and 30 becomes 24.
 					if(value < 2)
@@ -475,10 +475,10 @@ namespace Level
 
 			void System.Collections.ICollection.CopyTo(Array array, int index)
 			{
-				sys.CopyTo(array, index);
+				((System.Collections.ICollection)sys).CopyTo(array, index);
 				// The free values are copied right after the system values, matching the indexer's
 				// layout.
-				free.CopyTo(array, index + sys.Count);
+				((System.Collections.ICollection)free).CopyTo(array, index + sys.Count);
 			}
 
 			bool System.Collections.ICollection.IsSynchronized { get { return false; } }

@@ -5,8 +5,7 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using Solvario;
-using Solvario.Gui;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 
 namespace Level
 {
@@ -170,7 +169,7 @@ public class RecLog : Command
         ushort num;
         // Text writes the bare text offset, and Silent writes the offset with bit 15 set. Any
         // other type is written as its signed byte widened, so Gps gives 1.
-        switch (rec = Rec) { case REC.Text: num = text.Off; break; case REC.Silent: num = (ushort)(text.Off | 32768); break; default: num = (ushort)(sbyte)rec; break; }
+        switch (rec = Rec) { case REC.Text: num = (ushort)text.Off; break; case REC.Silent: num = (ushort)(text.Off | 32768); break; default: num = (ushort)(sbyte)rec; break; }
         ARR.w(s1, num);
         if (code != CMD.Record) return;
         // This writes a zero byte, then a count of 1, then one source word. With LastGps or a

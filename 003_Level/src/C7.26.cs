@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 
@@ -465,7 +465,7 @@ public partial class C7 : WithDirtyFlag, System.Runtime.Serialization.IDeseriali
 		/// <summary>
 		/// Mimo zadrátovat na VC1 - jen si pamatovat v polích parametrů.
 		/// </summary>
-		[Display("Call Engine", "Volací automat"), Default(false), XmlA("ll"), TypeConverter(typeof(BoolYesNoConverter))]
+		[Display("Call Engine", "Volací automat"), Default(false), XmlA("call"), TypeConverter(typeof(BoolYesNoConverter))]
 		public bool Call
 		{	get { return (this.what & WHAT.Call) != 0; }
 			set { Set<WHAT>("Call", ref this.what, value ? this.what|WHAT.Call : this.what&~WHAT.Call); }
@@ -533,7 +533,7 @@ public partial class C7 : WithDirtyFlag, System.Runtime.Serialization.IDeseriali
 		/// <summary>
 		/// Mimo zadrátovat na GpsNo - jen si pamatovat v polích parametrů.
 		/// </summary>
-		[Display("GPS Valid", "Platná GPS"), Default(false), XmlA("sms"), TypeConverter(typeof(BoolYesNoConverter))]
+		[Display("GPS Valid", "Platná GPS"), Default(false), XmlA("gps"), TypeConverter(typeof(BoolYesNoConverter))]
 		public bool Gps
 		{	get { return (this.what & WHAT.GpsValid) != 0; }
 			set { Set<WHAT>("Gps", ref this.what, value ? this.what|WHAT.GpsValid : this.what&~WHAT.GpsValid); }

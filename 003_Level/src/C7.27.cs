@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.Design;
 
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 
 namespace Level
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using Solvario;
-using Level.NET;
 using System.Text;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

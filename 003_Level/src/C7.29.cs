@@ -1,6 +1,6 @@
 namespace Level {
 	using Solvario;
-	using Solvario.Notifying;
+	using static Solvario.Notifying;
 	using System;
 	using System.Collections.Generic;
 	using System.ComponentModel;
@@ -737,6 +737,7 @@ namespace Level {
 		[XmlItemAttribute(typeof(HwOut), Internal = true)]
 		[XmlItemAttribute(typeof(HwIn55), Internal = true)]
 		[XmlItemAttribute(typeof(HwOut2), Internal = true)]
+		[XmlItemAttribute(typeof(HwVOut), Internal = true)]
 		[DisplayAttribute("Inputs and outputs", "Vstupy a výstupy")]
 		public partial class IOList : NList<InOut, C7>, IClearable {
 			public byte BasicCount {

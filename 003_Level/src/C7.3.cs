@@ -9,9 +9,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Solvario;
-using Solvario.Creators;
-using Solvario.Notifying;
-using Level.Resources;
+using static Solvario.Notifying;
 
 namespace Level
 {
@@ -325,6 +323,7 @@ namespace Level
 
 		string INamed.Name {
 			get { return TYPE.GetDisplayName(this); }
+			set { }
 		}
 
         /// <summary>

@@ -8,8 +8,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 using Solvario;
-using Solvario.iCon;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 
 namespace Level
 {
@@ -711,7 +710,7 @@ namespace Level
                 sb.add("{0:F2}s", Settle);
                 if (hi != null) sb.add(" ↑").add(hi.Name);
                 if (lo != null) sb.add(" ↓").add(lo.Name);
-                if (cnt != CNT.None) sb.add(" cnt=").add(cnt.Convert(Lang.XxInfo));
+                if (cnt != CNT.None) sb.add(" cnt=").add(FireEnum.Convert(cnt, Lang.XxInfo));
                 return sb.ToString();
             }
 

@@ -12,7 +12,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 
 using Solvario;
-using rs = Level.Properties.Resources;
 
 namespace Level
 {

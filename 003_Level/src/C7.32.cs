@@ -13,7 +13,7 @@ using System.Windows.Forms.Design;
 using System.Windows.Forms.PropertyGridInternal;
 using System.Xml.Serialization;
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 
 namespace Level {
 	public partial class C7: WithDirtyFlag, IDeserializationCallback, IMassUpdate, INamed, IC7 {
@@ -63,7 +63,7 @@ namespace Level {
 				"Popis dalších hodnot a sekvence prodlev viz. rozbalovací editor."
 			) { }
 		}
-		public class Ref<T>: IClearable, IDeserializationCallback, INamed, IC7, IRef where T: Obj {
+		public partial class Ref<T>: IClearable, IDeserializationCallback, INamed, IC7, IRef where T: Obj {
 
 			internal readonly IC7 owner;
 			internal string prop;
@@ -285,7 +285,7 @@ namespace Level {
 				}
 			}
 		}
-		public class RefList: FireList<RefList.Ref> {			// used in Obj class
+		public partial class RefList: FireList<RefList.Ref> {			// used in Obj class
 
 			internal void Add (IC7 obj, string prop) { Add (new Ref (Hook (obj), prop)); }
 			/// <summary>
@@ -311,7 +311,7 @@ namespace Level {
 			}
 
 			[TypeConverter (typeof (Ref.Converter))]
-			public struct Ref: INamed {
+			public partial struct Ref: INamed {
 				internal IC7 obj;
 				internal string prop;
 				public object Object => obj;
@@ -520,7 +520,7 @@ namespace Level {
 				return base.ConvertTo (context, culture, value, destinationType);
 			}
 			public override bool CanConvertFrom (ITypeDescriptorContext context, Type sourceType) {
-				return sourceType == typeof (string) ? kind != K.None : base.CanConvertFrom (context, sourceType);
+				return sourceType == typeof (string) ? kind != K.Other : base.CanConvertFrom (context, sourceType);
 			}
 			public override object ConvertFrom (ITypeDescriptorContext context, CultureInfo culture, object value) {
 				if (value is string str && context != null) {
@@ -620,13 +620,13 @@ namespace Level {
 				return null;
 			}
 			public override bool GetStandardValuesSupported (ITypeDescriptorContext context) {
-				if (kind == K.None || context == null) {
+				if (kind == K.Other || context == null) {
 					return false;
 				} else if (!(context.Instance is IC7 c7) || c7.Root == null) {
 					return false;
 				}
 				// Commands are not offered as a list when the edited item is itself a Program.
-				return kind != K.Command || !(c7 is Program);
+				return kind != K.Command || !(context.Instance is Program);
 			}
 			public override bool GetStandardValuesExclusive (ITypeDescriptorContext context) { return StandardValuesAreExclusive; }
 		}

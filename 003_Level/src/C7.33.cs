@@ -16,7 +16,7 @@ using System.Xml.Serialization;
 using System.Threading;
 
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 
 namespace Level {
 	public partial class C7 : WithDirtyFlag, IDeserializationCallback, IMassUpdate, INamed, IC7 {
@@ -467,6 +467,7 @@ namespace Level {
 				protected int idx;
 				protected int num;
 				protected AnalogFunc.Node<Owner> item;
+				internal AFnNodeDesc(AnalogFunc.Binary<Owner>.NodeList list, int idx) : base((idx + 1).ToString(), null) { this.list = list; this.idx = idx; num = list.Count; item = list[idx]; }
 
 				public override bool Equals(object obj) {
 					if (obj == this) return true;

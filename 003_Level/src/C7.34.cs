@@ -19,7 +19,7 @@ using Microsoft.Win32;
 
 using Level;
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 
 namespace Level
 {

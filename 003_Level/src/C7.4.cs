@@ -7,10 +7,7 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Windows.Forms;
-using Solvario.Geography;
-using Solvario.Forms;
-using Solvario.Compression;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 
 namespace Level
 {
@@ -36,7 +33,7 @@ namespace Level
 					allow523 = true;
                     ushort v = (ushort) (utype>=UT.MI200? 0x1A3: 0x1A1);
                     if(can.CanPassive || canmde>=7) v = 0x1A4;
-                    if(can.CanSpdSrc!=CanSpeeds.CS250) v = 0x1A8;
+                    if(can.CanSpdSrc!=CSS.Old) v = 0x1A8;
                     if(canmde>=10 || crIp!=0 || ucmd.Length>0 || nroamNum>0 || timeDst!=0 || timeOff!=0) v = 0x1F5;
                     if(utype>=UT.MI250) v = 0x1F6;
                     if(!sysact.smsSending.IsEmpty || !sysact.smsSent.IsEmpty || !sysact.smsError.IsEmpty || canmde>=12) v = 0x1F8;

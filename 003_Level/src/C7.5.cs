@@ -4,7 +4,7 @@ using System.Drawing.Design;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 
 namespace Level
 {

@@ -501,6 +501,7 @@ namespace Level
     public abstract class Named : Obj, ILongNamed
       {
       protected internal string name = "";
+      public event EventHandler NameChanged;
 
       protected abstract string acronym {get;}
 
@@ -722,6 +723,7 @@ namespace Level
           if(value != old)
             root.LogRenamed(old, this);
           OnPropertyChanged("Name");
+          NameChanged?.Invoke(this, EventArgs.Empty);
           }
         }
 

@@ -8,7 +8,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 
 namespace Level
 {

@@ -4,7 +4,7 @@ using System.IO;
 using System.ComponentModel;
 using System.Collections.Generic;
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 using System.Xml;
 
 namespace Level
@@ -880,7 +880,7 @@ namespace Level
       // standard or invalid stored type stays VaR4.
       if (utype.IsStd())
       {
-        if (t.IsStd() || !t.IsValid())
+        if (t.IsStd() || !Enum.IsDefined(typeof(UT), t))
           utype = UT.VaR4;
         else
         {

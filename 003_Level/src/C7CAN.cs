@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using System.Xml.Serialization;
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 using Disp = Solvario.DisplayAttribute;
 using Def = Solvario.DefaultAttribute;
 
@@ -226,7 +226,7 @@ partial class C7
     [Disp("Record protection event", "Zapsat dobu ochrany")]
     [XmlA("zprotrec"), Def(false), Grid(Odd = false)]
     [Help("RDE 49")]
-    public Boolean  ZProtRec    { get { return (root.geFlags & GF.ZProtRec) != 0; } set { Set<byte>("ZprotRec", ref root.geFlags, (byte)(value ? root.geFlags | GF.ZProtRec : root.geFlags & ~GF.ZProtRec)); } }
+    public Boolean  ZProtRec    { get { return (root.geFlags & GE.ZProtRec) != 0; } set { Set<byte>("ZProtRec", ref root.geFlags, (byte)(value ? root.geFlags | GE.ZProtRec : root.geFlags & ~GE.ZProtRec)); } }
 
     [Disp("X and Y axis events", "Události os X a Y")]
     [XmlA("enaXYrde"), Sms("xyEvts"), Def(true), Help("RDE 50-61 X/Y")]

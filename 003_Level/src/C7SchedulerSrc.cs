@@ -372,7 +372,7 @@ namespace Level
 			[Browsable(false)]
 			public override ushort MinimalVersion
 				=> ramOnly ? (ushort)0x0200 :
-				Mode == MODE.Months2 ? ExeTime.Day == 1 ? (ushort)0x01FB : (ushort)0x01FE : minver;
+				Mode == MODE.Months2 ? ExeTime.Day == 1 ? (ushort)0x01FB : (ushort)0x01FE : (ushort)minver;
 		}
 
 		[XmlName("tswitch")]

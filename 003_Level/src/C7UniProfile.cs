@@ -9,7 +9,6 @@ namespace Level
         #region UniProfile
         public partial class UniProfile:Solvario.Notifying
         {
-            public enum P:byte {Simple,Motion,Fast,Track};
 
             private P _profile = P.Simple;
             private ushort _tgsm = 0;
@@ -119,7 +118,7 @@ namespace Level
                     // least 5 minutes. Track rounds down to a multiple of the motion interval, so
                     // GSM 7 with motion 2 gives 6.
                     return (ushort)(0==_tgsm ? 0 :
-                                        P.Track > Profile ? Math.Max((ushort)5,_tgsm):
+                                        P.Track != Profile ? Math.Max((ushort)5,_tgsm):
                                             0==Motion ? 0: (_tgsm/Motion*Motion)
                                           );
                 } 

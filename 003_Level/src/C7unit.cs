@@ -667,7 +667,7 @@ namespace Level
         get { return (I)(((ushort)flg >> 4) & 3); }
         set
         {
-          Set("IniVal", ref flg, (F)((ushort)(flg & ~F.IniMask) |
+          Set("IniVal", ref flg, (F)((ushort)(flg & ~F.IniSilent) |
             ((byte)value << 4)));
         }
       }

@@ -13,7 +13,7 @@ using System.Windows.Forms.Design;
 using System.Xml.Serialization;
 
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 #endregion
 
 namespace Level {
@@ -252,7 +252,7 @@ namespace Level {
 		}
 		#endregion
 		#region Expander
-		public partial class IoExpander: InOut, IFireList<ExtIo> {
+		public partial class IoExpander: InOut, IFireList<ExtIo>, IFireList {
 			#region Data
 			/// <summary>
 			/// Stored by name through AnalogOutputName; this object property is excluded from XML.

@@ -140,7 +140,7 @@ namespace Level
         /// Returning Unknown leaves it to the XML layer to decide, attribute by attribute, whether
         /// a value counts as default.
         /// </summary>
-        TriState IXmlOptional.IsPropDefault(string name) { return TriState.Unknown; }
+        TriState IXmlOptional.IsPropDefault(string name) { return TriState.Unspecified; }
       } //class LowBlock
 
       [Props("Speed,Distance,Delay,...")]
@@ -279,7 +279,7 @@ namespace Level
               dist == 0 && time == 0 && dist1 == 0 && time1 == 0 && dist2 == 0 && time2 == 0;
           }
         }
-        TriState IXmlOptional.IsPropDefault(string name) { return TriState.Unknown; }
+        TriState IXmlOptional.IsPropDefault(string name) { return TriState.Unspecified; }
       } //class Block
 
       #endregion

@@ -5,7 +5,7 @@ using System.IO;
 using System.Text;
 using System.Xml.Serialization;
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 using static Solvario.FireMath;
 
 namespace Level
@@ -60,6 +60,7 @@ namespace Level
 		}
 
 		byte[] packed;
+		static unsafe void put(SByte* dst, string s, int n) { for (int i = 0; i < n; i++) dst[i] = s != null && i < s.Length ? (SByte)s[i] : (SByte)0; }
 		Key128 key;
 		Raw raw;
 		[TypeConverter(typeof(FireEnum))]
@@ -160,6 +161,9 @@ namespace Level
 		[System.ComponentModel.Browsable(false), XmlIgnore] // Browsable=false is required for ObjectInspector and XmlIgnore for xml
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)] // fixes sequence exception during winform resizing
 		public unsafe Byte[] Packed {
+			// Encodes the fields over the last raw image (header, strings and key refreshed) and
+			// caches the result until a field changes.
+			get { if (packed != null) return packed; Raw r = raw; r.magic = MAGIC; r.ver = 12; r.len = 248; put(r.pin, pin, 8); put(r.psw, psw, 16); put(r.apn, apn, 48); put(r.gusr, gusr, 48); put(r.gpsw, gpsw, 48); uint[] k = { key.k0, key.k1, key.k2, key.k3 }; for (int i = 0; i < 16; i++) r.key[i] = (byte)(k[i >> 2] >> (24 - 8 * (i & 3))); var a = new Byte[256]; ARR.copy(&r, a, 0, 256); return packed = a; }
 			// Decodes into a local copy and validates magic, ver and len before touching any
 			// field. Bad input throws and leaves the current state unchanged.
 			set {
@@ -560,6 +564,6 @@ namespace Level
 		public string _55H { get { return ""; } }
 
 		[Display("Lower Analog Inputs [V]", "Snížení analogových vstupů [V]")]
-		public float LowerAins { get { return raw.adc55 * 0.01f; } set { Set("LowerAins", ref raw.adc55, b(Math.Abs(value), 100f, 0f, 1f)); } }
+		public float LowerAins { get { return raw.adc55 * 0.01f; } set { Set("LowerAins", ref raw.adc55, FireMath.b(Math.Abs(value), 100f, 0f, 1f)); } }
     }
 }

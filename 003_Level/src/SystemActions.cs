@@ -1,7 +1,7 @@
 using System.Xml.Serialization;
 using System.ComponentModel;
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 
 namespace Level {
 	public partial class C7 {

@@ -11,8 +11,7 @@ using System.Text;
 using System.Xml.Serialization;
 
 using Solvario;
-using Solvario.Notifying;
-using Solvario.Serialization;
+using static Solvario.Notifying;
 
 using F = Solvario.ARR;
 using S = Solvario.STR;
@@ -98,9 +97,9 @@ namespace Level
         // The object id byte written first by Write is not read here, so the caller has already
         // consumed it. The name field is 8 characters plus one byte that is skipped, which matches
         // the 9-byte name in Write.
-        Name = F.str(s, 8);
-        F.b(s);
-        this.addr = F.q(s);
+        Name = ARR.str(s, 8);
+        ARR.b(s);
+        this.addr = ARR.q(s);
         i1.Read(s);
         i2.Read(s);
         u1.Read(s);
@@ -109,7 +108,7 @@ namespace Level
 
       public override void Write(System.IO.Stream s)
       {
-        F.q(F.str(F.b(s, OID.QAIN), name, 9), addr);
+        ARR.q(ARR.str(ARR.b(s, OID.QAIN), name, 9), addr);
         i1.Write(s);
         i2.Write(s);
         u1.Write(s);
@@ -247,9 +246,9 @@ namespace Level
       {
         // The same header layout as QuadAnalog: the id byte is consumed by the caller, then the
         // name, a skipped byte and the address.
-        Name = F.str(s, 8);
-        F.b(s);
-        this.addr = F.q(s);
+        Name = ARR.str(s, 8);
+        ARR.b(s);
+        this.addr = ARR.q(s);
         temp.Read(s);
         volt.Read(s);
         abs.Read(s);
@@ -258,7 +257,7 @@ namespace Level
 
       public override void Write(System.IO.Stream s)
       {
-        F.q(F.str(F.b(s, OID.BATMON), name, 9), addr);
+        ARR.q(ARR.str(ARR.b(s, OID.BATMON), name, 9), addr);
         temp.Write(s);
         volt.Write(s);
         abs.Write(s);
@@ -467,23 +466,23 @@ namespace Level
 
       public override void Read(System.IO.Stream s)
       {
-        Name = F.str(s, 8);
-        F.b(s);
+        Name = ARR.str(s, 8);
+        ARR.b(s);
         // mode carries bit 0 Dynamic and bit 1 Restore.
-        mode = F.b(s);
-        flags = F.b(s);
+        mode = ARR.b(s);
+        flags = ARR.b(s);
         // A reserved 32-bit field. Write puts 0u here and Read discards it.
-        F.u(s);
-        lat = F.i(s);
-        lon = F.i(s);
+        ARR.u(s);
+        lat = ARR.i(s);
+        lon = ARR.i(s);
         // Out-of-range values from the device are normalised to the same markers the setters use,
         // so a garbage record shows as unset.
         if (lat < -900000000 || lat > 900000000)
           lat = INT_INVALID;
         if (lon < -1800000000 || lon > 1800000000)
           lon = 1800000000;
-        inner = F.u(s);
-        outer = F.u(s);
+        inner = ARR.u(s);
+        outer = ARR.u(s);
         enter.Read(s);
         leave.Read(s);
       }
@@ -497,18 +496,18 @@ namespace Level
 
       public override void Write(System.IO.Stream s)
       {
-        F.u(
-          F.b(
-            F.b(
-              F.str(
-                F.b(s, OID.DPT),
+        ARR.u(
+          ARR.b(
+            ARR.b(
+              ARR.str(
+                ARR.b(s, OID.DPT),
                 name, 9),
               mode),
             flags), 0u);
-        F.u(
-          F.u(
-            F.i(
-              F.i(s, lat),
+        ARR.u(
+          ARR.u(
+            ARR.i(
+              ARR.i(s, lat),
               lon),
             inner), outer);
         enter.Write(s);
@@ -522,11 +521,11 @@ namespace Level
         var sb = new System.Text.StringBuilder();
         // Gives text such as "150/200m →A ←B". The extra space before ← is added only when there
         // is no enter action before it.
-        S.add(sb, "{0}/{1}m", Inner, Outer);
+        STR.add(sb, "{0}/{1}m", Inner, Outer);
         if (act1 != null)
-          S.add(S.space(sb, "→"), act1.Name);
+          STR.add(STR.space(sb, "→"), act1.Name);
         if (act2 != null)
-          S.add(S.add(S.cond(sb, act1 == null, " "), "←"), act2.Name);
+          STR.add(STR.add(STR.cond(sb, act1 == null, " "), "←"), act2.Name);
         return sb.ToString();
       }
 
@@ -574,13 +573,13 @@ namespace Level
 
       public override void Read(System.IO.Stream s)
       {
-        Name = F.str(s, 8);
-        F.b(s);
+        Name = ARR.str(s, 8);
+        ARR.b(s);
         // The order is delay (16 bit), distance (32 bit), then one byte that Write fills with a
         // running index. Read drops that byte.
-        tmo = F.w(s);
-        dist = F.u(s);
-        F.b(s);
+        tmo = ARR.w(s);
+        dist = ARR.u(s);
+        ARR.b(s);
         action.Read(s);
       }
 
@@ -592,11 +591,11 @@ namespace Level
 
       public override void Write(System.IO.Stream s)
       {
-        F.b(
-          F.u(
-            F.w(
-              F.str(
-                F.b(s, OID.GPSMON),
+        ARR.b(
+          ARR.u(
+            ARR.w(
+              ARR.str(
+                ARR.b(s, OID.GPSMON),
                 name, 9),
             tmo), dist), root.wrctx.gpsmon++);
         action.Write(s);

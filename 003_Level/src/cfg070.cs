@@ -5,10 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 #if !PARSER
-using Solvario.WinStudio;
-using FireGui70;
 #endif
 
 namespace Level
@@ -319,7 +317,7 @@ namespace Level
 
 		public IntCfg7 icfg;
 
-		public override SERVICE SERVICE { get { return SERVICE.DTM_ROT_WRC1D; } }
+		public override SERVICE SERVICE { get { return SERVICE.specCmd; } }
 
 		public IntCfgWrite()
 		{

@@ -243,7 +243,7 @@ public override void Prepare(ref int off)
 {
 // Clears the bits this method recomputes below and keeps the rest; the layout written by Write
 // depends on these bits, so Prepare must run before Write.
-flags &= (C7.PidRegul.F)0xFFC8;
+flags &= (C7.PidRegul.F)0xFF80;
 if (kp != 0 && !float.IsNaN(kp)) flags |= C7.PidRegul.F.P;
 if (ki != 0 && !float.IsNaN(ki))
 {

@@ -82,7 +82,7 @@ namespace Level
          var s = (int)sg[idx];
          // Channel 0 only shows CTS and PSC; channels 1-3 show every line, with the digit index
          // matching the bit position.
-         sig[idx].Text = STR.Invariant(idx > 0 ? "RXF{0} RTS{1} DTR{2} TXF{4} CTS{5} DSR{6} DCD{7} RI{3}" : "CTS{5} PSC{1}", s&1, (s>>1)&1, (s>>2)&1, (s>>3)&1, (s>>4)&1, (s>>5)&1, (s>>6)&1, (s>>7)&1);
+         sig[idx].Text = STR.Invariant(idx > 0 ? "RXF{0} RTS{1} DTR{2} TXF{4} CTS{5} DSR{6} DCD{7} RI{3}" : "CTS{5} PSC{0}", s&1, (s>>1)&1, (s>>2)&1, (s>>3)&1, (s>>4)&1, (s>>5)&1, (s>>6)&1, (s>>7)&1);
       }
       public void Process(TxtPacket p)
       {

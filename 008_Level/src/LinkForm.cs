@@ -131,7 +131,7 @@ namespace Level {
     /// <summary>
     /// Settings are loaded once when the form is built and written back on close only if changed.
     /// </summary>
-    protected Settings settings = XmlDeserialize<Settings>();
+    protected Settings settings = XmlSettingsBase.XmlDeserialize<Settings>();
 
     protected LinkForm(string caption): this(caption, DefaultClientWidth, DefaultClientHeight) {}
     protected LinkForm(string caption, int cx, int cy): base(caption, cx, cy) {

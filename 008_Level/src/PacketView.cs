@@ -474,7 +474,7 @@ namespace Level
 				foreach (Packet pkt in pkts)
 					try
 					{
-						PacketState state = PacketState.NONE;
+						PacketState state = PacketState.New;
 						Color color;
 						Packet srefp = null;
 
@@ -482,7 +482,7 @@ namespace Level
 
 						// States outside the sent..received range are drawn as dropped and never
 						// paired.
-						if (pkt.State < PacketState.TX_SENT || pkt.State > PacketState.RX_RECEIVED)
+						if (pkt.State < PacketState.Sent || pkt.State > PacketState.Received)
 						{
 							color = dropColor;
 						}
@@ -503,11 +503,11 @@ namespace Level
 						if (pkt.UserByte != 0) sref = STR.Invariant("{0} [CHNL#{1}]", sref, pkt.UserByte);
 
 						TreeNode node = null, pnod = null;
-						if (state != PacketState.NONE)
+						if (state != PacketState.New)
 						{
 							// Tries to match an unpaired packet to the last sent packet of the
 							// same device and link that was not sent later than it.
-							if (pkt.Accepted == null && pkt.Service != SERVICE.REPORT_NOTIFY)
+							if (pkt.Accepted == null && pkt.Service != SERVICE.notify)
 							{
 								if (pkt.DeviceId == 0)
 								{
@@ -551,7 +551,7 @@ namespace Level
 									}
 								}
 							}
-							else if (((sbyte)state > 0) || pkt.Service == SERVICE.REPORT_NOTIFY)
+							else if (((sbyte)state > 0) || pkt.Service == SERVICE.notify)
 							{
 								if (pkt.DeviceId == 0)
 								{

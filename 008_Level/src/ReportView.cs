@@ -26,28 +26,28 @@ namespace Level
     protected virtual System.Windows.Forms.TreeNode CreateRootNode(Buffer log) { return new() { Tag = log }; }
     protected virtual System.Windows.Forms.TreeNode CreateNode(Buffer log, Record rec) {
       var node = new System.Windows.Forms.TreeNode(rec.ToString()) { Tag = rec };
-      if (rec.Type == Record.TYPE.UPTIME) {
+      if (rec.Type == Record.TYPE.RESET) {
         // A reset record that is not Record.Reset, or is severe, gets the alarm colours; in dark
         // theme warnings change only the foreground so the text stays readable.
         if (rec is not Record.Reset rst || rst.Severe) { node.BackColor = Color.Red; node.ForeColor = Color.White; }
         else if (rst.Warn) { if (dark) node.ForeColor = Color.Orange; else node.BackColor = Color.Orange; }
         else { node.BackColor = Color.White; node.ForeColor = Color.Green; }
       }
-      else if (rec.Type == Record.TYPE.METRICA || rec.Type == Record.TYPE.CALIB || rec.Type == Record.TYPE.ERROR_IO) {
+      else if (rec.Type == Record.TYPE.PWR || rec.Type == Record.TYPE.FMT || rec.Type == Record.TYPE.SMS_ERR) {
         node.BackColor = Color.Red; node.ForeColor = Color.White;
       }
-      else if (rec.Type >= Record.TYPE.HALL_ON && rec.Type <= Record.TYPE.START || rec.Type == Record.TYPE.EVENT || rec.Type == Record.TYPE.STATE) {
+      else if (rec.Type >= Record.TYPE.SATLIST && rec.Type <= Record.TYPE.MSS || rec.Type == Record.TYPE.EVT || rec.Type == Record.TYPE.STATE) {
         node.ForeColor = Color.DarkGray;
         // Debug codes in these ranges are drawn in red so they stand out from the other grey
         // diagnostic records.
-        if (rec.Type == Record.TYPE.DEBUG && (rec as Record.Debug)?.code is (<= 0x1E or (>= 0x32 and <= 0x3C) or (>= 0xC6 and <= 0xCA))) {
+        if (rec.Type == Record.TYPE.DBG && (rec as Record.Debug)?.code is (<= 0x1E or (>= 0x32 and <= 0x3C) or (>= 0xC6 and <= 0xCA))) {
           node.ForeColor = Color.Red; node.BackColor = Color.White;
         }
       }
-      else if (rec.Type == Record.TYPE.OVERTIME) node.ForeColor = dark ? Color.Blue : Color.Navy;
-      else if (rec.Type == Record.TYPE.CHARGE) node.ForeColor = Color.Blue;
-      else if (rec.Type == Record.TYPE.SENSOR) node.BackColor = dark ? Color.DimGray : Color.WhiteSmoke;
-      else if (rec.Type >= Record.TYPE.FUTURE && rec.Type <= Record.TYPE.BUTTONr && (rec as Record.IKey) is { } key) {
+      else if (rec.Type == Record.TYPE.RDEVT) node.ForeColor = dark ? Color.Blue : Color.Navy;
+      else if (rec.Type == Record.TYPE.MEASURE) node.ForeColor = Color.Blue;
+      else if (rec.Type == Record.TYPE.BLUE) node.BackColor = dark ? Color.DimGray : Color.WhiteSmoke;
+      else if (rec.Type >= Record.TYPE.GPS_IO && rec.Type <= Record.TYPE.CANHIST && (rec as Record.IKey) is { } key) {
         // Bit 0 of IoState picks orange (clear) or light green (set).
         if ((key.IoState & 1) == 0) {
           if (dark) node.ForeColor = Color.Orange; else node.BackColor = Color.Orange;
@@ -91,7 +91,7 @@ namespace Level
     /// Bit (Type - 20) of joinPoints marks which key record types start a group when JoinNodes is
     /// on.
     /// </summary>
-    protected virtual bool IsJoinPoint(Record rec) => rec.Type >= Record.TYPE.FUTURE && rec.Type <= Record.TYPE.BUTTONr && (joinPoints >> (int)rec.Type - 20 & 1) != 0;
+    protected virtual bool IsJoinPoint(Record rec) => rec.Type >= Record.TYPE.GPS_IO && rec.Type <= Record.TYPE.CANHIST && (joinPoints >> (int)rec.Type - 20 & 1) != 0;
     public event Action<ReportView, Buffer, System.Windows.Forms.TreeNode>? NewBuffer;
 
     public void Clear() { Logs.Clear(); Alog = null; Nodes.Clear(); }

@@ -36,7 +36,7 @@ namespace Level
     public void ClearDone() {
       var done = new List<UpdaterProgressControl>();
       // Only rows whose last state was SUSPEND count as finished.
-      foreach (var upc in dict.Values) if (upc.lastState == Updater.ProgressState.SUSPEND) done.Add(upc);
+      foreach (var upc in dict.Values) if (upc.lastState == Updater.ProgressState.Done) done.Add(upc);
       if (done.Count == 0) return;
       Updater? up = null;
       using (new LayoutSuspender(this)) foreach (var upc in done) {
@@ -117,7 +117,7 @@ namespace Level
     internal protected Updater.ProgressState lastState;
     protected bool wasFw, wasCfg, wasGps;
     public void Update(object? s, Updater.ProgressArgs a) {
-      if (inReset && a.State != Updater.ProgressState.SUSPEND) return;
+      if (inReset && a.State != Updater.ProgressState.Done) return;
       var p = a.Packet;
       var l = p?.Link;
       if (p != null && p.Corrupted) p = null;
@@ -130,52 +130,52 @@ namespace Level
 
       uint max = 0;
       switch (a.State) {
-      case Updater.ProgressState.NONE: bar.Text = ""; break;
+      case Updater.ProgressState.Idle: bar.Text = ""; break;
 
-      case Updater.ProgressState.VERSIONS: bar.Text = "versions"; break;
-      case Updater.ProgressState.FIRMWARE_OPENING: bar.Text = "open firmware"; break;
-      case Updater.ProgressState.FIRMWARE: bar.Text = "firmware"; max = a.Size; wasFw = true; break;
-      case Updater.ProgressState.FIRMWARE_CLOSING: bar.Text = "close firmware"; break;
-      case Updater.ProgressState.FIRMWARE_RECONNECTING: bar.Text = "firmware reconnect"; max = a.Size; wasFw = true; break;
-      case Updater.ProgressState.CONFIGURATION_OPENING: bar.Text = "open cfg"; break;
-      case Updater.ProgressState.CONFIGURATION: bar.Text = "configuration"; max = a.Size; wasCfg = true; break;
-      case Updater.ProgressState.CONFIGURATION_CLOSING: bar.Text = "close cfg"; break;
-      case Updater.ProgressState.GPSPROTO_VERSION: bar.Text = "GPS version (proto)"; break;
-      case Updater.ProgressState.TERMINAL: bar.Text = "terminal"; break;
-      case Updater.ProgressState.TERMINAL_LOGIN: bar.Text = "terminal login"; break;
-      case Updater.ProgressState.GPS_ACCESS: bar.Text = "GPS access"; break;
-      case Updater.ProgressState.GPSUBX_VERSION: bar.Text = "GPS version (ubx)"; break;
-      case Updater.ProgressState.GPSUBX_OPENING: bar.Text = "GPS open"; break;
-      case Updater.ProgressState.GPS_ERASE: bar.Text = "GPS erase"; max = a.Size; break;
-      case Updater.ProgressState.GPS: bar.Text = "GPS write"; max = a.Size; wasGps = true; break;
-      case Updater.ProgressState.GPS_CLOSING: bar.Text = "GPS close"; break;
+      case Updater.ProgressState.QueryVersion: bar.Text = "versions"; break;
+      case Updater.ProgressState.FirmOpen: bar.Text = "open firmware"; break;
+      case Updater.ProgressState.FirmWrite: bar.Text = "firmware"; max = a.Size; wasFw = true; break;
+      case Updater.ProgressState.FirmClose: bar.Text = "close firmware"; break;
+      case Updater.ProgressState.FirmReconnect: bar.Text = "firmware reconnect"; max = a.Size; wasFw = true; break;
+      case Updater.ProgressState.CfgOpen: bar.Text = "open cfg"; break;
+      case Updater.ProgressState.CfgWrite: bar.Text = "configuration"; max = a.Size; wasCfg = true; break;
+      case Updater.ProgressState.CfgClose: bar.Text = "close cfg"; break;
+      case Updater.ProgressState.GpsIGPSVer: bar.Text = "GPS version (proto)"; break;
+      case Updater.ProgressState.GpsTerminal: bar.Text = "terminal"; break;
+      case Updater.ProgressState.GpsLogin: bar.Text = "terminal login"; break;
+      case Updater.ProgressState.GpsAccess: bar.Text = "GPS access"; break;
+      case Updater.ProgressState.GpsVersion: bar.Text = "GPS version (ubx)"; break;
+      case Updater.ProgressState.GpsOpen: bar.Text = "GPS open"; break;
+      case Updater.ProgressState.GpsErase: bar.Text = "GPS erase"; max = a.Size; break;
+      case Updater.ProgressState.GpsWrite: bar.Text = "GPS write"; max = a.Size; wasGps = true; break;
+      case Updater.ProgressState.GpsClose: bar.Text = "GPS close"; break;
       // The failure text comes from the state before the failure. lastState is not updated here,
       // so repeated failures keep the same text.
-      case Updater.ProgressState.FAILURE:
+      case Updater.ProgressState.Delay:
         switch (lastState) {
-        case Updater.ProgressState.GPS_FAILED:
-        case Updater.ProgressState.TERMINAL:
-        case Updater.ProgressState.TERMINAL_LOGIN:
-        case Updater.ProgressState.GPSUBX_OPENING:
-        case Updater.ProgressState.GPS_ERASE:
-        case Updater.ProgressState.GPS: bar.Text = "retry - GPS"; break;
-        case Updater.ProgressState.CONFIGURATION_FAILED:
-        case Updater.ProgressState.CONFIGURATION_OPENING:
-        case Updater.ProgressState.CONFIGURATION:
-        case Updater.ProgressState.CONFIGURATION_CLOSING: bar.Text = "retry - cfg"; break;
-        case Updater.ProgressState.FIRMWARE_FAILED:
-        case Updater.ProgressState.FIRMWARE_OPENING:
-        case Updater.ProgressState.FIRMWARE: bar.Text = "retry - firmware"; break;
-        case Updater.ProgressState.VERSIONS: bar.Text = "retry - version"; break;
-        case Updater.ProgressState.FIRMWARE_CLOSING: bar.Text = "reset"; break;
-        case Updater.ProgressState.GPSPROTO_VERSION: bar.Text = "GPS version (ubx)"; break;
-        case Updater.ProgressState.GPSUBX_VERSION: bar.Text = "GPS version (proto)"; break;
+        case Updater.ProgressState.GpsError:
+        case Updater.ProgressState.GpsTerminal:
+        case Updater.ProgressState.GpsLogin:
+        case Updater.ProgressState.GpsOpen:
+        case Updater.ProgressState.GpsErase:
+        case Updater.ProgressState.GpsWrite: bar.Text = "retry - GPS"; break;
+        case Updater.ProgressState.CfgError:
+        case Updater.ProgressState.CfgOpen:
+        case Updater.ProgressState.CfgWrite:
+        case Updater.ProgressState.CfgClose: bar.Text = "retry - cfg"; break;
+        case Updater.ProgressState.FirmError:
+        case Updater.ProgressState.FirmOpen:
+        case Updater.ProgressState.FirmWrite: bar.Text = "retry - firmware"; break;
+        case Updater.ProgressState.QueryVersion: bar.Text = "retry - version"; break;
+        case Updater.ProgressState.FirmClose: bar.Text = "reset"; break;
+        case Updater.ProgressState.GpsIGPSVer: bar.Text = "GPS version (proto)"; break;
+        case Updater.ProgressState.GpsVersion: bar.Text = "GPS version (ubx)"; break;
         default: bar.Text = ""; break;
         }
         Update(a.Offset, a.Size);
         return;
 
-      case Updater.ProgressState.SUSPEND:
+      case Updater.ProgressState.Done:
         inReset = false;
         var ver = p?.Payload as Versions;
         var sb = new StringBuilder();
@@ -193,12 +193,12 @@ namespace Level
         else if (up.GetFirmware(devid) != null && wasFw) STR.add(sb, ver == null ? up.GetFirmware(devid).FirmVerStr() : ver.FirmVerStr());
         else STR.add(sb, "nothing to do");
         lastState = a.State; Done(sb.ToString()); return;
-      case Updater.ProgressState.FAILED:
+      case Updater.ProgressState.Fail:
         var txt = "! FAILED !";
         // Only positive confirmation codes get a specific message.
         if (p != null && p.ConfCode > 0) {
-          if (p.ConfCode == PacketCode.BAD_TOKEN) txt = "! BAD PASSWORD !";
-          else if (p.ConfCode == PacketCode.BLOCKED) txt = "! ACCESS BLOCKED !";
+          if (p.ConfCode == PacketCode.Denied) txt = "! BAD PASSWORD !";
+          else if (p.ConfCode == PacketCode.Blocked) txt = "! ACCESS BLOCKED !";
         }
         lastState = a.State;
         bar.Text = txt; bar.Style = FailStyle;

@@ -133,6 +133,7 @@ namespace Level
                        }
       public     void  BeginUpdate() {view.BeginUpdate();}
       public     void  EndUpdate()   {view.EndUpdate();}
+      public     void  Clear()       {view.Clear();}
 
       /// <summary>
       /// Exposes the inherited RefreshNode publicly so the outer panel can forward to it.

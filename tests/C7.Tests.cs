@@ -1,0 +1,144 @@
+// Tests of the C7 unit configuration (003_Level) through the project's own code: the binary (.gc7)
+// and XML (.xc7) files, the embedded UNI templates, the unit image blocks, and a few rules they rest on.
+using System;
+using System.IO;
+using System.Text;
+using System.Xml;
+using Level;
+using Solvario;
+using Xunit;
+
+public class C7Tests
+{
+	static string Xml(C7 c)
+	{
+		var sb = new StringBuilder();
+		using (var w = XmlWriter.Create(sb, new XmlWriterSettings { Indent = true })) c.Write(w);
+		return sb.ToString();
+	}
+
+	// A configuration touching the analogs, commands, timer-list objects, output groups and references.
+	static C7 Make()
+	{
+		var c = new C7();
+		c.Ains.FreeCount = 2;
+		var fv = (C7.SysAins.FreeValue)c.Ains[c.Ains.Count - 1]; fv.Val = 3.5f;
+		var t = new C7.Timer(C7.Timer.MODE.Big) { Name = "tbig", Period = 100 }; c.Timers.Add(t);
+		var a = new C7.Program { Name = "act1" }; c.Actions.Add(a);
+		var b = new C7.Program { Name = "act2" }; c.Actions.Add(b);
+		t.Action = a;
+		var so = new C7.SetOutput(); a.Commands.Add(so); so.Output = c.InOuts[5]; so.Level = C7.InOut.LVL.Lo;
+		var sg = new C7.SetOutput(); a.Commands.Add(sg); sg.OutputGroup = 3;
+		var eg = new C7.EnableGroup(); a.Commands.Add(eg); eg.Target = 5; eg.Mode = C7.EnMode.Toggle;
+		var ra = new C7.RunAction(); a.Commands.Add(ra); ra.Action = b; ra.Jump = true;
+		var rt = new C7.RunTimer(); a.Commands.Add(rt); rt.Timer = t; rt.Period = 12;
+		var eo = new C7.EnableObject(); a.Commands.Add(eo); eo.Action = b; eo.Mode = C7.EnMode.Disable;
+		var th = new C7.ThermoSched { Name = "therm" }; c.Timers.Add(th); th.Source = c.Ains[0]; th.Output = c.InOuts[6];
+		var fl = new C7.Filter { Name = "filt" }; c.Timers.Add(fl); fl.Source = c.Ains[1]; fl.Target = fv;
+		var fm = new C7.FlowMeter { Name = "flow" }; c.Timers.Add(fm); fm.Input = 3; fm.Target = fv;
+		var sr = new C7.SunRise { Name = "sun" }; c.Timers.Add(sr); sr.Latitude = 49.5; sr.OutputGroup = 7; sr.OnRise = b;
+		var am = new C7.AinMon { Name = "mon" }; c.Monitors.Add(am); am.Source = fv;
+		return c;
+	}
+
+	[Fact]
+	public void Gc7FileReadBackEqual()
+	{
+		var c = Make();
+		string path = Path.Combine(Path.GetTempPath(), "c7test.gc7");
+		c.Write(path);
+		var d = new C7();
+		using (var s = File.OpenRead(path)) d.Read(s);
+		Assert.Equal(Xml(c), Xml(d));
+		Assert.Equal("mon", d.Monitors[0].Name);
+	}
+
+	[Fact]
+	public void Xc7FileReadBackEqual()
+	{
+		var c = Make();
+		string path = Path.Combine(Path.GetTempPath(), "c7test.xc7");
+		using (var w = XmlWriter.Create(path, new XmlWriterSettings { Indent = true })) c.Write(w);
+		var d = new C7();
+		using (var r = XmlReader.Create(path)) d.Read(r);
+		Assert.Equal(Xml(c), Xml(d));
+	}
+
+	[Fact]
+	public void UnitImageBlocksReadBack()
+	{
+		var c = Make();
+		var file = new MemoryStream(); c.Write(file);
+		// The image is the basic block (1 KB) and the extended block (the dynamic part) that the unit gets.
+		var r = new BinaryReader(new MemoryStream(file.ToArray()));
+		r.ReadBytes(10);
+		var basic = new MemoryStream(r.ReadBytes(r.ReadInt32()));
+		var ext = new MemoryStream(r.ReadBytes(r.ReadInt32()));
+		Assert.Equal(1024, basic.Length); Assert.Equal(c.DynamicSize, ext.Length);
+		var d = new C7(); d.Read(basic, ext);
+		Assert.Equal(Xml(c), Xml(d));
+	}
+
+	[Fact]
+	public void EmbeddedTemplateOpensAndTakesAProfile()
+	{
+		var c = new C7();
+		Assert.True(c.Read(C7.Embedded.UNI15));
+		var p = new C7.UniProfile(); p.UpdateFromCfg(c);
+		Assert.Equal(C7.Embedded.NONE, p.Create); // recognised as a UNI configuration
+		p.Wanted = C7.UniProfile.P.Track; p.ApplyTo(c);
+		var wake = (C7.Program)c["wakeup"];
+		Assert.True(wake["track"].Enabled); Assert.False(wake["motion"].Enabled); Assert.False(wake["fast"].Enabled);
+		Assert.False(new C7().Read((C7.Embedded)99)); // no such template
+	}
+
+	[Fact]
+	public void AnalogReferencesUseTheGlobalIndex()
+	{
+		var c = Make();
+		// System values first, then the free values, so the last free value comes right after them.
+		var fv = c.Ains[c.Ains.Count - 1];
+		Assert.Equal(c.Ains.Count - 1, c.Devices.Global.IndexOf(fv));
+		var file = new MemoryStream(); c.Write(file); file.Position = 0;
+		var d = new C7(file);
+		Assert.Same(d.Ains[d.Ains.Count - 1], ((C7.AinMon)d.Monitors[0]).Source);
+	}
+
+	[Fact]
+	public void RunTimerFollowsTheTimerMode()
+	{
+		var c = new C7();
+		var big = new C7.Timer(C7.Timer.MODE.Big) { Name = "tb" }; c.Timers.Add(big);
+		var fine = new C7.Timer(C7.Timer.MODE.Precise) { Name = "tp" }; c.Timers.Add(fine);
+		var rt = new C7.RunTimer();
+		rt.Timer = big; rt.Period = 12.4;
+		Assert.Equal(C7.CMD.RunBigTimer, rt.Code); Assert.Equal(12, rt.Period); // whole seconds
+		rt.Timer = fine; rt.Period = 700;
+		Assert.Equal(C7.CMD.RunPrecTmr, rt.Code); Assert.Equal(655.35, rt.Period, 6); // 16-bit hundredths
+	}
+
+	[Fact]
+	public void OutputGroupReplacesTheOutput()
+	{
+		var c = new C7();
+		var a = new C7.Program { Name = "a" }; c.Actions.Add(a);
+		var so = new C7.SetOutput(); a.Commands.Add(so);
+		so.Output = c.InOuts[5];
+		Assert.Equal(255, so.OutputGroup);
+		so.OutputGroup = 3;
+		Assert.Null(so.Output);
+		Assert.Equal(1, c.Groups[3].Count);
+		so.OutputGroup = 255;
+		Assert.Equal(0, c.Groups[3].Count);
+	}
+
+	[Fact]
+	public void BadFileIsRejected()
+	{
+		var c = Make();
+		Assert.Throws<C7.BadSignature>(() => c.Read(new MemoryStream(Encoding.ASCII.GetBytes("NOTAGC7-FILE........"))));
+		Assert.Equal(2, c.Actions.Count); // rejected before anything is touched
+		var m = new C7.MacRange("aa:bb:cc:dd:ee:0f+3");
+		Assert.Equal("AA:BB:CC:DD:EE:0F+3", m.ToString());
+	}
+}

@@ -1,0 +1,119 @@
+// Tests of the views in Level.dll (008_Level, 010_Level): the report tree, the packet list and the
+// report tree with its map. Records are built and parsed by Record as the unit sends them; packets
+// come from a real exchange with the stand-in unit (stubs/LevelUnit). Needs a display (xvfb).
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Windows.Forms;
+using GMap.NET.WindowsForms;
+using Level;
+using Solvario;
+using Xunit;
+using Record = Level.Record;
+
+public class ViewsTests
+{
+	static readonly DateTime T0 = new DateTime(2026, 3, 1, 8, 0, 0);
+
+	static Record Key(int min, byte io, double lat = 50.0, double lon = 14.5)
+		=> new Record.State2 { type = Record.TYPE.STATE2, time = T0.AddMinutes(min), gpsTime = T0.AddMinutes(min), valid = true, lat = lat, lon = lon, io = io };
+	static Record Reset(int min, string why) => new Record.Reset { type = Record.TYPE.RESET, time = T0.AddMinutes(min), text = why };
+
+	/// <summary>A buffer holding the records as one report transfer (offset + record bytes) parsed by ReportBulk.</summary>
+	static ReportView.Buffer Buffer(uint devid, params Record[] recs)
+	{
+		var ms = new MemoryStream();
+		ms.bigu(0u);
+		foreach (var r in recs) { r.Build(); ms.Write(r.data, 0, r.data.Length); }
+		var bulk = new ReportBulk();
+		bulk.Parse(ms.ToArray());
+		var buf = new ReportView.Buffer(devid);
+		buf.Add(bulk, null);
+		return buf;
+	}
+
+	[Fact]
+	public void ReportViewFillsTreeFromParsedRecords()
+	{
+		var view = new ReportView { IsDark = false };
+		view.RefreshNodes(new[] { Buffer(42, Key(0, 1), Reset(1, "P")) });
+		var root = Assert.Single(view.Nodes.Cast<TreeNode>());
+		Assert.Equal(2, root.Nodes.Count);
+		// newest first: the power-up reset (a warning) then the key record with input 0 set
+		var rst = Assert.IsType<Record.Reset>(root.Nodes[0].Tag);
+		Assert.True(rst.Warn);
+		Assert.Equal(Color.Orange, root.Nodes[0].BackColor);
+		Assert.Equal(Record.TYPE.STATE2, ((Record)root.Nodes[1].Tag).Type);
+		Assert.Equal(Color.LightGreen, root.Nodes[1].BackColor);
+	}
+
+	[Fact]
+	public void ReportViewJoinsOlderRecordsUnderKeyRecords()
+	{
+		var view = new ReportView { JoinNodes = true };
+		view.RefreshNodes(new[] { Buffer(42, Key(0, 0), Reset(1, "S"), Key(2, 0), Reset(3, "S")) });
+		var nodes = view.Nodes[0].Nodes;
+		// the newest reset stays on top; each key record takes the older records up to the next key
+		Assert.Equal(3, nodes.Count);
+		Assert.IsType<Record.Reset>(nodes[0].Tag);
+		Assert.Equal(Record.TYPE.STATE2, ((Record)nodes[1].Tag).Type);
+		Assert.IsType<Record.Reset>(Assert.Single(nodes[1].Nodes.Cast<TreeNode>()).Tag);
+		Assert.Empty(nodes[2].Nodes.Cast<TreeNode>());
+	}
+
+	class Sec : ILevelSecurityProvider { public LevelSecurity GetLevelSecurity(uint devid) => new LevelSecurity("1234", PROTOCOL.Stream); }
+
+	[Fact]
+	public void PacketViewListsSentAndReceivedPackets()
+	{
+		const uint id = 7560043;
+		var unit = new LevelUnit.Unit(id, "1234");
+		var link = new Link.Tcp { Address = new IPEndPoint(IPAddress.Loopback, unit.Listen(0)), SecurityProvider = new Sec() };
+		var view = new PacketView();
+		try
+		{
+			var h = view.Handle;
+			view.Link = link;
+			link.Open();
+			for (int i = 0; i < 100 && !link.IsOn; i++) Thread.Sleep(50);
+			using (var tx = new Transmitter { Link = link, DeviceId = id }) Assert.True(tx.Send(SERVICE.version)?.Good);
+			TreeNode req = null;
+			for (int i = 0; i < 50 && req == null; i++)
+			{
+				Application.DoEvents(); Thread.Sleep(100);
+				foreach (TreeNode n in view.Nodes)
+					if (PacketView.PacketForNode(n, false) is Packet p && p.Service == SERVICE.version && p.State == PacketState.Sent && n.Nodes.Count > 0) req = n;
+			}
+			// the request is listed in the sent colour with the unit's reply under it
+			Assert.NotNull(req);
+			Assert.Equal(view.TxColor, req.ForeColor);
+			var rx = PacketView.PacketForNode(req.Nodes[0], false);
+			Assert.Equal(PacketState.Received, rx.State);
+			Assert.IsType<Versions>(rx.Payload);
+		}
+		finally { view.Dispose(); link.Close(); unit.Stop(); }
+	}
+
+	class Map : ReportAndMap
+	{
+		public GMapControl Gmap => map;
+		public void Show(ReportView.Buffer log) { bool change = false; RefreshNode(log, ref change); if (change) EndUpdate(); }
+	}
+
+	[Fact]
+	public void ReportAndMapCentresOnSelectedPosition()
+	{
+		var m = new Map { MapProvider = GMapLevelOsmProvider.Instance };
+		m.CreateControl();
+		m.Show(Buffer(7, Key(0, 0, 49.5, 17.25), Reset(1, "P")));
+		var root = m.Nodes[0];
+		m.SelectedNode = root.Nodes[0]; // the reset holds no position: the map stays
+		Assert.Equal(50.4210, m.Gmap.Position.Lat, 4);
+		m.SelectedNode = root.Nodes[1];
+		Assert.Equal(49.5, m.Gmap.Position.Lat, 4);
+		Assert.Equal(17.25, m.Gmap.Position.Lng, 4);
+	}
+}
