@@ -5,7 +5,6 @@ using System.Drawing.Design;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using INI = Solvario.INI;
 using M = System.Math;
 
 namespace Level

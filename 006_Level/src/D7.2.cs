@@ -220,6 +220,10 @@ namespace Level
 					case ListChangedType.ItemMoved:
 						ListUtil.Move(Controls, e.OldIndex, e.NewIndex);
 						break;
+					case ListChangedType.ItemChanged:
+						// A morphed connection replaced the old one, so its button is replaced too.
+						if (this[e.NewIndex].con != cons[e.NewIndex]) Controls.ReplaceAt(e.NewIndex, new ConBtn(cons[e.NewIndex], bclick));
+						break;
 					case ListChangedType.Reset:
 						SuspendLayout();
 						Controls.Clear();
@@ -395,7 +399,7 @@ namespace Level
 								btUdp.Checked = true;
 								var udp = (Con.Udp)con;
 								edPass.Text = udp.Password;
-								edKey.Text = udp.Protocol == PROTOCOL.CRYPTO ? udp.Key.ToString() : "";
+								edKey.Text = udp.Protocol == PROTOCOL.AES ? udp.Key.ToString() : "";
 								edPort.Text = STR.ToInvariantString(udp.Port);
 								break;
 							}
@@ -490,7 +494,7 @@ namespace Level
 							var udp = (Con.Udp)con.Morph(Con.T.UDP);
                             udp.Name = edName.Text;
 							udp.Password = edPass.Text;
-							udp.Protocol = edKey.TextLength > 0 ? PROTOCOL.CRYPTO : PROTOCOL.NORMAL;
+							udp.Protocol = edKey.TextLength > 0 ? PROTOCOL.AES : PROTOCOL.Packet;
 							udp.Key = key;
 							udp.Port = (ushort)port;
 							Done(udp);

@@ -11,7 +11,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using System.Xml.Serialization;
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 
 namespace Level
 {
@@ -74,12 +74,18 @@ namespace Level
 				[XmlItemAttribute(1, typeof(Usb))]
 				[XmlItemAttribute(2, typeof(Tcp))]
 				[XmlItemAttribute(3, typeof(Udp))]
-				public class List : FireList<Con>.Binding { }
+				public class List : FireList<Con>.Hooking
+				{
+					// A morphed connection takes the place of the old one (ConsPanel.AttrsDone relies on it).
+					protected override void HookItem(Con item) { base.HookItem(item); item.Morphed += ItemMorphed; }
+					protected override void UnhookItem(Con item) { item.Morphed -= ItemMorphed; base.UnhookItem(item); }
+					void ItemMorphed(object sender, MorphEventArgs e) { int i = IndexOf((Con)sender); if (i >= 0 && e.NewValue is Con) this[i] = (Con)e.NewValue; }
+				}
 
 				/// <summary>
 				/// Spojení přes server
 				/// </summary>
-				[PropsAttribute("Name,UserName,Password,DeviceId")]
+				[PropsAttribute("Name,UserName,Password,DeviceId"), XmlProps("Name,Address,UserName,Password,DeviceId")]
 				public class Server : Con
 				{
 					/// <summary>
@@ -196,7 +202,7 @@ namespace Level
 					/// </summary>
 					[DisplayAttribute("Protocol", "Protokol")]
 					[XmlA("proto")]
-					[Default(PROTOCOL.OFF)]
+					[Default(PROTOCOL.Packet)]
 					public PROTOCOL Protocol
 					{
 						get { return proto; }
@@ -333,7 +339,7 @@ namespace Level
 				public abstract class Stream : LSec
 				{
 					/// <summary><inheritdoc/></summary>
-					public Stream() { proto = PROTOCOL.NETSTREAM; }
+					public Stream() { proto = PROTOCOL.Stream; }
 
 					/// <summary>
 					/// Protokol
@@ -342,7 +348,7 @@ namespace Level
 					[Browsable(false)]
 					[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 					public new PROTOCOL Protocol
-					{ get { return PROTOCOL.NETSTREAM; } }
+					{ get { return PROTOCOL.Stream; } }
 
 					/// <summary>
 					/// Šifrovací klíč
@@ -516,7 +522,7 @@ namespace Level
 						this.psw = pass;
 						this.key = key;
 						this.port = port;
-						this.proto = PROTOCOL.AES128;
+						this.proto = PROTOCOL.AES;
 					}
 				}
 			}
@@ -1187,7 +1193,7 @@ namespace Level
 					ushort offset = 0;
 					// Stream protocols use 512 byte chunks and the others 1024; the same size is
 					// requested and added to the offset every round.
-					ushort size = (ushort)(sec.Protocol == PROTOCOL.NETSTREAM || sec.Protocol == PROTOCOL.AESSTREAM ? 512 : 1024);
+					ushort size = (ushort)(sec.Protocol == PROTOCOL.Stream ? 512 : 1024);
 					XfRead read;
 					do
 					{
@@ -1281,7 +1287,7 @@ namespace Level
 			/// <returns>výchozí</returns>
 			TriState IXmlOptional.IsPropDefault(string name)
 			{
-				return TriState.Default;
+				return TriState.Unspecified;
 			}
 			#endregion
 

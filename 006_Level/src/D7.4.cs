@@ -4,10 +4,6 @@ using Solvario;
 
 namespace Level
 {
-	[TypeConverter(typeof(D7Converter))]
-	[XmlItem(0, typeof(Page))]
-	[Display("Mobile Application", "Mobilní aplikace", EnItem = "page", CzItem = "stránku")]
-	[Props(".")]
 	public partial class D7 : Notifying.WithDirtyFlag, IClearable, IListSource, IDescriptor
 	{
 		#region ViewCtrl class
@@ -287,7 +283,7 @@ namespace Level
 			{
 				// A row with an explicit layout overrides the inherited orientation; only Normal
 				// defers to the parent.
-				if ((def != null) && (def.Layout != RowBase.L.Normal))
+				if ((def != null) && (def.Layout != RowBase.L.Default))
 				{
 					return def.Layout == RowBase.L.Portrait;
 				}

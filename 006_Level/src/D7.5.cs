@@ -895,7 +895,7 @@ namespace Level
         if (unit == null) return; // design
         ViewSwitch view = (ViewSwitch)sender;
         target = view; view.Disable = true;
-        this.command = STR.Invariant("{0} {1}", view.Definition.Item, view.Value ? "1" : "0");
+        this.command = STR.Invariant("{0} {1}", view.Definition.Item, view.Value != view.Definition.Invert ? "1" : "0");
         unit.Once += ExecCommand;
       }
 

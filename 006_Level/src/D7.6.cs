@@ -10,10 +10,6 @@ using System.Windows.Forms;
 
 namespace Level
 {
-	[global::Solvario.PropsAttribute(".")]
-	[global::Solvario.XmlItemAttribute(0, typeof(D7.Page))]
-	[global::Solvario.DisplayAttribute("Mobile Application", "Mobilní aplikace", EnItem="page", CzItem="stránku")]
-	[TypeConverter(typeof(D7.D7Converter))]
 	public partial class D7 : Solvario.Notifying.WithDirtyFlag, global::Solvario.IClearable, IListSource, global::Solvario.IDescriptor
 	{
         [global::Solvario.PropsAttribute("Label,Icon,Comment,Visible,Condition,ColSpan,Height,Style")]
@@ -120,7 +116,7 @@ namespace Level
 
 			// XML members
 
-			protected string l;
+			protected string l = "";
 			protected string label = "";
 			protected string icon = "";
 			protected string comment = "";
@@ -606,6 +602,7 @@ namespace Level
         public abstract class Named : Container, global::Solvario.ILongNamed, global::Solvario.INamed
 		{
 			public TreeNode node;
+			public event EventHandler NameChanged;
 
 			public abstract string GetAbbr();
 
@@ -659,7 +656,7 @@ namespace Level
 					root.space[name = value] = this;
 					if (node != null)
 						node.Text = GetLongName();
-					OnPropertyChanged("Name");
+					OnPropertyChanged("Name"); NameChanged?.Invoke(this, EventArgs.Empty);
 				}
 			}
 			protected internal string name = "";

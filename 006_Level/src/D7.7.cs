@@ -5,14 +5,10 @@ using System.Reflection;
 using System.Windows.Forms;
 
 using Solvario;
-using Solvario.Lang;
-using Solvario.Notifying;
+using static Solvario.Lang;
+using static Solvario.Notifying;
 
 namespace Level {
-    [Display("Mobile Application", "Mobilní aplikace", EnItem="page", CzItem="stránku")]
-    [Props(".")]
-    [XmlItem(0, typeof(Page))]
-    [TypeConverter(typeof(D7Converter))]
     public partial class D7 : WithDirtyFlag, IClearable, IListSource, IDescriptor
     {
         #region D7Converter

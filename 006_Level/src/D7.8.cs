@@ -11,7 +11,7 @@ using System.Windows.Forms.Design;
 using System.Xml;
 
 using Solvario;
-using Solvario.Lang;
+using static Solvario.Lang;
 
 using DC = System.ComponentModel.DefaultValueAttribute;
 using DN = System.ComponentModel.NotifyParentPropertyAttribute;
@@ -67,7 +67,7 @@ namespace Level
 						// Bits are packed per month in blocks of MaxNameLength, and the day bitmap
 						// starts at byte 8 of data. Bit idx is bit (idx & 7) of byte 8 + (idx >>
 						// 3).
-						int idx = i + month * MaxNameLength;
+						int idx = i + 1 + month * MaxNameLength;
 						buttons[i].Checked = data != null 
 							&& (data[8 + (idx >> 3)] & (1 << (idx & 7))) != 0;
 					}
@@ -194,18 +194,6 @@ namespace Level
 		#endregion
 
 		#region View definition
-
-		public interface IView : IEnumerable<IView>
-		{
-			bool Design { get; }
-			bool Mobile { get; }
-			bool Disable { get; set; }
-			D7.Styles Styles { get; }
-			Obj Definition { get; }
-			int ColumnSpan { get; }
-			void CheckMouseDrag(bool move);
-			void OnStylesChanged(string what);
-		}
 
 		public class View<T> : ViewCtrl<T>, IView where T : Container
 		{

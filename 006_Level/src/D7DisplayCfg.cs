@@ -3,7 +3,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.ComponentModel;
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 using Level;
 
 namespace Level
@@ -441,7 +441,7 @@ namespace Level
             [DefaultAttribute("")]
             [Browsable(false)]
             [DisplayAttribute("Czech Text 0 (Low/Off)", "Český text 0 (vypnuto)")]
-            public string CzechText0 { get { return text0_cz; } set { Set("CezchText0", ref text0_cz, value); } }
+            public string CzechText0 { get { return text0_cz; } set { Set("CzechText0", ref text0_cz, value); } }
             protected string text0_en = "";
             [XmlA("text0.en")]
             [DefaultAttribute("")]

@@ -100,7 +100,7 @@ namespace Level {
                     DefFont = new Font("Arial", 16);
                     var ind = Color.FromArgb(0, 104, 157);
 
-                    Button.Render = ButtonRender.FancyGlass;
+                    Button.Render = ButtonRender.Smooth;
                     Button.ForeColor = BoxBack;
                     Button.FillColor = Color.FromArgb(0xC4, ind);
                     Button.BlurColor = Color.FromArgb(0, 80, 127);
@@ -115,9 +115,9 @@ namespace Level {
                     Button.OuterColor = ind;
                     Button.MiddleColor = ind;
                     Button.InnerColor = ind;
-                    Button.OuterBorder = Border.Rim;
-                    Button.MiddleBorder = Border.Thick;
-                    Button.InnerBorder = Border.Rim;
+                    Button.OuterBorder = Border.RaisedTn;
+                    Button.MiddleBorder = Border.Raised;
+                    Button.InnerBorder = Border.RaisedTn;
                     Button.LabelColor = LblFore;
 
                     // Hover is based on the normal button style and changes only the values set
@@ -127,16 +127,16 @@ namespace Level {
                     bhover.ForeColor = Color.White;
                     bhover.OuterSpace = 0;
                     bhover.OuterRadius = 6;
-                    bhover.MiddleBorder = Border.Thick;
-                    bhover.OuterBorder = Border.Medium;
+                    bhover.MiddleBorder = Border.Raised;
+                    bhover.OuterBorder = Border.RaisedLt;
                     bhover.LabelColor = LblActive;
 
                     // Press builds on hover, so a pressed button keeps the hover values it does
                     // not override.
                     var bpress = Button.Press;
                     bpress.Source = bhover;
-                    bpress.OuterBorder = Border.Fat;
-                    bpress.MiddleBorder = Border.Fat;
+                    bpress.OuterBorder = Border.RaisedEx;
+                    bpress.MiddleBorder = Border.RaisedEx;
                     bpress.TextOffset = new Point(1, 1);
                     bpress.LabelColor = LblActive;
                     bpress.FillGradient = -30;
@@ -145,7 +145,7 @@ namespace Level {
                     Button.Focus.Source = bhover;
                     Button.Disabled.Source = Button;
                     Button.Disabled.ForeColor = Color.Black;
-                    Button.Disabled.InnerBorder = Border.Medium;
+                    Button.Disabled.InnerBorder = Border.RaisedLt;
                     Button.Disabled.FillGradient = 15;
                     Button.Disabled.FillColor = Color.FromArgb(0x78, ind);
 

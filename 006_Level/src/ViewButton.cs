@@ -155,13 +155,21 @@ namespace Level
 				// owner.
 				get { return 0; }
 			}
+
+			/// <summary>
+			/// One box height, as the scrolling lists (connection list) stack their buttons.
+			/// </summary>
+			public override System.Drawing.Size GetPreferredSize(System.Drawing.Size proposedSize)
+			{
+				return new System.Drawing.Size(proposedSize.Width, Styles.BH);
+			}
 		}
 
 		#endregion ViewButtonBase class
 
 		#region ViewButton<T> class
 
-		public abstract class ViewButton<T> : ViewButtonBase where T : RowBase
+		public abstract class ViewButton<T> : ViewButtonBase, IView where T : RowBase
 		{
 			/// <summary>
 			/// Embedded configuration reference.
@@ -228,7 +236,7 @@ namespace Level
 			{
 				// Same rule as for other views: an explicit row layout overrides the parent's
 				// orientation.
-				if ((def != null) && (def.Layout != RowBase.L.Normal))
+				if ((def != null) && (def.Layout != RowBase.L.Default))
 				{
 					return def.Layout == RowBase.L.Portrait;
 				}
@@ -358,7 +366,7 @@ namespace Level
 			/// <summary>
 			/// Determines whether the switch is set. Use only TriStates.On or TriStates.Off.
 			/// </summary>
-			protected Solvario.TriState val = Solvario.TriState.Undefined;
+			protected Solvario.TriState val = Solvario.TriState.Unspecified;
 
 			/// <summary>
 			/// This is the standard constructor.
@@ -383,7 +391,7 @@ namespace Level
 				this.def = def;
 				// In design the switch shows Off so it can be toggled; at run time it stays
 				// Undefined (knob centred, clicks ignored) until Value is set.
-				val = Design ? Solvario.TriState.Off : Solvario.TriState.Undefined;
+				val = Design ? Solvario.TriState.No : Solvario.TriState.Unspecified;
 				if (!Solvario.STR.IsNullOrEmpty(def.Label))
 				{
 					base.Label = def.Label;
@@ -418,10 +426,10 @@ namespace Level
 			/// </summary>
 			public bool Value
 			{
-				get { return val == Solvario.TriState.On; }
+				get { return val == Solvario.TriState.Yes; }
 				set
 				{
-					Solvario.TriState v = value ? Solvario.TriState.On : Solvario.TriState.Off;
+					Solvario.TriState v = value ? Solvario.TriState.Yes : Solvario.TriState.No;
 					// Assigning the current value does not repaint.
 					if (val == v) return;
 					val = v;
@@ -437,7 +445,7 @@ namespace Level
 			{
 				// Read-only switches and switches with no value yet ignore clicks and raise no
 				// Click event.
-				if (def.ReadOnly || val == Solvario.TriState.Undefined) return;
+				if (def.ReadOnly || val == Solvario.TriState.Unspecified) return;
 				Value = !Value;
 				base.OnClick(e);
 			}
@@ -455,7 +463,7 @@ namespace Level
 				// The track is always drawn pressed, and the knob over it in the current style.
 				base.PaintButton(e, ref rc, this.style.Press);
 				System.Drawing.Rectangle knob;
-				if (val == Solvario.TriState.Off)
+				if (val == Solvario.TriState.No)
 				{
 					// Off: a knob 1.5 heights wide at the left, with Text0 in the remaining space
 					// to its right.
@@ -464,7 +472,7 @@ namespace Level
 					PaintText(e, new System.Drawing.Rectangle(rc.X + rc.Height * 3 / 2, rc.Y, rc.Width - rc.Height * 2, rc.Height), this.style.Press, def.Text0);
 					return;
 				}
-				if (val == Solvario.TriState.On)
+				if (val == Solvario.TriState.Yes)
 				{
 					// On: the knob sits at the right edge, with Text1 to its left.
 					knob = new System.Drawing.Rectangle(rc.X + rc.Width - rc.Height * 3 / 2, rc.Y, rc.Height * 3 / 2, rc.Height);

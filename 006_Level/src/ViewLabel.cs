@@ -7,7 +7,7 @@ namespace Level
 	{
 		#region ViewLabel class
 
-		public class ViewLabel : ViewLabelBase
+		public class ViewLabel : ViewLabelBase, IView
 		{
 			/// <summary>
 			/// Embedded configuration reference.
