@@ -479,7 +479,7 @@ namespace Level
                 {
                     // Maps the same moment onto the other panel's seconds, clamped to its ends.
                     // Example: tm 95 s after the other panel's dtFirst sets its slider to 95.
-                    other.tbTime.Value = tm <= other.dtFirst ? 0 : tm >= other.dtLast ? other.tbTime.Maximum : (int)Math.Round((tm - other.dtFirst).TotalSeconds);
+                    other.tbTime.Value = tm <= other.dtFirst ? 0 : tm >= other.dtLast ? other.tbTime.Maximum : Math.Min(other.tbTime.Maximum, (int)Math.Round((tm - other.dtFirst).TotalSeconds));
                 }
             }
 
@@ -1379,7 +1379,7 @@ namespace Level
                             link = new Link.Com
                             {
                                 LocalPort = port,
-                                SecurityProvider = new LevelSecurity(edPsw.Text, PROTOCOL.V2),
+                                SecurityProvider = new LevelSecurity(edPsw.Text, PROTOCOL.Packet),
                             };
                             link.On += linkOn;
                             link.Off += linkOff;
@@ -1493,18 +1493,26 @@ namespace Level
                     svdlg = new SaveFileDialog() { Filter = fileFilter, DefaultExt = "lct" };
                 }
                 if (svdlg.ShowDialog() != DialogResult.OK) return;
+                save(svdlg.FileName, svdlg.FilterIndex);
+            }
+
+            /// <summary>
+            /// Saves the view as a .lct file (kind 1) or a CAN LAB log (kind 2).
+            /// </summary>
+            internal void save(string path, int kind)
+            {
                 NotesUpdate(false);
                 btSave.Enabled = false;
                 btLoad.Enabled = false;
                 System.IO.FileStream fs = null;
                 try
                 {
-                    fs = new System.IO.FileStream(svdlg.FileName, System.IO.FileMode.Create);
+                    fs = new System.IO.FileStream(path, System.IO.FileMode.Create);
                     // CAN LAB export. Every stored sample is expanded back into its repeats, with
                     // times spread evenly between first and last seen. Example: rep 3, first seen
                     // 10 s, last seen 14 s gives copies at 10, 11 and 12 s, plus the sample itself
                     // at 14 s.
-                    if (svdlg.FilterIndex == 2) // CANLab
+                    if (kind == 2) // CANLab
                     {
                         StringBuilder sb = new StringBuilder();
                         int idx = 0;
@@ -1592,14 +1600,22 @@ namespace Level
                     lddlg = new OpenFileDialog() { Filter = fileFilter, DefaultExt = "lct" };
                 }
                 if (lddlg.ShowDialog() != DialogResult.OK) return;
+                load(lddlg.FileName, lddlg.FilterIndex);
+            }
+
+            /// <summary>
+            /// Loads a saved .lct file (kind 1) or a CAN LAB log (kind 2) into the view.
+            /// </summary>
+            internal void load(string path, int kind)
+            {
                 List<ulong> hides = null;
                 btSave.Enabled = false;
                 btLoad.Enabled = false;
                 System.IO.FileStream fs = null;
                 try
                 {
-                    fs = new System.IO.FileStream(lddlg.FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-                    if (lddlg.FilterIndex == 2) // CANLab
+                    fs = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+                    if (kind == 2) // CANLab
                     {
                         string ln;
                         using (System.IO.StreamReader sr = new System.IO.StreamReader(fs))
@@ -2375,7 +2391,7 @@ namespace Level
                     // comm
                     if (ver == null)
                     {
-                        Send(SERVICE.VERSIONS);
+                        Send(SERVICE.version);
                         if (ver == null)
                         {
                             restart = true;
@@ -2464,7 +2480,7 @@ namespace Level
                         }
 
                         if (IsDisposed || shutdown) return;
-                        var y = Send(SERVICE.CANRECV);
+                        var y = Send(SERVICE.canReceive);
                         if (IsDisposed || shutdown) return;
                         var z = y == null ? null : y.Payload as CanReceive;
                         // Receive results are queued under the lock. process takes them in batches

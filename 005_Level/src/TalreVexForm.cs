@@ -64,7 +64,7 @@ namespace Level
 					{
 						// Both the current and previous reading are checked so a key seen between
 						// polls is not lost.
-						if (PacketUtils.GetPayload(Send(SERVICE.SHN80X)) is DallasKeys keys)
+						if (PacketUtils.GetPayload(Send(SERVICE.getKey)) is DallasKeys keys)
 						{
 							check(keys.curr.addr);
 							check(keys.prev.addr);
@@ -72,10 +72,10 @@ namespace Level
 
 						// The short pause gives the device time after REHASH before DALLAS_FIND is
 						// sent.
-						Send(SERVICE.REHASH);
+						Send(SERVICE.owbSearch);
 						Thread.Sleep(100);
 
-						var r = Send(SERVICE.DALLAS_FIND);
+						var r = Send(SERVICE.owbNew);
 						if (r != null)
 						{
 							if (r.Payload is DallasFound found)
@@ -192,7 +192,7 @@ namespace Level
 					{
 						LocalPort = port,
 						SecurityProvider =
-							new LevelSecurity(edPsw.Text, PROTOCOL.SECURE)
+							new LevelSecurity(edPsw.Text, PROTOCOL.Packet)
 					};
 
 					main.Clear();

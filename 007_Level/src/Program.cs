@@ -8,7 +8,7 @@ namespace Level {
 	class LevelFindForm:FireForm {
 		[STAThread]
 		static void Main() {
-			UI.Init(zoomable:false);
+			UI.Init(compatibleTextRendering:false);
 			UI.Run(new LevelFindForm());
 		}
 		DebugLog log = new DebugLog { Dock = DockStyle.Fill, Font = MonoFont };
@@ -16,7 +16,7 @@ namespace Level {
 		Button btExit = new Button { Text = "Exit", Dock = DockStyle.Bottom };
 		Thread main;
 
-		LevelSecurity lsec = new LevelSecurity("<device-password>",PROTOCOL.appSECURITY2);
+		LevelSecurity lsec = new LevelSecurity("<device-password>",PROTOCOL.Packet);
 
 		internal LevelFindForm() {
 			EnText = "Level COM/USB Unit Finder";
@@ -53,7 +53,7 @@ namespace Level {
 					if(!System.IO.File.Exists("/dev/ttyACM"+N))
 						continue;
 					try {
-						new MyTx(log,new Link.Com(new ComStream(N+20)) { SecurityProvider=lsec });
+						new MyTx(log,new Link.Com(new ComStream(N+20)) { SecurityProvider=lsec }).Join();
 					} catch {
 
 					}
@@ -63,7 +63,7 @@ namespace Level {
 					try {
 						// Port names are assumed to start with "COM"; the number after it is
 						// parsed, and a name that fails to parse throws and is skipped.
-						new MyTx(log,new Link.Com(new ComStream(int.Parse(N.Substring(3)))) { SecurityProvider=lsec });
+						new MyTx(log,new Link.Com(new ComStream(int.Parse(N.Substring(3)))) { SecurityProvider=lsec }).Join();
 					} catch {
 
 					}
@@ -83,20 +83,20 @@ namespace Level {
 				Start(this,EventArgs.Empty);
 			}
 			protected override void Core() {
-				Packet pck=Send(SERVICE.ss222VersionInfo);
+				Packet pck=Send(SERVICE.version);
 				if(pck!=null) {
 					// On a denied answer, access is requested and the query is sent once more; the
 					// first reply is kept if the retry gets none.
-					if(pck.ConfCode==PacketCode.ParameterDenied) {
+					if(pck.ConfCode==PacketCode.Denied) {
 						SetAccess();
-						Packet pk2=Send(SERVICE.ss222VersionInfo);
+						Packet pk2=Send(SERVICE.version);
 						if(pk2!=null)
 							pck=pk2;
 					}
 					if(pck.Payload is Versions v)
 						log.Push(Color.Blue,"COM{0,-2:D} HW {2:D4}.{3:D2} FW {1}\r\n",((Link.Com)Link).LocalPort,v.FirmVerStr(),v.hwmajor,v.hwminor);
 					else {
-						if(pck.ConfCode==PacketCode.ParameterDenied) {
+						if(pck.ConfCode==PacketCode.Denied) {
 							log.Push(Color.Black,Lang.cz ? "COM{0,-2:D} - Přístup odepřen\r\n" : "COM{0,-2:D} - Access denied\r\n",((Link.Com)Link).LocalPort);
 						} else {
 							log.Push(Color.Black,Lang.cz ? "COM{0,-2:D} - Neznámá odpověď: {1:D} {2}\r\n" : "COM{0,-2:D} - Unknown answer: {1:D} {2}\r\n",((Link.Com)Link).LocalPort,pck.ConfCode,pck.ServiceName);

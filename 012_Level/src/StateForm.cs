@@ -7,15 +7,15 @@ using System.Windows.Forms;
 using System.Threading;
 using System.Xml.Serialization;
 using Solvario;
-using Status = Level.Payload.Status;
-using GPS = Level.Payload.GPS;
-using IoState = Level.Payload.IoState;
-using Versions = Level.Payload.Versions;
-using AnalogValues = Level.Payload.AnalogValues;
-using CanState = Level.Payload.CanState;
-using ReportState = Level.Payload.ReportState;
-using ReportBulk = Level.Payload.ReportBulk;
-using ReportRequest = Level.Payload.ReportRequest;
+using Status = Level.Status;
+using GPS = Level.GPS;
+using IoState = Level.IoState;
+using Versions = Level.Versions;
+using AnalogValues = Level.AnalogValues;
+using CanState = Level.CanState;
+using ReportState = Level.ReportState;
+using ReportBulk = Level.ReportBulk;
+using ReportRequest = Level.ReportRequest;
 
 namespace Level
 {
@@ -149,9 +149,15 @@ namespace Level
     { var r = dlgSave.ShowDialog();
       if(r!=System.Windows.Forms.DialogResult.OK)
         return;
+      using(var file=dlgSave.OpenFile()) export(file);
+    }
+    /// <summary>
+    /// Writes the reports held in db as CSV, one line per record.
+    /// </summary>
+    internal void export(Stream file)
+    {
       // This scratch builder belongs to Escape and is reused for every record.
       var sb = new StringBuilder();
-      using(var file=dlgSave.OpenFile())
       using(var wr=new StreamWriter(file))
       { wr.WriteLine("dev;type;time;data;raw");
         foreach(ReportView.Buffer buf in db.Values)
@@ -183,7 +189,7 @@ namespace Level
         }
         settings.Port = port;
         settings.Password = edPsw.Text;
-        link = new Link.Com() { LocalPort = port, SecurityProvider = new LevelSecurity(edPsw.Text,PROTOCOL.LEVEL2) };
+        link = new Link.Com() { LocalPort = port, SecurityProvider = new LevelSecurity(edPsw.Text,PROTOCOL.Packet) };
         edFwVer.Text = "OFF";
         edFwVer.BackColor = Color.Red;
         link.On += linkOn;
@@ -277,13 +283,13 @@ namespace Level
           for(int i=0;i<(int)MOD.MAX;i++) m.mod[i]=null;
           for(int i=0;i<(int)DEV.MAX;i++) m.dev[i]=null;
           SetAccess();
-          Send(SERVICE.VERSIONS);
+          Send(SERVICE.version);
           if(ver!=null)
           { restart = false;
             round = DateTime.UtcNow;
             while(!IsDisposed)
             { if(restart) break;
-              var st = PacketUtils.GetPayload(Send(SERVICE.STATUS)) as Status;
+              var st = PacketUtils.GetPayload(Send(SERVICE.status)) as Status;
               if(st!=null)
               { string gsm = st.gsm switch { 0=>"off", 1=>"ready", 2=>"ring", 3=>"dialing", 4=>"connected", _=>STR.ToInvariantString(st.gsm) };
                 string sim = st.sim switch { 0=>"unk", 1=>"none", 2=>"ok", 3=>"PIN", 4=>"PIN2", 5=>"PUK", 6=>"ERR", 7=>"PIC1", _=>STR.ToInvariantString(st.sim) };
@@ -293,20 +299,20 @@ namespace Level
                   gsm,sim,reg,st.sig,st.bts,gprs,st.bytes);
                 m.umod(); }
               if(restart) break;
-              var io = PacketUtils.GetPayload(Send(SERVICE.IOSTATES)) as IoState;
+              var io = PacketUtils.GetPayload(Send(SERVICE.getIO)) as IoState;
               if(io!=null)
               { m.sta[(int)STA.IO] = STR.Invariant("IO:   {0:D}{1:D}{2:D}{3:D}{4:D}-{5:D}{6:D}-{7:D}\r\nHW:   {8:D}{9:D}{10:D}{11:D}{12:D}-{13:D}{14:D}-{15:D}\r\n",
                   io.io&1,io.io>>1&1,io.io>>2&1,io.io>>3&1,io.io>>4&1,io.io>>5&1,io.io>>6&1,io.io>>7&1,
                   io.hw&1,io.hw>>1&1,io.hw>>2&1,io.hw>>3&1,io.hw>>4&1,io.hw>>5&1,io.hw>>6&1,io.hw>>7&1);
                 m.usta(); }
               if(restart) break;
-              var gps = PacketUtils.GetPayload(Send(SERVICE.GPS)) as GPS;
+              var gps = PacketUtils.GetPayload(Send(SERVICE.getGps)) as GPS;
               if(gps!=null)
               { m.mod[(int)MOD.GPSSTA] = !gps.valid ? "pos:    N/A\r\n" : STR.Invariant("time:   {0:yyyy-MM-dd HH:mm:ss}\r\npos:    {1:F6}° {2:F6}°\r\nalt:    {3,4:0} m ({4,4:0} m)\r\nspeed:  {5,5:F1} km/h course: {6,2:0}°\r\nfix:    {7} sat: {8} hdop: {9,4:F2}\r\n",
                   gps.time,gps.lat,gps.lon,gps.alt,gps.geo,gps.speed,gps.course,gps.fix,gps.sat,gps.hdop);
                 m.umod(); }
               if(restart) break;
-              var ai = PacketUtils.GetPayload(Send(SERVICE.ANALOG)) as AnalogValues;
+              var ai = PacketUtils.GetPayload(Send(SERVICE.getAIN)) as AnalogValues;
               if(ai!=null)
               { for(int i=0;i<ai.ains.Length;i++)
                 { if(i>0) sb.Append((i&1)==0?"\r\n":"    ");
@@ -316,7 +322,7 @@ namespace Level
                 sb.Length = 0;
                 m.udev(); }
               if(restart) break;
-              var can = PacketUtils.GetPayload(Send(SERVICE.CAN_STATE)) as CanState;
+              var can = PacketUtils.GetPayload(Send(SERVICE.canState)) as CanState;
               if(can!=null)
               { m.dev[(int)DEV.CAN] = STR.Invariant("CAN:  {0} @ {1}",
                   (can.mode&1u)==0u ? "DIS" : (can.mode&4u)!=0u ? "ABM" : "ENA",
@@ -330,7 +336,7 @@ namespace Level
                   can.pedal*0.4,can.load,can.ectemp-40,can.frate*0.05,can.fecon*0.001953125,can.hours*0.05,can.brake*0.4,can.weight*10,can.gear);
                 m.udev(); }
               if(restart) break;
-              var rep = PacketUtils.GetPayload(Send(SERVICE.REPORT_STATE)) as ReportState;
+              var rep = PacketUtils.GetPayload(Send(SERVICE.llInfo)) as ReportState;
               // Each poll round downloads at most 8 bulks of up to 512 bytes per unit, so a long
               // backlog is fetched over many rounds and the other panels keep refreshing.
               if(rep!=null) { for(int i=8;i>0;i--)
@@ -374,7 +380,7 @@ namespace Level
               if(restart) break;
               // The trailing VERSIONS request lets Process spot a swapped unit or a changed
               // firmware on every round.
-              Send(SERVICE.VERSIONS); } } }
+              Send(SERVICE.version); } } }
       }
 
       protected override void Finish(Exception x)

@@ -47,8 +47,8 @@ namespace Level {
         [XmlA("ifs")]
         [XmlNoWriteAttribute]
         public bool IntFileStream {
-            get => csi == ComStream.IMPL.IntFileStream;
-            set => ComImpl = value? ComStream.IMPL.IntFileStream : ComStream.IMPL.SerialPort;
+            get => csi == ComStream.IMPL.STREAM;
+            set => ComImpl = value? ComStream.IMPL.STREAM : ComStream.IMPL.SERIAL;
         }
         [XmlA("dbg")]
         public bool DebugPrints {

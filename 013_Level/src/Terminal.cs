@@ -449,9 +449,9 @@ namespace Level
         {
             // The interface choice cycles NI to FS to SP and back, and is mirrored on the other
             // terminal because it is one shared setting.
-            if (btIFS.Text == "NI") { other.btIFS.Text = btIFS.Text = "FS"; TerminalForm.settings.ComImpl = ComStream.IMPL.FileStream; }
-            else if (btIFS.Text == "FS") { other.btIFS.Text = btIFS.Text = "SP"; TerminalForm.settings.ComImpl = ComStream.IMPL.SerialPort; }
-            else { other.btIFS.Text = btIFS.Text = "NI"; TerminalForm.settings.ComImpl = ComStream.IMPL.NativeCode; }
+            if (btIFS.Text == "NI") { other.btIFS.Text = btIFS.Text = "FS"; TerminalForm.settings.ComImpl = ComStream.IMPL.STREAM; }
+            else if (btIFS.Text == "FS") { other.btIFS.Text = btIFS.Text = "SP"; TerminalForm.settings.ComImpl = ComStream.IMPL.SERIAL; }
+            else { other.btIFS.Text = btIFS.Text = "NI"; TerminalForm.settings.ComImpl = ComStream.IMPL.NATIVE; }
         }
         private void SyncClick(object sender, EventArgs e)
         {
@@ -582,7 +582,7 @@ namespace Level
                 // Ctrl+Z, Esc and Ctrl+C are sent as a trailing control character after the text.
                 // Ctrl+C only counts when nothing is selected, so copying a selection still works.
                 if (e.KeyChar != '\r') s += e.KeyChar;
-                else if (s.StartsWith("$PMTK") && s.LastIndexOf('*') != s.Length - 2)
+                else if (s.StartsWith("$PMTK") && s.LastIndexOf('*') != s.Length - 3)
                 {
                     byte check = 0;
                     int spos = s.Length;

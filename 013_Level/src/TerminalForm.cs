@@ -63,7 +63,7 @@ namespace Level {
             // The stream mode must be set before updateFromSettings runs, so the terminals start
             // with the configured sync and file-stream choice.
             Solvario.ComStream.UseAsync = !settings.Sync;
-            Solvario.ComStream.UseFileStream = settings.IntFileStream;
+            Solvario.ComStream.Implementation = settings.ComImpl;
             main.updateFromSettings();
             second.updateFromSettings();
             if(settings.Dual == MainSettings.YesNoSecond.no) {

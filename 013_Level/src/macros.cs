@@ -10,7 +10,7 @@ namespace Level
         /// An empty macro list counts as default, so it can be left out when saved.
         /// </summary>
         bool IXmlOptional.IsDefault { get { return Count == 0; } }
-        TriState IXmlOptional.IsPropDefault(string name) { return TriState.Unset; }
+        TriState IXmlOptional.IsPropDefault(string name) { return TriState.Unspecified; }
         public Macro Add(string name, string lines)
         {
             Macro macro = new Macro(name, lines);
@@ -28,6 +28,7 @@ namespace Level
     [XmlRoot("macro")] internal class Macro : XmlLines, INamed, INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
+        public event System.EventHandler NameChanged;
         protected virtual void     OnPropertyChanged(string prop) { PropertyChangedEventHandler handler = PropertyChanged; if (handler != null) InvokeUtils.SafeInvoke(handler, this, new PropertyChangedEventArgs(prop)); }
 
         protected string name = "";
@@ -39,7 +40,7 @@ namespace Level
             if(value == null) value = "";
             if(name == value) return;
             name = value;
-            OnPropertyChanged("Name");
+            OnPropertyChanged("Name"); NameChanged?.Invoke(this, System.EventArgs.Empty);
         }}
         [XmlA("tip"), Default("")]
         public string ToolTip { get { return tip; } set {

@@ -1,0 +1,169 @@
+// Tests of the small programs (CanbusForm, StateForm, TalreVex, Terminal) through their own classes,
+// where the job runs without a unit: files, export, key log, and a TCP line on 127.0.0.1.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Level;
+using Solvario;
+using Xunit;
+using Record = Level.Record;
+
+public class ProgramsTests
+{
+	const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+	static object Get(object o, string name) => o.GetType().GetField(name, Any).GetValue(o);
+	static object Call(object o, string name, params object[] args) => o.GetType().GetMethod(name, Any).Invoke(o, args);
+
+	/// <summary>Runs the shown window's messages until the log shows the text.</summary>
+	static string Shown(DebugLog log, string until)
+	{
+		for (int i = 0; i < 100 && !log.Text.Contains(until); i++) { Application.DoEvents(); Thread.Sleep(50); }
+		return log.Text;
+	}
+
+	[Fact]
+	public void CanbusMessagesSavedAsLctAndLoadedBack()
+	{
+		var t0 = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+		uint ccvs = 0x20000000 | 0x18FEF100, std = 0x123u << 18;
+		var a = new CanbusForm.CanPanel(true);
+		// CCVS1 at 50 km/h, repeated once, then 60 km/h; one standard frame
+		foreach (var f in new[] { (ccvs, 0x320000ul, 0), (ccvs, 0x320000ul, 1), (ccvs, 0x3C0000ul, 2), (std, 0x0102ul, 3) })
+			a.toproc.Add(new CanbusForm.MA { it = new CanReceive.M { id = f.Item1, st = 8u << 16, dta = f.Item2 }, tm = t0.AddSeconds(f.Item3), ft = t0.AddSeconds(f.Item3) });
+		a.process();
+		var path = Path.GetTempFileName();
+		a.save(path, 1);
+		var b = new CanbusForm.CanPanel(true);
+		b.load(path, 1);
+		File.Delete(path);
+
+		Assert.Equal(a.byidm.Keys, b.byidm.Keys);
+		foreach (var k in a.byidm.Keys)
+			Assert.Equal(a.byidm[k].Select(m => (m.lo, m.hi, m.tm, m.ft, m.rep)), b.byidm[k].Select(m => (m.lo, m.hi, m.tm, m.ft, m.rep)));
+		var speed = b.byidm[CanbusForm.MSG.GetHash(ccvs, 8, CanbusForm.V.Any)];
+		Assert.Equal(new uint[] { 0, 1 }, speed.Select(m => m.rep).ToArray());
+		Assert.StartsWith("speed= 60.00 km/h", ((TextBox)Get(speed.c, "edVals")).Text);
+	}
+
+	[Fact]
+	public void StateReportsExportedToCsv()
+	{
+		var t0 = new DateTime(2026, 3, 4, 5, 6, 0, DateTimeKind.Utc);
+		var ms = new MemoryStream();
+		ms.bigu(0);
+		for (int i = 0; i < 3; i++)
+		{
+			var r = new Record.State2 { type = Record.TYPE.STATE2, time = t0.AddMinutes(i), valid = true, lat = 50, lon = 14, speed = 30, course = 90 };
+			r.gpsTime = r.time; r.Build(); ms.Write(r.data, 0, r.data.Length);
+		}
+		var bulk = new ReportBulk(); bulk.Parse(ms.ToArray());
+		var form = new StateForm();
+		((ReportView.DBase)Get(form, "db"))[7560001u].Add(bulk, new ReportState(0, bulk.size, 3));
+		var csv = new MemoryStream();
+		form.export(csv);
+		var lines = Encoding.UTF8.GetString(csv.ToArray()).Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+
+		Assert.Equal("dev;type;time;data;raw", lines[0]);
+		Assert.Equal(4, lines.Length);
+		for (int i = 0; i < 3; i++)
+			Assert.StartsWith(STR.Invariant("7560001;{0,3:D};{1:yyyy-MM-dd HH:mm:ss};", (byte)Record.TYPE.STATE2, t0.AddMinutes(2 - i)), lines[1 + i]); // newest first
+	}
+
+	[Fact]
+	public void TalreVexLogsEachKeyOnce()
+	{
+		var form = new TalreVexForm();
+		form.Show();
+		var task = Activator.CreateInstance(form.GetType().GetNestedType("Task", BindingFlags.NonPublic), Any, null, new object[] { form }, null);
+		// a key of family 0x01 seen twice, a family 0x28 sensor and a second key
+		foreach (ulong addr in new[] { 0x00AABBCCDDEEFF01ul, 0x00AABBCCDDEEFF01ul, 0x0011223344556628ul, 0x0011223344556681ul })
+			Call(task, "check", addr);
+		var text = Shown((DebugLog)Get(form, "main"), "112233445566");
+		form.Close();
+
+		Assert.Equal(new[] { "AABBCCDDEEFF", "112233445566" }, text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+	}
+
+	/// <summary>A 127.0.0.1 peer that answers each line it gets with "OK line"; returns its port.</summary>
+	static int Peer(List<string> got)
+	{
+		var lsn = new TcpListener(IPAddress.Loopback, 0); lsn.Start();
+		new Thread(() =>
+		{
+			using (var s = lsn.AcceptTcpClient())
+			{
+				var st = s.GetStream(); var l = new StringBuilder();
+				// the terminal ends a line with CR alone
+				for (int c; (c = st.ReadByte()) >= 0;)
+				{
+					if (c != 13 && c != 10) { l.Append((char)c); continue; }
+					if (l.Length == 0) continue;
+					lock (got) got.Add(l.ToString());
+					var a = Encoding.ASCII.GetBytes("OK " + l + "\r\n"); st.Write(a, 0, a.Length);
+					l.Length = 0;
+				}
+			}
+			lsn.Stop();
+		}) { IsBackground = true }.Start();
+		return ((IPEndPoint)lsn.LocalEndpoint).Port;
+	}
+
+	/// <summary>Opens a terminal on the peer and types each line with Enter.</summary>
+	static Terminal Typed(List<string> got, params string[] lines)
+	{
+		var t = new Terminal { settings = TerminalForm.settings.Main };
+		t.edPort.Text = "127.0.0.1:" + Peer(got);
+		t.start(null, EventArgs.Empty);
+		var link = (Link)Get(t, "link");
+		for (int i = 0; i < 100 && !link.IsOn; i++) Thread.Sleep(50);
+		foreach (var l in lines)
+		{
+			((ComboBox)Get(t, "line")).Text = l;
+			Call(t, "lineKeyPress", t, new KeyPressEventArgs('\r'));
+		}
+		for (int i = 0; i < 100 && got.Count < lines.Length; i++) Thread.Sleep(50);
+		return t;
+	}
+
+	[Fact]
+	public void TerminalSendsLineShowsAnswerAndLogsIt()
+	{
+		var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".log");
+		var got = new List<string>();
+		var t = Typed(got);
+		var form = new Form();
+		form.Controls.Add(t);
+		form.Show();
+		((ToolStripItem)Get(t, "edLog")).Text = path;
+		Call(t, "LogClick", t, EventArgs.Empty);
+		((ComboBox)Get(t, "line")).Text = "ati";
+		Call(t, "lineKeyPress", t, new KeyPressEventArgs('\r'));
+		var text = Shown((DebugLog)Get(t, "box"), "OK ati");
+		Call(t, "LogClick", t, EventArgs.Empty);
+		t.stop();
+		form.Close();
+		var logged = File.ReadAllText(path);
+		File.Delete(path);
+
+		Assert.Contains("ati", got);
+		Assert.Contains("OK ati", text);
+		Assert.Contains("OK ati", logged);
+	}
+
+	[Fact]
+	public void TerminalAddsPmtkChecksumOnlyWhenMissing()
+	{
+		var got = new List<string>();
+		var t = Typed(got, "$PMTK000", "$PMTK000*", "$PMTK000*32");
+		t.stop();
+
+		Assert.Equal(new[] { "$PMTK000*32", "$PMTK000*32", "$PMTK000*32" }, got);
+	}
+}
