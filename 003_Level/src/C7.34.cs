@@ -338,6 +338,13 @@ namespace Level
             MobilEye = 14,
             [Display("16: Curtis 1232e-2121", XX = "curtis")]
             Curtis = 16,
+            /// <summary>
+            /// The two modes whose fuel level the unit reports in litres only.
+            /// </summary>
+            [Display("19: JDF (fuel in litres)", XX = "jdf")]
+            MOD_jdf = 19,
+            [Display("20: JDE (fuel in litres)", XX = "jde")]
+            MOD_jde = 20,
         }
 
         [TypeConverter(typeof(Solvario.FireEnum))]
