@@ -18,7 +18,7 @@ using Solvario;
 namespace LevelUnit
 {
 	/// <summary>The stand-in unit: its state and its answers.</summary>
-	public class Unit
+	public partial class Unit
 	{
 		public readonly uint devid;
 		public string psw;
@@ -27,9 +27,10 @@ namespace LevelUnit
 		public byte io, hw; public uint groups; public readonly uint[] cntr = new uint[8];
 		public double lat = 50.0755, lon = 14.4378;
 		public TimeSpan clock; // set time minus machine time
-		// configuration: basic and extended block, objects by id
+		// configuration: basic and extended block; objects outside it by id and name; named values set by text commands
 		public byte[] basic = new byte[0], extended = new byte[0];
-		readonly Dictionary<byte, byte[]> objs = new Dictionary<byte, byte[]>();
+		readonly Dictionary<string, byte[]> objs = new Dictionary<string, byte[]>();
+		readonly Dictionary<string, string> vars = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		// records held (offsets are byte positions in the unit's report memory)
 		public readonly List<Record> recs = new List<Record>(); public uint recEnd;
 		// firmware being written and the extra files by channel
@@ -150,9 +151,11 @@ namespace LevelUnit
 				case SERVICE.getObj: case SERVICE.setObj:
 				{
 					var o = new GetObject(); o.Parse(rx.Service == SERVICE.getObj ? Pad(d, 12 + d[11]) : d); // a get request is a SetObject without data
-					byte[] held; objs.TryGetValue(o.id, out held);
-					if (rx.Service == SERVICE.setObj) objs[o.id] = held = Put(held ?? new byte[0], o.at, o.data);
-					var got = ARR.SubArray(Put(held ?? new byte[0], (uint)(o.at + o.sz), new byte[0]), o.at, o.sz);
+					// an object of the held configuration (its record: OID, name[9], data), else one kept as it was sent
+					string key = o.id + ":" + o.name; int rec = ObjAt(o.id, o.name); uint at = (uint)(Math.Max(rec, 0) + o.at);
+					byte[] held; if (rec >= 0) held = extended; else objs.TryGetValue(key, out held);
+					if (rx.Service == SERVICE.setObj) { held = Put(held ?? new byte[0], at, o.data); if (rec >= 0) extended = held; else objs[key] = held; }
+					var got = ARR.SubArray(Put(held ?? new byte[0], at + o.sz, new byte[0]), (int)at, o.sz);
 					return Reply(rx, new SetObject(o.id, o.name, o.at, got));
 				}
 				// state
@@ -193,9 +196,9 @@ namespace LevelUnit
 					ms.WriteZeros(24 + 16 + 16 + 20 + 8 + 8);
 					return Reply(rx, ms);
 				case SERVICE.canState:
-					ms.b((byte)0).b((byte)0).b((byte)0).writeu(0).writeu(0).writeu(0).writeu(0).writeu(0).writeu(cntr[0]).writeu(0).WriteZeros(4).writew(0).writew(0).WriteZeros(4).writew(0).writew(0).WriteZeros(4).writeu(0).WriteZeros(4);
+					CanStateTo(ms); // from its CAN configuration and vehicle state (Can.cs)
 					return Reply(rx, ms);
-				case SERVICE.canReceive: ms.b((byte)0).writew((ushort)Environment.TickCount); return Reply(rx, ms); // no CAN bus on the stand-in: no boxes received
+				case SERVICE.canConfig: case SERVICE.canBoxCfg: case SERVICE.canMessage: case SERVICE.canReceive: return Can(rx, d); // Can.cs
 				case SERVICE.motionState: // standing still since the start
 					ms.writeu((uint)(DateTime.UtcNow - started).TotalSeconds).WriteZeros(14).b((byte)0).b((byte)0).WriteZeros(6).writew(0).WriteZeros(3 * 128);
 					return Reply(rx, ms);
@@ -291,8 +294,38 @@ namespace LevelUnit
 					var a = Text(t?.text ?? "", ses) as TxtPacket;
 					return Reply(rx, new TextLoad(a.text, t?.id ?? 0));
 				}
+				case SERVICE.txt: return Reply(rx, new TextLoad(Command((rx.Payload as TextLoad)?.text ?? "")));
 			}
 			return Reply(rx, PacketCode.Unsupported);
+		}
+
+		/// <summary>Text packet (8E TXTPKT): "name value" pairs set, "name ?" asks; the answer gives "name value" for each
+		/// ("." for no value). out1..out8 are the outputs of its I/O state, other names the values it was sent.</summary>
+		string Command(string line)
+		{
+			var w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries); var sb = new System.Text.StringBuilder();
+			for (int i = 0; i + 1 < w.Length; i += 2)
+			{
+				string n = w[i], v = w[i + 1]; int k = 0;
+				bool isOut = n.StartsWith("out", StringComparison.OrdinalIgnoreCase) && int.TryParse(n.Substring(3), NumberStyles.None, CultureInfo.InvariantCulture, out k) && k >= 1 && k <= 8;
+				if (v != "?") { if (isOut) io = (byte)(v == "0" ? io & ~(1 << k - 1) : io | 1 << k - 1); else vars[n] = v; }
+				if (!isOut && !vars.TryGetValue(n, out v)) v = ".";
+				sb.Append(sb.Length > 0 ? " " : "").Append(n).Append(' ').Append(isOut ? (io >> k - 1 & 1).ToString(CultureInfo.InvariantCulture) : v);
+			}
+			return sb.ToString();
+		}
+
+		/// <summary>Position in the extended block of the object with the OID id and the name in the held configuration
+		/// (the object table: count at 4, table offset at 6, offsets counted from 0x100), or -1.</summary>
+		int ObjAt(byte id, string name)
+		{
+			int n = extended.Length < 8 ? 0 : ARR.getw(extended, 4), tab = n == 0 ? 0 : ARR.getw(extended, 6) - 0x100;
+			for (int i = 0; i < n && tab >= 0 && tab + 2 * i + 2 <= extended.Length; i++)
+			{
+				int at = ARR.getw(extended, tab + 2 * i) - 0x100;
+				if (at >= 0 && at + 10 <= extended.Length && extended[at] == id && ARR.str(extended, at + 1, 9) == name) return at;
+			}
+			return -1;
 		}
 
 		/// <summary>Text terminal: login with the started password; other lines are echoed.</summary>
