@@ -23,6 +23,7 @@ namespace Solvario {
     /// Setting a smaller count removes the items past it from the end; a larger one adds new
     /// items.
     /// </summary>
+    [XmlNo, Browsable(false)]
     public int Count {
       get { return size; }
       set {

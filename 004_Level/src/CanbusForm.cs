@@ -1800,7 +1800,7 @@ namespace Level
                 UI.AddControl(boxes.Panel2, box = new DebugLog(main ? "MainBox" : "SecondBox") { Dock = DockStyle.Fill, Font = fMono, ReadOnly = true, MaxLines = 2100 });
                 UI.AddControl(snote.Panel1, boxes);
                 CreateNotesPanel(snote.Panel2);
-                UI.AddControls(this, new Control[] { snote, tbTime, tsAnalyze, tools });
+                UI.AddControls(this, new Control[] { snote, tbTime, tsAnalyze, cantools[7], cantools[6], cantools[5], cantools[4], cantools[3], cantools[2], cantools[1], cantools[0], tools });
                 this.Size = new Size(600, 500);
                 UI.ResumeAndPerformLayout(this, suspend);
                 btOpen.Click += start;

@@ -229,7 +229,7 @@ public partial class QuateRix
 						: (e.DeviceId == 0 ? "Do jednotky je již někdo spojen" : "Do jednotky {0:D8} je již někdo spojen")
 						, e.DeviceId);
 					break;
-				case Link.StateCode.PermissionDenied:
+				case Link.StateCode.CommandDenied:
 					token = EVTBAR.push (-1, !Lang.cz
 						?         (e.DeviceId == 0 ? "Insufficient rights" : "Missing rights for {0:D8}")
 						: (e.DeviceId == 0 ? "Nedostatečná práva" : "Nedostatečná práva pro {0:D8}")
@@ -240,12 +240,12 @@ public partial class QuateRix
 						? ("Connected to server")
 						: ("Spojen se serverem"));
 					break;
-				case Link.StateCode.ServerNotFound:
+				case Link.StateCode.NoConnection:
 					token = EVTBAR.push (-1, !Lang.cz
 						? ("Unable to connect to server")
 						: ("Nedaří se spojit se serverem"));
 					break;
-				case Link.StateCode.ServerRelocated:
+				case Link.StateCode.Closed:
 					token = EVTBAR.push (-1, !Lang.cz
 						? ("Server closed the connection")
 						: ("Server uzavřel spojení"));
@@ -255,13 +255,13 @@ public partial class QuateRix
 						? ("User denied")
 						: ("Uživatel odmítnut"));
 					break;
-				case Link.StateCode.UnitConfirmed:
+				case Link.StateCode.UnitConnected:
 					token = EVTBAR.push (2, !Lang.cz
 						?         (e.DeviceId == 0 ? "Connected to unit"             : "Connection to {0:D8} confirmed")
 						: (e.DeviceId == 0 ? "Spojeno do jednotky"             : "Spojení do {0:D8} potvrzeno")
 						, e.DeviceId);
 					break;
-				case Link.StateCode.UnitNotFound:
+				case Link.StateCode.CallReqNotSent:
 					token = EVTBAR.push (-2, !Lang.cz
 						?         (e.DeviceId == 0 ? "Connection request (callr) not sent" : "Connection request (callr) to {0:D8} not sent")
 						: (e.DeviceId == 0 ? "Žádost o spojení (callr) neodeslána" : "Žádost o spojení (callr) do {0:D8} neodeslána")
@@ -356,7 +356,7 @@ public partial class QuateRix
 				IDE.linksClosed();
 			foreach (Unit u in units.Values)
 			{
-				if (u.open != Unit.OPN.No)
+				if (u.open == Unit.OPN.No)
 				{
 					u.Close();
 					if (first)
@@ -490,11 +490,11 @@ public partial class QuateRix
 
 			switch (a.Service)
 			{
-				case SERVICE.Line:
-				case SERVICE.Menu:
-				case SERVICE.File:
-				case SERVICE.DateTime:
-				case SERVICE.Config:
+				case SERVICE.ping:
+				case SERVICE.notify:
+				case SERVICE.llMove:
+				case SERVICE.getRTC:
+				case SERVICE.getCFG:
 					// Only these services may announce a new unit. Creation is posted to the UI
 					// thread, and newUnit checks again under the lock, because a second packet can
 					// arrive before the first is handled.
@@ -550,6 +550,7 @@ public partial class QuateRix
 			phone =   src.phone;
 			tunnel =  src.tunnel;
 			conncmd = src.conncmd;
+			disccmd = src.disccmd;
 			type  =   src.type;
 			single  = src.single;
 			search  = src.search;

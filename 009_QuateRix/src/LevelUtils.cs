@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using Solvario;
 using GMap;
 using Level;
-using LevelGUI;
 
 public partial class QuateRix: FireForm, ILangAware, IMessageFilter
 {
@@ -388,7 +387,7 @@ public partial class ReportBar: Solvario.Strip, IStateView
             int W = Width - 2;
             double invMax = 1.0 / Max;
             X1 = Math.Max(0, Math.Min(W, (int)Math.Round(Math.Pow(Now * invMax, Power) * W)));
-            X3 = Math.Max(X2, Math.Min(W, (int)Math.Round(Math.Pow(End * invMax, Power) * W)));
+            X3 = Math.Max(X1, Math.Min(W, (int)Math.Round(Math.Pow(End * invMax, Power) * W)));
             X2 = Math.Max(X1, Math.Min(X3, (int)Math.Round(Math.Pow(Lim * invMax, Power) * W)));
         }
 

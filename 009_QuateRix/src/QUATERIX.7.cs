@@ -322,13 +322,12 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
                curr.Add(Record.ParseRecord(bytes, 0, bytes.Length, 0));
 
                // Only distinct timestamps after the year 2000 are counted when working out the
-               // order of the file. The counter names are swapped: desc counts rising steps and
-               // asc counts falling steps.
+               // order of the file: asc counts rising steps and desc counts falling steps.
                if (when.Year > 2000 && when != last)
                {
                   if (last.Year > 2000)
                   {
-                     if (when > last) desc++; else asc++;
+                     if (when > last) asc++; else desc++;
                   }
                   last = when;
                }
@@ -338,7 +337,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
          if (curr == null) return;
          if(sets == null)
          {
-            // The records are reversed unless rising steps outnumber falling ones, so an
+            // The records are reversed unless falling steps outnumber rising ones, so an
             // oldest-first file ends up newest-first. On a tie the list is still reversed.
             if (desc <= asc) curr.Reverse();
             // This assumes DBASE already holds an entry for every imported unit id.

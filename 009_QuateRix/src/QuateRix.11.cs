@@ -7,7 +7,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Solvario;
-using Level.C7;
+using static Level.C7;
 
 public partial class QuateRix : FireForm, ILangAware, IMessageFilter {
 	abstract partial class TreeBase: FireView {
@@ -231,7 +231,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter {
 				Items.Add(new ToolStripMenuItem((Lang.cz?"Klonuj akci ":"Clone Action ")+name, CloneBitmap, OnClone));
 				Items.Add(new ToolStripSeparator());
 				Items.Add(new ToolStripSeparator()); //shortcut line for gui accel
-			} else if (it is Named) { // : klonuj
+			} else if (it is Level.C7.Named) { // : klonuj
 				Items.Add(new ToolStripMenuItem((Lang.cz?"Klonuj ":"Clone ")+name, CloneBitmap, OnClone));
 				Items.Add(new ToolStripSeparator());
 				Items.Add(new ToolStripSeparator()); //shortcut line for gui accel
@@ -241,7 +241,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter {
 			} else if (canadd) {
 				Items.Add(new ToolStripMenuItem(STR.Invariant(Lang.cz?"Přidej do {0}:":"Add to {0}:",name)) { Font = BoldFont });
 				Items.Add(new ToolStripSeparator());
-				foreach (XmlItemAttribute att in XmlItemAttribute.NoInternals(it.GetType().GetAttributes<XmlItemAttribute>())) {
+				foreach (XmlItemAttribute att in XmlItemAttribute.NoInternals<XmlItemAttribute>(it.GetType().GetAttributes<XmlItemAttribute>())) {
 					if (att.Separe) { Items.Add(new ToolStripSeparator()); }
 					Items.Add(new ToolStripMenuItem(TYPE.GetDisplayName(att.Type),GetImageForType(att.Type), OnCreateItem) { Tag=att.Type });
 				}
@@ -313,12 +313,12 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter {
 				var sel = PROPS.Selected;
 				if (sel!=null && sel.Expandable) { sel.Expanded = true; }
 			} else {
-				var named = ret as Named;
+				var named = ret as Level.C7.Named;
 				if (named!=null && named.node!=null) {
 					// A new Command selects its parent Program, because commands have no tree node
 					// of their own.
 					if (named is Command) { // fce ma vlastni
-						TACT.Select(((Program)((Named)named).Parent).node);
+						TACT.Select(((Program)((Level.C7.Named)named).Parent).node);
 					} else {
 						named.node.TreeView.SelectedNode = named.node;
 					}

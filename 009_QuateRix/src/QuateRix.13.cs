@@ -15,8 +15,8 @@ using GMap.NET;
 
 using Solvario;
 using Level;
-using Level.LevelSecurity;
-using Level.Link;
+using static Level.LevelSecurity;
+using static Level.Link;
 
 public partial class QuateRix
 {

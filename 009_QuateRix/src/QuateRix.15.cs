@@ -2,10 +2,8 @@ using Solvario;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
-using Controls;
 using Level;
-using Level.C7;
-using LevelForms;
+using static Level.C7;
 using Number = System.Double;
 using C7 = Level.C7;
 using GMap.NET;
@@ -28,7 +26,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
 			internal C7.OID toid;
 			internal uint tmo, dly;
 			internal ushort aoff, toff, taoff;
-			internal TriState tena = TriState.Undefined;
+			internal TriState tena = TriState.Unspecified;
 
 			internal void notify(string prop)
 			{
@@ -50,7 +48,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
 				if (timer == null || tmo == uint.MaxValue) return "";
 				// Sub timers count whole seconds; every other timer counts hundredths, so 6000 is
 				// a minute and 360000 an hour. For example, 12345 shows as 2:03.45.
-				if (toid != C7.OID.Sub) {
+				if (toid != C7.OID.SECTMR) {
 					if (tmo < 360000)
 						return tmo < 6000 ? Lang.lfmt("{0:F2}s", tmo*0.01) :
 							Lang.lfmt("{0:D}:{1:D2}.{2:D2}", tmo/6000, tmo/100%60, tmo%100);
@@ -67,7 +65,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
 			public string Delay { get {
 				// Uses the same units and sentinel as Remains, applied to the configured delay.
 				if (timer == null || dly == uint.MaxValue) return "";
-				if (toid != C7.OID.Sub) {
+				if (toid != C7.OID.SECTMR) {
 					if (dly < 360000)
 						return dly < 6000 ? Lang.lfmt("{0:F2}s", dly*0.01) :
 							Lang.lfmt("{0:D}:{1:D2}.{2:D2}", dly/6000, dly/100%60, dly%100);
@@ -80,7 +78,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
 			[Display("Action", "Akce")]
 			public string TmrAction { get { return tact; } }
 			[Display("Enabled", "Povolen(a)")]
-			public string TmrEnabled { get { return tena == TriState.Undefined ? "" : Lang.cz ? tena == TriState.On ? "Ano" : "Ne" : tena == TriState.On ? "Yes" : "No"; } }
+			public string TmrEnabled { get { return tena == TriState.Unspecified ? "" : Lang.cz ? tena == TriState.Yes ? "Ano" : "Ne" : tena == TriState.Yes ? "Yes" : "No"; } }
 		}
 
 		public void OnLangChanged(object sender, EventArgs e)
@@ -182,17 +180,17 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
 							if ((run_act.addr & 32768) != 0) {
 								if (ao == null) action = STR.Invariant("(@{0:X4})", aoff);
 								else if (aax == null) action = STR.Invariant("({0})", ao.Name);
-								else action = STR.Invariant("({0}.{1})", aax.Parent.Name, aax.Name);
+								else action = STR.Invariant("({0}.{1})", ((C7.Named)aax.Parent).Name, aax.Name);
 							} else {
 								if (ao == null) action = STR.Invariant("@{0:X4}", aoff);
 								else if (aax == null) action = ao.Name;
-								else action = STR.Invariant("{0}.{1}", aax.Parent.Name, aax.Name);
+								else action = STR.Invariant("{0}.{1}", ((C7.Named)aax.Parent).Name, aax.Name);
 							}
 						}
 						var start = DateTime.MinValue;
 						string timer = null, tact = null;
 						C7.OID toid = (C7.OID)255;
-						TriState tena = TriState.Undefined;
+						TriState tena = TriState.Unspecified;
 						uint tmo = 0, dly = 0;
 						ushort toff = 0, taoff = 0;
 						if (i < runTmrs.Length) {
@@ -202,7 +200,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
 								if (tmr.Action is C7.Program prg) {
 									taoff = (ushort)prg.ObjectOffset;
 									tact = prg.GetLongName();
-									tena = prg.Enabled ? TriState.On : TriState.Off;
+									tena = prg.Enabled ? TriState.Yes : TriState.No;
 									// The group byte's bit 7 is the level that disables, and its
 									// low 7 bits pick a bit in G, M, S or F, 32 per bank. When the
 									// status bit equals that level, the program is shown as
@@ -213,7 +211,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
 										groupId &= 0x7f;
 										var grp = groupId < 32 ? big.G : groupId < 64 ? big.M :
 											groupId < 96 ? big.S : big.F;
-										if (grp[1u << groupId] == off) tena = TriState.Off;
+										if (grp[1u << groupId] == off) tena = TriState.No;
 									}
 								}
 							} else timer = STR.Invariant("@{0:X4}", run_tmr.addr);
@@ -221,7 +219,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
 							// Sub timers run on the seconds counter and are scaled by 100 to
 							// centiseconds for the start time. Other timers run on the centisecond
 							// counter.
-							if (run_tmr.type == (byte)C7.OID.Sub) {
+							if (run_tmr.type == (byte)C7.OID.SECTMR) {
 								// A zero timeout shows 0 remaining instead of computing a
 								// deadline.
 								tmo = run_tmr.tmo == 0 ? 0 : (uint)(run_tmr.from + run_tmr.tmo - run.seconds);
@@ -243,7 +241,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
 								} else timer = STR.Invariant("@{0:X4}", run_wait.addr);
 								// CommandEmpty makes Remains and Delay use centisecond formatting
 								// for waits.
-								toid = C7.OID.CommandEmpty;
+								toid = C7.OID.CMD;
 								tmo = dly = uint.MaxValue;
 								start = cs2dt(p2t - (int)(run.sync - run_wait.from));
 								if (wcmd is C7.Wait wait) {

@@ -5,11 +5,10 @@ using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 using Solvario;
-using Solvario.Grid;
+using static Solvario.Grid;
 using static Solvario.Strip;
 using Level;
-using Level.C7;
-using Level.Gui;
+using static Level.C7;
 
 partial class QuateRix
 {

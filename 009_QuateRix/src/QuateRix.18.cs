@@ -13,14 +13,10 @@ using System.Runtime.Serialization.Formatters.Binary;
 using Solvario;
 using static Solvario.UI;
 using static Solvario.STR;
-using Solvario.Serial;
-using Solvario.Grid;
-using Solvario.Strip;
+using static Solvario.Grid;
+using static Solvario.Strip;
 
-using LevelDisplay;
-using GVAL = Level.Gsm.GVAL;
 
-using SCALETYPE = LevelDisplay.ScaleType;
 
 
 /*----------------------------------------------------------------------------*/
@@ -146,7 +142,7 @@ public partial class QuateRix: FireForm, ILangAware, IMessageFilter
     internal ToolsContainer()
     {
       Dock = DockStyle.Fill;
-      AddControls(this, QuateRix.TOOLS, QuateRix.Tools.STATE, QuateRix.Tools.TEXT);
+      UI.AddControls(this, QuateRix.TOOLS, QuateRix.Tools.STATE, QuateRix.Tools.TEXT);
     }
 
     protected override void OnLayout(LayoutEventArgs levent)
@@ -262,7 +258,7 @@ public partial class QuateRix: FireForm, ILangAware, IMessageFilter
       {
         Level.Status.GsmExtras ex = sta.gsmex;
         if (ex != null)
-          s = Invariant("{0} ({1}@{2})", s, ex.tech == 0? "GSM": ex.tech == 1? "NB": ex.tech == 2? "M1": "???", ex.tech == 0? ex.band < 2? ex.band == 0? 850: 900: ex.band == 2? 1800: 1900: ex.band);
+          s = STR.Invariant("{0} ({1}@{2})", s, ex.tech == 0? "GSM": ex.tech == 1? "NB": ex.tech == 2? "M1": "???", ex.tech == 0? ex.band < 2? ex.band == 0? 850: 900: ex.band == 2? 1800: 1900: ex.band);
       }
       return s;
     }}
@@ -277,7 +273,7 @@ public partial class QuateRix: FireForm, ILangAware, IMessageFilter
       case 3: return Lang.cz? "Odmítnuto": "Denied";
       case 4: return "Error";
       case 5: return Lang.cz? "Roaming": "Roaming";
-      default:return Invariant("{0:D}", reg);
+      default:return STR.Invariant("{0:D}", reg);
       }
     }
 
@@ -294,7 +290,7 @@ public partial class QuateRix: FireForm, ILangAware, IMessageFilter
       case 1: return Lang.cz? "Připojuje": "Attaching";
       case 0: return "OFF";
       case 2: return "Online";
-      default:return Invariant("{0:D}", gprs);
+      default:return STR.Invariant("{0:D}", gprs);
       }
     }
 
@@ -385,7 +381,7 @@ public partial class QuateRix: FireForm, ILangAware, IMessageFilter
       case 8 : return Lang.cz? "Chybný PIN": "Wrong PIN";
       case 7 : return Lang.cz? "Poslední pokus pro PIN": "Last Attempt for PIN";
       case 9 : return Lang.cz? "Vyžaduje heslo": "Requires password";
-      default            : return Invariant("{0:D}", sim);
+      default            : return STR.Invariant("{0:D}", sim);
       }
     }
     /*------------------------------------------------------------------------*/
@@ -498,11 +494,11 @@ public partial class QuateRix: FireForm, ILangAware, IMessageFilter
       this.unit = unit;
       Dock = DockStyle.Bottom;
       Font = MainFont;
-      lbl.CzText = Invariant("v.č.: {0:D}", unit.DeviceId);
-      lbl.EnText = Invariant("s.n.: {0:D}", unit.DeviceId);
+      lbl.CzText = STR.Invariant("v.č.: {0:D}", unit.DeviceId);
+      lbl.EnText = STR.Invariant("s.n.: {0:D}", unit.DeviceId);
       Size = new Size(130, 36);
 
-      AddControls(this, bar, lbl);
+      UI.AddControls(this, bar, lbl);
       lbl.MouseDown += lblMouseDown;
       lbl.MouseMove += lblMouseMove;
       bar.MouseDown += lblMouseDown;
@@ -567,14 +563,14 @@ public partial class QuateRix: FireForm, ILangAware, IMessageFilter
         prevFwVer = nfv;
         if (nfv == null)
         {
-          lbl.CzText = Invariant("v.č.: {0:D}", unit.DeviceId);
-          lbl.EnText = Invariant("s.n.: {0:D}", unit.DeviceId);
+          lbl.CzText = STR.Invariant("v.č.: {0:D}", unit.DeviceId);
+          lbl.EnText = STR.Invariant("s.n.: {0:D}", unit.DeviceId);
 
         }
         else
         {
-          lbl.CzText = Invariant("v.č.: {0:D}, FW: {1}", unit.DeviceId, nfv);
-          lbl.EnText = Invariant("s.n.: {0:D}, FW: {1}", unit.DeviceId, nfv);
+          lbl.CzText = STR.Invariant("v.č.: {0:D}, FW: {1}", unit.DeviceId, nfv);
+          lbl.EnText = STR.Invariant("s.n.: {0:D}, FW: {1}", unit.DeviceId, nfv);
         }
       }
       if (ncv != prevCfgVer)
@@ -586,7 +582,7 @@ public partial class QuateRix: FireForm, ILangAware, IMessageFilter
     /*------------------------------------------------------------------------*/
     internal void show()
     {
-      if (unit.open == Unit.OPN.No)
+      if (unit.open != Unit.OPN.No)
         return;
 
       // Units may call from other threads, so the work is re-posted to the UI thread. Parent !=
@@ -689,7 +685,7 @@ public partial class QuateRix: FireForm, ILangAware, IMessageFilter
       }
       lbl.Font = a ? QuateRix.BoldFont : QuateRix.MainFont;
       lbl.BackColor = a? Color.LightSkyBlue: Color.Transparent;
-      if (a && unit.open == Unit.OPN.Yes)
+      if (a && unit.open == Unit.OPN.No)
       {
         QuateRix.LOGBAR.setcurr(unit.DeviceId);
         show();

@@ -9,15 +9,11 @@ using System.Security.AccessControl;
 using System.Windows.Forms;
 using Solvario;
 using Level;
-using GTuner;
 using GMap.NET.WindowsForms;
 using GMap.NET.WindowsForms.Markers;
 using GMap.NET;
-using Mon;
-using Level.Code;
 
 #pragma warning disable 436
-[DesignerCategory("Code")]
 public partial class QuateRix : FireForm, ILangAware, IMessageFilter
 {
   private enum F { None, Report, CAN, RunLog, IO, GSM, GPS }

@@ -124,11 +124,11 @@ partial class QuateRix
 			{
 				// Reports False when the property is at its default and True when it must be
 				// written; any other property is left to the caller.
-				case "MainFont":       if (!ShouldSerializeMainFont()) return TriState.False; break;
-				case "RunLogWidths":   if (ShouldSerializeRunLogWidths()) break; else return TriState.False;
-				default:               return TriState.Irrelevant;
+				case "MainFont":       if (!ShouldSerializeMainFont()) return TriState.No; break;
+				case "RunLogWidths":   if (ShouldSerializeRunLogWidths()) break; else return TriState.No;
+				default:               return TriState.Unspecified;
 			}
-			return TriState.True;
+			return TriState.Yes;
 		}
 	}
 }

@@ -4,7 +4,7 @@ using System.Text;
 using System.IO;
 using System.Windows.Forms;
 using Solvario;
-using Solvario.Notifying;
+using static Solvario.Notifying;
 
 #pragma warning disable 0162, 0219
 
@@ -306,7 +306,7 @@ public partial class GenData : IStateView {
 			sb.Append((sta.slp & 128) != 0 ? Lang.Cz ? "Snížená" : "Sleeping" : (sta.slp & 96) == 96 ? Lang.Cz ? "Usínání" : "Delayed Sleep" : Lang.Cz ? "Normální" : "Full Run");
 			Level.Versions ver = unit?.ver;
 			// The battery state is shown only for the EL22M and EL22AM product types.
-			if(ver == null || (ver.ptid != (Level.PT.EL22M) && ver.ptid != (Level.PT.EL22AM))) return sb.ToString();
+			if(ver == null || (ver.ptid != (PTID.EL22M) && ver.ptid != (PTID.EL22AM))) return sb.ToString();
 			sb.Append(Lang.Cz ? "\tBaterie: " : "\tBattery: ");
 			sb.Append((sta.pwr & 1) == 0 ? Lang.Cz ? "Běží z" : "Running From" : (sta.pwr & 8) != 0 ? Lang.Cz ? "Nabíjím" : "Charging" : (sta.pwr & 2) != 0 ? "OK" : Lang.Cz ? "Není" : "None");
 			return sb.ToString();
@@ -325,12 +325,12 @@ public partial class GenData : IStateView {
 			if(ains == null) return "?";
 
 			sb.Length = 0;
-			switch((Level.PT)ver.ptid) {
+			switch((byte)ver.ptid) {
 				// EL51BT reads its supply from channel 7. Other types read channel 0 as supply and
 				// channel 1 as battery. EM01BTG shows only one channel, channel 1 from firmware
 				// 5.14 on and channel 0 before that.
-				case Level.PT.EL51BT: { if(ains.Length >= 8) sb.AppendFormat("{0:F2} V", ains[7]); break; }
-				default: { if(ains.Length >= 2) sb.AppendFormat((Level.PT)ver.ptid == Level.PT.EM01BTG ? (ver.AtLeast(5,14) ? "{1:F2} V" : "{0:F2} V") : (Lang.Cz ? "{0:F2} V\tBaterie: {1:F2} V" : "{0:F2} V\tBattery: {1:F2} V"), ains[0], ains[1]); break; }
+				case PTID.EL51BT: { if(ains.Length >= 8) sb.AppendFormat("{0:F2} V", ains[7]); break; }
+				default: { if(ains.Length >= 2) sb.AppendFormat((byte)ver.ptid == PTID.EM01BTG ? (ver.AtLeast(5,14) ? "{1:F2} V" : "{0:F2} V") : (Lang.Cz ? "{0:F2} V\tBaterie: {1:F2} V" : "{0:F2} V\tBattery: {1:F2} V"), ains[0], ains[1]); break; }
 				}
 			return sb.ToString();
 			}
@@ -457,7 +457,7 @@ public class CanData : IStateView {
 			if(none) return "?";
 			// The fuel level step is 0.4 %, so 250 shows as 100 %. The same raw value is also
 			// printed as litres. The two listed modes show litres only.
-			if(hasCan) return Lang.lfmt(sta.can.mode == Level.C7.CM.MOD_jdf || sta.can.mode == Level.C7.CM.MOD_jde ? "{1:D}L" : "{0:F1}% / {1:D}L ", sta.fuell * 0.4, sta.fuell);
+			if(hasCan) return Lang.lfmt(sta.can.mode == (byte)Level.C7.CM.MOD_jdf || sta.can.mode == (byte)Level.C7.CM.MOD_jde ? "{1:D}L" : "{0:F1}% / {1:D}L ", sta.fuell * 0.4, sta.fuell);
 			Level.CanState can = this.can;
 			return Lang.lfmt(can.fw506 && (can.cfg.mode == (byte)Level.C7.CM.MOD_jdf || can.cfg.mode == (byte)Level.C7.CM.MOD_jde) ? "{1:D}L" : "{0:F1}% / {1:D}L ", can.fuell * 0.4, can.fuell);
 			}
@@ -563,15 +563,15 @@ public class CanData : IStateView {
 
 	#region DRIVER IDs
 	[Display("1. Driver", "1. Řidič")]
-	public string Drv1 { get { return nonCan ? "-" : (none ? "?" : hasCan ? (sta.can.mode >= Level.C7.CM.FMS11 && !STR.IsEmptyOrNull(sta.drvid1) ? sta.drvid1 : "-") : can.fw506 ? (can.cfg.mode >= (byte)Level.C7.CM.FMS11 ? can.drvid1 : "-") : "?"); } }
+	public string Drv1 { get { return nonCan ? "-" : (none ? "?" : hasCan ? (sta.can.mode >= (byte)Level.C7.CM.Alderio && !STR.IsEmptyOrNull(sta.drvid1) ? sta.drvid1 : "-") : can.fw506 ? (can.cfg.mode >= (byte)Level.C7.CM.Alderio ? can.drvid1 : "-") : "?"); } }
 
 	[Display("2. Driver", "2. Řidič")]
-	public string Drv2 { get { return nonCan ? "-" : (none ? "?" : hasCan ? (sta.can.mode >= Level.C7.CM.FMS11 && !STR.IsEmptyOrNull(sta.drvid2) ? sta.drvid2 : "-") : can.fw506 ? (can.cfg.mode >= (byte)Level.C7.CM.FMS11 ? can.drvid2 : "-") : "?"); } }
+	public string Drv2 { get { return nonCan ? "-" : (none ? "?" : hasCan ? (sta.can.mode >= (byte)Level.C7.CM.Alderio && !STR.IsEmptyOrNull(sta.drvid2) ? sta.drvid2 : "-") : can.fw506 ? (can.cfg.mode >= (byte)Level.C7.CM.Alderio ? can.drvid2 : "-") : "?"); } }
 	#endregion
 
 	#region CAN BUS MODE
 	[Display("CAN BUS Mode", "Režim CAN BUS")]
-	public string Canmode { get { return nonCan ? "-" : hasCan||this.unit?.can?.fw506==true ? Lang.lfmt("{0} {1}", FireEnum.Convert(hasCan ? sta.can.rate : (Level.C7.CS)can.cfg.rate), FireEnum.Convert(hasCan ? sta.can.mode : (Level.C7.CM)can.cfg.mode)) : "?"; } }
+	public string Canmode { get { return nonCan ? "-" : hasCan||this.unit?.can?.fw506==true ? Lang.lfmt("{0} {1}", FireEnum.Convert(hasCan ? (Level.C7.CS)sta.can.rate : (Level.C7.CS)can.cfg.rate), FireEnum.Convert(hasCan ? (Level.C7.CM)sta.can.mode : (Level.C7.CM)can.cfg.mode)) : "?"; } }
 	#endregion
 
 	#region _MOTION

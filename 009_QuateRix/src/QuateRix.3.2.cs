@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Solvario;
-using Level.C7;
+using static Level.C7;
 using static Solvario.Grid;
 using static Solvario.Lang;
 

@@ -35,7 +35,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
             // For a write treated like an initialisation, the version is queried again rather than
             // taken from the cache.
             if (likeInit) {
-                version = base.Send(SERVICE.GetVersion)?.Payload as Versions;
+                version = base.Send(SERVICE.version)?.Payload as Versions;
             } else if (version == null) {
                 active = true;
                 getver(sender, e);
@@ -130,7 +130,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
             LevelSecurity security = ((ILevelSecurityProvider)mylink).GetLevelSecurity(base.DeviceId);
             // The chunk is smaller on GPRS and UDP links and when small reads are requested. Both
             // read loops use the same size.
-            ushort chunk = (ushort)(rdsmall ? 256 : security.Protocol == PROTOCOL.Gprs || security.Protocol == PROTOCOL.Udp ? 512 : 1024);
+            ushort chunk = (ushort)(rdsmall ? 256 : security.Protocol == PROTOCOL.Stream || security.Protocol == PROTOCOL.GB060 ? 512 : 1024);
             MemoryStream config = new MemoryStream();
             ushort offset = 0;
             CfgRead read;
@@ -259,7 +259,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
             ctrl.update(200, "disp");
             MemoryStream data = new MemoryStream();
             LevelSecurity security = ((ILevelSecurityProvider)mylink).GetLevelSecurity(base.DeviceId);
-            ushort chunk = (ushort)(security.Protocol == PROTOCOL.Gprs || security.Protocol == PROTOCOL.Udp ? 512 : 1024);
+            ushort chunk = (ushort)(security.Protocol == PROTOCOL.Stream || security.Protocol == PROTOCOL.GB060 ? 512 : 1024);
             ushort offset = 0;
             Packet reply;
             XfRead read;
@@ -269,7 +269,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
                 if (read == null) {
                     // NotFound is reported as an empty display configuration rather than as an
                     // error.
-                    bool empty = reply != null && reply.ConfCode == PacketCode.NotFound;
+                    bool empty = reply != null && reply.ConfCode == PacketCode.False;
                     if (empty) {
                         QuateRix.DLOG.Print(this, 1, "{0:D8}: Disp. Config Empty", base.DeviceId);
                     } else {
@@ -316,7 +316,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
             // 256-byte request.
             Packet reply = base.Send(new GetFile(uint.MaxValue, 0u, 256u), DefaultTimeout, 10);
             if (reply == null || !reply.Good || !(reply.Payload is GetFile)) {
-                bool empty = reply != null && reply.ConfCode == PacketCode.NotFound;
+                bool empty = reply != null && reply.ConfCode == PacketCode.False;
                 QuateRix.DLOG.Print(this, empty ? -2 : -1, "{0:D8}: Int. Config Read Error (conf: {1})", base.DeviceId, reply == null ? -1 : (int)reply.ConfCode);
                 ctrl.update(-3, empty ? "icfg: none" : "icfg: err");
                 QuateRix.EVTBAR.push(empty ? 1 : -1, Solvario.Lang.cz
@@ -350,7 +350,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
             // numbered from 1. For example, index 130 becomes "^dex3". Indices 8 to 127 send
             // nothing.
             if (index < 8) {
-                IoState state = PacketUtils.GetPayload(base.Send(SERVICE.GetIo)) as IoState;
+                IoState state = PacketUtils.GetPayload(base.Send(SERVICE.getIO)) as IoState;
                 if (state == null) {
                     ctrl.update(-3, "set out");
                     return;
@@ -385,7 +385,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
             // set. On fw508 units the motion data comes from the status. Other units need a
             // separate CAN state request.
             if (sta == null || sta.fw508) {
-                Status status = PacketUtils.GetPayload(reply = base.Send(SERVICE.GetStatus)) as Status;
+                Status status = PacketUtils.GetPayload(reply = base.Send(SERVICE.status)) as Status;
                 if (status == null) {
                     haveStatus = false;
                 } else {
@@ -397,7 +397,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
                     m3d = sta.m3d;
                     return true;
                 }
-                CanState state = PacketUtils.GetPayload(reply = base.Send(SERVICE.GetCanState)) as CanState;
+                CanState state = PacketUtils.GetPayload(reply = base.Send(SERVICE.canState)) as CanState;
                 if (state != null) {
                     can = state;
                     m3d = state.m3d;
@@ -415,7 +415,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
             Packet reply = base.Send(new GetFile(uint.MaxValue, 0u, 256u));
             // NotFound is not an error here. It means the unit has no internal configuration, and
             // calibration starts from a default IntCfg7.
-            if (reply == null || reply.ConfCode != PacketCode.NotFound && (!reply.Good || !(reply.Payload is GetFile))) {
+            if (reply == null || reply.ConfCode != PacketCode.False && (!reply.Good || !(reply.Payload is GetFile))) {
                 QuateRix.DLOG.Print(this, -1, "{0:D8}: Int. Config Read Error (conf: {1})", base.DeviceId, reply == null ? -1 : (int)reply.ConfCode);
                 ctrl.update(-3, "icfg: err");
                 _cal3d_err++;
@@ -423,9 +423,9 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
                 return;
             }
             IntCfg7 cfg = new IntCfg7();
-            if (reply.ConfCode != PacketCode.NotFound) {
+            if (reply.ConfCode != PacketCode.False) {
                 cfg.Packed = ((GetFile)reply.Payload).data;
-                if (cfg.M3Mode == IntCfg7.M3M.Calibrated) {
+                if (cfg.M3Mode == IntCfg7.M3M.LIS3DH) {
                     QuateRix.DLOG.Print(this, 0, "{0:D8}: Original calibration values: {1}, {2}, {3}; {4:F3}", base.DeviceId, cfg.M3Xc, cfg.M3Yc, cfg.M3Zc, cfg.M3Scale);
                 }
                 // Mounting angles stored in the internal configuration are cleared first, and the
@@ -525,7 +525,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
             }
             QuateRix.DLOG.Print(this, 0, "{0:D8}: Second pass values: {1}, {2}, {3}", base.DeviceId, current.mx, current.my, current.mz);
 
-            cfg.M3Mode = IntCfg7.M3M.Calibrated;
+            cfg.M3Mode = IntCfg7.M3M.LIS3DH;
             // The offset moves by the midpoint of the two opposite readings. For example, mx of 4
             // and -2 gives (2 >> 1) = 1, which is subtracted. The arithmetic shift rounds toward
             // negative infinity.
@@ -561,7 +561,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
         {
             ctrl.update(200, "calZ: icfg");
             Packet reply = base.Send(new GetFile(uint.MaxValue, 0u, 256u));
-            if (reply == null || reply.ConfCode != PacketCode.NotFound && (!reply.Good || !(reply.Payload is GetFile))) {
+            if (reply == null || reply.ConfCode != PacketCode.False && (!reply.Good || !(reply.Payload is GetFile))) {
                 QuateRix.DLOG.Print(this, -1, "{0:D8}: Int. Config Read Error (conf: {1})", base.DeviceId, reply == null ? -1 : (int)reply.ConfCode);
                 ctrl.update(-3, "icfg: err");
                 _cal3d_err++;
@@ -569,7 +569,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
                 return;
             }
             IntCfg7 cfg = new IntCfg7();
-            if (reply.ConfCode != PacketCode.NotFound) {
+            if (reply.ConfCode != PacketCode.False) {
                 cfg.Packed = ((GetFile)reply.Payload).data;
                 if (cfg.M3Roll != 0f || cfg.M3Pitch != 0f || cfg.M3Yaw != 0f) {
                     QuateRix.DLOG.Print(this, 0, "{0:D8}: Original angles: {1:F0}°, {2:F0}°, {3:F0}°", base.DeviceId, cfg.M3Roll, cfg.M3Pitch, cfg.M3Yaw);
@@ -626,7 +626,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
             }
 
             ctrl.update(200, "calZ: write");
-            cfg.M3Mode = IntCfg7.M3M.Calibrated;
+            cfg.M3Mode = IntCfg7.M3M.LIS3DH;
             // The stored angles come from the last reading. If 30 tries pass without three steady
             // readings, that last reading is unsteady.
             cfg.M3Roll = (float)roll;

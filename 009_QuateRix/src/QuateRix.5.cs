@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using Solvario;
 using Level;
-using Euni = Solvario.IExceptionsUnwanted;
+using System.Windows.Forms;
 
 partial class QuateRix : FireForm, ILangAware, IMessageFilter
 {
@@ -14,11 +14,11 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 		internal object cfgLock = new object();
 		internal object dispLock = new object();
 
-		public bool MultiSkip { get { return this != UNITS.Current && !local && MULTI < Multi.AllLocals; } }
-		public bool MultiLast { get { var cur = UNITS.Current; return (cur == null || !cur.local || MULTI < Multi.LastOne); } }
+		public bool MultiSkip { get { return this != UNITS.Current && !local && MULTI < QuateRix.Multi.USB; } }
+		public bool MultiLast { get { var cur = UNITS.Current; return (cur == null || !cur.local || MULTI < QuateRix.Multi.All); } }
 
-		public bool MultiSkipFw { get { return this != UNITS.Current && !local && MULTI < Multi.AllLocals && MULTI != Multi.Firmware; } }
-		public bool MultiLastFw { get { var cur = UNITS.Current; return MULTI == Multi.Firmware ? false : (cur == null || !cur.local || MULTI < Multi.LastOne); } }
+		public bool MultiSkipFw { get { return this != UNITS.Current && !local && MULTI < QuateRix.Multi.USB && MULTI != QuateRix.Multi.Firmware; } }
+		public bool MultiLastFw { get { var cur = UNITS.Current; return MULTI == QuateRix.Multi.Firmware ? false : (cur == null || !cur.local || MULTI < QuateRix.Multi.All); } }
 
 		public enum OPN : int { No, Ignore, Disabled, Close };
 		public int slowdiv = 5;
@@ -104,7 +104,7 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 		void close(object sender = null, EventArgs e = null)
 		{
 			if (!string.IsNullOrEmpty(con?.DisConnCmd)) Send(con.DisConnCmd);
-			Send(SERVICE.Close);
+			Send(SERVICE.disconnect);
 			Link = null;
 			// A disabled unit stays in UNITS with its control shown; only a real close removes it.
 			if (open == OPN.Ignore)
@@ -144,13 +144,13 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 		{
 			// Failed access replies update the bad-password and denial counters under the unit
 			// lock; EVTBAR messages are sent after the lock is released.
-			if (pkt.ConfCode != PacketCode.Ok && pkt.Service == SERVICE.Access)
+			if (pkt.ConfCode != PacketCode.OK && pkt.Service == SERVICE.access)
 			{
 				bool blocked = false, unblocked = false;
 				lock (this)
 				{
 					var old = badpsw;
-					if (pkt.ConfCode == PacketCode.Beep)
+					if (pkt.ConfCode == PacketCode.Denied)
 					{
 						var b = pkt.Data.getb(0);
 						// A Beep reply carries a nonzero counter from the unit that replaces the
@@ -165,7 +165,7 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 
 					// The third denial in a row also means SendAccess stops retrying.
 					if (denied == 3) unblocked = true;
-					if (pkt.ConfCode == PacketCode.Locked && (old < 100 || unblocked))
+					if (pkt.ConfCode == PacketCode.Blocked && (old < 100 || unblocked))
 					{ badpsw = 100; blocked = true; }
 				}
 				if (blocked) EVTBAR.push(-1, Lang.cz ? "{0:D8}: Přístup zablokován!!" : "{0:D8}: Access blocked!!", pkt.DeviceId);
@@ -176,7 +176,7 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 				var rbk = pkt.GetPayload() as ReportBulk;
 				if (rbk != null) DBASE[pkt.DeviceId].Add(rbk, lli, DLOG);
 			}
-			if (pkt.ConfCode == PacketCode.Beep) SendAccess();
+			if (pkt.ConfCode == PacketCode.Denied) SendAccess();
 			if (_txt_term_await)
 			{
 				var data = pkt.Payload as TextLoad;
@@ -206,7 +206,7 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 			// This flag is cleared when the link goes off, so SetAccess sends access again after a
 			// reconnect.
 			syncFlags.CondSet(2);
-			return Send(new Packet(ls, devid, SERVICE.Access, new Level.Access(ls.Password)), DefaultTimeout, 0);
+			return Send(new Packet(ls, devid, SERVICE.access, new Level.Access(ls.Password)), DefaultTimeout, 0);
 		}
 		protected override Packet SetAccess()
 		{
@@ -278,9 +278,9 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 					// queries is skipped.
 					if (!updVer && ctrl.good && (sta?.fw510) == true)
 					{
-						if (ver != null && ver.Packet.Good && (ver.Packet.Created - DateTime.UtcNow).TotalSeconds < 60d)
+						if (ver != null && ver.Packet.Good && (DateTime.UtcNow - ver.Packet.Created).TotalSeconds < 60d)
 						{
-							if ((sta.Packet.Created - DateTime.UtcNow).TotalSeconds < 10d)
+							if ((DateTime.UtcNow - sta.Packet.Created).TotalSeconds < 10d)
 							{
 								SkipFast = true;
 								return;
@@ -288,7 +288,7 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 						}
 					}
 				}
-				var pkt = Send(SERVICE.FwGet, DefaultTimeout, active ? DefaultTryCount : 0);
+				var pkt = Send(SERVICE.version, DefaultTimeout, active ? DefaultTryCount : 0);
 				if (pkt == null)
 				{
 					QueryAll();
@@ -307,7 +307,7 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 				{
 					QueryAll();
 					update((STEP)(active ? -2 : -1),
-						pkt.ConfCode == PacketCode.Beep ? "password" : "get ver");
+						pkt.ConfCode == PacketCode.Denied ? "password" : "get ver");
 					if (active) return;
 					Thread.Sleep(1000);
 					SendAccess();
@@ -357,7 +357,7 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 			}
 			last = Last.STA;
 			update(STEP.STA, "state");
-			var pkt = Send(SERVICE.GetState).GetPayload() as Status;
+			var pkt = Send(SERVICE.status).GetPayload() as Status;
 			if (pkt == null)
 			{
 				update(STEP.BAD, "state");
@@ -373,13 +373,13 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 				var arr = new Status.BleDetect[src.Length];
 				Array.Copy(src, arr, arr.Length);
 				// Copied and sorted by formatted address, so the stored list has a stable order.
-				Array.Sort(arr, (a, b) => StringComparer.Ordinal.Compare(a.addr.format(BleUtils.BleFormat), b.addr.format(BleUtils.BleFormat)));
+				Array.Sort(arr, (a, b) => StringComparer.Ordinal.Compare(BleUtils.Format(a), BleUtils.Format(b)));
 				bledet = arr;
 			}
 			ctrl.shutdown = pkt.fw510 && (pkt.S[0x80000000]);
 
 			var flags = pkt.sys?.defects ?? 0;
-			if ((flags & Status.DefectFlags.RTC_32K) != 0) // RTC.
+			if ((flags & Status.DefectFlags.RTC) != 0) // RTC.
 			{
 				var now = DateTime.UtcNow;
 				// An RTC defect is hidden for its first 15 seconds and reported only if it
@@ -387,11 +387,11 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 				if (badRtcSince > now || (now - badRtcSince).TotalSeconds < 15)
 				{
 					if (badRtcSince > now) badRtcSince = now;
-					flags &= ~Status.DefectFlags.RTC_32K;
+					flags &= ~Status.DefectFlags.RTC;
 				}
 			}
 			else badRtcSince = DateTime.MaxValue;
-			if ((flags & Status.DefectFlags.NRF240L) != 0) // nRF.
+			if ((flags & Status.DefectFlags.NRF) != 0) // nRF.
 			{
 				var now = DateTime.UtcNow;
 				// An nRF defect is hidden for the first second and also while either of these
@@ -399,27 +399,27 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 				if (badNrfSince > now || ((now - badNrfSince).TotalSeconds < 1 || pkt.S[0x00010000] || pkt.S[0x100]))
 				{
 					if (badNrfSince > now) badNrfSince = now;
-					flags &= ~Status.DefectFlags.NRF240L;
+					flags &= ~Status.DefectFlags.NRF;
 				}
 			}
 			else badNrfSince = DateTime.MaxValue;
-			if ((flags & Status.DefectFlags.IMU_LIS) != 0 && ver.hwminor % 10 == 5 && ver.hwmajor / 1000 == 5)
+			if ((flags & Status.DefectFlags.ACC) != 0 && ver.hwminor % 10 == 5 && ver.hwmajor / 1000 == 5)
 			{
-				flags &= ~Status.DefectFlags.IMU_LIS;
+				flags &= ~Status.DefectFlags.ACC;
 			}
 			ctrl.defect = flags != 0;
 			// Only defect bits that were not set in the previous status raise messages, so a
 			// lasting defect is announced once.
 			if ((flags & ~defects) != 0)
 			{
-				if ((flags & Status.DefectFlags.RTC_32K) != 0) EVTBAR.Push(-2, Lang.cz ? "{0:D8}: Detekována chyba RTC (32kHz krystal)" : "{0:D8}: RTC problem detected (32kHz crystal)", DeviceId);
-				if ((flags & Status.DefectFlags.STO_REC) != 0) EVTBAR.Push(-2, Lang.cz ? "{0:D8}: Detekováno narušení paměti záznamů" : "{0:D8}: Record store defect detected (memory corrupted)", DeviceId);
-				if ((flags & Status.DefectFlags.STO_CFG) != 0) EVTBAR.Push(-2, Lang.cz ? "{0:D8}: Detekována chyba konfigurace (poškození paměti)" : "{0:D8}: Configuration defect detected (memory corrupted)", DeviceId);
-				if ((flags & Status.DefectFlags.XTL_32K) != 0) EVTBAR.Push(-2, Lang.cz ? "{0:D8}: Detekována chyba 32kHz krystalu" : "{0:D8}: 32kHz crystal malfunction detected", DeviceId);
-				if ((flags & Status.DefectFlags.XTL_12M) != 0) EVTBAR.Push(-2, Lang.cz ? "{0:D8}: Detekována chyba 12MHz krystalu" : "{0:D8}: 12MHz crystal malfunction detected", DeviceId);
-				if ((flags & Status.DefectFlags.NRF240L) != 0) EVTBAR.Push(-2, Lang.cz ? "{0:D8}: Detekována chyba nRF24L přijímače" : "{0:D8}: nRF24L chip malfunction detected", DeviceId);
-				if ((flags & Status.DefectFlags.IMU_LIS) != 0) EVTBAR.Push(-2, Lang.cz ? "{0:D8}: Detekována chyba akcelerometru" : "{0:D8}: Accelerometer malfunction detected", DeviceId);
-				if ((flags & Status.DefectFlags.BATT_MON) != 0) EVTBAR.Push(-2, Lang.cz ? "{0:D8}: Detekována chyba monitoru baterie" : "{0:D8}: Battery monitor malfunction detected", DeviceId);
+				if ((flags & Status.DefectFlags.RTC) != 0) EVTBAR.Push(-2, Lang.cz ? "{0:D8}: Detekována chyba RTC (32kHz krystal)" : "{0:D8}: RTC problem detected (32kHz crystal)", DeviceId);
+				if ((flags & Status.DefectFlags.RECS) != 0) EVTBAR.Push(-2, Lang.cz ? "{0:D8}: Detekováno narušení paměti záznamů" : "{0:D8}: Record store defect detected (memory corrupted)", DeviceId);
+				if ((flags & Status.DefectFlags.CFG) != 0) EVTBAR.Push(-2, Lang.cz ? "{0:D8}: Detekována chyba konfigurace (poškození paměti)" : "{0:D8}: Configuration defect detected (memory corrupted)", DeviceId);
+				if ((flags & Status.DefectFlags.X32k) != 0) EVTBAR.Push(-2, Lang.cz ? "{0:D8}: Detekována chyba 32kHz krystalu" : "{0:D8}: 32kHz crystal malfunction detected", DeviceId);
+				if ((flags & Status.DefectFlags.X12M) != 0) EVTBAR.Push(-2, Lang.cz ? "{0:D8}: Detekována chyba 12MHz krystalu" : "{0:D8}: 12MHz crystal malfunction detected", DeviceId);
+				if ((flags & Status.DefectFlags.NRF) != 0) EVTBAR.Push(-2, Lang.cz ? "{0:D8}: Detekována chyba nRF24L přijímače" : "{0:D8}: nRF24L chip malfunction detected", DeviceId);
+				if ((flags & Status.DefectFlags.ACC) != 0) EVTBAR.Push(-2, Lang.cz ? "{0:D8}: Detekována chyba akcelerometru" : "{0:D8}: Accelerometer malfunction detected", DeviceId);
+				if ((flags & Status.DefectFlags.BAT) != 0) EVTBAR.Push(-2, Lang.cz ? "{0:D8}: Detekována chyba monitoru baterie" : "{0:D8}: Battery monitor malfunction detected", DeviceId);
 			}
 
 			bool critical = false, inh = false;
@@ -427,7 +427,7 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 			{
 				var wt = writeTime;
 				// Right after a write, a change of the critical bit is ignored.
-				if (!afterWrite || (wt - DateTime.UtcNow).TotalSeconds > 2)
+				if (!afterWrite || (DateTime.UtcNow - wt).TotalSeconds > 2)
 				{
 					binCritical = !binCritical;
 					critical = true;
@@ -447,7 +447,7 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 			var inerror = (pkt.warn & 128) != 0;
 			// Runs when the unit's error bit disagrees with the current default log time format,
 			// and then flips that format.
-			if (pkt.fw510 && inerror == ((Record.DefaultOpts & Record.OPTS.Legacy) == 0)) lock (_log_fmt_lock)
+			if (pkt.fw510 && inerror == ((Record.DefaultOpts & Record.OPTS.BIGTIME) == 0)) lock (_log_fmt_lock)
 				{
 					var now = DateTime.UtcNow;
 					var ds = (now - _log_fmt_last_switch).TotalSeconds;
@@ -466,7 +466,7 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 						_log_fmt_last_switch = now;
 						_log_fmt_switch_counter++;
 
-						Record.DefaultOpts ^= Record.OPTS.Legacy;
+						Record.DefaultOpts ^= Record.OPTS.BIGTIME;
 						EVTBAR.Push(-2, Lang.cz
 							? "{0:D8}: Formátu času přepnut na " + (inerror ? "dlouhý" : "krátký")
 							: "{0:D8}: Time format changed to " + (inerror ? "long" : "short"), DeviceId);
@@ -522,9 +522,9 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 				}
 			}
 
-			var keypkt = Send(SERVICE.GetDallasList).GetPayload() as DallasKeys;
+			var keypkt = Send(SERVICE.getKey).GetPayload() as DallasKeys;
 			if (keypkt != null) key = keypkt;
-			update(keypkt == null ? STEP.BAD : STEP.OK, "keys");
+			update(keypkt == null ? STEP.BAD : STEP.STA3, "keys");
 		}
 
 		internal void calibXY(object sender, EventArgs e)
@@ -533,7 +533,7 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 			var cfg = Send(new GetFile(uint.MaxValue, 0, 0x100));
 			// Processing is accepted as a reply with no config; the yaw-zeroing step is then
 			// skipped and a fresh IntCfg7 is written.
-			if (cfg == null || cfg.ConfCode != PacketCode.Processing && (!cfg.Good || !(cfg.Payload is GetFile)))
+			if (cfg == null || cfg.ConfCode != PacketCode.Ahead && (!cfg.Good || !(cfg.Payload is GetFile)))
 			{
 				DLOG.Print(this, -1, "{0:D8}: Int. Config Read Error (conf: {1})", DeviceId, cfg == null ? -1 : (int)cfg.ConfCode);
 				ctrl.update(-3, "icfg: err");
@@ -542,7 +542,7 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 				return;
 			}
 			var ic = new IntCfg7();
-			if (cfg.ConfCode != PacketCode.Processing)
+			if (cfg.ConfCode != PacketCode.Ahead)
 			{
 				ic.Packed = ((Level.GetFile)cfg.Payload).data;
 				// An existing yaw is zeroed and written back before sampling, so the sensor
@@ -634,7 +634,7 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 			}
 
 			ctrl.update(200, "calXY: write");
-			ic.M3Mode = IntCfg7.M3M.Automatic;
+			ic.M3Mode = IntCfg7.M3M.LIS3DH;
 			// Mean heading wrapped into -180..180; e.g. prev=170 with mean offset 20 gives -170.
 			ic.M3Yaw = (float)Math.IEEERemainder(prev + sum / n, 360);
 
@@ -655,7 +655,7 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 		internal void dellog(object sender, EventArgs e)
 		{
 			ctrl.update(200, "delete");
-			var reply = Send(SERVICE.EraseLogs);
+			var reply = Send(SERVICE.llDel);
 			if (reply == null || !reply.Good)
 			{
 				DLOG.Print(this, -1, "{0:D8}: Clear Log Error (conf: {1})", DeviceId, reply == null ? -1 : (int)reply.ConfCode);
@@ -669,7 +669,7 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 			var found = new Dictionary<ulong, DallasFound>();
 			while (true)
 			{
-				var list = Send(SERVICE.SearchDallas);
+				var list = Send(SERVICE.owbSearch);
 				if (list == null || !list.Good)
 				{
 					DLOG.Print(this, -1, "{0:D8}: Dallas Search Error (conf: {1})", DeviceId, list == null ? -1 : (int)list.ConfCode);
@@ -681,22 +681,22 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 				do
 				{
 					Thread.Sleep(100);
-					list = Send(SERVICE.ReadDallasList);
-					if (list == null || list.Corrupted || (list.ConfCode != PacketCode.Ok && list.ConfCode != PacketCode.Processing && list.ConfCode != PacketCode.Answer))
+					list = Send(SERVICE.owbNew);
+					if (list == null || list.Corrupted || (list.ConfCode != PacketCode.OK && list.ConfCode != PacketCode.Ahead && list.ConfCode != PacketCode.False))
 					{
 						DLOG.Print(this, -1, "{0:D8}: Dallas Query Error (conf: {1})", DeviceId, list == null ? -1 : (int)list.ConfCode);
 						ctrl.update(-3, "dallas");
 						stop = true;
 						break;
 					}
-					if (list.ConfCode == PacketCode.Processing && (DateTime.UtcNow - stime).TotalSeconds >= 11)
+					if (list.ConfCode == PacketCode.Ahead && (DateTime.UtcNow - stime).TotalSeconds >= 11)
 					{
 						stop = true;
 						break;
 					}
-				} while (list.ConfCode == PacketCode.Processing);
+				} while (list.ConfCode == PacketCode.Ahead);
 				// Answer ends the search, and so does a timeout after 11 s of Processing.
-				if (stop || list.ConfCode == PacketCode.Answer) break;
+				if (stop || list.ConfCode == PacketCode.False) break;
 
 				var one = list.Payload as DallasFound;
 				if (one == null)
@@ -716,7 +716,7 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 		internal void fullReset(object sender, EventArgs e)
 		{
 			ctrl.update(200, "reset");
-			Send(SERVICE.Reset);
+			Send(SERVICE.reset);
 			// Status is re-read right after reset on fw510 units.
 			if (sta?.fw510 == true) getsta(sender, e);
 		}

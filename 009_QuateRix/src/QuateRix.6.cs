@@ -16,7 +16,7 @@ internal partial class Unit: OnlineReceiver
 		{
 		last = Last.GSM;
 		update(STEP.GSM, "gsm");
-		GetGsm m = PacketUtils.GetPayload(Send(SERVICE.GetGsm)) as GetGsm;
+		GetGsm m = PacketUtils.GetPayload(Send(SERVICE.getGsm)) as GetGsm;
 		if (m is object) gsm = m;
 		update(
 			(m is null) ? STEP.BAD :
@@ -42,7 +42,7 @@ internal partial class Unit: OnlineReceiver
 		SkipFast = false;
 		last = Last.GPS;
 
-		Packet rep = Send(SERVICE.PositionNmea);
+		Packet rep = Send(SERVICE.getGps);
 		GPS m = PacketUtils.GetPayload(rep) as GPS;
 		if (m is null)
 			{
@@ -54,7 +54,7 @@ internal partial class Unit: OnlineReceiver
 		update(STEP.GPS2, "gps");
 		if (ver.ptid != PTID.LG_FOX)
 			{
-			rep = Send(SERVICE.PositionIonex);
+			rep = Send(SERVICE.getIGPS);
 			IGPS x = PacketUtils.GetPayload(rep) as IGPS;
 			if (x is null)
 				{
@@ -70,7 +70,7 @@ internal partial class Unit: OnlineReceiver
 		{
 		last = Last.IO;
 		update(STEP.IO, "io");
-		Packet rep = Send(SERVICE.HwIo);
+		Packet rep = Send(SERVICE.getIO);
 		IoState m = PacketUtils.GetPayload(rep) as IoState;
 		if (m is object) io = m;
 		update(
@@ -85,7 +85,7 @@ internal partial class Unit: OnlineReceiver
 		AnalogValues2 a2 = null;
 		// _a2u_cd is a countdown. When the AnalogVal request fails, it is set to 10, and the next
 		// 10 calls use the older Ains plus text path before trying again.
-		if (_a2u_cd == 0) a2 = PacketUtils.GetPayload(Send(SERVICE.AnalogVal)) as AnalogValues2;
+		if (_a2u_cd == 0) a2 = PacketUtils.GetPayload(Send(SERVICE.listAins)) as AnalogValues2;
 		string txt;
 		if (a2 != null)
 			{
@@ -96,7 +96,7 @@ internal partial class Unit: OnlineReceiver
 			{
 			if (_a2u_cd == 0) _a2u_cd = 10;
 			else _a2u_cd--;
-			AnalogValues a = PacketUtils.GetPayload(Send(SERVICE.Ains)) as AnalogValues;
+			AnalogValues a = PacketUtils.GetPayload(Send(SERVICE.getAIN)) as AnalogValues;
 			if (a is object) ains = a;
 			update(
 				(a is null) ? STEP.BAD :
@@ -159,7 +159,7 @@ internal partial class Unit: OnlineReceiver
 		Packet rep;
 
 		update(STEP.CAN, "can");
-		rep = Send(SERVICE.HwCan);
+		rep = Send(SERVICE.canState);
 		CanState m = PacketUtils.GetPayload(rep) as CanState;
 		if (m is object)
 			{
@@ -205,7 +205,7 @@ internal partial class Unit: OnlineReceiver
 				{
 				if (!ver.NonPlc)
 					{
-					MemoryState m1 = PacketUtils.GetPayload(Send(SERVICE.MemoryState)) as MemoryState;
+					MemoryState m1 = PacketUtils.GetPayload(Send(SERVICE.mem)) as MemoryState;
 					if (m1 is object) 
 						{
 						mem = m1;
@@ -221,7 +221,7 @@ internal partial class Unit: OnlineReceiver
 				update(STEP.LOG2, "log");
 				if (now is null)
 					{
-					Packet rep = Send(SERVICE.ReportState);
+					Packet rep = Send(SERVICE.llInfo);
 					now = PacketUtils.GetPayload(rep) as ReportState;
 					}
 				if (now is null)
@@ -239,7 +239,7 @@ internal partial class Unit: OnlineReceiver
 
 		// Slow links, or the Cannel protocols, use smaller bulks. Fast mode uses bulks ten times
 		// as large as normal, in bytes.
-		uint nomBulk = (uint)((local || ls.Protocol == PROTOCOL.Cannel || ls.Protocol == PROTOCOL.Cannel2) ?
+		uint nomBulk = (uint)((local || ls.Protocol == PROTOCOL.Stream || ls.Protocol == PROTOCOL.GB060) ?
 			(LOGSTT.Fast ? 5 * 1024 : 512) :
 			(LOGSTT.Fast ? 10 * 1024 : 1024));
 		uint limBytes = LOGSTT.LimitBytes(local);
@@ -303,7 +303,7 @@ internal partial class Unit: OnlineReceiver
 
 			if (active)
 				{
-				MemoryState m2 = PacketUtils.GetPayload(Send(SERVICE.MemoryState)) as MemoryState;
+				MemoryState m2 = PacketUtils.GetPayload(Send(SERVICE.mem)) as MemoryState;
 				if (m2 is null)
 					{
 					update(STEP.BAD, "log");
@@ -319,7 +319,7 @@ internal partial class Unit: OnlineReceiver
 				update(STEP.LOG3, "log");
 				if (now is null)
 					{
-					Packet rep = Send(SERVICE.ReportState);
+					Packet rep = Send(SERVICE.llInfo);
 					now = PacketUtils.GetPayload(rep) as ReportState;
 					}
 				if (now is null)
@@ -345,7 +345,7 @@ internal partial class Unit: OnlineReceiver
 			slowdown = 0;
 			}
 
-		if (FAST == F.Disabled) return;
+		if (FAST == F.None) return;
 		if (last == Last.SKIP) return;
 		if (!ctrl.good || ctrl.marquee) return;
 		active = true;
@@ -371,7 +371,7 @@ internal partial class Unit: OnlineReceiver
 		case F.CAN:
 			if (ver?.AtLeast(5, 15) == true)
 				{
-				Packet rep = Send(SERVICE.MotionState);
+				Packet rep = Send(SERVICE.motionState);
 				MotionState m = PacketUtils.GetPayload(rep) as MotionState;
 				if (m is object) msta = m;
 				}
@@ -416,7 +416,6 @@ internal partial class Unit: OnlineReceiver
 		PERCENT=1000
 		}
 
-	public enum OPN { Yes, No, Close, Ignore, Disabled }
 
 	/* Firmware upgrade */
 	internal static int fwUpdates = 0;
@@ -571,7 +570,7 @@ internal partial class Unit: OnlineReceiver
 					// they stay reduced after a rejection.
 					if (r?.Good == true) { nahead = fwSmallNow ? 1 : 2; nlim = nmax; continue; }
 					PacketCode pcc = r?.ConfCode ?? PacketCode.Lost;
-					if ((pcc == PacketCode.UntilOffset) && (r.Data.Length >= 14))
+					if ((pcc == PacketCode.OutOfOrder) && (r.Data.Length >= 14))
 						{
 						uint cbeg = ARR.bigu(r.Data, 2), clen = ARR.bigu(r.Data, 6), cext = ARR.bigu(r.Data, 10);
 						// The unit reports begin, length and extension of what it holds. If the
@@ -589,7 +588,7 @@ internal partial class Unit: OnlineReceiver
 						{
 						r = ReceiveAhead(0);
 						if (r?.Good == true) { DLOG.Print(this, LogDetail.Debug, "{0:D8}: Firmware bulk {1:X6} confirmed by {2:X6}", DeviceId, lastDone.Offset, fwCurr.Offset); continue; }
-						if (r?.ConfCode == PacketCode.UntilOffset && r.Data.Length >= 14) DLOG.Print(this, LogDetail.Debug, "{0:D8}: Firmware bulk {1:X6} (ahead) out of order: {2:X6}+{3:X}+{4:X}", DeviceId, fwCurr.Offset, ARR.bigu(r.Data, 2), ARR.bigu(r.Data, 6), ARR.bigu(r.Data, 10));
+						if (r?.ConfCode == PacketCode.OutOfOrder && r.Data.Length >= 14) DLOG.Print(this, LogDetail.Debug, "{0:D8}: Firmware bulk {1:X6} (ahead) out of order: {2:X6}+{3:X}+{4:X}", DeviceId, fwCurr.Offset, ARR.bigu(r.Data, 2), ARR.bigu(r.Data, 6), ARR.bigu(r.Data, 10));
 						}
 					nahead = 1;
 					DLOG.Print(this, LogDetail.Debug, (pcc == PacketCode.Lost && r is null) ? (awc ? "{0:D8}: Firmware bulk {2:X6} and {3:X6} lost" : "{0:D8}: Firmware bulk {2:X6} lost") : (awc ? "{0:D8}: Firmware bulk {2:X6} rejected: {1}, {4}" : "{0:D8}: Firmware bulk {2:X6} rejected: {1}"), DeviceId, Packet.ConfStrCorr(pcc), lastDone.Offset, fwCurr.Offset, Packet.ConfStrCorr(r?.ConfCode ?? PacketCode.Lost));
@@ -608,7 +607,7 @@ internal partial class Unit: OnlineReceiver
 						lastDone.MaxLength = nlim; lastDone.ResetPayData(); r = Send(new Packet(link, devid, lastDone));
 						if (r?.Good == true) { fwCurr = lastDone; resumed = true; break; }
 						pcc = r?.ConfCode ?? PacketCode.Lost;
-						if ((pcc == PacketCode.UntilOffset) && (r.Data.Length >= 14))
+						if ((pcc == PacketCode.OutOfOrder) && (r.Data.Length >= 14))
 							{
 							if (lastDone.Offset < (ARR.bigu(r.Data, 2) + ARR.bigu(r.Data, 6) + ARR.bigu(r.Data, 10)))
 								{

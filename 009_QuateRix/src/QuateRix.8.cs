@@ -1,15 +1,9 @@
 using Solvario;
-using Solvario.Xml;
 using GMap.NET;
 using GMap.NET.WindowsForms;
 using Level;
-using Level.C7;
-using Level.D7;
-using Level7;
-using LevelDisplay;
-using LevelGui;
-using LevelMap;
-using LevelNet;
+using static Level.C7;
+using static Level.D7;
 using Microsoft.Win32;
 using System;
 using System.Collections;
@@ -227,7 +221,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
 		}
 
 		public void AddPageClick(object @object, EventArgs eventArgs) {
-			TINT.Select((UserCreated(DCFG.Pages.AddNew()) as Named).node);
+			TINT.Select((UserCreated(DCFG.Pages.AddNew()) as Level.D7.Named).node);
 		}
 
 		public class AddButtonTag {
@@ -268,7 +262,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
 		}
 
 		protected override void ClickAction(Point hit, MouseEventArgs e) {
-			if (e.Button == MouseButtons.Left && FAST != FAST.Type.INHIBIT) FastComm();
+			if (e.Button == MouseButtons.Left && FAST != F.None) FastComm();
 			if (e.Button == MouseButtons.Right && (hit.X == 1 || hit.Y == int.MinValue)) {
 				AcceptEditor();
 				var row = hit.Y != int.MinValue ? Selected = rows[hit.Y] : Root;
@@ -374,7 +368,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
 				// other objects go on with a queued Enter.
 				if (value is UserText) { EnsureRows(); Selected = row[2]; } else
 				if (value is Command) { EnsureRows(); Selected = row.Count > 3 ? row[3] : row[0]; } else
-				PROPS.AsyncMessage(MSG.ENTER);
+				PROPS.AsyncMessage(MSG.DefaultAction);
 			}
 		}
 

@@ -1,6 +1,6 @@
 using Solvario;
 using Level;
-using levelmap;
+using static Solvario.Lang;
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -15,7 +15,6 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Serialization;
 
-[DesignerCategory("Code")]
 public partial class QuateRix : FireForm, ILangAware, IMessageFilter
 {
     partial class DisplayBar : CfgBar<D7>
@@ -298,10 +297,8 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
             miAsNew.CzTip = btAsNew.CzTip = "Zapomeň cestu k souboru s interní konfigurací.";
             miSave.EnTip = btSave.EnTip = "Save changed internal configuration to file.";
             miSave.CzTip = btSave.CzTip = "Ulož změněnou interní konfiguraci do souboru.";
-            // The Save As menu tips are also assigned to btSave, overwriting the Save button tips
-            // set just above.
-            miSaveAs.EnTip = btSave.EnTip = "Save internal configuration to selected file.";
-            miSaveAs.CzTip = btSave.CzTip = "Ulož interní konfiguraci do vybraného souboru.";
+            miSaveAs.EnTip = btSaveAs.EnTip = "Save internal configuration to selected file.";
+            miSaveAs.CzTip = btSaveAs.CzTip = "Ulož interní konfiguraci do vybraného souboru.";
             OnLangChanged(this, EventArgs.Empty);
         }
 

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
 using Level;
-using Level.C7;
+using static Level.C7;
 using Solvario;
 
 partial class QuateRix {

@@ -5,10 +5,10 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Level;
-using Level.C7;
-using Level.D7;
+using static Level.C7;
+using static Level.D7;
 using Solvario;
-using Solvario.Grid;
+using static Solvario.Grid;
 
 public partial class QuateRix : FireForm, ILangAware, IMessageFilter {
     /// <summary>
@@ -26,7 +26,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter {
 
     public static CanData CANSTA { get; } = new CanData();
     public static GenData GENSTA { get; } = new GenData();
-    public static GpsData2 GPSSTA { get; } = new GpsData2();
+    public static GpsData GPSSTA { get; } = new GpsData();
     static GrpIoData GIOSTA = new GrpIoData();
     static readonly ReportView.DBase DBASE = new ReportView.DBase();
     static RunLogData RUNLOG = new RunLogData();
@@ -116,7 +116,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter {
                 // Acts only on a second-level row of the grid showing the current status. F12 is
                 // consumed even when nothing is selected.
                 if (CURSTA == null || FGRID.It != CURSTA || FGRID.Selected == null) return true;
-                Row n1 = FGRID.Selected, n2 = n1.Parent;
+                Grid.Row n1 = FGRID.Selected, n2 = n1.Parent;
                 if (n2 == null || n2.Parent != FGRID.Root) return true;
                 int n4;
                 if (CURSTA == GIOSTA) {
@@ -128,7 +128,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter {
                         if (s.Length == 0) break;
                         int i = s.IndexOf(' ');
                         if (i >= 0) s = s.Substring(0, i);
-                        Obj o = C7BAR.it[s];
+                        C7.Obj o = C7BAR.it[s];
                         if (o != null) select(o);
                         break;
                     }
@@ -322,7 +322,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter {
             if (type == Con.T.Tunnel || type == 0 && CON.Tunnel != "" && CON.TunnelUnits != null) {
                 if (UIntArrayConverter.Convert(CON.TunnelUnits) != CONARG)
                     CON.TunnelUnits = UIntArrayConverter.Convert(CONARG);
-            } else if (CON.Protocol == PROTOCOL.UDP && (type == Con.T.Universal || type == Con.T.UDP
+            } else if (CON.Protocol == PROTOCOL.AES && (type == Con.T.Universal || type == Con.T.UDP
                                                         || type == Con.T.TunnelUdp)) {
                 // Values are assigned only when they differ, so unchanged text causes no property
                 // change.
@@ -340,7 +340,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter {
         if (type == Con.T.Tunnel || type == 0 && CON.Tunnel != "" && CON.TunnelUnits != null) {
             CONL.Text = Lang.cz ? "Jednotky:" : "Units:";
             CONARG = UIntArrayConverter.Convert(CON.TunnelUnits);
-        } else if (CON.Protocol == PROTOCOL.UDP && (type == Con.T.Universal || type == Con.T.UDP ||
+        } else if (CON.Protocol == PROTOCOL.AES && (type == Con.T.Universal || type == Con.T.UDP ||
                                                     type == Con.T.TunnelUdp)) {
             CONL.Text = Lang.cz ? "Šifra:" : "Cipher:";
             CONARG = CON.Key.ToString();

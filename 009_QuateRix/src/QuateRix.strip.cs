@@ -1,10 +1,7 @@
-using Controls;
 using Solvario;
-using Solvario.Notify;
 using static Solvario.Strip;
 using Level;
-using Level.C7;
-using LevelForms;
+using static Level.C7;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,7 +10,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Obj = Level.C7.Obj;
-using GrprIgnore = Level.GC070.GrprIgnore;
 using DATABYTE = System.Byte;
 using Number = System.Double;
 
@@ -131,7 +127,7 @@ partial class QuateRix
 			var named = obj as INamed;
 			if (named == null) return TYPE.GetDisplayName(obj);
 			var cmd = named as Command;
-			return cmd == null || cmd.Parent == null ? named.Name : STR.Invariant("{0}.{1}", cmd.Parent.Name, cmd.Name);
+			return cmd == null || cmd.Parent == null ? named.Name : STR.Invariant("{0}.{1}", ((C7.Named)cmd.Parent).Name, cmd.Name);
 		}
 	}
 }

@@ -38,7 +38,6 @@ partial class QuateRix
 		internal const int DIV_PKT = 1;
 		internal const int DIV_ACT = 2;
 		internal const int DIV_TXT = 3;
-		internal abstract Flags32 doselect(object tag);
 #endregion
 #region COMMON
 		/// <summary>

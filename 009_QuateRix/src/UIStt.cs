@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Solvario;
-using Level.C7;
+using static Level.C7;
 using static Solvario.Lang;
 using static Solvario.UI;
 using static QuateRix.Stt;
@@ -61,12 +61,12 @@ partial class QuateRix
 				// Both "; " and ";" are separators, so "-350;-200" and "-350; -200" parse alike;
 				// empty entries are kept, so positions never shift.
 				var a = value.Split(new[]{"; ", ";"}, StringSplitOptions.None);
-				cfgDiv = pfloat(a[0]);
+				cfgDiv = Lang.pfloat(a[0]);
 				// Six or more fields mean the newer layout with a separate state divider; fewer
 				// fields are read as the older layout with a single divider followed by the tabs.
 				if (a.Length > 5)
 				{
-					staDiv = pfloat(a[1]);
+					staDiv = Lang.pfloat(a[1]);
 					Grid.DefaultTabs[0] = new Grid.TabSpec(a[2]);
 					Grid.DefaultTabs[1] = new Grid.TabSpec(a[3]);
 					Grid.DefaultTabs[2] = new Grid.TabSpec(a[4]);
@@ -133,8 +133,8 @@ partial class QuateRix
 		}
 
 
-		[Display("Add 1 to Generated Name", "Přidávat 1 za generovaná jména"), Grid(Advanced = true), Default(Named.AddOne.NoValue)]
-		public Named.AddOne AddOne
+		[Display("Add 1 to Generated Name", "Přidávat 1 za generovaná jména"), Grid(Advanced = true), Default(Level.C7.Named.AddOne.Selected)]
+		public Level.C7.Named.AddOne AddOne
 		{
 			get { return addOne; }
 			set
@@ -142,7 +142,7 @@ partial class QuateRix
 				if (!Set( "AddOne", ref addOne, value )) return;
 				// The global setting is only pushed out in full mode, once the settings exist.
 				if (BASIC || STT == null) return;
-				Named.GlobalAddOne = addOne;
+				Level.C7.Named.GlobalAddOne = addOne;
 			}
 		}
 
@@ -207,7 +207,7 @@ partial class QuateRix
 			get { return winpos; }
 			// The bounds are applied only when the rectangle is in a visible area, so a saved
 			// position on a missing monitor keeps the current bounds.
-			set { if (Set( "WindowPos", ref winpos, value ) && STT != null && TestVisibleArea(value)) IDE.Bounds = value; }
+			set { if (Set( "WindowPos", ref winpos, value ) && STT != null && UI.TestVisibleArea(value)) IDE.Bounds = value; }
 		}
 
 		internal Rectangle winpos = Rectangle.Empty;
@@ -294,8 +294,8 @@ partial class QuateRix
 		public bool ExpandPropsOnClick
 		{
 			// Returns true only when the Expand flag is set; writing false selects instead.
-			get { return (Grid.Behave.User.ClickExpands & ClickMode.Expand) != 0; }
-			set { Grid.Behave.User.ClickExpands = value ? ClickMode.Expand : ClickMode.Select; }
+			get { return (Grid.Behave.User.ClickExpands & ClickMode.Single) != 0; }
+			set { Grid.Behave.User.ClickExpands = value ? ClickMode.Single : ClickMode.Double; }
 		}
 
 		[Obsolete, XmlA("viewFirst"), XmlNoWrite, Browsable(false)]

@@ -14,8 +14,8 @@ public partial class QuateRix : FireForm {
     #region Tabs
         public static TabSpec[] PhoneTabs = { DefaultTabs[0], DefaultTabs[1], new TabSpec(60) };
         public static TabSpec[] GroupTabs = { PhoneTabs[2], DefaultTabs[1], DefaultTabs[2] };
-        public static TabSpec[] ValueTabs = { new TabSpec(80), new TabSpec(100, 0, 5) };
-        public static TabSpec[] StateTabs = { new TabSpec(200), new TabSpec(100, 0, 5) };
+        public static TabSpec[] ValueTabs = { new TabSpec(80), new TabSpec(100, 0, 5, 0) };
+        public static TabSpec[] StateTabs = { new TabSpec(200), new TabSpec(100, 0, 5, 0) };
     #endregion
 
     #region Motion samples drawing
@@ -196,7 +196,7 @@ public partial class QuateRix : FireForm {
                 TreeNode node = SelectedNode;
                 if (node != null && node.Tag is Level.C7.Program) {
                     // The command sent is the program name followed by " 1".
-                    string act = ((Named) (Level.C7.Program) node.Tag).Name + " 1";
+                    string act = ((Level.C7.Named) (Level.C7.Program) node.Tag).Name + " 1";
                     foreach (Unit ut in UNITS) {
                         // MultiSkip units are left out, and the loop stops after a MultiLast unit,
                         // so only part of UNITS may get the command.

@@ -1,4 +1,3 @@
-namespace Level {
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -12,6 +11,7 @@ using System.Windows.Forms;
 using System.Xml;
 
 using Solvario;
+using Level;
 
 public partial class QuateRix
 : FireForm, ILangAware
@@ -62,8 +62,8 @@ public ConfigBar()
     miAsNew.CzTip = btAsNew.CzTip = "Zapomeň cestu k souboru s konfigurací.";
     miSave.EnTip = btSave.EnTip = "Save changed configuration to file.";
     miSave.CzTip = btSave.CzTip = "Ulož změněnou konfiguraci do souboru.";
-    miSaveAs.EnTip = btSave.EnTip = "Save configuration to selected file.";
-    miSaveAs.CzTip = btSave.CzTip = "Ulož konfiguraci do vybraného souboru.";
+    miSaveAs.EnTip = btSaveAs.EnTip = "Save configuration to selected file.";
+    miSaveAs.CzTip = btSaveAs.CzTip = "Ulož konfiguraci do vybraného souboru.";
 
     Items.Insert(3, btWrite2);
     btWrite2.Click += OnWriteClick;
@@ -166,10 +166,8 @@ protected override void Save(string path)
 	    {
 		Lang.Serializing = false;
 		w.Close();
-#if DEBUG
     	        ValueSource.Pop();
 		EditStack.Pop();
-#endif
 	    }
 	}
     }
@@ -197,10 +195,8 @@ protected void BeginParse()
 protected void EndParse()
 {
     it.Recover = false;
-#if DEBUG
     ValueSource.Pop();
     EditStack.Pop();
-#endif
     Lang.Serializing = false;
     TCFG.EndUpdate();
     if (TACT != TCFG)
@@ -623,8 +619,8 @@ public DisplayBar()
     miAsNew.CzTip = btAsNew.CzTip = "Zapomeň cestu k souboru s konfigurací zobrazení.";
     miSave.EnTip = btSave.EnTip = "Save changed display configuration to file.";
     miSave.CzTip = btSave.CzTip = "Ulož změněnou konfiguraci zobrazení do souboru.";
-    miSaveAs.EnTip = btSave.EnTip = "Save display configuration to selected file.";
-    miSaveAs.CzTip = btSave.CzTip = "Ulož konfiguraci zobrazení do vybraného souboru.";
+    miSaveAs.EnTip = btSaveAs.EnTip = "Save display configuration to selected file.";
+    miSaveAs.CzTip = btSaveAs.CzTip = "Ulož konfiguraci zobrazení do vybraného souboru.";
 
     it.Pages.Node = node;
     it.PropertyChanged += propchg;
@@ -676,9 +672,7 @@ protected override void Save(string path)
 		ValueSource.Push(it);
 		XmlPropsAttribute.Write(w, it);
 		w.Close();
-#if DEBUG
 		ValueSource.Pop();
-#endif
 	    }
 	}
     }
@@ -695,9 +689,7 @@ protected override void Save(string path)
 	    ValueSource.Push(it);
 	    XmlPropsAttribute.Write(w, it);
 	    w.Close();
-#if DEBUG
 	    ValueSource.Pop();
-#endif
 	}
     }
 }
@@ -831,5 +823,4 @@ internal override bool PrepareRead(object sener, EventArgs e)
 
 }
 
-}
 }

@@ -11,8 +11,6 @@ using System.Xml.Serialization;
 using Level;
 using Solvario;
 
-namespace QuateRix
-{
 	public partial class QuateRix : FireForm, ILangAware, IMessageFilter
 	{
 		public partial class MainMenu : MenuStrip, ILangAware
@@ -155,6 +153,8 @@ namespace QuateRix
 				DspOpen.Click += DspOpenClick;
 				DspSave.Click += DspSaveClick;
 				DspSaveAs.Click += DspSaveAsClick;
+				DspRead.Click += DspReadClick;
+				DspWrite.Click += DspWriteClick;
 				DspLast.DropDownItems.Add("none");
 				DspLast.DropDown.Opening += DspLastOpening;
 				AddAction.Click += AddActionClick;
@@ -482,4 +482,3 @@ namespace QuateRix
 			}
 		}
 	}
-}

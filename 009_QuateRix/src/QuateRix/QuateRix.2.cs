@@ -8,9 +8,8 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using Solvario;
 using Level;
-using Level.D7;
+using static Level.D7;
 
-namespace QuateRix {
 	public partial class QuateRix: FireForm, ILangAware, IMessageFilter {
 		readonly Label
 			CfgVerLbl=new Label{ AutoSize=false, TextAlign=System.Drawing.ContentAlignment.MiddleRight, AutoEllipsis=true, Visible=false };
@@ -65,7 +64,7 @@ namespace QuateRix {
 			HTML=new WebBrowser{ Dock=DockStyle.Fill, Visible=false, AllowWebBrowserDrop=false, IsWebBrowserContextMenuEnabled=false, WebBrowserShortcutsEnabled=false };
 			DISP=new PageView{ Design=true, Dock=DockStyle.Fill, DynamicOrientation=false, BackgroundImage=DispImgs.Background, BackgroundImageLayout=ImageLayout.Stretch };
 			DISP2=new PageView{ Design=true, Dock=DockStyle.Fill, DynamicOrientation=false, BackgroundImage=DispImgs.Background, BackgroundImageLayout=ImageLayout.Stretch };
-			REPORT=new ReportAndMap{ LoadLimit=10*1024 };
+			REPORT=new ReportMap{ LoadLimit=10*1024 };
 			HELP=new HelpBox{ Dock=DockStyle.Fill };
 			HIST=new History{ Dock=DockStyle.Fill };
 			VIEWBAR=new ViewBar();
@@ -164,7 +163,7 @@ namespace QuateRix {
 			PROPS.Selection+=PropsSelection;
 
 			if (!UISTT.ShowStartupMenu) {
-				if (UISTT.Mode==UIStt.Modes.Basic) BasicMode(); else {
+				if (UISTT.Mode==UIStt.ModeType.Basic) BasicMode(); else {
 					VIEWBAR.change(1,(VB)UISTT.savedPerspectives[1]);
 					VIEWBAR.change(2,(VB)UISTT.savedPerspectives[2]);
 					VIEWBAR.change(3,(VB)UISTT.savedPerspectives[3]);
@@ -220,7 +219,7 @@ namespace QuateRix {
 			if (ICBAR.node.TreeView!=null) ICBAR.node.TreeView.Nodes.Remove(ICBAR.node);
 			if (ICBAR.xnode.TreeView!=null) ICBAR.xnode.TreeView.Nodes.Remove(ICBAR.xnode);
 			if (C7BAR.xnode.TreeView!=null) C7BAR.xnode.TreeView.Nodes.Remove(C7BAR.xnode);
-			C7.Named.GlobalAddOne=C7.Named.AddOne.None;
+			C7.Named.GlobalAddOne=C7.Named.AddOne.No;
 			C7.RefConverter.StandardValuesAreExclusive=true;
 			UISTT.CfgBar=UIStt.ShowCfgBar.Always;
 			// Basic mode keeps only the OpenStreetMap provider; any other saved map choice is
@@ -397,7 +396,7 @@ namespace QuateRix {
 			// Only before Windows 10 is the wheel message forwarded to the window under the cursor
 			// instead of the focused one; returning true stops the focused control from scrolling
 			// as well.
-			if (WinApi.WinVer<10) {
+			if (WinApi.WinVer<WinVer.Ten) {
 				if (m.Msg==0x20A) {  // WM_MOUSEWHEEL
 					int value=m.LParam.ToInt32();
 					// The low word of LParam is the signed screen X and the high word the Y; the
@@ -452,4 +451,3 @@ namespace QuateRix {
 		}
 		#endregion
 	}
-}

@@ -10,7 +10,6 @@ using GMap.NET.WindowsForms.Markers;
 using GMap.NET.WindowsForms.ToolTips;
 using Level;
 
-namespace QuateRix {
 	public partial class QuateRix: FireForm, ILangAware, IMessageFilter {
 		partial class Props: Grid {
 			/// <summary>
@@ -90,7 +89,7 @@ namespace QuateRix {
 							// The height is trimmed by one pixel so the 3 px border is not cut off
 							// at the bottom edge.
 							rc.Height--;
-							Draw.RoundRect(gra, rc, Border.Round, Color.Black, 3f, Color.White);
+							Draw.RoundRect(gra, rc, Border.Solid, Color.Black, 3f, Color.White);
 							rc.Inflate(-2, -2);
 
 							sbyte i = msta.SampleIndex;
@@ -366,7 +365,7 @@ namespace QuateRix {
 				if (rc.Height % 2 == 0) {
 					rc.Y++;
 				}
-				Draw.RoundRect(gra, rc, Border.Round, Color.Black, 3f, Color.White);
+				Draw.RoundRect(gra, rc, Border.Solid, Color.Black, 3f, Color.White);
 
 				int cx = rc.X + rc.Width / 2;
 				int cy = rc.Y + rc.Height / 2;
@@ -465,7 +464,7 @@ namespace QuateRix {
 				gra.SmoothingMode = SmoothingMode.AntiAlias;
 				rc.Width--;
 				rc.Height--;
-				Draw.RoundRect(gra, rc, Border.Round, Color.Black, 3f, Color.White);
+				Draw.RoundRect(gra, rc, Border.Solid, Color.Black, 3f, Color.White);
 				rc.Inflate(-2, -2);
 				int width = rc.Width - 1;
 				int height = rc.Height - 4 - RowHeight/2;
@@ -559,4 +558,3 @@ namespace QuateRix {
 			}
 		}
 	}
-}

@@ -1,4 +1,3 @@
-namespace QuateRix;
 
 using System;
 using System.Collections.Generic;
@@ -86,7 +85,7 @@ public partial class QuateRix :FireForm,ILangAware,IMessageFilter {
     static ConfigBar C7BAR;
     static DisplayBar D7BAR;
     static ReportBar LOGBAR;
-    static ReportAndMap REPORT;
+    static ReportMap REPORT;
     static FireMemo MEMO;
     static TextBox UTXBOX;
     static FireMemo SMEMO;
@@ -247,13 +246,13 @@ public partial class QuateRix :FireForm,ILangAware,IMessageFilter {
             // User texts have no tree node of their own; they are shown as rows of the text grid,
             // column 2 at the text's index.
             TCFG.Select(TCFG.nTexts); FGRID.Selected=FGRID[2,((UserText) obj).Index];
-            HIST.Add(obj);
+            HIST.Add(obj); return;
         }else
         if(obj is GsmAddr) {
             // Address book entries are selected by index in the grid under the book node.
             TCFG.Select(TCFG.nBook); PROPS.Selected=PROPS.Root[((GsmAddr) obj).Index];
             PROPS.Focus();
-            HIST.Add(obj);
+            HIST.Add(obj); return;
         }else
         if(obj is Command) {
             Command A=(Command) obj;

@@ -1,0 +1,161 @@
+// Tests of QuateRix.exe (009_QuateRix) through its own classes: the IDE window is built once (needs a
+// display, xvfb), items are added from its menu, its configuration bars save and reopen their files,
+// and its settings file keeps the language and mode to the next start.
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Level;
+using Solvario;
+using Xunit;
+
+public sealed class QuateRixIde : IDisposable
+{
+	const BindingFlags S = BindingFlags.NonPublic | BindingFlags.Static, I = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public;
+	public readonly string Dir = Path.Combine(Path.GetTempPath(), "qrx" + Guid.NewGuid().ToString("N"));
+	public QuateRix Ide;
+	public static readonly Type Stt = typeof(QuateRix).GetNestedType("Stt", BindingFlags.NonPublic);
+
+	public QuateRixIde()
+	{
+		Directory.CreateDirectory(Dir);
+		// The settings of the test run go to its own file, not to the user's one.
+		Stt.GetField("path", S).SetValue(null, Path.Combine(Dir, "quaterix.cfg"));
+		// The window lives on its own UI thread with a message loop; the tests run their steps there.
+		var ready = new ManualResetEvent(false);
+		var ui = new Thread(() =>
+		{
+			Ide = (QuateRix)Activator.CreateInstance(typeof(QuateRix), I, null, new object[] { new string[0] }, null);
+			IntPtr h = Ide.Handle;
+			// Full mode shows every configuration (Basic hides the internal one).
+			Menu.SttFullMode.PerformClick();
+			ready.Set();
+			Application.Run();
+		}) { IsBackground = true };
+		ui.SetApartmentState(ApartmentState.STA);
+		ui.Start();
+		ready.WaitOne();
+	}
+
+	/// <summary>Runs a test step on the window's thread; its exception is rethrown here. A step still
+	/// running after a minute (a message box the program opened waits for a click) fails the test.</summary>
+	public void Ui(Action step)
+	{
+		Exception ex = null;
+		var done = Ide.BeginInvoke(new Action(() => { try { step(); } catch (Exception e) { ex = e; } }));
+		if (!done.AsyncWaitHandle.WaitOne(60000)) throw new TimeoutException("the window is blocked by a dialog");
+		if (ex != null) throw new Exception(ex.Message, ex);
+	}
+
+	public static object Get(string field) => typeof(QuateRix).GetField(field, S).GetValue(null);
+	public static QuateRix.MainMenu Menu => (QuateRix.MainMenu)Get("MENU");
+	public static FileBar Bar(string field) => (FileBar)Get(field);
+	public static object It(FileBar bar) => bar.GetType().GetField("it", I | BindingFlags.FlattenHierarchy).GetValue(bar);
+
+	/// <summary>The bar's own Save button, with the file path it would get from its Save dialog.</summary>
+	public string SaveAs(FileBar bar, string name)
+	{
+		string path = Path.Combine(Dir, name);
+		typeof(FileBar).GetMethod("SetPath", I, null, new[] { typeof(string) }, null).Invoke(bar, new object[] { path });
+		bar.PerformSaveClick();
+		Assert.True(File.Exists(path));
+		return path;
+	}
+
+	public void Dispose()
+	{
+		Ide.BeginInvoke(new Action(() => { Ide.Dispose(); Application.ExitThread(); }));
+		try { Directory.Delete(Dir, true); } catch { }
+	}
+}
+
+public class QuateRixTests : IClassFixture<QuateRixIde>
+{
+	readonly QuateRixIde ide;
+	public QuateRixTests(QuateRixIde ide) { this.ide = ide; }
+
+	static void AddFirst(ToolStripMenuItem add) { foreach (ToolStripItem i in add.DropDownItems) if (i is ToolStripMenuItem m && m.Tag != null) { m.PerformClick(); return; } }
+	static int[] Counts(C7 c) => new[] { c.Actions.Count, c.Actions[0].Commands.Count, c.Texts.Count, c.PhoneBook.Count, c.InOuts.Count, c.Devices.Count, c.Monitors.Count, c.Timers.Count, c.Gps.Count };
+
+	[Fact]
+	public void ConfigurationWithItemsSavedAsGc7AndXc7Reopens() => ide.Ui(() =>
+	{
+		var menu = QuateRixIde.Menu;
+		var bar = QuateRixIde.Bar("C7BAR");
+		var cfg = (C7)QuateRixIde.It(bar);
+		menu.AddAction.PerformClick();       // the new action is the current object, so a command goes into it
+		AddFirst(menu.AddCommand);
+		menu.AddText.PerformClick();
+		foreach (var add in new[] { menu.AddPhone, menu.AddInOut, menu.AddDevice, menu.AddMonitor, menu.AddTimeObj, menu.AddGpsObj }) AddFirst(add);
+		var counts = Counts(cfg);
+		Assert.All(counts, n => Assert.True(n > 0));
+		foreach (var name in new[] { "cfg.gc7", "cfg.xc7" })
+		{
+			string path = ide.SaveAs(bar, name);
+			menu.CfgNew.PerformClick();
+			Assert.Empty(((C7)QuateRixIde.It(bar)).Texts);
+			Assert.True(bar.Open(path));
+			Assert.Equal(counts, Counts((C7)QuateRixIde.It(bar)));
+		}
+	});
+
+	[Fact]
+	public void DisplayConfigurationSavedAsDx7AndDz7Reopens() => ide.Ui(() =>
+	{
+		var bar = QuateRixIde.Bar("D7BAR");
+		QuateRixIde.Menu.AddPage.PerformClick();
+		QuateRixIde.Menu.AddPage.PerformClick();
+		var d = (D7)QuateRixIde.It(bar);
+		int pages = d.Pages.Count;
+		string xml = d.ToXml();
+		foreach (var name in new[] { "disp.dx7", "disp.dz7" })
+		{
+			string path = ide.SaveAs(bar, name);
+			QuateRixIde.Menu.DspNew.PerformClick();
+			Assert.True(bar.Open(path));
+			d = (D7)QuateRixIde.It(bar);
+			Assert.Equal(pages, d.Pages.Count);
+			Assert.Equal(xml, d.ToXml());
+		}
+	});
+
+	[Fact]
+	public void InternalConfigurationSavedAsIc7AndIx7Reopens() => ide.Ui(() =>
+	{
+		var bar = QuateRixIde.Bar("ICBAR");
+		var ic = (IntCfg7)QuateRixIde.It(bar);
+		ic.M3Xc = 7; ic.M3Zc = -3;
+		foreach (var name in new[] { "int.ic7", "int.ix7" })
+		{
+			string path = ide.SaveAs(bar, name);
+			bar.PerformNewClick();
+			Assert.Equal(0, ((IntCfg7)QuateRixIde.It(bar)).M3Xc);
+			Assert.True(bar.Open(path));
+			ic = (IntCfg7)QuateRixIde.It(bar);
+			Assert.Equal(7, ic.M3Xc);
+			Assert.Equal(-3, ic.M3Zc);
+		}
+	});
+
+	[Fact]
+	public void LanguageAndModeAreKeptToTheNextStart() => ide.Ui(() =>
+	{
+		var menu = QuateRixIde.Menu;
+		menu.SttCzech.PerformClick();
+		menu.SttFullMode.PerformClick();
+		Assert.True(Lang.cz);
+		var stt = QuateRixIde.Get("STT");
+		QuateRixIde.Stt.GetMethod("save", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(stt, null);
+		menu.SttEnglish.PerformClick();
+		// The next start reads the same settings file.
+		QuateRixIde.Stt.GetMethod("load", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+		var ui = (QuateRix.UIStt)QuateRixIde.Get("UISTT");
+		Assert.Equal(QuateRix.UIStt.LNG.Czech, ui.Language);
+		Assert.Equal(QuateRix.UIStt.ModeType.Full, ui.Mode);
+		Assert.False(ui.ShowStartupMenu);
+		Assert.True(Lang.cz);
+		ui.Language = QuateRix.UIStt.LNG.English;
+	});
+}
