@@ -190,6 +190,8 @@ namespace Level
 
 		protected override void OnLayout(LayoutEventArgs layoutEventArgs)
 		{
+			// FireForm's constructor sets the font, which lays the form out before these controls exist.
+			if(Box == null) return;
 			var F = ClientSize;
 
 			// Three equal buttons with 6 px margins: at width 400, W = (400-24)/3 = 125.

@@ -490,11 +490,11 @@ public partial class QuateRix
 
 			switch (a.Service)
 			{
+				case SERVICE.version:
 				case SERVICE.ping:
 				case SERVICE.notify:
 				case SERVICE.llMove:
-				case SERVICE.getRTC:
-				case SERVICE.getCFG:
+				case SERVICE.keep:
 					// Only these services may announce a new unit. Creation is posted to the UI
 					// thread, and newUnit checks again under the lock, because a second packet can
 					// arrive before the first is handled.

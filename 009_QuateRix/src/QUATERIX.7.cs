@@ -234,6 +234,8 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
          }
          ReportView.Buffer rb;
          if (!DBASE.TryGetValue(u, out rb)) return;
+         // Records held in the IDE can be exported from now on.
+         btExportAll.Enabled = btExportSel.Enabled = true;
 
          var downKB = LOGSTT.LimitBytes(false);
          // 524288 is the report space used when the buffer info is not a MemoryState.
@@ -337,9 +339,9 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
          if (curr == null) return;
          if(sets == null)
          {
-            // The records are reversed unless falling steps outnumber rising ones, so an
-            // oldest-first file ends up newest-first. On a tie the list is still reversed.
-            if (desc <= asc) curr.Reverse();
+            // The records are reversed when falling steps outnumber rising ones, so a
+            // newest-first file (as exported) ends up oldest-first like the downloaded records.
+            if (desc > asc) curr.Reverse();
             // This assumes DBASE already holds an entry for every imported unit id.
             DBASE[dev].imported = curr.ToArray();
             EVTBAR.push(0, Lang.cz ? "{0:D8}: Importováno {1} záznamů" : "{0:D8}: Imported {1} record(s)", dev, curr.Count);
@@ -350,7 +352,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
             int sum = 0;
             foreach (var p in sets)
             {
-               if (desc <= asc) p.Value.Reverse();
+               if (desc > asc) p.Value.Reverse();
                DBASE[p.Key].imported = p.Value.ToArray();
                sum += p.Value.Count;
                if (dasc.Length > 0) dasc.Append(", ");

@@ -12,6 +12,8 @@ partial class QuateRix
 			// Each buffer is locked while it is read; the update RefreshNode opens is closed once.
 			foreach (ReportView.Buffer log in DBASE.Values) lock (log) RefreshNode(log, ref change, reason != StateViewRefresh.Periodic);
 			if (change) EndUpdate();
+			// The report bar shown with the tree follows it (load progress, export).
+			LOGBAR.RefreshView(reason);
 		}
 	}
 }

@@ -54,6 +54,7 @@ namespace LevelUnit
 			u.MakeRecords(20);
 			int port = u.Listen(int.Parse(args[0], CultureInfo.InvariantCulture));
 			Console.WriteLine("Level unit stand-in {0:D8} on 127.0.0.1:{1}", id, port);
+			new Thread(u.Stdin) { IsBackground = true }.Start(); // moves by its standard input (Control.cs)
 			Thread.Sleep(Timeout.Infinite);
 			return 0;
 		}
@@ -159,7 +160,7 @@ namespace LevelUnit
 					return Reply(rx, new SetObject(o.id, o.name, o.at, got));
 				}
 				// state
-				case SERVICE.setIO: io = d[0]; return Reply(rx, PacketCode.OK);
+				case SERVICE.setIO: io = hw = d[0]; return Reply(rx, PacketCode.OK);
 				case SERVICE.setCounter: { var i = d[0]; if (i >= 8) return Reply(rx, PacketCode.InvalidParam); cntr[i] = ARR.bigu(d, 1); return Reply(rx, PacketCode.OK); }
 				case SERVICE.setGroup:
 				{
@@ -197,11 +198,13 @@ namespace LevelUnit
 					return Reply(rx, ms);
 				case SERVICE.canState:
 					CanStateTo(ms); // from its CAN configuration and vehicle state (Can.cs)
+					SensorTo(ms); // its 3D sensor values (Control.cs)
 					return Reply(rx, ms);
 				case SERVICE.canConfig: case SERVICE.canBoxCfg: case SERVICE.canMessage: case SERVICE.canReceive: return Can(rx, d); // Can.cs
 				case SERVICE.motionState: // standing still since the start
 					ms.writeu((uint)(DateTime.UtcNow - started).TotalSeconds).WriteZeros(14).b((byte)0).b((byte)0).WriteZeros(6).writew(0).WriteZeros(3 * 128);
 					return Reply(rx, ms);
+				case SERVICE.runlog: return Reply(rx, RunLogBody()); // State.cs
 				case SERVICE.getKey: // iButton key list: the key attached to the stand-in is the current one
 					ms.str("key").b((byte)0).writel((long)Key).str("key").b((byte)0).writel((long)Key);
 					return Reply(rx, ms);
@@ -237,7 +240,7 @@ namespace LevelUnit
 				}
 				case SERVICE.llDel:
 				{
-					uint to = ARR.bigu(d, 0);
+					uint to = d.Length >= 4 ? ARR.bigu(d, 0) : recEnd; // up to the offset given (ReportDelete), without one the whole log
 					recs.RemoveAll(r => r.offset + r.data.Length <= to);
 					return Reply(rx, PacketCode.OK);
 				}
@@ -295,6 +298,7 @@ namespace LevelUnit
 					return Reply(rx, new TextLoad(a.text, t?.id ?? 0));
 				}
 				case SERVICE.txt: return Reply(rx, new TextLoad(Command((rx.Payload as TextLoad)?.text ?? "")));
+				case SERVICE.gfOne: case SERVICE.specCmd: case SERVICE.sleep: case SERVICE.reset: return Control(rx, d); // internal configuration, sleep, reset (Control.cs)
 			}
 			return Reply(rx, PacketCode.Unsupported);
 		}
@@ -333,6 +337,7 @@ namespace LevelUnit
 		{
 			line = line.Trim();
 			if (line.Length == 0) return null;
+			Ran(line); // State.cs
 			if (line.StartsWith("atd", StringComparison.OrdinalIgnoreCase)) return new TxtPacket("CONNECT");
 			if (line.StartsWith("login", StringComparison.OrdinalIgnoreCase))
 				return new TxtPacket((ses.access = line.Substring(5).Trim() == psw) ? "WELCOME" : "DENIED");
