@@ -11,15 +11,22 @@ using Level;
 using Solvario;
 using Xunit;
 
+/// <summary>All QuateRix test classes share one IDE window: the program keeps its units, connections and
+/// terminal in statics that outlive a window.</summary>
+[CollectionDefinition("QuateRix")]
+public class QuateRixCollection : ICollectionFixture<QuateRixIde> { }
+
 public sealed class QuateRixIde : IDisposable
 {
 	const BindingFlags S = BindingFlags.NonPublic | BindingFlags.Static, I = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public;
 	public readonly string Dir = Path.Combine(Path.GetTempPath(), "qrx" + Guid.NewGuid().ToString("N"));
 	public QuateRix Ide;
+	public static QuateRixIde Shared;
 	public static readonly Type Stt = typeof(QuateRix).GetNestedType("Stt", BindingFlags.NonPublic);
 
 	public QuateRixIde()
 	{
+		Shared = this;
 		Directory.CreateDirectory(Dir);
 		// The settings of the test run go to its own file, not to the user's one.
 		Stt.GetField("path", S).SetValue(null, Path.Combine(Dir, "quaterix.cfg"));
@@ -31,6 +38,7 @@ public sealed class QuateRixIde : IDisposable
 			IntPtr h = Ide.Handle;
 			// Full mode shows every configuration (Basic hides the internal one).
 			Menu.SttFullMode.PerformClick();
+			Ide.Show();  // its buttons take clicks only when shown
 			ready.Set();
 			Application.Run();
 		}) { IsBackground = true };
@@ -71,7 +79,8 @@ public sealed class QuateRixIde : IDisposable
 	}
 }
 
-public class QuateRixTests : IClassFixture<QuateRixIde>
+[Collection("QuateRix")]
+public class QuateRixTests
 {
 	readonly QuateRixIde ide;
 	public QuateRixTests(QuateRixIde ide) { this.ide = ide; }
@@ -84,6 +93,8 @@ public class QuateRixTests : IClassFixture<QuateRixIde>
 	{
 		var menu = QuateRixIde.Menu;
 		var bar = QuateRixIde.Bar("C7BAR");
+		((Notifying.WithDirtyFlag)QuateRixIde.It(bar)).IsDirty = false;  // a new configuration, no question asked
+		menu.CfgNew.PerformClick();
 		var cfg = (C7)QuateRixIde.It(bar);
 		menu.AddAction.PerformClick();       // the new action is the current object, so a command goes into it
 		AddFirst(menu.AddCommand);
@@ -156,6 +167,6 @@ public class QuateRixTests : IClassFixture<QuateRixIde>
 		Assert.Equal(QuateRix.UIStt.ModeType.Full, ui.Mode);
 		Assert.False(ui.ShowStartupMenu);
 		Assert.True(Lang.cz);
-		ui.Language = QuateRix.UIStt.LNG.English;
+		menu.SttEnglish.PerformClick();
 	});
 }

@@ -1,0 +1,80 @@
+// Tests of QuateRix.exe's unit-control toolbar (StateTools) against the stand-in unit (stubs/LevelUnit) over TCP,
+// through the IDE connected from its own Connection menu: reset, sleep and wake, time sync, the 3D
+// sensor calibration, and a firmware file chosen in FirmSelect and written to the unit. Needs a display (xvfb).
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Level;
+using Solvario;
+using Xunit;
+
+[Collection("QuateRix")]
+public class QuateRixControlTests : IClassFixture<QuateRixOnline>
+{
+	readonly QuateRixOnline on;
+	public QuateRixControlTests(QuateRixOnline on) { this.on = on; }
+
+	/// <summary>The unit-control toolbar (Tools.STATE).</summary>
+	static object Bar => typeof(QuateRix).GetNestedType("Tools", BindingFlags.NonPublic).GetField("STATE", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+	static ToolStripItem Button(string field) => (ToolStripItem)QuateRixOnline.Member(Bar, field);
+	static void Click(string field) => Button(field).PerformClick();
+	static string Events => ((Control)QuateRixIde.Get("EVTBAR")).Text;
+
+	[Fact]
+	public void ResetSleepWakeAndTimeSyncFromToolbar() => on.Ide.Ui(() =>
+	{
+		var u = on.Unit;
+		u.io = 5; u.clock = TimeSpan.FromHours(1);
+		Click("btSleep");
+		Assert.True(QuateRixOnline.Until(() => u.sleeping), "not asleep");
+		Click("btWake");
+		Assert.True(QuateRixOnline.Until(() => !u.sleeping && Events.Contains("Unit woken up")), "not awake");
+		Click("btSync");
+		Assert.True(QuateRixOnline.Until(() => Math.Abs(u.clock.TotalSeconds) < 2 && Events.Contains("Time synchronized")), "time not set");
+		Click("btReset");
+		Assert.True(QuateRixOnline.Until(() => u.resets == 1), "not reset");
+		Assert.Equal(0, u.io);
+	});
+
+	[Fact]
+	public void SensorCalibratedFlatThenUpsideDown() => on.Ide.Ui(() =>
+	{
+		var u = on.Unit;
+		u.roll = 0; u.pitch = 0; u.accel = 0;
+		Click("btCal3d");
+		Assert.True(QuateRixOnline.Until(() => Button("btContinue").Visible), "no step: lay flat");
+		Click("btContinue");
+		Assert.True(QuateRixOnline.Until(() => Button("btContinue").Visible), "no step: turn over");
+		u.roll = 180;
+		Click("btContinue");
+		Assert.True(QuateRixOnline.Until(() => Events.Contains("Calibration written")), "not written: " + Button("lbStep").Text);
+		// the sensor's own offset (3, -2, 4) and gain 1.1 are taken out: lying flat it reads 1 g down
+		Assert.Equal(new sbyte[] { -3, 2, -4 }, new[] { u.icfg.M3Xc, u.icfg.M3Yc, u.icfg.M3Zc });
+		Assert.Equal(1 / 1.1, u.icfg.M3Scale, 2);
+		u.roll = 0;
+		Assert.Equal(new sbyte[] { 0, 0, -50 }, new[] { u.M3d.mx, u.M3d.my, u.M3d.mz });
+	});
+
+	[Fact]
+	public void FirmwareChosenInFirmSelectWrittenAndNewVersionRead() => on.Ide.Ui(() =>
+	{
+		// a firmware 5.31 for the hardware 7000-7999 beside the program, where FirmSelect lists them
+		const uint fwBase = 0x10000; var img = new byte[12000];
+		ARR.setu(img, 32, fwBase); ARR.setu(img, 36, (uint)img.Length); ARR.setu(img, 40, fwBase + 64); ARR.setu(img, 48, 0x55334488);
+		ARR.setw(img, 64, 5); ARR.setw(img, 66, 31); ARR.setu(img, 72, fwBase + 128); ARR.setu(img, 76, fwBase + 144);
+		ARR.setw(img, 80, 7000); ARR.setw(img, 84, 7999); ARR.setw(img, 86, 99);
+		ARR.bigw(img, img.Length - 2, CRC.crc16c(img, 0, img.Length - 2));
+		string path = Path.Combine(WinApi.AppExeDir, "nxlevel-5.31.fw");
+		File.WriteAllBytes(path, img);
+		// the dialog's Upgrade with the listed file chosen, once it shows
+		var t = new Timer { Interval = 100 };
+		t.Tick += (s, e) => { var f = Application.OpenForms.OfType<FirmSelect>().FirstOrDefault(); if (f?.Selected == null) return; t.Stop(); f.DialogResult = DialogResult.OK; };
+		t.Start();
+		try { Click("btFw"); } finally { t.Dispose(); File.Delete(path); }
+		Assert.True(QuateRixOnline.Until(() => on.Unit.fwminor == 31 && Events.Contains("Firmware upgraded to 5.31"), 30), "not written: " + Events);
+		var cur = QuateRixOnline.Current;
+		Assert.True(QuateRixOnline.Until(() => cur.ver?.fwminor == 31, 40), "version read " + cur.ver?.FirmVerStr());
+	});
+}

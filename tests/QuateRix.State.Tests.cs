@@ -1,0 +1,168 @@
+// Tests of QuateRix.exe's unit state jobs through its own classes against the stand-in unit (stubs/LevelUnit) on
+// 127.0.0.1: a TCP connection added from the Connection menu and opened with the Open button, the state pages, the
+// I/O grid menus, the action log, the terminal, and a wrong password. Needs a display (xvfb).
+using System;
+using System.Collections;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Level;
+using Solvario;
+using Xunit;
+
+[Collection("QuateRix")]
+public class QuateRixStateTests : IDisposable
+{
+	const uint Id = 7560321;
+	const string Psw = "state7";
+	const BindingFlags I = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+	readonly QuateRixIde ide;
+	// a product with CAN (BlueWire) so the CAN page is polled too
+	readonly LevelUnit.Unit unit = new LevelUnit.Unit(Id, Psw) { ptid = 0xC5 };
+	readonly int port;
+
+	public QuateRixStateTests(QuateRixIde ide) { this.ide = ide; port = unit.Listen(0); }
+
+	public void Dispose()
+	{
+		ide.Ui(() => { foreach (QuateRix.Con c in (IEnumerable)QuateRixIde.Get("CONS")) c.Close(); });
+		// every link down too, so the next test's unit (same id) is not taken for this one
+		Until(() => { foreach (QuateRix.Con c in (IEnumerable)QuateRixIde.Get("CONS")) if (c.IsOpen) return false; return Cur == null; }, "closed", 600);
+		unit.Stop();
+	}
+
+	static object Get(object o, string name) => (object)o.GetType().GetField(name, I)?.GetValue(o) ?? o.GetType().GetProperty(name, I).GetValue(o);
+	static object Call(object o, string name, params object[] a) => o.GetType().GetMethod(name, I).Invoke(o, a);
+	static QuateRix.Unit Cur => (QuateRix.Unit)Get(QuateRixIde.Get("UNITS"), "Current");
+
+	void Until(Func<bool> ok, string what, int tries = 300)
+	{
+		for (int i = 0; i < tries; i++) { bool b = false; ide.Ui(() => b = ok()); if (b) return; Thread.Sleep(100); }
+		Assert.Fail("not seen: " + what);
+	}
+
+	/// <summary>Connection > Add New, type TCP, the stand-in's address and the password, then the Open button.</summary>
+	void Connect(string psw)
+	{
+		ide.Ui(() =>
+		{
+			QuateRixIde.Menu.Conn.DropDownItems[0].PerformClick();
+			var tree = (TreeView)QuateRixIde.Get("TCON"); // the new connection's node is selected, as a click does
+			tree.GetType().GetMethod("Select", new[] { typeof(TreeNode) }).Invoke(tree, new object[] { tree.SelectedNode });
+			((QuateRix.Con)QuateRixIde.Get("CON")).Type = QuateRix.Con.T.TCP; // the connection morphs into its TCP kind
+			var con = (QuateRix.Con)QuateRixIde.Get("CON");
+			con.Address = new IPEndPoint(IPAddress.Loopback, port);
+			con.Password = psw;
+			Call(ide.Ide, "ConClick", QuateRixIde.Get("CONB"), EventArgs.Empty); // the Open button (the test window is not shown, so no PerformClick)
+		});
+		Until(() => Cur?.DeviceId == Id, "unit");
+	}
+
+	QuateRix.Unit Online()
+	{
+		Connect(Psw);
+		var u = Cur;
+		Until(() => u.ver != null && u.sta != null && u.gsm != null && u.gps != null && u.io != null && u.ains != null && u.can != null && u.run != null, "state");
+		return u;
+	}
+
+	/// <summary>Selects a node of the state tree, as a click does, and returns the view it shows.</summary>
+	static object Show(string node)
+	{
+		var tree = (TreeView)QuateRixIde.Get("TSTA");
+		tree.GetType().GetMethod("Select", new[] { typeof(TreeNode) }).Invoke(tree, new[] { Get(tree, node) });
+		return QuateRixIde.Get("CURSTA");
+	}
+
+	[Fact]
+	public void TcpConnectionFromMenuFillsStatePages()
+	{
+		var u = Online();
+		ide.Ui(() =>
+		{
+			Assert.Equal("5.23", u.ver.FirmVerStr());
+			Assert.StartsWith("07560321", (string)Get(Show("nSta"), "DevID"));
+			Assert.Contains("12.00 V", (string)Get(Show("nSta"), "Power"));
+			Assert.Equal("000000007560321", ((string)Get(Show("nStaGsm"), "IMEI")).Trim());
+			Assert.Contains("50.0755", (string)Get(Show("nStaGps"), "Latitude"));
+			Assert.Contains("km/h", (string)Get(Show("nStaCan"), "Speed"));
+			var io = (IList)Show("nIo");
+			Assert.Equal("12.00", Get(io[0], "Value"));
+			Assert.Equal(0, ((IList)Show("nRun")).Count); // no action run yet
+		});
+	}
+
+	[Fact]
+	public void OutputCounterAndGroupSetFromIoGridSeenInNextState()
+	{
+		Online();
+		object io = null;
+		ide.Ui(() =>
+		{
+			io = Show("nIo");
+			var grid = QuateRixIde.Get("FGRID");
+			Grid.CellClickArgs Click(MouseButtons b, int col, int row) => new Grid.CellClickArgs(new System.Drawing.Point(col, row + 1), new MouseEventArgs(b, 1, 0, 0, 0), System.Drawing.Rectangle.Empty);
+			Call(io, "CellMouseClick", grid, Click(MouseButtons.Left, 7, 1));      // output 2 toggled on
+			Call(io, "CellMouseClick", grid, Click(MouseButtons.Right, 8, 2));     // counter 3: its menu
+			((ToolStripItem)((ToolStrip)Get(io, "CntMenu")).Items[0]).Text = "4321";
+			((ToolStrip)Get(io, "CntMenu")).Items[1].PerformClick();
+			Call(io, "CellMouseClick", grid, Click(MouseButtons.Right, 1, 3));     // group 4: its menu
+			((ToolStrip)Get(io, "GrpMenu")).Items[0].PerformClick();
+		});
+		Until(() => Get(((IList)io)[1], "State") as string == "1" && (uint?)Get(((IList)io)[2], "Counter") == 4321 && (bool)Get(((IList)io)[3], "G"), "set in the next state");
+		Assert.Equal(2, unit.hw); Assert.Equal(4321u, unit.cntr[2]); Assert.Equal(8u, unit.groups);
+	}
+
+	[Fact]
+	public void ActionRunShowsInActionLog()
+	{
+		var u = Online();
+		string name = null; C7 cfg = null;
+		ide.Ui(() =>
+		{
+			QuateRixIde.Menu.AddAction.PerformClick();
+			cfg = (C7)QuateRixIde.It(QuateRixIde.Bar("C7BAR"));
+			name = cfg.Actions[cfg.Actions.Count - 1].Name;
+		});
+		// the unit holds the editor's configuration, sent the way a host writes it
+		var link = new Link.Tcp { Address = new IPEndPoint(IPAddress.Loopback, port), SecurityProvider = new Sec() };
+		link.Open();
+		for (int i = 0; i < 100 && !link.IsOn; i++) Thread.Sleep(50);
+		var tx = new Transmitter { Link = link, DeviceId = Id };
+		var ms = new MemoryStream(); cfg.Write(ms);
+		for (CfgTx t = new CfgOpen(new CfgFile(ms.ToArray())); t != null; t = t.CreateNext()) Assert.True(tx.Send(t)?.Good);
+		link.Close();
+		ide.Ui(() => { u.actcmd = name + " 1"; u.Once += u.runact; });
+		object run = null;
+		ide.Ui(() => run = Show("nRun"));
+		Until(() => ((IList)run).Count == 1 && (string)Get(((IList)run)[0], "Action") == name, "the action in the log");
+	}
+
+	class Sec : ILevelSecurityProvider { public LevelSecurity GetLevelSecurity(uint devid) => new LevelSecurity(Psw, PROTOCOL.Stream); }
+
+	[Fact]
+	public void TextCommandFromTerminalAnswerShown()
+	{
+		Online();
+		object term = null;
+		ide.Ui(() =>
+		{
+			term = QuateRixIde.Get("TERM");
+			var h = ((Control)Get(term, "box")).Handle; // the log shows what it gets once it has a window
+			((TextBox)Get(term, "cmd")).Text = "speed 42";
+			Call(term, "cmdKeyPress", term, new KeyPressEventArgs('\r'));
+		});
+		Until(() => ((Control)Get(term, "box")).Text.Contains("speed 42"), "the answer");
+	}
+
+	[Fact]
+	public void WrongPasswordRefusedAndSaid()
+	{
+		Connect("wrong");
+		var u = Cur;
+		Until(() => ((Control)QuateRixIde.Get("EVTBAR")).Text.Contains("Wrong Password"), "the refusal");
+		Assert.Null(u.ver);
+	}
+}

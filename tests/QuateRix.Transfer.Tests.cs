@@ -1,0 +1,257 @@
+// Tests of QuateRix.exe (009_QuateRix) transfers with a unit, through its own bars and menus against the
+// stand-in unit (stubs/LevelUnit) over TCP: the configuration, the display configuration and the internal
+// configuration written and read back, reports downloaded, exported, imported and deleted, F5 and
+// Shift+F5. Needs a display (xvfb).
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Level;
+using Solvario;
+using Xunit;
+
+/// <summary>The shared IDE with a TCP connection added from its Connection menu and opened (its Open button) to the
+/// stand-in unit, which holds 20 records; closed again when the test class is done.</summary>
+public sealed class QuateRixOnline : IDisposable
+{
+	const BindingFlags I = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public;
+	static uint next = 7560102;
+	/// <summary>Each class has a unit of its own: the IDE keeps a unit's records by its id.</summary>
+	public readonly uint Id = next++;
+	public readonly QuateRixIde Ide = QuateRixIde.Shared;
+	public readonly LevelUnit.Unit Unit;
+
+	public QuateRixOnline()
+	{
+		Unit = new LevelUnit.Unit(Id, "2468");
+		int port = Unit.Listen(0);
+		Unit.MakeRecords(20);
+		Ide.Ui(() =>
+		{
+			QuateRixIde.Menu.Conn.DropDownItems[0].PerformClick(); // Add New
+			var con = Con();
+			Set(con, "Type", Enum.Parse(con.GetType().GetProperty("Type").PropertyType, "TCP"));
+			con = Con();  // the new type is a new object
+			Set(con, "Address", new IPEndPoint(IPAddress.Loopback, port));
+			Set(con, "Password", "2468");
+			((Button)QuateRixIde.Get("CONB")).PerformClick();
+			Assert.True(Until(() => Current?.ver != null), "the unit did not connect");
+		});
+	}
+
+	static object Con() => QuateRixIde.Get("CON");
+	static void Set(object o, string p, object v) => o.GetType().GetProperty(p).SetValue(o, v);
+	public static object Member(object o, string name) => (object)o.GetType().GetField(name, I | BindingFlags.FlattenHierarchy)?.GetValue(o) ?? o.GetType().GetProperty(name, I).GetValue(o);
+	/// <summary>The current unit of the IDE.</summary>
+	internal static QuateRix.Unit Current => (QuateRix.Unit)Member(QuateRixIde.Get("UNITS"), "Current");
+
+	/// <summary>Pumps the window's messages until ok holds; the unit's answers come back through Invoke.</summary>
+	public static bool Until(Func<bool> ok, int seconds = 15)
+	{
+		for (var end = DateTime.Now.AddSeconds(seconds); !ok() && DateTime.Now < end; Thread.Sleep(20)) Application.DoEvents();
+		return ok();
+	}
+
+	/// <summary>The connections are closed and the unit is gone from the IDE's list before the next class connects.</summary>
+	public void Dispose()
+	{
+		bool closed = false;
+		Ide.Ui(() => { foreach (QuateRix.Con c in (IEnumerable)QuateRixIde.Get("CONS")) c.Close(); closed = Until(() => Current == null); });
+		Unit.Stop();
+		Assert.True(closed, "the unit stays open");
+	}
+}
+
+[Collection("QuateRix")]
+public class QuateRixTransferTests : IClassFixture<QuateRixOnline>
+{
+	readonly QuateRixOnline on;
+	public QuateRixTransferTests(QuateRixOnline on) { this.on = on; }
+
+	/// <summary>A click on a button of the bar, as a user can make it: only when it is enabled.</summary>
+	static void Click(ToolStrip bar, string field)
+	{
+		var b = (ToolStripItem)QuateRixOnline.Member(bar, field);
+		Assert.True(b.Enabled, field + " is disabled");
+		b.PerformClick();
+	}
+	static ToolStripButton Btn(FileBar bar, string field) => (ToolStripButton)QuateRixOnline.Member(bar, field);
+
+	/// <summary>The bar's Write (from the menu item given), until its button shows the result.</summary>
+	static void Write(FileBar bar, ToolStripItem item)
+	{
+		item.PerformClick();
+		Assert.True(QuateRixOnline.Until(() => Btn(bar, "btWrite").Enabled), "write did not finish");
+		Assert.True((bool)QuateRixOnline.Member(bar, "writeOk"));
+	}
+
+	/// <summary>What the bar holds counts as saved: no question before New or Read.</summary>
+	static void Saved(FileBar bar) => ((Notifying.WithDirtyFlag)QuateRixIde.It(bar)).IsDirty = false;
+
+	/// <summary>The bar's Read (from the menu item given) of what it holds saved, until the read is in.</summary>
+	static void Read(FileBar bar, ToolStripItem item)
+	{
+		Saved(bar);
+		item.PerformClick();
+		Assert.True(QuateRixOnline.Until(() => Btn(bar, "btRead").Enabled), "read did not finish");
+	}
+
+	static byte[] Bytes(C7 c) { var ms = new MemoryStream(); c.Write(ms); return ms.ToArray(); }
+
+	[Fact]
+	public void ConfigurationReadChangedWrittenAndReadAgainEqual() => on.Ide.Ui(() =>
+	{
+		var bar = QuateRixIde.Bar("C7BAR");
+		var menu = QuateRixIde.Menu;
+		// the unit's configuration: a GC073 one with an APN and an action
+		var cfg = (C7)QuateRixIde.It(bar);
+		cfg.UnitType = UT.GC73;
+		cfg.Apn = "internet";
+		menu.AddAction.PerformClick();
+		Write(bar, menu.CfgWrite);
+		Saved(bar); menu.CfgNew.PerformClick();
+		// read into the editor, changed, written back and read again
+		Read(bar, menu.CfgRead);
+		cfg = (C7)QuateRixIde.It(bar);
+		Assert.Equal("internet", cfg.Apn);
+		Assert.Single(cfg.Actions);
+		cfg.Apn = "apn.level";
+		var sent = Bytes(cfg);
+		Write(bar, menu.CfgWrite);
+		Saved(bar); menu.CfgNew.PerformClick();
+		Read(bar, menu.CfgRead);
+		cfg = (C7)QuateRixIde.It(bar);
+		Assert.Equal("apn.level", cfg.Apn);
+		Assert.Equal(sent, Bytes(cfg));
+	});
+
+	[Fact]
+	public void DisplayConfigurationWrittenAndReadBack() => on.Ide.Ui(() =>
+	{
+		var bar = QuateRixIde.Bar("D7BAR");
+		QuateRixIde.Menu.AddPage.PerformClick();
+		var d = (D7)QuateRixIde.It(bar);
+		d.Pages[0].Caption = "Home";
+		string xml = d.ToXml();
+		Write(bar, QuateRixIde.Menu.DspWrite);
+		Saved(bar); QuateRixIde.Menu.DspNew.PerformClick();
+		Read(bar, QuateRixIde.Menu.DspRead);
+		Assert.Equal(xml, ((D7)QuateRixIde.It(bar)).ToXml());
+	});
+
+	[Fact]
+	public void InternalConfigurationWrittenAndReadBack() => on.Ide.Ui(() =>
+	{
+		var bar = QuateRixIde.Bar("ICBAR");
+		var ic = (IntCfg7)QuateRixIde.It(bar);
+		ic.M3Xc = 11; ic.M3Zc = -5;
+		Write(bar, Btn(bar, "btWrite"));
+		Saved(bar); Btn(bar, "btNew").PerformClick();
+		Assert.Equal(0, ((IntCfg7)QuateRixIde.It(bar)).M3Xc);
+		Read(bar, Btn(bar, "btRead"));
+		ic = (IntCfg7)QuateRixIde.It(bar);
+		Assert.Equal(11, ic.M3Xc);
+		Assert.Equal(-5, ic.M3Zc);
+	});
+
+	static System.Collections.Generic.IEnumerable<Control> All(Control c) { foreach (Control k in c.Controls) { yield return k; foreach (var x in All(k)) yield return x; } }
+
+	/// <summary>Answers the next file dialog the program opens as a user does: the file name typed, Save/Open pressed
+	/// (and OK to Mono's note that the folder it remembered is gone).</summary>
+	static void Answer(string path)
+	{
+		var t = new System.Windows.Forms.Timer { Interval = 200 };
+		bool typed = false;
+		t.Tick += (s, e) =>
+		{
+			var forms = Application.OpenForms.Cast<Form>().Where(x => x.Modal).ToList();
+			var box = forms.FirstOrDefault(x => x.AcceptButton == null);
+			var f = forms.FirstOrDefault(x => x.AcceptButton != null);
+			if (box != null) box.Close();
+			else if (f != null && !typed)
+			{
+				typed = true;
+				All(f).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle != ComboBoxStyle.DropDownList).Text = path;
+				f.BeginInvoke(new Action(((Button)f.AcceptButton).PerformClick));  // after this tick: its answers need the timer again
+			}
+			else if (f == null && typed) t.Stop();
+		};
+		t.Start();
+	}
+
+	[Fact]
+	public void ReportsDownloadedExportedImportedDeleted() => on.Ide.Ui(() =>
+	{
+		var dbase = (IDictionary)QuateRixIde.Get("DBASE");
+		Assert.True(QuateRixOnline.Until(() => dbase.Contains(on.Id) && ((ReportView.Buffer)dbase[on.Id]).TopRecords.Length == 20, 30), "records not downloaded");
+		var log = (ReportView.Buffer)dbase[on.Id];
+		// the Report node of the tree shows them in the report tree; with the map on, a record's position is shown on the map
+		var tree = (TreeView)QuateRixIde.Get("TSTA");
+		tree.SelectedNode = tree.Nodes.Cast<TreeNode>().First(n => n.Text == "Report");
+		var report = (ReportAndMap)QuateRixIde.Get("REPORT");
+		Assert.Equal(20, report.Nodes.Count);
+		var bar = (ToolStrip)QuateRixIde.Get("LOGBAR");
+		Click(bar, "MapsXb");
+		report.SelectedNode = report.Nodes[3];
+		var rec = (Level.Record.IPos)report.Nodes[3].Tag;
+		var map = (GMap.NET.WindowsForms.GMapControl)typeof(ReportAndMap).GetField("map", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report);
+		Assert.True(map.Visible);
+		Assert.Equal(rec.Latitude, map.Position.Lat, 6);
+		Assert.Equal(rec.Longitude, map.Position.Lng, 6);
+		// the unit's records exported as CSV and GPX (Export Selected: the tree's unit)
+		string csv = Path.Combine(on.Ide.Dir, "rep.csv"), gpx = Path.Combine(on.Ide.Dir, "rep.gpx");
+		// (the dialog starts in the test's folder, not in the one Mono remembered from an earlier run)
+		((FileDialog)QuateRixOnline.Member(bar, "dlgExport")).InitialDirectory = on.Ide.Dir;
+		Answer(csv);
+		Click(bar, "btExportSel");
+		Assert.Equal(21, File.ReadAllLines(csv).Length);
+		Answer(gpx);
+		Click(bar, "btExportSel");
+		Assert.Equal(20, System.Xml.Linq.XDocument.Load(gpx).Descendants().Count(e => e.Name.LocalName == "trkpt"));
+		// the CSV imported: its records join the downloaded ones in the tree
+		Answer(csv);
+		Click(bar, "ImportBtn");
+		Assert.Equal(log.TopRecords.Select(r => r.time), log.imported.Select(r => r.time));  // oldest first, as downloaded
+		Assert.Equal(40, report.Nodes.Count);
+		Assert.Same(log.imported.Last(), report.Nodes[0].Tag);  // newest at the top, as the downloaded ones
+		// deleted in the unit
+		Click(bar, "btDelete");
+		Assert.True(QuateRixOnline.Until(() => on.Unit.recs.Count == 0), "records not deleted in the unit");
+	});
+
+	/// <summary>A key pressed in the IDE's window (its dialog keys: F5, Shift+F5).</summary>
+	void Press(Keys k) => typeof(QuateRix).GetMethod("ProcessDialogKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(on.Ide.Ide, new object[] { k });
+
+	[Fact]
+	public void F5TestsTheDisplayConfigurationWithTheUnit() => on.Ide.Ui(() =>
+	{
+		var bar = QuateRixIde.Bar("D7BAR");
+		QuateRixIde.Menu.AddPage.PerformClick();
+		var d = (D7)QuateRixIde.It(bar);
+		d.Pages[0].Rows.Add(new D7.Button { Text = "Output 1 on", Exec = "out1 1" });
+		var node = (TreeNode)QuateRixOnline.Member(bar, "node");
+		node.TreeView.SelectedNode = node;
+		on.Unit.io = 0;
+		Press(Keys.F5);
+		var exec = Application.OpenForms.OfType<D7.ExecForm>().Single(f => !(f is D7.App));
+		try
+		{
+			All(exec).OfType<D7.ViewButtonBase>().First(b => b.Text == "Output 1 on").PerformClick();
+			Assert.True(QuateRixOnline.Until(() => (on.Unit.io & 1) != 0), "output 1 not set in the unit");
+		}
+		finally { exec.Close(); }
+	});
+
+	[Fact]
+	public void ShiftF5OpensD7sApp() => on.Ide.Ui(() =>
+	{
+		Press(Keys.F5 | Keys.Shift);
+		var app = Application.OpenForms.OfType<D7.App>().Single();
+		Assert.True(app.Visible);
+		app.Close();
+	});
+}
