@@ -653,9 +653,9 @@ public partial class QuateRix: FireForm, ILangAware, IMessageFilter
     {
       // Nothing is detached during shutdown, since the panels may already be going away.
       if (QuateRix.SHUTDOWN) return;
-      if (QuateRix.XDIV.InvokeRequired)
+      if (QuateRix.IDE.InvokeRequired)
       {
-        QuateRix.XDIV.BeginInvoke(new Action(hide));
+        QuateRix.IDE.BeginInvoke(new Action(hide));
         return;
       }
       if (Parent == null)

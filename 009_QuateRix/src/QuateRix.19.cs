@@ -42,7 +42,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
       // When the unit is active, 77000 is added to a non-negative step before marshalling, so the
       // UI thread knows it was active at call time even if unit.active has since changed. Negative
       // steps pass through unchanged.
-      if (XDIV.InvokeRequired) { XDIV.BeginInvoke(new Action<int, string>(this.update), a && step >= 0 ? step + 77000 : step, what); return; }
+      if (IDE.InvokeRequired) { IDE.BeginInvoke(new Action<int, string>(this.update), a && step >= 0 ? step + 77000 : step, what); return; }
 
       if (step < 0)
       {
