@@ -116,15 +116,18 @@ public class QuateRixStateTests : IDisposable
 	}
 
 	[Fact]
-	public void ActionRunShowsInActionLog()
+	public void ActionRunAndTimerStartedShowInActionAndTimerLog()
 	{
 		var u = Online();
-		string name = null; C7 cfg = null;
+		string name = null, timer = null; C7 cfg = null;
 		ide.Ui(() =>
 		{
 			QuateRixIde.Menu.AddAction.PerformClick();
+			foreach (ToolStripItem i in QuateRixIde.Menu.AddTimeObj.DropDownItems) if (i.Tag != null) { i.PerformClick(); break; }
 			cfg = (C7)QuateRixIde.It(QuateRixIde.Bar("C7BAR"));
 			name = cfg.Actions[cfg.Actions.Count - 1].Name;
+			var t = (C7.Timer)cfg.Timers[cfg.Timers.Count - 1];
+			t.Period = 60; timer = t.Name;
 		});
 		// the unit holds the editor's configuration, sent the way a host writes it
 		var link = new Link.Tcp { Address = new IPEndPoint(IPAddress.Loopback, port), SecurityProvider = new Sec() };
@@ -135,9 +138,11 @@ public class QuateRixStateTests : IDisposable
 		for (CfgTx t = new CfgOpen(new CfgFile(ms.ToArray())); t != null; t = t.CreateNext()) Assert.True(tx.Send(t)?.Good);
 		link.Close();
 		ide.Ui(() => { u.actcmd = name + " 1"; u.Once += u.runact; });
+		Until(() => unit.ran.Count == 1, "the action run");
+		ide.Ui(() => { u.txtcmd = timer + " 1"; u.Once += u.sendtxt; });
 		object run = null;
 		ide.Ui(() => run = Show("nRun"));
-		Until(() => ((IList)run).Count == 1 && (string)Get(((IList)run)[0], "Action") == name, "the action in the log");
+		Until(() => ((IList)run).Count == 1 && (string)Get(((IList)run)[0], "Action") == name && (string)Get(((IList)run)[0], "Timer") == timer, "the action and the timer in the log");
 	}
 
 	class Sec : ILevelSecurityProvider { public LevelSecurity GetLevelSecurity(uint devid) => new LevelSecurity(Psw, PROTOCOL.Stream); }
@@ -151,10 +156,11 @@ public class QuateRixStateTests : IDisposable
 		{
 			term = QuateRixIde.Get("TERM");
 			var h = ((Control)Get(term, "box")).Handle; // the log shows what it gets once it has a window
-			((TextBox)Get(term, "cmd")).Text = "speed 42";
+			unit.io = 2;
+			((TextBox)Get(term, "cmd")).Text = "out2 ?";  // the unit answers with the output's state
 			Call(term, "cmdKeyPress", term, new KeyPressEventArgs('\r'));
 		});
-		Until(() => ((Control)Get(term, "box")).Text.Contains("speed 42"), "the answer");
+		Until(() => ((Control)Get(term, "box")).Text.Contains("out2 1"), "the answer");
 	}
 
 	[Fact]

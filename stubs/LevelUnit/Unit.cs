@@ -332,7 +332,7 @@ namespace LevelUnit
 			return -1;
 		}
 
-		/// <summary>Text terminal: login with the started password; other lines are echoed.</summary>
+		/// <summary>Text terminal: login with the started password; other lines are answered as text commands (or echoed).</summary>
 		Packet Text(string line, Session ses)
 		{
 			line = line.Trim();
@@ -341,7 +341,8 @@ namespace LevelUnit
 			if (line.StartsWith("atd", StringComparison.OrdinalIgnoreCase)) return new TxtPacket("CONNECT");
 			if (line.StartsWith("login", StringComparison.OrdinalIgnoreCase))
 				return new TxtPacket((ses.access = line.Substring(5).Trim() == psw) ? "WELCOME" : "DENIED");
-			return new TxtPacket(line);
+			var answer = Command(line);
+			return new TxtPacket(answer.Length > 0 ? answer : line);
 		}
 
 		/// <summary>Versions body (layout of Versions.Parse) for the hardware and firmware it holds.</summary>
