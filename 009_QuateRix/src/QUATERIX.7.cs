@@ -324,12 +324,13 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
                curr.Add(Record.ParseRecord(bytes, 0, bytes.Length, 0));
 
                // Only distinct timestamps after the year 2000 are counted when working out the
-               // order of the file: asc counts rising steps and desc counts falling steps.
+               // order of the file. The counter names are swapped: desc counts rising steps and
+               // asc counts falling steps.
                if (when.Year > 2000 && when != last)
                {
                   if (last.Year > 2000)
                   {
-                     if (when > last) asc++; else desc++;
+                     if (when > last) desc++; else asc++;
                   }
                   last = when;
                }
@@ -339,9 +340,9 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
          if (curr == null) return;
          if(sets == null)
          {
-            // The records are reversed when falling steps outnumber rising ones, so a
-            // newest-first file (as exported) ends up oldest-first like the downloaded records.
-            if (desc > asc) curr.Reverse();
+            // The records are reversed unless rising steps outnumber falling ones, so an
+            // oldest-first file ends up newest-first. On a tie the list is still reversed.
+            if (desc <= asc) curr.Reverse();
             // This assumes DBASE already holds an entry for every imported unit id.
             DBASE[dev].imported = curr.ToArray();
             EVTBAR.push(0, Lang.cz ? "{0:D8}: Importováno {1} záznamů" : "{0:D8}: Imported {1} record(s)", dev, curr.Count);
@@ -352,7 +353,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
             int sum = 0;
             foreach (var p in sets)
             {
-               if (desc > asc) p.Value.Reverse();
+               if (desc <= asc) p.Value.Reverse();
                DBASE[p.Key].imported = p.Value.ToArray();
                sum += p.Value.Count;
                if (dasc.Length > 0) dasc.Append(", ");
