@@ -38,18 +38,31 @@ public class QuateRixControlTests : IClassFixture<QuateRixOnline>
 		Assert.Equal(0, u.io);
 	});
 
+	/// <summary>An item of the Unit Control menu, as it shows when the menu opens.</summary>
+	static ToolStripItem MenuItem(string field)
+	{
+		var menu = QuateRixIde.Menu.Ctrl.DropDown;
+		menu.Show(); menu.Close();
+		return (ToolStripItem)QuateRixOnline.Member(menu, field);
+	}
+
 	[Fact]
-	public void SensorCalibratedFlatThenUpsideDown() => on.Ide.Ui(() =>
+	public void SensorCalibratedFlatThenUpsideDownFromUnitMenu() => on.Ide.Ui(() =>
 	{
 		var u = on.Unit;
 		u.roll = 0; u.pitch = 0; u.accel = 0;
-		Click("btCal3d");
-		Assert.True(QuateRixOnline.Until(() => Button("btContinue").Visible), "no step: lay flat");
-		Click("btContinue");
-		Assert.True(QuateRixOnline.Until(() => Button("btContinue").Visible), "no step: turn over");
-		u.roll = 180;
-		Click("btContinue");
-		Assert.True(QuateRixOnline.Until(() => Events.Contains("Calibration written")), "not written: " + Button("lbStep").Text);
+		QuateRixIde.Menu.SttBasicMode.PerformClick();  // the toolbar is hidden in Basic mode: the menu carries the steps
+		try
+		{
+			MenuItem("miCal3d").PerformClick();
+			Assert.True(QuateRixOnline.Until(() => MenuItem("miContinue").Available), "no step: lay flat");
+			MenuItem("miContinue").PerformClick();
+			Assert.True(QuateRixOnline.Until(() => Events.Contains("Turn the unit upside down")), "no step: turn over");
+			u.roll = 180;
+			MenuItem("miContinue").PerformClick();
+			Assert.True(QuateRixOnline.Until(() => Events.Contains("Calibration written")), "not written: " + Button("lbStep").Text);
+		}
+		finally { QuateRixIde.Menu.SttFullMode.PerformClick(); }
 		// the sensor's own offset (3, -2, 4) and gain 1.1 are taken out: lying flat it reads 1 g down
 		Assert.Equal(new sbyte[] { -3, 2, -4 }, new[] { u.icfg.M3Xc, u.icfg.M3Yc, u.icfg.M3Zc });
 		Assert.Equal(1 / 1.1, u.icfg.M3Scale, 2);

@@ -134,7 +134,7 @@ partial class QuateRix
 		/// <summary>The unit(s) lie as asked: the next stage starts.</summary>
 		internal void Continue()
 		{
-			if (calKind < 0 || !btContinue.Visible) return;
+			if (calKind < 0 || !btContinue.Available) return;
 			btContinue.Visible = false;
 			Unit._cal3d_uw.Set();
 			NextStage();
@@ -145,7 +145,7 @@ partial class QuateRix
 		{
 			if (calKind < 0) return;
 			calCancel = true; Unit._cal3d_err++; Unit._cal3d_uw.Set(); Unit._cal3d_gw.Set();
-			if (btContinue.Visible) StageDone();
+			if (btContinue.Available) StageDone();
 		}
 
 		void Step(string en, string cz, bool ask)
@@ -221,7 +221,7 @@ partial class QuateRix
 				bool on = CONNECTED && UNITS.Current != null;
 				miReset.Enabled = miSleep.Enabled = miWake.Enabled = miSync.Enabled = miFw.Enabled = on;
 				miCal3d.Enabled = miCalZ.Enabled = miCalXY.Enabled = on && calKind < 0;
-				miContinue.Visible = Tools.STATE.btContinue.Visible;
+				miContinue.Visible = Tools.STATE.btContinue.Available;
 				Lang.notify(this);
 				base.OnOpening(e);
 			}
