@@ -22,6 +22,8 @@ public sealed class QuateRixIde : IDisposable
 	public readonly string Dir = Path.Combine(Path.GetTempPath(), "qrx" + Guid.NewGuid().ToString("N"));
 	public QuateRix Ide;
 	public static QuateRixIde Shared;
+	readonly Thread ui;
+	volatile bool closed;
 	public static readonly Type Stt = typeof(QuateRix).GetNestedType("Stt", BindingFlags.NonPublic);
 
 	public QuateRixIde()
@@ -32,7 +34,7 @@ public sealed class QuateRixIde : IDisposable
 		Stt.GetField("path", S).SetValue(null, Path.Combine(Dir, "quaterix.cfg"));
 		// The window lives on its own UI thread with a message loop; the tests run their steps there.
 		var ready = new ManualResetEvent(false);
-		var ui = new Thread(() =>
+		ui = new Thread(() =>
 		{
 			Ide = (QuateRix)Activator.CreateInstance(typeof(QuateRix), I, null, new object[] { new string[0] }, null);
 			IntPtr h = Ide.Handle;
@@ -40,7 +42,9 @@ public sealed class QuateRixIde : IDisposable
 			Menu.SttFullMode.PerformClick();
 			Ide.Show();  // its buttons take clicks only when shown
 			ready.Set();
-			Application.Run();
+			// A message loop of its own that surely ends with the window: Mono's Application.Run does not always
+			// end on ExitThread, and a second live UI thread can take X events another thread waits for.
+			while (!closed) { Application.DoEvents(); Thread.Sleep(10); }
 		}) { IsBackground = true };
 		ui.SetApartmentState(ApartmentState.STA);
 		ui.Start();
@@ -74,7 +78,9 @@ public sealed class QuateRixIde : IDisposable
 
 	public void Dispose()
 	{
-		Ide.BeginInvoke(new Action(() => { Ide.Dispose(); Application.ExitThread(); }));
+		// The window's thread ends before the next test class.
+		Ide.Invoke(new Action(() => { Ide.Dispose(); closed = true; }));
+		Assert.True(ui.Join(30000), "the window's thread runs on");
 		try { Directory.Delete(Dir, true); } catch { }
 	}
 }
