@@ -27,8 +27,7 @@ namespace Solvario
 				// setting at bit 2 is copied. Bits that are being switched on copy nothing,
 				// because the getter then reads Source directly.
 				ulong dif = inherit & ~value;
-				// Each flag is a single bit of a ulong, so every StyleInherit value used here must
-				// be below 64. A larger value would shift into the wrong bit.
+				// Each StyleInherit value is the bit of its setting in the ulong mask.
 				if ((dif & (ulong)StyleInherit.ExpandImage) != 0) imgExpand = src.ExpandImage;
 				if ((dif & (ulong)StyleInherit.CollapseImage) != 0) imgCollapse = src.CollapseImage;
 				if ((dif & (ulong)StyleInherit.Font) != 0) font = src.Font;

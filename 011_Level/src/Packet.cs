@@ -444,7 +444,7 @@ namespace Level
 						Denied();
 						return;
 					}
-					// A Null descriptor is replaced by the shared Stream descriptor, so later
+					// A plain Packet descriptor is replaced by the shared Stream descriptor, so later
 					// replies use ASCII framing.
 					if (lsec.Protocol == PROTOCOL.Packet) lsec = LevelSecurity.Stream;
 				}
