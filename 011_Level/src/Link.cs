@@ -25,6 +25,9 @@ namespace Level
 		/// </summary>
 		protected Link() : this(true) { }
 
+		/// <summary>STR.Invariant (an extension of the format string) in the plain form the links call it.</summary>
+		static string Invariant(string format, params object[] args) { return format.Invariant(args); }
+
 		/// <summary>
 		/// Creates a link with optionally stripping echo request and optionally automatic
 		/// access request packets.
@@ -560,7 +563,7 @@ namespace Level
 				aport = this.port = port; this.rate = rate; Handshake = flow;
 				this.phone = phone;
 				var tx = new Thread(TxLoop);
-				tx.Name = STR.Invariant("COM{0} TX", port);
+				tx.Name = Invariant("COM{0} TX", port);
 				tx.IsBackground = true;
 				tx.Start();
 			}
@@ -586,12 +589,12 @@ namespace Level
 				this.phone = phone;
 				lastDevId = 0;
 				rxT = new Thread(RxLoop);
-				rxT.Name = STR.Invariant("COM{0} RX", port);
+				rxT.Name = Invariant("COM{0} RX", port);
 				rxT.IsBackground = true;
 				rxT.Start(com);
 
 				var tx = new Thread(TxLoop);
-				tx.Name = STR.Invariant("COM{0} TX", port);
+				tx.Name = Invariant("COM{0} TX", port);
 				tx.IsBackground = true;
 				tx.Start();
 			}
@@ -800,7 +803,7 @@ namespace Level
 								acceptState = AcceptState.Waiting;
 								waitForOK = false;
 								rxT = new Thread(RxLoop);
-								rxT.Name = STR.Invariant("COM{0} RX", mport);
+								rxT.Name = Invariant("COM{0} RX", mport);
 								rxT.IsBackground = true;
 								rxT.Start(com);
 								NotifyOn();
@@ -809,12 +812,12 @@ namespace Level
 							if (phone != null && phone.Length > 0)
 							{
 								DebugPrint(2, "Dialing {0}", phone);
-								com.Write(Encoding.UTF8.GetBytes(STR.Invariant("\r\nATD{0}\r", phone)));
+								com.Write(Encoding.UTF8.GetBytes(Invariant("\r\nATD{0}\r", phone)));
 								// Dialing succeeds only when HandleTxtPkt sees CONNECT within 60
 								// s. BUSY, NO CARRIER, an error reply or a timeout throw, which
 								// closes the stream and starts a new open attempt.
 								if (!Wait(60.0, IsConnected))
-									throw new IOException(STR.Invariant("Dialing {0} Failed", phone));
+									throw new IOException(Invariant("Dialing {0} Failed", phone));
 							}
 							else if (AcceptCall)
 							{
@@ -1224,7 +1227,7 @@ namespace Level
 			{
 				this.port = port;
 				var tx = new Thread(TxLoop);
-				tx.Name = STR.Invariant("UDP{0} TX", port);
+				tx.Name = Invariant("UDP{0} TX", port);
 				tx.IsBackground = true;
 				tx.Start();
 			}
@@ -1312,7 +1315,7 @@ namespace Level
 								sock = res; erfreq = false;
 								DebugPrint(2, "UDP{0} opened", truePort);
 								rxT = new Thread(RxLoop);
-								rxT.Name = STR.Invariant("UDP{0} RX", truePort);
+								rxT.Name = Invariant("UDP{0} RX", truePort);
 								rxT.IsBackground = true;
 								rxT.Start(sock);
 								NotifyOn();
@@ -1447,7 +1450,7 @@ namespace Level
 				this.port = port;
 				this.addr = addr;
 				var tx = new Thread(TxLoop);
-				tx.Name = STR.Invariant("TCP{0}:{1} TX", port, addr);
+				tx.Name = Invariant("TCP{0}:{1} TX", port, addr);
 				tx.IsBackground = true;
 				tx.Start();
 			}
@@ -1535,7 +1538,7 @@ namespace Level
 								sock = s; erfreq = false;
 								DebugPrint(2, "TCP{0}:{1} opened", port, addr);
 								rxT = new Thread(RxLoop);
-								rxT.Name = STR.Invariant("TCP{0}:{1} RX", port, addr);
+								rxT.Name = Invariant("TCP{0}:{1} RX", port, addr);
 								rxT.IsBackground = true;
 								rxT.Start(sock);
 								NotifyOn();
@@ -2624,7 +2627,7 @@ namespace Level
 				}
 			}
 
-			public override string ToString() { return STR.Invariant("COM{0}", port); }
+			public override string ToString() { return Invariant("COM{0}", port); }
 
 			/// <summary>
 			/// Start the comm queue.
@@ -2693,7 +2696,7 @@ namespace Level
 
 			public override string ToString()
 			{
-				return STR.Invariant(port == 0 ? "TCP:{1}" : "TCP{0}:{1}", port, addr);
+				return Invariant(port == 0 ? "TCP:{1}" : "TCP{0}:{1}", port, addr);
 			}
 
 			protected bool autoKeep = true;
@@ -2718,7 +2721,7 @@ namespace Level
 
 			#region Implementation
 
-			public override string ToString() { return STR.Invariant("UDP{0}", (txQ as UdpQueue)?.TruePort ?? port); }
+			public override string ToString() { return Invariant("UDP{0}", (txQ as UdpQueue)?.TruePort ?? port); }
 
 			/// <summary>
 			/// <see cref="Link.Udp.Limiting"/> can automatically drop Tx
@@ -3052,9 +3055,9 @@ namespace Level
 				return tunnel != ""
 					? "TUNNEL"
 					: addr != null
-					? (port != 0 ? STR.Invariant("TCP{0}", port) : "TCP")
-					: port >= 100 ? STR.Invariant("UDP{0}", port)
-					: STR.Invariant("COM{0}", TruePort);
+					? (port != 0 ? Invariant("TCP{0}", port) : "TCP")
+					: port >= 100 ? Invariant("UDP{0}", port)
+					: Invariant("COM{0}", TruePort);
 			}
 
 			private ushort TruePort
@@ -3475,7 +3478,7 @@ namespace Level
 				/// </summary>
 				public override LevelSecurity GetLevelSecurity(uint devid) { return SecurityProvider.GetLevelSecurity(devid); }
 
-				public override string ToString() { return STR.Invariant("EUDP{0}", port); }
+				public override string ToString() { return Invariant("EUDP{0}", port); }
 			}
 
 			#endregion
