@@ -27,7 +27,7 @@ namespace GMap.NET.MapProviders
       public static readonly OpenStreetMapProvider Instance = new OpenStreetMapProvider();
       private GMapProvider[] overlays;
       private OpenStreetMapProvider() {}
-      public override Guid Id {get;} = new Guid("0521335C-92EC-47A8-98A5-6FD333DDA9C0");
+      public override Guid Id {get;} = new Guid("AA5236A8-4474-4CB7-A692-E784D65334D0");
       public override string Name => "OpenStreetMap";
       public override GMapProvider[] Overlays => overlays ??= new GMapProvider[]{this};
       public override PureImage GetTileImage(GPoint pos, int zoom) => GetTileImageUsingHttp(string.Format("https://tile.openstreetmap.org/{0}/{1}/{2}.png", zoom, pos.X, pos.Y));

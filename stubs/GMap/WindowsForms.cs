@@ -118,9 +118,5 @@ namespace GMap.NET.WindowsForms.Markers
 namespace GMap.NET.WindowsForms.ToolTips
 {
    // 009_QuateRix only imports this namespace (no tooltip is used), so it holds just the type name.
-   public class GMapToolTip
-   {
-      public GMapMarker Marker;
-      public GMapToolTip(GMapMarker marker) {Marker = marker;}
-   }
+   public class GMapToolTip {}
 }

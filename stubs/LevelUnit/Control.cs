@@ -4,7 +4,7 @@
 // (a horizontal acceleration along a heading), its sensor's own offset and gain, corrected by the
 // calibration and the mounting angles of the internal configuration it holds, as the unit does.
 // Started as a program, it takes lines on its standard input: flat, turn, tilt ROLL PITCH, drive HEADING
-// [COUNTS], stop, state.
+// [COUNTS], stop.
 using System;
 using System.IO;
 using Level;
@@ -17,8 +17,8 @@ namespace LevelUnit
 		const uint ICFG_WRITE = 0xF5CFB24C;
 		/// <summary>The internal configuration held (a factory one at the start).</summary>
 		public IntCfg7 icfg = new IntCfg7();
-		/// <summary>Sleep mode, the resets made, the time of the last start.</summary>
-		public bool sleeping; public int resets; public DateTime booted = DateTime.UtcNow;
+		/// <summary>Sleep mode and the resets made.</summary>
+		public bool sleeping; public int resets;
 		/// <summary>How it lies (degrees; roll 180 is upside down) and its acceleration when driven (counts of 0.02 g along heading degrees).</summary>
 		public double roll, pitch, heading, accel;
 		/// <summary>The sensor itself: offset per axis (counts) and gain.</summary>
@@ -48,8 +48,8 @@ namespace LevelUnit
 					return Reply(rx, PacketCode.OK);
 				}
 				case SERVICE.sleep: sleeping = d.Length > 0 && d[0] != 0; return Reply(rx, PacketCode.OK);
-				case SERVICE.reset: // it starts again: awake, outputs off, its up time from now
-					resets++; sleeping = false; io = 0; booted = DateTime.UtcNow;
+				case SERVICE.reset: // it starts again: awake, outputs off
+					resets++; sleeping = false; io = 0;
 					return Reply(rx, PacketCode.OK);
 			}
 			return Reply(rx, PacketCode.Unsupported);
@@ -87,7 +87,21 @@ namespace LevelUnit
 			b[47] = m.mg; b[48] = (byte)m.mx; b[49] = (byte)m.my; b[50] = (byte)m.mz;
 		}
 
-		/// <summary>Lines of its standard input move it: flat, turn (over), tilt ROLL PITCH, drive HEADING [COUNTS], stop; state prints it.</summary>
+		/// <summary>Motion state body (layout of MotionState.Parse), seconds since the start, then the sensor values as it
+		/// lies and is driven now (also as the peak and the raw values), no high g, 8-bit samples at 50 Hz: the
+		/// averages (x256), the sample index and 128 samples per axis.</summary>
+		void MotionTo(MemoryStream ms)
+		{
+			var m = M3d; sbyte[] v = { m.mx, m.my, m.mz };
+			ms.writeu((uint)(DateTime.UtcNow - started).TotalSeconds);
+			for (int i = 0; i < 3; i++) ms.b(m.mg).b((byte)m.mx).b((byte)m.my).b((byte)m.mz);
+			ms.b((byte)0).b((byte)0).b((byte)MotionState.P.G2_8).b((byte)MotionState.R.S50);
+			foreach (var a in v) ms.writew((ushort)(a * 256));
+			ms.writew(0);
+			foreach (var a in v) for (int i = 0; i < 128; i++) ms.b((byte)a);
+		}
+
+		/// <summary>Lines of its standard input move it: flat, turn (over), tilt ROLL PITCH, drive HEADING [COUNTS], stop; each line prints its state.</summary>
 		void Stdin()
 		{
 			string line;

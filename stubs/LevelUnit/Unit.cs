@@ -201,9 +201,7 @@ namespace LevelUnit
 					SensorTo(ms); // its 3D sensor values (Control.cs)
 					return Reply(rx, ms);
 				case SERVICE.canConfig: case SERVICE.canBoxCfg: case SERVICE.canMessage: case SERVICE.canReceive: return Can(rx, d); // Can.cs
-				case SERVICE.motionState: // standing still since the start
-					ms.writeu((uint)(DateTime.UtcNow - started).TotalSeconds).WriteZeros(14).b((byte)0).b((byte)0).WriteZeros(6).writew(0).WriteZeros(3 * 128);
-					return Reply(rx, ms);
+				case SERVICE.motionState: MotionTo(ms); return Reply(rx, ms); // as it lies and is driven (Control.cs)
 				case SERVICE.runlog: return Reply(rx, RunLogBody()); // State.cs
 				case SERVICE.getKey: // iButton key list: the key attached to the stand-in is the current one
 					ms.str("key").b((byte)0).writel((long)Key).str("key").b((byte)0).writel((long)Key);
