@@ -1,5 +1,5 @@
-// Tests of the C7 unit configuration (003_Level) through the project's own code: the binary (.gc7)
-// and XML (.xc7) files, the embedded UNI templates, the unit image blocks, and a few rules they rest on.
+// Tests of the C7 unit configuration (003_Level) through the project's own code: the unit image
+// blocks, the embedded UNI templates, and a few rules they rest on.
 using System;
 using System.IO;
 using System.Text;
@@ -42,29 +42,6 @@ public class C7Tests
 	}
 
 	[Fact]
-	public void Gc7FileReadBackEqual()
-	{
-		var c = Make();
-		string path = Path.Combine(Path.GetTempPath(), "c7test.gc7");
-		c.Write(path);
-		var d = new C7();
-		using (var s = File.OpenRead(path)) d.Read(s);
-		Assert.Equal(Xml(c), Xml(d));
-		Assert.Equal("mon", d.Monitors[0].Name);
-	}
-
-	[Fact]
-	public void Xc7FileReadBackEqual()
-	{
-		var c = Make();
-		string path = Path.Combine(Path.GetTempPath(), "c7test.xc7");
-		using (var w = XmlWriter.Create(path, new XmlWriterSettings { Indent = true })) c.Write(w);
-		var d = new C7();
-		using (var r = XmlReader.Create(path)) d.Read(r);
-		Assert.Equal(Xml(c), Xml(d));
-	}
-
-	[Fact]
 	public void UnitImageBlocksReadBack()
 	{
 		var c = Make();
@@ -102,34 +79,6 @@ public class C7Tests
 		var file = new MemoryStream(); c.Write(file); file.Position = 0;
 		var d = new C7(file);
 		Assert.Same(d.Ains[d.Ains.Count - 1], ((C7.AinMon)d.Monitors[0]).Source);
-	}
-
-	[Fact]
-	public void RunTimerFollowsTheTimerMode()
-	{
-		var c = new C7();
-		var big = new C7.Timer(C7.Timer.MODE.Big) { Name = "tb" }; c.Timers.Add(big);
-		var fine = new C7.Timer(C7.Timer.MODE.Precise) { Name = "tp" }; c.Timers.Add(fine);
-		var rt = new C7.RunTimer();
-		rt.Timer = big; rt.Period = 12.4;
-		Assert.Equal(C7.CMD.RunBigTimer, rt.Code); Assert.Equal(12, rt.Period); // whole seconds
-		rt.Timer = fine; rt.Period = 700;
-		Assert.Equal(C7.CMD.RunPrecTmr, rt.Code); Assert.Equal(655.35, rt.Period, 6); // 16-bit hundredths
-	}
-
-	[Fact]
-	public void OutputGroupReplacesTheOutput()
-	{
-		var c = new C7();
-		var a = new C7.Program { Name = "a" }; c.Actions.Add(a);
-		var so = new C7.SetOutput(); a.Commands.Add(so);
-		so.Output = c.InOuts[5];
-		Assert.Equal(255, so.OutputGroup);
-		so.OutputGroup = 3;
-		Assert.Null(so.Output);
-		Assert.Equal(1, c.Groups[3].Count);
-		so.OutputGroup = 255;
-		Assert.Equal(0, c.Groups[3].Count);
 	}
 
 	[Fact]

@@ -1,5 +1,6 @@
 // Tests of D7.exe (006_Level) with a unit, through its own classes against the stand-in unit
-// (stubs/LevelUnit) on 127.0.0.1: the App connects over TCP and loads the unit's display configuration,
+// (stubs/LevelUnit) on 127.0.0.1: the App connects over TCP (a click on the connection in its list, kept in
+// its settings file) and loads the unit's display configuration,
 // a button sends its command, a time switch and an analog schedule are read, changed and written back.
 // The unit gets its configuration (with the time switch), the display configuration and the analog
 // schedule the way a host sends them. Needs a display (xvfb).
@@ -22,20 +23,11 @@ public class D7OnlineTests : IDisposable
 	readonly int port;
 	readonly Link.Tcp link;
 	readonly Transmitter tx;
-	readonly Host app = new Host();
-
-	class Sec : ILevelSecurityProvider { public LevelSecurity GetLevelSecurity(uint devid) => new LevelSecurity(Psw, PROTOCOL.Stream); }
-
-	/// <summary>D7's App with its protected parts in reach: Connect (a click on a connection) and its view.</summary>
-	class Host : D7.App
-	{
-		public void Open(Con con) => Connect(con);
-		public D7.ExecView View => view;
-	}
+	readonly D7.App app;
 
 	public D7OnlineTests()
 	{
-		link = new Link.Tcp { Address = new IPEndPoint(IPAddress.Loopback, port = unit.Listen(0)), SecurityProvider = new Sec() };
+		link = new Link.Tcp { Address = new IPEndPoint(IPAddress.Loopback, port = unit.Listen(0)), SecurityProvider = new LevelSecurity(Psw, PROTOCOL.Stream) };
 		link.Open();
 		for (int i = 0; i < 100 && !link.IsOn; i++) Thread.Sleep(50);
 		tx = new Transmitter { Link = link, DeviceId = Id };
@@ -59,6 +51,11 @@ public class D7OnlineTests : IDisposable
 		var a = new byte[70 + 3 * 3]; a[0] = 3; a[1] = 1;
 		a[70] = 36; a.setw(71, 210); a[73] = 132; a.setw(74, 180); a[76] = 144; a.setw(77, 170);
 		Assert.True(tx.Send(new SetObject(33, "asch1", 10, a))?.Good);
+		// the App's connection list holds the unit's TCP connection
+		var st = new D7.App.Settings();
+		st.Connections.Add(new D7.App.Con.Tcp("Unit", Psw, "127.0.0.1:" + port));
+		st.XmlSerialize();
+		app = new D7.App();
 		app.Show();
 	}
 
@@ -72,18 +69,20 @@ public class D7OnlineTests : IDisposable
 
 	static IEnumerable<Control> All(Control c) { foreach (Control k in c.Controls) { yield return k; foreach (var x in All(k)) yield return x; } }
 
-	/// <summary>Connects as a click on a TCP connection of the list does, until the unit's display configuration shows.</summary>
+	D7.ExecView View => All(app).OfType<D7.ExecView>().Single();
+
+	/// <summary>A click on the unit's connection in the list, until the unit's display configuration shows.</summary>
 	D7 Connected()
 	{
-		app.Open(new D7.App.Con.Tcp("Unit", Psw, "127.0.0.1:" + port));
-		Assert.True(Until(() => app.View.Visible && app.View.Configuration != null), "display configuration not loaded");
-		return app.View.Configuration;
+		All(app).OfType<D7.App.ConBtn>().Single(b => b.Text == "Unit").PerformClick();
+		Assert.True(Until(() => View.Visible && View.Configuration != null), "display configuration not loaded");
+		return View.Configuration;
 	}
 
 	/// <summary>Goes to the schedule page, whose schedules are read from the unit.</summary>
 	T OnSchedulePage<T>(Func<T, byte[]> data) where T : Control
 	{
-		app.View.GoTo(Connected()["sched"] as D7.Page);
+		View.GoTo(Connected()["sched"] as D7.Page);
 		var v = All(app).OfType<T>().Single();
 		Assert.True(Until(() => data(v) != null && v.Enabled), typeof(T).Name + " not read from the unit");
 		return v;
@@ -96,8 +95,8 @@ public class D7OnlineTests : IDisposable
 	{
 		var cfg = Connected();
 		Assert.Equal(new[] { "main", "sched" }, cfg.Pages.Select(p => p.Name));
-		Assert.Same(cfg["main"], app.View.Definition);
-		Assert.Contains(All(app.View), c => c.Visible && (c as D7.IView)?.Definition is D7.Button b && b.Exec == "out1 1");
+		Assert.Same(cfg["main"], View.Definition);
+		Assert.Contains(All(View), c => c.Visible && (c as D7.IView)?.Definition is D7.Button b && b.Exec == "out1 1");
 	}
 
 	[Fact]
@@ -105,10 +104,10 @@ public class D7OnlineTests : IDisposable
 	{
 		Connected();
 		Assert.Equal(0, unit.io & 1);
-		Click(app.View, "Output 1 on");
+		Click(View, "Output 1 on");
 		Assert.True(Until(() => (unit.io & 1) != 0), "output 1 not set in the unit");
 		// the state row polls the item and shows the unit's new value
-		var state = All(app.View).OfType<D7.ViewEditBox>().Single(v => v.Definition.Item == "out1");
+		var state = All(View).OfType<D7.ViewEditBox>().Single(v => v.Definition.Item == "out1");
 		Assert.True(Until(() => state.Value == "1"));
 	}
 

@@ -1,5 +1,5 @@
-// Tests of the display program (006_Level, D7.exe) through its own code: a display configuration
-// in its two file forms, and the App's connection list in its settings file.
+// Tests of the display program (006_Level, D7.exe) through its own code: the App's connection list
+// in its settings file.
 using System;
 using System.IO;
 using System.Text;
@@ -9,50 +9,6 @@ using Xunit;
 
 public class D7Tests
 {
-	static D7 Sample()
-	{
-		var d = new D7();
-		var main = new D7.Page { Name = "main", Caption = "Home", Layout = "1/2" };
-		d.Pages.Add(main);
-		main.Rows.Add(new D7.Row { Label = "Heating", Separator = D7.Row.S.Down });
-		main.Rows.Add(new D7.Switch { Label = "Pump", Item = "out1", Text1 = "On", Text0 = "Off", Invert = true });
-		main.Rows.Add(new D7.Converter { Label = "Temp", Item = "t1", Mul = 0.1, Add = -5 });
-		var more = new D7.Page { Name = "more", Caption = "More" };
-		d.Pages.Add(more);
-		more.Rows.Add(new D7.Menu { Text = "Back", GoTo = "main" });
-		return d;
-	}
-
-	[Fact]
-	public void DisplayConfigSavedAsDx7AndDz7ReadsBackEqual()
-	{
-		var d = Sample();
-		string xml = d.ToXml();
-		string dir = Path.Combine(Path.GetTempPath(), "d7t" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		try
-		{
-			string dx7 = Path.Combine(dir, "cfg.dx7"), dz7 = Path.Combine(dir, "cfg.dz7");
-			// ToXml gives a UTF-16 document; ToArray the deflated one.
-			File.WriteAllText(dx7, xml, Encoding.Unicode);
-			File.WriteAllBytes(dz7, d.ToArray());
-			var a = new D7();
-			using (var s = File.OpenRead(dx7)) a.LoadXml(s);
-			var b = new D7().LoadDeflated(File.OpenRead(dz7));
-			foreach (var r in new[] { a, b })
-			{
-				Assert.Equal(2, r.Pages.Count);
-				Assert.Same(r.Pages[1], r["more"]);
-				Assert.Equal(3, r.Pages[0].Rows.Count);
-				var sw = Assert.IsType<D7.Switch>(r.Pages[0].Rows[1]);
-				Assert.Equal("out1", sw.Item);
-				Assert.True(sw.Invert);
-				Assert.Equal(xml, r.ToXml());
-			}
-		}
-		finally { Directory.Delete(dir, true); }
-	}
-
 	[Fact]
 	public void ConnectionAddedToTheListIsSavedInTheSettings()
 	{

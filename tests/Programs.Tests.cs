@@ -1,5 +1,5 @@
-// Tests of the small programs (CanbusForm, StateForm, TalreVex, Terminal) through their own classes,
-// where the job runs without a unit: files, export, key log, and a TCP line on 127.0.0.1.
+// Tests of the small programs (CanbusForm, StateForm, Terminal) through their own classes,
+// where the job runs without a unit: files, export, and a TCP line on 127.0.0.1.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -74,21 +74,6 @@ public class ProgramsTests
 		Assert.Equal(4, lines.Length);
 		for (int i = 0; i < 3; i++)
 			Assert.StartsWith(STR.Invariant("7560001;{0,3:D};{1:yyyy-MM-dd HH:mm:ss};", (byte)Record.TYPE.STATE2, t0.AddMinutes(2 - i)), lines[1 + i]); // newest first
-	}
-
-	[Fact]
-	public void TalreVexLogsEachKeyOnce()
-	{
-		var form = new TalreVexForm();
-		form.Show();
-		var task = Activator.CreateInstance(form.GetType().GetNestedType("Task", BindingFlags.NonPublic), Any, null, new object[] { form }, null);
-		// a key of family 0x01 seen twice, a family 0x28 sensor and a second key
-		foreach (ulong addr in new[] { 0x00AABBCCDDEEFF01ul, 0x00AABBCCDDEEFF01ul, 0x0011223344556628ul, 0x0011223344556681ul })
-			Call(task, "check", addr);
-		var text = Shown((DebugLog)Get(form, "main"), "112233445566");
-		form.Close();
-
-		Assert.Equal(new[] { "AABBCCDDEEFF", "112233445566" }, text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
 	}
 
 	/// <summary>A 127.0.0.1 peer that answers each line it gets with "OK line"; returns its port.</summary>

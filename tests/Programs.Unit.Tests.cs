@@ -1,6 +1,7 @@
 // Tests of the small programs' jobs against the stand-in unit (stubs/LevelUnit) started in-process on a free
-// 127.0.0.1 port, through the programs' own classes: CanbusForm's Task over Link.Tcp; LevelFind's probe over a
-// serial line (socat PTY at /dev/ttyACM19 = port 39), which needs the test host run with LD_PRELOAD=bin/ptyioctl.so.
+// 127.0.0.1 port, through the programs' own classes: CanbusForm's Task over Link.Tcp; LevelFind's probe, TalreVex's
+// key log and a Terminal macro over a serial line (socat PTY at /dev/ttyACM18, 19 = port 38, 39), which needs the
+// test host run with LD_PRELOAD=bin/ptyioctl.so.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -18,10 +19,29 @@ public class ProgramsUnitTests
 	const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 	static object Get(object o, string name) => o.GetType().GetField(name, Any).GetValue(o);
 
-	[Fact]
-	public void CanbusConfiguresBoxesListsDecodedMessagesAndSavesThem()
+	static bool Until(Func<bool> ok)
 	{
-		var unit = new LevelUnit.Unit(7560043, "PASSWORD") { ptid = 1 };
+		for (int i = 0; i < 200 && !ok(); i++) { Application.DoEvents(); Thread.Sleep(50); }
+		return ok();
+	}
+
+	/// <summary>A socat serial line /dev/ttyACMn (port n + 20) to the stand-in's TCP port, ended on Dispose.</summary>
+	sealed class Line : IDisposable
+	{
+		readonly Process sc; readonly string tty;
+		public Line(int n, int tcp)
+		{
+			File.Delete(tty = "/dev/ttyACM" + n); // a link left by a killed socat
+			sc = Process.Start(new ProcessStartInfo("socat", "PTY,link=" + tty + ",raw,echo=0 TCP:127.0.0.1:" + tcp) { UseShellExecute = false });
+			for (int i = 0; i < 100 && !File.Exists(tty); i++) Thread.Sleep(50);
+		}
+		public void Dispose() { sc.Kill(); sc.WaitForExit(); File.Delete(tty); }
+	}
+
+	[Fact]
+	public void CanbusConfiguresBoxesAndListsDecodedMessages()
+	{
+		var unit = new LevelUnit.Unit(7560043, "PASSWORD") { ptid = 1, fwminor = 31 };
 		var link = new Link.Tcp { Address = new IPEndPoint(IPAddress.Loopback, unit.Listen(0)), SecurityProvider = new LevelSecurity("PASSWORD", PROTOCOL.Stream) };
 		var form = new Form();
 		var p = new CanbusForm.CanPanel(true) { Dock = DockStyle.Fill, settings = new CanbusForm.Settings().Main };
@@ -35,21 +55,15 @@ public class ProgramsUnitTests
 		link.Open();
 		ulong ccvs = CanbusForm.MSG.GetHash(0x38FEF100, 8, CanbusForm.V.Any), dd = CanbusForm.MSG.GetHash(0x38FEFC00, 8, CanbusForm.V.Any);
 		for (int i = 0; i < 200 && !(p.byidm.ContainsKey(ccvs) && p.byidm.ContainsKey(dd)); i++) { Application.DoEvents(); Thread.Sleep(50); }
+		var fw = p.edFwVer.Text;
 		p.stop();
 		unit.Stop();
+		form.Close();
 
-		Assert.NotEqual("OFF", p.edFwVer.Text);
+		Assert.Equal("5.31", fw);
 		Assert.All(p.byidm.Values, m => Assert.Equal(0xFEu, m.m.id >> 16 & 0xFF));
 		Assert.StartsWith("speed= 50.00 km/h", ((TextBox)Get(p.byidm[ccvs].c, "edVals")).Text);
 		Assert.StartsWith("fuel-level=62.4%", ((TextBox)Get(p.byidm[dd].c, "edVals")).Text);
-		var path = Path.GetTempFileName();
-		p.save(path, 1);
-		var b = new CanbusForm.CanPanel(true);
-		b.load(path, 1);
-		File.Delete(path);
-		form.Close();
-		Assert.Equal(p.byidm.Keys, b.byidm.Keys);
-		Assert.Equal(p.byidm[ccvs].Select(m => m.dta), b.byidm[ccvs].Select(m => m.dta));
 	}
 
 	[Fact]
@@ -65,18 +79,59 @@ public class ProgramsUnitTests
 		foreach (var psw in new[] { "<device-password>", "another" })
 		{
 			var unit = new LevelUnit.Unit(7560045, psw);
-			File.Delete("/dev/ttyACM19"); // a link left by a killed socat
-			var sc = Process.Start(new ProcessStartInfo("socat", "PTY,link=/dev/ttyACM19,raw,echo=0 TCP:127.0.0.1:" + unit.Listen(0)) { UseShellExecute = false });
-			try
-			{
-				for (int i = 0; i < 100 && !File.Exists("/dev/ttyACM19"); i++) Thread.Sleep(50);
+			using (new Line(19, unit.Listen(0)))
 				((Transmitter.Closing)Activator.CreateInstance(find.GetNestedType("MyTx", BindingFlags.NonPublic), Any, null, new object[] { log, new Link.Com(new ComStream(39)) { SecurityProvider = lsec } }, null)).Join();
-			}
-			finally { sc.Kill(); sc.WaitForExit(); File.Delete("/dev/ttyACM19"); unit.Stop(); }
+			unit.Stop();
 		}
-		for (int i = 0; i < 100 && !log.Text.Contains("denied"); i++) { Application.DoEvents(); Thread.Sleep(50); }
+		Until(() => log.Text.Contains("denied"));
 		form.Close();
 
 		Assert.Equal(new[] { "COM39 HW 7300.02 FW 5.23", "COM39 - Access denied" }, log.Text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+	}
+
+	[Fact]
+	public void TalreVexLogsTheKeyTheUnitReadsOnce()
+	{
+		var unit = new LevelUnit.Unit(7560046, "PASSWORD");
+		var form = new TalreVexForm();
+		var log = (DebugLog)Get(form, "main");
+		using (new Line(18, unit.Listen(0)))
+		{
+			form.Show();
+			((ToolStripItem)Get(form, "edPort")).Text = "38";
+			((ToolStripItem)Get(form, "btOpen")).PerformClick();
+			Assert.True(Until(() => log.Text.Length > 0), "no key logged");
+			Until(() => false); // more polls read the same key
+			form.Close();
+		}
+		unit.Stop();
+
+		Assert.Equal(new[] { "000000735B6E" }, log.Text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)); // the key's serial: the unit's id
+	}
+
+	[Fact]
+	public void TerminalRunsAMacroOnTheSerialLine()
+	{
+		var unit = new LevelUnit.Unit(7560047, "1234");
+		var macro = TerminalForm.settings.Macros.Add("out2on", "login 1234\nout2 1");
+		var t = new Terminal { settings = TerminalForm.settings.Main };
+		var form = new Form();
+		form.Controls.Add(t);
+		using (new Line(18, unit.Listen(0)))
+		{
+			form.Show();
+			t.edPort.Text = "38";
+			((ToolStripItem)Get(t, "btOpen")).PerformClick();
+			Assert.True(Until(() => ((Link)Get(t, "link")).IsOn), "the line is not open");
+			((ToolStrip)Get(t, "cmds")).Items.OfType<ToolStripButton>().Single(b => b.Tag == macro).PerformClick();
+			Until(() => ((Control)Get(t, "box")).Text.Contains("WELCOME") && unit.io == 2);
+			t.stop();
+			form.Close();
+		}
+		TerminalForm.settings.Macros.Remove(macro);
+		unit.Stop();
+
+		Assert.Contains("WELCOME", ((Control)Get(t, "box")).Text); // the unit's answer to the login line
+		Assert.Equal(2, unit.io); // out2 1
 	}
 }

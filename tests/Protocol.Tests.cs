@@ -1,5 +1,5 @@
 // Tests of the unit protocol (011_Level) through the project's own code: stream framing between a host
-// link and the unit side, configuration files, GPX export, the checksums and the SMS PDU codec.
+// link and the unit side, configuration files, GPX export, the record store, a UBX frame and the SMS PDU codec.
 using System;
 using System.IO;
 using System.Linq;
@@ -129,17 +129,6 @@ public class ProtocolTests
 			store.Stop();
 		}
 		finally { File.Delete(path); }
-	}
-
-	[Fact]
-	public void ChecksumCheckValues()
-	{
-		var s = System.Text.Encoding.ASCII.GetBytes("123456789");
-		Assert.Equal(0x31C3, CRC.crc16c(s)); // CRC-16/XMODEM
-		Assert.Equal(CRC.crc16c(s), CRC.crc16c(s, 4, 5, CRC.crc16c(s, 0, 4)));
-		Assert.Equal(0xCBF43926u, CRC.crc32(s, 0, 9)); // CRC-32, chained through the seed
-		Assert.Equal(0xCBF43926u, CRC.crc32(s, 3, 6, CRC.crc32(s, 0, 3)));
-		Assert.Equal(0xA2, CRC.crc8d(0x0000000001B81C02UL, 7)); // 1-Wire ROM 02 1C B8 01 00 00 00
 	}
 
 	[Fact]

@@ -130,7 +130,7 @@ public class QuateRixStateTests : IDisposable
 			t.Period = 60; timer = t.Name;
 		});
 		// the unit holds the editor's configuration, sent the way a host writes it
-		var link = new Link.Tcp { Address = new IPEndPoint(IPAddress.Loopback, port), SecurityProvider = new Sec() };
+		var link = new Link.Tcp { Address = new IPEndPoint(IPAddress.Loopback, port), SecurityProvider = new LevelSecurity(Psw, PROTOCOL.Stream) };
 		link.Open();
 		for (int i = 0; i < 100 && !link.IsOn; i++) Thread.Sleep(50);
 		var tx = new Transmitter { Link = link, DeviceId = Id };
@@ -144,8 +144,6 @@ public class QuateRixStateTests : IDisposable
 		ide.Ui(() => run = Show("nRun"));
 		Until(() => ((IList)run).Count == 1 && (string)Get(((IList)run)[0], "Action") == name && (string)Get(((IList)run)[0], "Timer") == timer, "the action and the timer in the log");
 	}
-
-	class Sec : ILevelSecurityProvider { public LevelSecurity GetLevelSecurity(uint devid) => new LevelSecurity(Psw, PROTOCOL.Stream); }
 
 	[Fact]
 	public void TextCommandFromTerminalAnswerShown()

@@ -1,6 +1,6 @@
 // Tests of QuateRix.exe (009_QuateRix) through its own classes: the IDE window is built once (needs a
 // display, xvfb), items are added from its menu, its configuration bars save and reopen their files,
-// and its settings file keeps the language and mode to the next start.
+// and its settings file keeps the language and mode from its close to its next start.
 using System;
 using System.Collections;
 using System.IO;
@@ -24,14 +24,11 @@ public sealed class QuateRixIde : IDisposable
 	public static QuateRixIde Shared;
 	readonly Thread ui;
 	volatile bool closed;
-	public static readonly Type Stt = typeof(QuateRix).GetNestedType("Stt", BindingFlags.NonPublic);
 
 	public QuateRixIde()
 	{
 		Shared = this;
 		Directory.CreateDirectory(Dir);
-		// The settings of the test run go to its own file, not to the user's one.
-		Stt.GetField("path", S).SetValue(null, Path.Combine(Dir, "quaterix.cfg"));
 		// The window lives on its own UI thread with a message loop; the tests run their steps there.
 		var ready = new ManualResetEvent(false);
 		ui = new Thread(() =>
@@ -93,6 +90,7 @@ public class QuateRixTests
 
 	static void AddFirst(ToolStripMenuItem add) { foreach (ToolStripItem i in add.DropDownItems) if (i is ToolStripMenuItem m && m.Tag != null) { m.PerformClick(); return; } }
 	static int[] Counts(C7 c) => new[] { c.Actions.Count, c.Actions[0].Commands.Count, c.Texts.Count, c.PhoneBook.Count, c.InOuts.Count, c.Devices.Count, c.Monitors.Count, c.Timers.Count, c.Gps.Count };
+	static string Xml(C7 c) { var sb = new System.Text.StringBuilder(); using (var w = System.Xml.XmlWriter.Create(sb)) c.Write(w); return sb.ToString(); }
 
 	[Fact]
 	public void ConfigurationWithItemsSavedAsGc7AndXc7Reopens() => ide.Ui(() =>
@@ -106,15 +104,15 @@ public class QuateRixTests
 		AddFirst(menu.AddCommand);
 		menu.AddText.PerformClick();
 		foreach (var add in new[] { menu.AddPhone, menu.AddInOut, menu.AddDevice, menu.AddMonitor, menu.AddTimeObj, menu.AddGpsObj }) AddFirst(add);
-		var counts = Counts(cfg);
-		Assert.All(counts, n => Assert.True(n > 0));
+		Assert.All(Counts(cfg), n => Assert.True(n > 0));
+		string xml = Xml(cfg);
 		foreach (var name in new[] { "cfg.gc7", "cfg.xc7" })
 		{
 			string path = ide.SaveAs(bar, name);
 			menu.CfgNew.PerformClick();
 			Assert.Empty(((C7)QuateRixIde.It(bar)).Texts);
 			Assert.True(bar.Open(path));
-			Assert.Equal(counts, Counts((C7)QuateRixIde.It(bar)));
+			Assert.Equal(xml, Xml((C7)QuateRixIde.It(bar)));
 		}
 	});
 
@@ -155,24 +153,51 @@ public class QuateRixTests
 			Assert.Equal(-3, ic.M3Zc);
 		}
 	});
+}
+
+/// <summary>QuateRix started, its language and mode chosen from its menu, closed, and started again: in an
+/// application domain of its own, whose statics are fresh as in a new process, without the shared IDE.</summary>
+public class QuateRixSettingsTests
+{
+	public class Starts : MarshalByRefObject
+	{
+		static QuateRix Start()
+		{
+			var q = (QuateRix)Activator.CreateInstance(typeof(QuateRix), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { new string[0] }, null);
+			q.Show();
+			return q;
+		}
+
+		public string Twice()
+		{
+			string got = null;
+			var ui = new Thread(() =>
+			{
+				var q = Start();
+				QuateRixIde.Menu.SttCzech.PerformClick();
+				QuateRixIde.Menu.SttFullMode.PerformClick();
+				q.Close();
+				q = Start();
+				var stt = (QuateRix.UIStt)QuateRixIde.Get("UISTT");
+				got = stt.Language + " " + stt.Mode + " " + Lang.cz;
+				q.Dispose();
+			});
+			ui.SetApartmentState(ApartmentState.STA);
+			ui.Start();
+			ui.Join();
+			return got;
+		}
+	}
 
 	[Fact]
-	public void LanguageAndModeAreKeptToTheNextStart() => ide.Ui(() =>
+	public void LanguageAndModeAreKeptToTheNextStart()
 	{
-		var menu = QuateRixIde.Menu;
-		menu.SttCzech.PerformClick();
-		menu.SttFullMode.PerformClick();
-		Assert.True(Lang.cz);
-		var stt = QuateRixIde.Get("STT");
-		QuateRixIde.Stt.GetMethod("save", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(stt, null);
-		menu.SttEnglish.PerformClick();
-		// The next start reads the same settings file.
-		QuateRixIde.Stt.GetMethod("load", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-		var ui = (QuateRix.UIStt)QuateRixIde.Get("UISTT");
-		Assert.Equal(QuateRix.UIStt.LNG.Czech, ui.Language);
-		Assert.Equal(QuateRix.UIStt.ModeType.Full, ui.Mode);
-		Assert.False(ui.ShowStartupMenu);
-		Assert.True(Lang.cz);
-		menu.SttEnglish.PerformClick();
-	});
+		var dom = AppDomain.CreateDomain("QuateRix", null, AppDomain.CurrentDomain.SetupInformation);
+		var starts = (Starts)dom.CreateInstanceAndUnwrap(typeof(Starts).Assembly.FullName, typeof(Starts).FullName);
+		// a settings folder of its own, so that the other tests' programs start in English
+		var cfg = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(cfg, "settings-test"));
+		try { Assert.Equal("Czech Full True", starts.Twice()); }
+		finally { Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", cfg); }
+	}
 }

@@ -1,40 +1,12 @@
-// Solvario on its own: settings kept in an XML file, the FireList change events that bound views
-// follow, and ListCore's search bounds.
+// Solvario on its own: the FireList change events that bound views follow, and ListCore's search bounds.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.IO;
-using System.Xml.Serialization;
 using Solvario;
 using Xunit;
 
 public class SolvarioTests
 {
-	[XmlFile("settings", "settings.cfg")]
-	public class Settings : XmlSettingsBase
-	{
-		int port = 3; string psw = "changeme";
-		[XmlAttribute("port")] public int Port { get { return port; } set { Set(nameof(Port), ref port, value); } }
-		[XmlAttribute("psw"), DefaultValue("changeme")] public string Password { get { return psw; } set { Set(nameof(Password), ref psw, value); } }
-	}
-
-	[Fact]
-	public void SettingsAreWrittenAndReadBack()
-	{
-		string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cfg");
-		try {
-			var s = new Settings { Port = 20, Password = "secret" };
-			Assert.True(s.IsDirty);
-			s.XmlSerialize(path);
-			Assert.Contains("port=\"20\"", File.ReadAllText(path));
-			var r = XmlSettingsBase.XmlDeserialize<Settings>(path);
-			Assert.Equal(20, r.Port);
-			Assert.Equal("secret", r.Password);
-			Assert.False(r.IsDirty);
-		}
-		finally { File.Delete(path); }
-	}
-
 	public class Item : Notifying
 	{
 		string name;

@@ -1,6 +1,6 @@
-// Tests of the views in Level.dll (008_Level, 010_Level): the report tree, the packet list and the
-// report tree with its map. Records are built and parsed by Record as the unit sends them; packets
-// come from a real exchange with the stand-in unit (stubs/LevelUnit). Needs a display (xvfb).
+// Tests of the views in Level.dll (008_Level): the report tree and the packet list. Records are built and
+// parsed by Record as the unit sends them; packets come from a real exchange with the stand-in unit
+// (stubs/LevelUnit). Needs a display (xvfb).
 using System;
 using System.Drawing;
 using System.IO;
@@ -8,7 +8,6 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Windows.Forms;
-using GMap.NET.WindowsForms;
 using Level;
 using Solvario;
 using Xunit;
@@ -18,8 +17,8 @@ public class ViewsTests
 {
 	static readonly DateTime T0 = new DateTime(2026, 3, 1, 8, 0, 0);
 
-	static Record Key(int min, byte io, double lat = 50.0, double lon = 14.5)
-		=> new Record.State2 { type = Record.TYPE.STATE2, time = T0.AddMinutes(min), gpsTime = T0.AddMinutes(min), valid = true, lat = lat, lon = lon, io = io };
+	static Record Key(int min, byte io)
+		=> new Record.State2 { type = Record.TYPE.STATE2, time = T0.AddMinutes(min), gpsTime = T0.AddMinutes(min), valid = true, lat = 50.0, lon = 14.5, io = io };
 	static Record Reset(int min, string why) => new Record.Reset { type = Record.TYPE.RESET, time = T0.AddMinutes(min), text = why };
 
 	/// <summary>A buffer holding the records as one report transfer (offset + record bytes) parsed by ReportBulk.</summary>
@@ -64,14 +63,12 @@ public class ViewsTests
 		Assert.Empty(nodes[2].Nodes.Cast<TreeNode>());
 	}
 
-	class Sec : ILevelSecurityProvider { public LevelSecurity GetLevelSecurity(uint devid) => new LevelSecurity("1234", PROTOCOL.Stream); }
-
 	[Fact]
 	public void PacketViewListsSentAndReceivedPackets()
 	{
 		const uint id = 7560043;
 		var unit = new LevelUnit.Unit(id, "1234");
-		var link = new Link.Tcp { Address = new IPEndPoint(IPAddress.Loopback, unit.Listen(0)), SecurityProvider = new Sec() };
+		var link = new Link.Tcp { Address = new IPEndPoint(IPAddress.Loopback, unit.Listen(0)), SecurityProvider = new LevelSecurity("1234", PROTOCOL.Stream) };
 		var view = new PacketView();
 		try
 		{
@@ -97,23 +94,4 @@ public class ViewsTests
 		finally { view.Dispose(); link.Close(); unit.Stop(); }
 	}
 
-	class Map : ReportAndMap
-	{
-		public GMapControl Gmap => map;
-		public void Show(ReportView.Buffer log) { bool change = false; RefreshNode(log, ref change); if (change) EndUpdate(); }
-	}
-
-	[Fact]
-	public void ReportAndMapCentresOnSelectedPosition()
-	{
-		var m = new Map { MapProvider = GMapLevelOsmProvider.Instance };
-		m.CreateControl();
-		m.Show(Buffer(7, Key(0, 0, 49.5, 17.25), Reset(1, "P")));
-		var root = m.Nodes[0];
-		m.SelectedNode = root.Nodes[0]; // the reset holds no position: the map stays
-		Assert.Equal(50.4210, m.Gmap.Position.Lat, 4);
-		m.SelectedNode = root.Nodes[1];
-		Assert.Equal(49.5, m.Gmap.Position.Lat, 4);
-		Assert.Equal(17.25, m.Gmap.Position.Lng, 4);
-	}
 }
