@@ -1916,7 +1916,10 @@ namespace Level
 							// stream from them.
 							str.Write(id, 0, 16);
 							var tmp = new byte[16];
-							try { ARR.ReadAll(str, tmp, 0, 16); }
+							var k = new byte[16];
+							// A wrong key can be refused only after the challenge came back, so the
+							// answer and the session key read count as authentication too.
+							try { ARR.ReadAll(str, tmp, 0, 16); aes.eblk(tmp); str.Write(tmp, 0, 16); ARR.ReadAll(str, k, 0, 16); }
 							catch (EndOfStreamException)
 							{
 								// When the server closes the connection during authentication, the
@@ -1936,10 +1939,6 @@ namespace Level
 									else Thread.Sleep(1000);
 								continue;
 							}
-							aes.eblk(tmp);
-							str.Write(tmp, 0, 16);
-							var k = new byte[16];
-							ARR.ReadAll(str, k, 0, 16);
 							aes.eblk(k);
 							var iv1 = new byte[16];
 							ARR.ReadAll(str, iv1, 0, 16);
@@ -2189,12 +2188,12 @@ namespace Level
 									var dev = ARR.bigu(str);
 									var len = ARR.bigw(str);
 									// The received payload is rebuilt with a 4-byte big-endian
-									// device ID in front, as the Packet protocol parser expects.
+									// device ID in front, as the Tunnel protocol parser expects.
 									var raw = new byte[len + 4];
 									ARR.ReadAll(str, raw, 4, len);
 									ARR.bigu(raw, 0, dev);
 
-									var pkt = Parse(raw, PROTOCOL.Packet);
+									var pkt = Parse(raw);
 									if (pkt == null) continue;
 									Handle(pkt);
 								}
