@@ -5,6 +5,7 @@
 // block checksums and the payload classes of Level.dll give the bodies. Every answer comes from what it
 // was sent or from its own state. For the serial line, see stubs/unit.sh (socat PTY + ptyioctl.so).
 // Usage: LevelUnit.exe PORT DEVID [PASSWORD] [HW major.minor, e.g. 7300.02] [FW major.minor, e.g. 5.23] [product type, e.g. 73]
+// (PORT udp:HOST:PORT[:KEY] sends to a host over UDP instead, see Udp.cs)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -52,8 +53,8 @@ namespace LevelUnit
 			if (args.Length > 4) { uint m; Ver(args[4], out m, out u.fwminor); u.fwmajor = (ushort)m; }
 			if (args.Length > 5) u.ptid = ushort.Parse(args[5], CultureInfo.InvariantCulture);
 			u.MakeRecords(20);
-			int port = u.Listen(int.Parse(args[0], CultureInfo.InvariantCulture));
-			Console.WriteLine("Level unit stand-in {0:D8} on 127.0.0.1:{1}", id, port);
+			if (args[0].StartsWith("udp:", StringComparison.Ordinal)) { u.SendUdp(args[0].Substring(4)); Console.WriteLine("Level unit stand-in {0:D8} sending to {1}", id, args[0]); }
+			else Console.WriteLine("Level unit stand-in {0:D8} on 127.0.0.1:{1}", id, u.Listen(int.Parse(args[0], CultureInfo.InvariantCulture)));
 			new Thread(u.Stdin) { IsBackground = true }.Start(); // moves by its standard input (Control.cs)
 			Thread.Sleep(Timeout.Infinite);
 			return 0;
