@@ -1,0 +1,243 @@
+// Tests of the connection kinds beside serial and TCP, from the programs' own connection lists against the stand-ins:
+// the stand-in unit (stubs/LevelUnit) sending over UDP and answering a dial on a serial line (socat PTY at
+// /dev/ttyACM10 = port 30, LD_PRELOAD=bin/ptyioctl.so), and the stand-in link server (stubs/LinkServer) holding units
+// for tunnels. QuateRix: a connection added from the Connection menu and opened with its Open button; D7: a connection
+// of its list clicked, until the unit's display configuration shows. Needs a display (xvfb).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Level;
+using Solvario;
+using Xunit;
+
+/// <summary>The stand-ins of the tests: a serial line to a unit, the link server, a display configuration in a unit.</summary>
+static class StandIns
+{
+	public const string Tty = "/dev/ttyACM10", Key = "00112233445566778899AABBCCDDEEFF";
+	public const int ComPort = 30, UdpPort = 7731;
+
+	/// <summary>A socat serial line at /dev/ttyACM10 to the unit's TCP port.</summary>
+	public static Process Line(LevelUnit.Unit unit)
+	{
+		File.Delete(Tty);
+		var sc = Process.Start(new ProcessStartInfo("socat", "PTY,link=" + Tty + ",raw,echo=0 TCP:127.0.0.1:" + unit.Listen(0)) { UseShellExecute = false });
+		for (int i = 0; i < 100 && !File.Exists(Tty); i++) Thread.Sleep(50);
+		return sc;
+	}
+
+	public static void End(Process line) { line.Kill(); line.WaitForExit(); File.Delete(Tty); }
+
+	/// <summary>The link server on a free port, with the user demo/demo15 and the units given.</summary>
+	public static LinkServer.Server Server(out int port, params LevelUnit.Unit[] units)
+	{
+		var s = new LinkServer.Server();
+		s.User("demo", "demo15");
+		foreach (var u in units) s.units[u.devid] = u;
+		port = s.Listen(0);
+		return s;
+	}
+
+	/// <summary>A display configuration of one page written into the unit, the way a host sends it.</summary>
+	public static void Display(LevelUnit.Unit unit, string psw)
+	{
+		var link = new Link.Tcp { Address = new IPEndPoint(IPAddress.Loopback, unit.Listen(0)), SecurityProvider = new LevelSecurity(psw, PROTOCOL.Stream) };
+		link.Open();
+		for (int i = 0; i < 100 && !link.IsOn; i++) Thread.Sleep(50);
+		var d = new D7();
+		var main = new D7.Page { Name = "main", Caption = "Home" }; d.Pages.Add(main);
+		main.Rows.Add(new D7.Button { Text = "Output 1 on", Exec = "out1 1" });
+		using (var tx = new Transmitter { Link = link, DeviceId = unit.devid })
+			for (XtraTx t = new XfOpen(new XtraFile(d.ToArray())); t != null; t = t.CreateNext()) Assert.True(tx.Send(t)?.Good);
+		link.Close();
+		unit.Stop();
+	}
+}
+
+[Collection("QuateRix")]
+public class QuateRixConnectionTests : IDisposable
+{
+	const uint Id = 7560151;
+	const string Psw = "con15";
+	const BindingFlags I = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+	readonly QuateRixIde ide;
+	readonly LevelUnit.Unit unit = new LevelUnit.Unit(Id, Psw);
+	readonly List<Action> stop = new List<Action>();
+
+	public QuateRixConnectionTests(QuateRixIde ide) { this.ide = ide; }
+
+	public void Dispose()
+	{
+		ide.Ui(() => { foreach (QuateRix.Con c in (IEnumerable)QuateRixIde.Get("CONS")) c.Close(); });
+		Until(() => { foreach (QuateRix.Con c in (IEnumerable)QuateRixIde.Get("CONS")) if (c.IsOpen) return false; return Cur == null; }, "closed", 600);
+		foreach (var s in stop) s();
+		unit.Stop(); unit.StopUdp();
+	}
+
+	static object Get(object o, string name) => (object)o.GetType().GetField(name, I)?.GetValue(o) ?? o.GetType().GetProperty(name, I).GetValue(o);
+	static QuateRix.Unit Cur => (QuateRix.Unit)Get(QuateRixIde.Get("UNITS"), "Current");
+	static string Bar => ((Control)QuateRixIde.Get("EVTBAR")).Text;
+
+	void Until(Func<bool> ok, string what, int tries = 300)
+	{
+		for (int i = 0; i < tries; i++) { bool b = false; ide.Ui(() => b = ok()); if (b) return; Thread.Sleep(100); }
+		Assert.Fail("not seen: " + what);
+	}
+
+	/// <summary>Connection > Add New, its type and settings, then the Open button.</summary>
+	void Open(QuateRix.Con.T type, Action<QuateRix.Con> set)
+	{
+		ide.Ui(() =>
+		{
+			QuateRixIde.Menu.Conn.DropDownItems[0].PerformClick();
+			Select("TCON", ((TreeView)QuateRixIde.Get("TCON")).SelectedNode); // the new connection's node
+			((QuateRix.Con)QuateRixIde.Get("CON")).Type = type; // the connection morphs into its kind
+			set((QuateRix.Con)QuateRixIde.Get("CON"));
+			ide.Ide.GetType().GetMethod("ConClick", I).Invoke(ide.Ide, new[] { QuateRixIde.Get("CONB"), EventArgs.Empty }); // the Open button
+		});
+	}
+
+	/// <summary>Selects a node of a tree (TCON, TSTA), as a click does.</summary>
+	static void Select(string tree, object node)
+	{
+		var t = (TreeView)QuateRixIde.Get(tree);
+		t.GetType().GetMethod("Select", new[] { typeof(TreeNode) }).Invoke(t, new[] { node is string ? Get(t, (string)node) : node });
+	}
+
+	/// <summary>The unit announced, its version and position read, its state page showing it.</summary>
+	void Announced()
+	{
+		Until(() => Cur?.DeviceId == Id, "the unit announced");
+		var u = Cur;
+		Until(() => u.ver != null && u.gps != null, "its state");
+		ide.Ui(() => { Select("TSTA", "nSta"); Assert.StartsWith(Id.ToString("D8"), (string)Get(QuateRixIde.Get("CURSTA"), "DevID")); });
+	}
+
+	[Fact]
+	public void AesUdpConnectionReceivesTheUnitAndFillsItsState()
+	{
+		Open(QuateRix.Con.T.UDP, c => { c.Ports = StandIns.UdpPort.ToString(); c.Password = Psw; c.Protocol = PROTOCOL.AES; c.Key = new Key128(StandIns.Key); });
+		unit.SendUdp("127.0.0.1:" + StandIns.UdpPort + ":" + StandIns.Key);
+		Announced();
+	}
+
+	[Fact]
+	public void DialConnectionDialsConnectsAndAnnouncesTheUnit()
+	{
+		var line = StandIns.Line(unit);
+		stop.Add(() => StandIns.End(line));
+		Open(QuateRix.Con.T.Dial, c => { c.Ports = StandIns.ComPort.ToString(); c.PhoneNumber = "+420123456789"; c.Password = Psw; });
+		Announced();
+	}
+
+	[Fact]
+	public void TunnelConnectionOpensTheUnitThroughTheLinkServer()
+	{
+		int port;
+		var server = StandIns.Server(out port, unit);
+		stop.Add(server.Stop);
+		Open(QuateRix.Con.T.Tunnel, c => { c.Tunnel = "127.0.0.1:" + port; c._TunnelID = "demo"; c._TunnelKey = "demo15"; c.TunnelUnits = new uint[] { Id, 7560999 }; });
+		Announced();
+		// the device ID the server does not have is denied, in the connections' log (its node selected)
+		ide.Ui(() => Select("TCON", QuateRixIde.Get("CONN")));
+		Until(() => ((Control)QuateRixIde.Get("DLOG")).Text.Contains("NACK: 0A.00: 1 " + 7560999.ToString("X8")), "the unit denied");
+	}
+
+	[Fact]
+	public void UdpOverTunnelConnectionReceivesTheUnitThroughTheLinkServer()
+	{
+		int port;
+		var server = StandIns.Server(out port);
+		stop.Add(server.Stop);
+		Open(QuateRix.Con.T.TunnelUdp, c => { c.Tunnel = "127.0.0.1:" + port; c._TunnelID = "demo"; c._TunnelKey = "demo15"; c.Password = Psw; c.Protocol = PROTOCOL.Packet; });
+		Until(() => Bar.Contains("Connected to server"), "the tunnel up");
+		unit.SendUdp("127.0.0.1:" + port);
+		Announced();
+	}
+
+	[Fact]
+	public void WrongTunnelPasswordRefusedAndSaid()
+	{
+		int port;
+		var server = StandIns.Server(out port, unit);
+		stop.Add(server.Stop);
+		Open(QuateRix.Con.T.Tunnel, c => { c.Tunnel = "127.0.0.1:" + port; c._TunnelID = "demo"; c._TunnelKey = "wrong"; c.TunnelUnits = new uint[] { Id }; });
+		Until(() => Bar.Contains("User denied"), "the refusal");
+		Assert.Null(Cur);
+	}
+}
+
+public class D7ConnectionTests : IDisposable
+{
+	const uint Id = 7560152;
+	const string Psw = "d7con";
+	readonly LevelUnit.Unit unit = new LevelUnit.Unit(Id, Psw);
+	readonly Host app = new Host();
+	Action stop;
+
+	/// <summary>D7's App with its view and its settings (the connection list) in reach.</summary>
+	class Host : D7.App
+	{
+		public D7.ExecView View => view;
+		public D7.App.Settings Settings => (D7.App.Settings)typeof(D7.App).GetField("settings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
+	}
+
+	public D7ConnectionTests()
+	{
+		StandIns.Display(unit, Psw);
+		app.Show();
+	}
+
+	public void Dispose()
+	{
+		var cons = app.Settings.Connections;
+		cons.RemoveAt(cons.Count - 1);
+		app.Settings.IsDirty = false; // the user's list stays as it was
+		app.Close(); app.Dispose();
+		stop?.Invoke();
+		unit.Stop(); unit.StopUdp();
+	}
+
+	static IEnumerable<Control> All(Control c) { foreach (Control k in c.Controls) { yield return k; foreach (var x in All(k)) yield return x; } }
+
+	/// <summary>The connection added to the list and its button clicked, until the unit's display configuration shows.</summary>
+	void Connects(D7.App.Con con)
+	{
+		app.Settings.Connections.Add(con);
+		All(app).OfType<D7.App.ConBtn>().Single(b => b.con == con).PerformClick();
+		var view = app.View;
+		for (var end = DateTime.Now.AddSeconds(30); !(view.Visible && view.Configuration != null) && DateTime.Now < end; Thread.Sleep(20)) Application.DoEvents();
+		Assert.True(view.Visible && view.Configuration != null, "display configuration not loaded");
+		Assert.Equal("main", view.Configuration.Pages.Single().Name);
+	}
+
+	[Fact]
+	public void ServerConnectionLoadsTheDisplayThroughTheLinkServer()
+	{
+		int port;
+		var server = StandIns.Server(out port, unit);
+		stop = server.Stop;
+		Connects(new D7.App.Con.Server("Unit", "demo", "demo15", Id) { Address = "127.0.0.1:" + port });
+	}
+
+	[Fact]
+	public void UdpConnectionLoadsTheDisplay()
+	{
+		unit.SendUdp("127.0.0.1:" + (StandIns.UdpPort + 1));
+		Connects(new D7.App.Con.Udp("Unit", Psw, (ushort)(StandIns.UdpPort + 1)));
+	}
+
+	[Fact]
+	public void UsbConnectionLoadsTheDisplay()
+	{
+		var line = StandIns.Line(unit);
+		stop = () => StandIns.End(line);
+		Connects(new D7.App.Con.Usb("Unit", Psw, StandIns.ComPort));
+	}
+}
