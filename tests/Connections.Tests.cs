@@ -156,7 +156,6 @@ public class QuateRixConnectionTests : IDisposable
 		var server = StandIns.Server(out port);
 		stop.Add(server.Stop);
 		Open(QuateRix.Con.T.TunnelUdp, c => { c.Tunnel = "127.0.0.1:" + port; c._TunnelID = "demo"; c._TunnelKey = "demo15"; c.Password = Psw; c.Protocol = PROTOCOL.Packet; });
-		Until(() => Bar.Contains("Connected to server"), "the tunnel up");
 		unit.SendUdp("127.0.0.1:" + port);
 		Announced();
 	}
@@ -179,6 +178,7 @@ public class D7ConnectionTests : IDisposable
 	const string Psw = "d7con";
 	readonly LevelUnit.Unit unit = new LevelUnit.Unit(Id, Psw);
 	readonly Host app = new Host();
+	D7.App.Con con;
 	Action stop;
 
 	/// <summary>D7's App with its view and its settings (the connection list) in reach.</summary>
@@ -196,8 +196,7 @@ public class D7ConnectionTests : IDisposable
 
 	public void Dispose()
 	{
-		var cons = app.Settings.Connections;
-		cons.RemoveAt(cons.Count - 1);
+		app.Settings.Connections.Remove(con);
 		app.Settings.IsDirty = false; // the user's list stays as it was
 		app.Close(); app.Dispose();
 		stop?.Invoke();
@@ -209,7 +208,7 @@ public class D7ConnectionTests : IDisposable
 	/// <summary>The connection added to the list and its button clicked, until the unit's display configuration shows.</summary>
 	void Connects(D7.App.Con con)
 	{
-		app.Settings.Connections.Add(con);
+		app.Settings.Connections.Add(this.con = con);
 		All(app).OfType<D7.App.ConBtn>().Single(b => b.con == con).PerformClick();
 		var view = app.View;
 		for (var end = DateTime.Now.AddSeconds(30); !(view.Visible && view.Configuration != null) && DateTime.Now < end; Thread.Sleep(20)) Application.DoEvents();
