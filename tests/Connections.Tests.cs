@@ -177,40 +177,30 @@ public class D7ConnectionTests : IDisposable
 	const uint Id = 7560152;
 	const string Psw = "d7con";
 	readonly LevelUnit.Unit unit = new LevelUnit.Unit(Id, Psw);
-	readonly Host app = new Host();
-	D7.App.Con con;
+	D7.App app;
 	Action stop;
 
-	/// <summary>D7's App with its view and its settings (the connection list) in reach.</summary>
-	class Host : D7.App
-	{
-		public D7.ExecView View => view;
-		public D7.App.Settings Settings => (D7.App.Settings)typeof(D7.App).GetField("settings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
-	}
-
-	public D7ConnectionTests()
-	{
-		StandIns.Display(unit, Psw);
-		app.Show();
-	}
+	public D7ConnectionTests() { StandIns.Display(unit, Psw); }
 
 	public void Dispose()
 	{
-		app.Settings.Connections.Remove(con);
-		app.Settings.IsDirty = false; // the user's list stays as it was
-		app.Close(); app.Dispose();
+		app?.Close(); app?.Dispose();
 		stop?.Invoke();
 		unit.Stop(); unit.StopUdp();
 	}
 
 	static IEnumerable<Control> All(Control c) { foreach (Control k in c.Controls) { yield return k; foreach (var x in All(k)) yield return x; } }
 
-	/// <summary>The connection added to the list and its button clicked, until the unit's display configuration shows.</summary>
+	/// <summary>The connection in the App's list (its settings file), its button clicked, until the unit's display configuration shows.</summary>
 	void Connects(D7.App.Con con)
 	{
-		app.Settings.Connections.Add(this.con = con);
-		All(app).OfType<D7.App.ConBtn>().Single(b => b.con == con).PerformClick();
-		var view = app.View;
+		var st = new D7.App.Settings();
+		st.Connections.Add(con);
+		st.XmlSerialize();
+		app = new D7.App();
+		app.Show();
+		All(app).OfType<D7.App.ConBtn>().Single(b => b.Text == "Unit").PerformClick();
+		var view = All(app).OfType<D7.ExecView>().Single();
 		for (var end = DateTime.Now.AddSeconds(30); !(view.Visible && view.Configuration != null) && DateTime.Now < end; Thread.Sleep(20)) Application.DoEvents();
 		Assert.True(view.Visible && view.Configuration != null, "display configuration not loaded");
 		Assert.Equal("main", view.Configuration.Pages.Single().Name);
