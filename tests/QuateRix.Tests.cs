@@ -119,6 +119,25 @@ public class QuateRixTests
 	});
 
 	[Fact]
+	public void RecentConfigurationPickedFromTheMenuIsTheOneLoaded() => ide.Ui(() =>
+	{
+		var menu = QuateRixIde.Menu;
+		var bar = QuateRixIde.Bar("C7BAR");
+		for (int n = 1; n <= 3; n++)
+		{
+			((Notifying.WithDirtyFlag)QuateRixIde.It(bar)).IsDirty = false;
+			menu.CfgNew.PerformClick();
+			for (int t = 0; t < n; t++) menu.AddText.PerformClick();
+			ide.SaveAs(bar, "recent" + n + ".gc7");
+		}
+		menu.CfgLastOpening(null, null);   // Device Configuration > Last Opened: recent3, recent2, recent1
+		menu.CfgLast.DropDownItems[2].PerformClick();
+		Assert.Single(((C7)QuateRixIde.It(bar)).Texts);
+		Assert.Equal("recent1.gc7", Path.GetFileName(bar.FilePath));
+		Assert.StartsWith("recent1.gc7", (string)bar.MruItems[0]);
+	});
+
+	[Fact]
 	public void DisplayConfigurationSavedAsDx7AndDz7Reopens() => ide.Ui(() =>
 	{
 		var bar = QuateRixIde.Bar("D7BAR");

@@ -405,7 +405,9 @@ namespace Solvario {
 		///<summary>
 		///Get or set the selecte MRU item's index. -1 means none.
 		///</summary>
-		public int MruSelectedIndex { get { return cbMru.SelectedIndex; } set { cbMru.SelectedIndex = value; } }
+		// Set on the combo itself: Mono's ToolStripComboBox then selects the item at the old index once more,
+		// after the load has moved the pick to the top.
+		public int MruSelectedIndex { get { return cbMru.SelectedIndex; } set { cbMru.ComboBox.SelectedIndex = value; } }
 
 		///<summary>
 		///Create a new XmlMruList for the recently used files MRU, or null if the list is empty.
