@@ -1,7 +1,8 @@
 // Tests of Solvario's FireButton check/radio rings and of WinApi's message and timer delivery
-// (ProgressLabel and QuateRix animate on WM_TIMER), plus the ComStream choice under Mono.
+// (ProgressLabel and QuateRix animate on WM_TIMER), the grid's drop-down list, plus the ComStream choice under Mono.
 // Needs a display (xvfb).
 using System;
+using System.Drawing;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
@@ -64,6 +65,44 @@ public class SolvarioUiTests
 			int n = t.timers;
 			Pump(200);
 			Assert.Equal(n, t.timers);
+		}
+	}
+
+	public class Choices { public DayOfWeek Day { get; set; } public bool Flag { get; set; } }
+
+	static Bitmap Shot(Rectangle r)
+	{
+		var b = new Bitmap(r.Width, r.Height);
+		using (var g = Graphics.FromImage(b)) g.CopyFromScreen(r.Location, Point.Empty, r.Size);
+		return b;
+	}
+
+	[Fact]
+	public void GridDropDownListIsOnScreenEachTimeItOpens()
+	{
+		using (var form = new Form { Width = 500, Height = 400 })
+		{
+			var grid = new Grid { Dock = DockStyle.Fill };
+			form.Controls.Add(grid);
+			form.Show();
+			grid.It = new Choices();
+			Pump(300);
+			for (int k = 0; k < 3; k++)
+			{
+				grid.Selected = grid.Rows[1 + k % 2];
+				grid.AsyncMessage(Grid.MSG.Popup, 0);   // F4 in the value, or its "v" button
+				Pump(300);
+				var list = grid.DropDownControl;
+				Assert.NotNull(list);
+				var at = list.Parent.Bounds;
+				var open = Shot(at);
+				grid.AsyncMessage(Grid.MSG.AcceptPopup, 0);   // Enter in the list
+				Pump(300);
+				var closed = Shot(at);
+				bool differs = false;
+				for (int x = 0; x < at.Width && !differs; x += 3) for (int y = 0; y < at.Height && !differs; y += 3) differs = open.GetPixel(x, y) != closed.GetPixel(x, y);
+				Assert.True(differs, "drop-down " + (k + 1) + " is not on the screen");
+			}
 		}
 	}
 

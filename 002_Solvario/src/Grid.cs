@@ -218,9 +218,10 @@ namespace Solvario {
 			// back to the editor, so dropping the same control twice toggles it.
 			if (ctl == null || (dropdown != null && dropdown.It == ctl)) {
 				if (dropdown != null) {
+					// The owner stays: under Mono a host whose owner was cleared is shown again
+					// inside a hidden parent window, off the screen.
 					dropdown.Visible = false;
 					dropdown.It = null;
-					dropdown.Owner = null;
 				}
 
 				if (editor != null) {
