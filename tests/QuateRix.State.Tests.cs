@@ -95,6 +95,15 @@ public class QuateRixStateTests : IDisposable
 	}
 
 	[Fact]
+	public void OldOverviewShowsTheUnit()
+	{
+		Online();
+		ide.Ui(() => Show("nStaOld"));
+		Until(() => ((Control)QuateRixIde.Get("SMEMO")).Text.Contains("7560321"), "the unit in the old overview");
+		ide.Ui(() => Assert.Contains("12.00 V", ((Control)QuateRixIde.Get("SMEMO")).Text));
+	}
+
+	[Fact]
 	public void OutputCounterAndGroupSetFromIoGridSeenInNextState()
 	{
 		Online();

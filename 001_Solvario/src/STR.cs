@@ -99,6 +99,18 @@ namespace Solvario
       public static StringBuilder @add( this StringBuilder sb, char @add )
       { return sb.Append( @add ); }
 
+      /// <summary>
+      /// Add: a format with arguments as add, a lone string or char as it is, five strings one after another.
+      /// </summary>
+      public static StringBuilder Add( this StringBuilder sb, string fmt, params object[] a )
+      { return a.Length == 0 ? sb.Append( fmt ) : sb.add( fmt, a ); }
+
+      public static StringBuilder Add( this StringBuilder sb, char @add )
+      { return sb.Append( @add ); }
+
+      public static StringBuilder Add( this StringBuilder sb, string s0, string s1, string s2, string s3, string s4 )
+      { return sb.Append( s0 ).Append( s1 ).Append( s2 ).Append( s3 ).Append( s4 ); }
+
       [MethodImpl( MethodImplOptions.AggressiveInlining )]
       public static StringBuilder ln( this StringBuilder sb )
       { return sb.AppendLine(); }
