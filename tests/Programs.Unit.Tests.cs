@@ -1,11 +1,13 @@
 // Tests of the small programs' jobs against the stand-in unit (stubs/LevelUnit) started in-process on a free
-// 127.0.0.1 port, through the programs' own classes: CanbusForm's Task over Link.Tcp; LevelFind's probe over a
-// serial line (socat PTY at /dev/ttyACM19 = port 39), which needs the test host run with LD_PRELOAD=bin/ptyioctl.so.
+// 127.0.0.1 port, through the programs' own classes: CanbusForm's Task over Link.Tcp; LevelFind's probe and StateForm's
+// download over a serial line (socat PTY at /dev/ttyACM19 = port 39, /dev/ttyACM5 = port 25), which needs the test
+// host run with LD_PRELOAD=bin/ptyioctl.so.
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -50,6 +52,33 @@ public class ProgramsUnitTests
 		form.Close();
 		Assert.Equal(p.byidm.Keys, b.byidm.Keys);
 		Assert.Equal(p.byidm[ccvs].Select(m => m.dta), b.byidm[ccvs].Select(m => m.dta));
+	}
+
+	[Fact]
+	public void StateFormShowsUnitAndDownloadsAllReportsToTreeAndCsv()
+	{
+		var unit = new LevelUnit.Unit(7560047, "state5");
+		unit.MakeRecords(20);
+		File.Delete("/dev/ttyACM5");
+		var sc = Process.Start(new ProcessStartInfo("socat", "PTY,link=/dev/ttyACM5,raw,echo=0 TCP:127.0.0.1:" + unit.Listen(0)) { UseShellExecute = false });
+		var form = new StateForm();
+		try
+		{
+			for (int i = 0; i < 100 && !File.Exists("/dev/ttyACM5"); i++) Thread.Sleep(50);
+			form.Show();
+			((ToolStripItem)Get(form, "edPort")).Text = "25";
+			((ToolStripItem)Get(form, "edPsw")).Text = "state5";
+			((ToolStripItem)Get(form, "btOpen")).PerformClick();
+			var tree = (TreeView)Get(form, "repw");
+			for (int i = 0; i < 600 && !(tree.Nodes.Count == 1 && tree.Nodes[0].Nodes.Count == 20); i++) { Application.DoEvents(); Thread.Sleep(50); }
+			Assert.Equal("5.23", ((ToolStripItem)Get(form, "edFwVer")).Text);
+			Assert.Contains("DID:  07560047", ((TextBox)Get(form, "xsta")).Text);
+			Assert.Equal(20, tree.Nodes[0].Nodes.Count);
+			var csv = new MemoryStream();
+			form.export(csv);
+			Assert.Equal(21, Encoding.UTF8.GetString(csv.ToArray()).Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries).Length);
+		}
+		finally { form.stop(); form.Dispose(); sc.Kill(); sc.WaitForExit(); File.Delete("/dev/ttyACM5"); unit.Stop(); }
 	}
 
 	[Fact]

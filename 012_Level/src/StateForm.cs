@@ -362,7 +362,8 @@ namespace Level
                                 else
                                 { uint botoff = b.TopStart;
                                   if(botoff <= rep.begin) break;
-                                  uint gapoff = Math.Max(rep.begin,b.TopGapOff);
+                                  // A compact buffer has no block below its top: the gap reaches down to rep.begin.
+                                  uint gapoff = b.IsCompact ? rep.begin : Math.Max(rep.begin,b.TopGapOff);
                                   uint len = Math.Min(botoff - gapoff,bulksize);
                                   var rrq = new ReportRequest(botoff-len,botoff);
                                   var bulk = PacketUtils.GetPayload(Send(rrq)) as ReportBulk;
