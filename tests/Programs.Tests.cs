@@ -1,5 +1,5 @@
-// Tests of the small programs (CanbusForm, StateForm, Terminal) through their own classes,
-// where the job runs without a unit: files, export, and a TCP line on 127.0.0.1.
+// Tests of the small programs (CanbusForm, Terminal) through their own classes, where the job runs
+// without a unit: CanbusForm's files and Terminal's TCP line on 127.0.0.1.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +13,6 @@ using System.Windows.Forms;
 using Level;
 using Solvario;
 using Xunit;
-using Record = Level.Record;
 
 public class ProgramsTests
 {
@@ -50,30 +49,6 @@ public class ProgramsTests
 		var speed = b.byidm[CanbusForm.MSG.GetHash(ccvs, 8, CanbusForm.V.Any)];
 		Assert.Equal(new uint[] { 0, 1 }, speed.Select(m => m.rep).ToArray());
 		Assert.StartsWith("speed= 60.00 km/h", ((TextBox)Get(speed.c, "edVals")).Text);
-	}
-
-	[Fact]
-	public void StateReportsExportedToCsv()
-	{
-		var t0 = new DateTime(2026, 3, 4, 5, 6, 0, DateTimeKind.Utc);
-		var ms = new MemoryStream();
-		ms.bigu(0);
-		for (int i = 0; i < 3; i++)
-		{
-			var r = new Record.State2 { type = Record.TYPE.STATE2, time = t0.AddMinutes(i), valid = true, lat = 50, lon = 14, speed = 30, course = 90 };
-			r.gpsTime = r.time; r.Build(); ms.Write(r.data, 0, r.data.Length);
-		}
-		var bulk = new ReportBulk(); bulk.Parse(ms.ToArray());
-		var form = new StateForm();
-		((ReportView.DBase)Get(form, "db"))[7560001u].Add(bulk, new ReportState(0, bulk.size, 3));
-		var csv = new MemoryStream();
-		form.export(csv);
-		var lines = Encoding.UTF8.GetString(csv.ToArray()).Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-
-		Assert.Equal("dev;type;time;data;raw", lines[0]);
-		Assert.Equal(4, lines.Length);
-		for (int i = 0; i < 3; i++)
-			Assert.StartsWith(STR.Invariant("7560001;{0,3:D};{1:yyyy-MM-dd HH:mm:ss};", (byte)Record.TYPE.STATE2, t0.AddMinutes(2 - i)), lines[1 + i]); // newest first
 	}
 
 	/// <summary>A 127.0.0.1 peer that answers each line it gets with "OK line"; returns its port.</summary>

@@ -1,12 +1,13 @@
 // Tests of the small programs' jobs against the stand-in unit (stubs/LevelUnit) started in-process on a free
-// 127.0.0.1 port, through the programs' own classes: CanbusForm's Task over Link.Tcp; LevelFind's probe, TalreVex's
-// key log and a Terminal macro over a serial line (socat PTY at /dev/ttyACM18, 19 = port 38, 39), which needs the
-// test host run with LD_PRELOAD=bin/ptyioctl.so.
+// 127.0.0.1 port, through the programs' own classes: CanbusForm's Task over Link.Tcp; LevelFind's probe, StateForm's
+// download, TalreVex's key log and a Terminal macro over a serial line (socat PTY at /dev/ttyACM18, 19 = port 38, 39),
+// which needs the test host run with LD_PRELOAD=bin/ptyioctl.so.
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -64,6 +65,37 @@ public class ProgramsUnitTests
 		Assert.All(p.byidm.Values, m => Assert.Equal(0xFEu, m.m.id >> 16 & 0xFF));
 		Assert.StartsWith("speed= 50.00 km/h", ((TextBox)Get(p.byidm[ccvs].c, "edVals")).Text);
 		Assert.StartsWith("fuel-level=62.4%", ((TextBox)Get(p.byidm[dd].c, "edVals")).Text);
+	}
+
+	[Fact]
+	public void StateFormShowsUnitAndDownloadsAllReportsToTreeAndCsv()
+	{
+		var unit = new LevelUnit.Unit(7560047, "state5");
+		unit.MakeRecords(20);
+		var form = new StateForm();
+		try
+		{
+			using (new Line(18, unit.Listen(0)))
+			{
+				form.Show();
+				((ToolStripItem)Get(form, "edPort")).Text = "38";
+				((ToolStripItem)Get(form, "edPsw")).Text = "state5";
+				((ToolStripItem)Get(form, "btOpen")).PerformClick();
+				var tree = (TreeView)Get(form, "repw");
+				for (int i = 0; i < 600 && !(tree.Nodes.Count == 1 && tree.Nodes[0].Nodes.Count == 20); i++) { Application.DoEvents(); Thread.Sleep(50); }
+				Assert.Equal("5.23", ((ToolStripItem)Get(form, "edFwVer")).Text);
+				Assert.Contains("DID:  07560047", ((TextBox)Get(form, "xsta")).Text);
+				Assert.Equal(20, tree.Nodes[0].Nodes.Count);
+				form.stop();
+			}
+			var csv = new MemoryStream();
+			form.export(csv);
+			var lines = Encoding.UTF8.GetString(csv.ToArray()).Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+			Assert.Equal("dev;type;time;data;raw", lines[0]);
+			Assert.Equal(21, lines.Length);
+			Assert.StartsWith(STR.Invariant("7560047;{0,3:D};{1:yyyy-MM-dd HH:mm:ss};", (byte)Level.Record.TYPE.STATE2, unit.recs[19].time), lines[1]); // newest first
+		}
+		finally { form.Dispose(); unit.Stop(); }
 	}
 
 	[Fact]

@@ -1,7 +1,11 @@
-// Solvario on its own: the FireList change events that bound views follow, and ListCore's search bounds.
+// Solvario on its own: the FireList change events that bound views follow, ListCore's search bounds, and the
+// property grid's drop-down list (needs a display, xvfb).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Drawing;
+using System.Threading;
+using System.Windows.Forms;
 using Solvario;
 using Xunit;
 
@@ -45,5 +49,48 @@ public class SolvarioTests
 		Assert.Equal(3, list.Search(4, 2, 3));
 		Assert.Equal(1, list.Last(2, 3, 4));
 		Assert.Throws<ArgumentOutOfRangeException>(() => list.Last(2, 5, 1));
+	}
+
+	static void Pump(int ms)
+	{
+		for (var end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(10)) Application.DoEvents();
+	}
+
+	public class Choices { public DayOfWeek Day { get; set; } public bool Flag { get; set; } }
+
+	static Bitmap Shot(Rectangle r)
+	{
+		var b = new Bitmap(r.Width, r.Height);
+		using (var g = Graphics.FromImage(b)) g.CopyFromScreen(r.Location, Point.Empty, r.Size);
+		return b;
+	}
+
+	[Fact]
+	public void GridDropDownListIsOnScreenEachTimeItOpens()
+	{
+		using (var form = new Form { Width = 500, Height = 400 })
+		{
+			var grid = new Grid { Dock = DockStyle.Fill };
+			form.Controls.Add(grid);
+			form.Show();
+			grid.It = new Choices();
+			Pump(300);
+			for (int k = 0; k < 3; k++)
+			{
+				grid.Selected = grid.Rows[1 + k % 2];
+				grid.AsyncMessage(Grid.MSG.Popup, 0);   // F4 in the value, or its "v" button
+				Pump(300);
+				var list = grid.DropDownControl;
+				Assert.NotNull(list);
+				var at = list.Parent.Bounds;
+				var open = Shot(at);
+				grid.AsyncMessage(Grid.MSG.AcceptPopup, 0);   // Enter in the list
+				Pump(300);
+				var closed = Shot(at);
+				bool differs = false;
+				for (int x = 0; x < at.Width && !differs; x += 3) for (int y = 0; y < at.Height && !differs; y += 3) differs = open.GetPixel(x, y) != closed.GetPixel(x, y);
+				Assert.True(differs, "drop-down " + (k + 1) + " is not on the screen");
+			}
+		}
 	}
 }
