@@ -16,23 +16,13 @@ using System.Windows.Forms;
 using Level;
 using Solvario;
 using Xunit;
+using static Shared;
 
-/// <summary>The stand-ins of the tests: a serial line to a unit, the link server, a display configuration in a unit.</summary>
+/// <summary>The stand-ins of the tests: the link server, a display configuration in a unit.</summary>
 static class StandIns
 {
-	public const string Tty = "/dev/ttyACM10", Key = "00112233445566778899AABBCCDDEEFF";
+	public const string Key = "00112233445566778899AABBCCDDEEFF";
 	public const int ComPort = 30, UdpPort = 7731;
-
-	/// <summary>A socat serial line at /dev/ttyACM10 to the unit's TCP port.</summary>
-	public static Process Line(LevelUnit.Unit unit)
-	{
-		File.Delete(Tty);
-		var sc = Process.Start(new ProcessStartInfo("socat", "PTY,link=" + Tty + ",raw,echo=0 TCP:127.0.0.1:" + unit.Listen(0)) { UseShellExecute = false });
-		for (int i = 0; i < 100 && !File.Exists(Tty); i++) Thread.Sleep(50);
-		return sc;
-	}
-
-	public static void End(Process line) { line.Kill(); line.WaitForExit(); File.Delete(Tty); }
 
 	/// <summary>The link server on a free port, with the user demo/demo15 and the units given.</summary>
 	public static LinkServer.Server Server(out int port, params LevelUnit.Unit[] units)
@@ -130,8 +120,7 @@ public class QuateRixConnectionTests : IDisposable
 	[Fact]
 	public void DialConnectionDialsConnectsAndAnnouncesTheUnit()
 	{
-		var line = StandIns.Line(unit);
-		stop.Add(() => StandIns.End(line));
+		stop.Add(new Line(StandIns.ComPort - 20, unit.Listen(0)).Dispose);
 		Open(QuateRix.Con.T.Dial, c => { c.Ports = StandIns.ComPort.ToString(); c.PhoneNumber = "+420123456789"; c.Password = Psw; });
 		Announced();
 	}
@@ -189,8 +178,6 @@ public class D7ConnectionTests : IDisposable
 		unit.Stop(); unit.StopUdp();
 	}
 
-	static IEnumerable<Control> All(Control c) { foreach (Control k in c.Controls) { yield return k; foreach (var x in All(k)) yield return x; } }
-
 	/// <summary>The connection in the App's list (its settings file), its button clicked, until the unit's display configuration shows.</summary>
 	void Connects(D7.App.Con con)
 	{
@@ -201,8 +188,7 @@ public class D7ConnectionTests : IDisposable
 		app.Show();
 		All(app).OfType<D7.App.ConBtn>().Single(b => b.Text == "Unit").PerformClick();
 		var view = All(app).OfType<D7.ExecView>().Single();
-		for (var end = DateTime.Now.AddSeconds(30); !(view.Visible && view.Configuration != null) && DateTime.Now < end; Thread.Sleep(20)) Application.DoEvents();
-		Assert.True(view.Visible && view.Configuration != null, "display configuration not loaded");
+		Assert.True(Shared.Until(() => view.Visible && view.Configuration != null, 30), "display configuration not loaded");
 		Assert.Equal("main", view.Configuration.Pages.Single().Name);
 	}
 
@@ -225,8 +211,7 @@ public class D7ConnectionTests : IDisposable
 	[Fact]
 	public void UsbConnectionLoadsTheDisplay()
 	{
-		var line = StandIns.Line(unit);
-		stop = () => StandIns.End(line);
+		stop = new Line(StandIns.ComPort - 20, unit.Listen(0)).Dispose;
 		Connects(new D7.App.Con.Usb("Unit", Psw, StandIns.ComPort));
 	}
 }

@@ -14,6 +14,7 @@ using System.Windows.Forms;
 using Level;
 using Solvario;
 using Xunit;
+using static Shared;
 
 public class D7OnlineTests : IDisposable
 {
@@ -60,14 +61,6 @@ public class D7OnlineTests : IDisposable
 	}
 
 	public void Dispose() { app.Close(); app.Dispose(); tx.Dispose(); link.Close(); unit.Stop(); }
-
-	static bool Until(Func<bool> ok)
-	{
-		for (var end = DateTime.Now.AddSeconds(15); !ok() && DateTime.Now < end; Thread.Sleep(20)) Application.DoEvents();
-		return ok();
-	}
-
-	static IEnumerable<Control> All(Control c) { foreach (Control k in c.Controls) { yield return k; foreach (var x in All(k)) yield return x; } }
 
 	D7.ExecView View => All(app).OfType<D7.ExecView>().Single();
 

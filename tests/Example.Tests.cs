@@ -2,10 +2,8 @@
 // form against the stand-in unit started in-process, on a socat serial line (/dev/ttyACM15 = port 35,
 // /dev/ttyACM16 = port 36); the test host runs with LD_PRELOAD=bin/ptyioctl.so.
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Level;
@@ -14,32 +12,23 @@ using Xunit;
 
 public class ExampleTests
 {
-	const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
-	static T Get<T>(object o, string name) => (T)o.GetType().GetField(name, Any).GetValue(o);
-
-	static bool Until(Func<bool> done)
-	{
-		for (int i = 0; i < 1200 && !done(); i++) { Application.DoEvents(); Thread.Sleep(50); }
-		return done();
-	}
+	static T Get<T>(object o, string name) => (T)Shared.Get(o, name);
+	static bool Until(Func<bool> done) => Shared.Until(done, 60);
 
 	/// <summary>The example connected to the unit over a serial line; the job runs; the line is taken down.</summary>
 	static void Connected(LevelUnit.Unit unit, int port, string[] args, Action<LinkExample> job)
 	{
-		var tty = "/dev/ttyACM" + (port - 20);
-		File.Delete(tty); // a link left by a killed socat
-		var sc = Process.Start(new ProcessStartInfo("socat", "PTY,link=" + tty + ",raw,echo=0 TCP:127.0.0.1:" + unit.Listen(0)) { UseShellExecute = false });
 		var form = new LinkExample(args);
-		try
-		{
-			Until(() => File.Exists(tty));
-			form.Show();
-			Get<ToolStripTextBox>(form, "edPort").Text = port.ToString();
-			Get<ToolStripTextBox>(form, "edPsw").Text = "1234";
-			Get<ToolStripButton>(form, "btOpen").PerformClick();
-			job(form);
-		}
-		finally { form.Close(); sc.Kill(); sc.WaitForExit(); File.Delete(tty); unit.Stop(); }
+		using (new Line(port - 20, unit.Listen(0)))
+			try
+			{
+				form.Show();
+				Get<ToolStripTextBox>(form, "edPort").Text = port.ToString();
+				Get<ToolStripTextBox>(form, "edPsw").Text = "1234";
+				Get<ToolStripButton>(form, "btOpen").PerformClick();
+				job(form);
+			}
+			finally { form.Close(); unit.Stop(); }
 	}
 
 	[Fact]

@@ -13,20 +13,10 @@ using System.Windows.Forms;
 using Level;
 using Solvario;
 using Xunit;
+using static Shared;
 
 public class ProgramsTests
 {
-	const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
-	static object Get(object o, string name) => o.GetType().GetField(name, Any).GetValue(o);
-	static object Call(object o, string name, params object[] args) => o.GetType().GetMethod(name, Any).Invoke(o, args);
-
-	/// <summary>Runs the shown window's messages until the log shows the text.</summary>
-	static string Shown(DebugLog log, string until)
-	{
-		for (int i = 0; i < 100 && !log.Text.Contains(until); i++) { Application.DoEvents(); Thread.Sleep(50); }
-		return log.Text;
-	}
-
 	[Fact]
 	public void CanbusMessagesSavedAsLctAndLoadedBack()
 	{
@@ -105,7 +95,9 @@ public class ProgramsTests
 		Call(t, "LogClick", t, EventArgs.Empty);
 		((ComboBox)Get(t, "line")).Text = "ati";
 		Call(t, "lineKeyPress", t, new KeyPressEventArgs('\r'));
-		var text = Shown((DebugLog)Get(t, "box"), "OK ati");
+		var box = (DebugLog)Get(t, "box");
+		Until(() => box.Text.Contains("OK ati"));
+		var text = box.Text;
 		Call(t, "LogClick", t, EventArgs.Empty);
 		t.stop();
 		form.Close();

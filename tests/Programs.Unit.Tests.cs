@@ -14,30 +14,11 @@ using System.Windows.Forms;
 using Level;
 using Solvario;
 using Xunit;
+using static Shared;
 
 public class ProgramsUnitTests
 {
 	const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
-	static object Get(object o, string name) => o.GetType().GetField(name, Any).GetValue(o);
-
-	static bool Until(Func<bool> ok)
-	{
-		for (int i = 0; i < 200 && !ok(); i++) { Application.DoEvents(); Thread.Sleep(50); }
-		return ok();
-	}
-
-	/// <summary>A socat serial line /dev/ttyACMn (port n + 20) to the stand-in's TCP port, ended on Dispose.</summary>
-	sealed class Line : IDisposable
-	{
-		readonly Process sc; readonly string tty;
-		public Line(int n, int tcp)
-		{
-			File.Delete(tty = "/dev/ttyACM" + n); // a link left by a killed socat
-			sc = Process.Start(new ProcessStartInfo("socat", "PTY,link=" + tty + ",raw,echo=0 TCP:127.0.0.1:" + tcp) { UseShellExecute = false });
-			for (int i = 0; i < 100 && !File.Exists(tty); i++) Thread.Sleep(50);
-		}
-		public void Dispose() { sc.Kill(); sc.WaitForExit(); File.Delete(tty); }
-	}
 
 	[Fact]
 	public void CanbusConfiguresBoxesAndListsDecodedMessages()
@@ -55,7 +36,7 @@ public class ProgramsUnitTests
 		p.task.Start();
 		link.Open();
 		ulong ccvs = CanbusForm.MSG.GetHash(0x38FEF100, 8, CanbusForm.V.Any), dd = CanbusForm.MSG.GetHash(0x38FEFC00, 8, CanbusForm.V.Any);
-		for (int i = 0; i < 200 && !(p.byidm.ContainsKey(ccvs) && p.byidm.ContainsKey(dd)); i++) { Application.DoEvents(); Thread.Sleep(50); }
+		Until(() => p.byidm.ContainsKey(ccvs) && p.byidm.ContainsKey(dd));
 		var fw = p.edFwVer.Text;
 		p.stop();
 		unit.Stop();
@@ -82,7 +63,7 @@ public class ProgramsUnitTests
 				((ToolStripItem)Get(form, "edPsw")).Text = "state5";
 				((ToolStripItem)Get(form, "btOpen")).PerformClick();
 				var tree = (TreeView)Get(form, "repw");
-				for (int i = 0; i < 600 && !(tree.Nodes.Count == 1 && tree.Nodes[0].Nodes.Count == 20); i++) { Application.DoEvents(); Thread.Sleep(50); }
+				Until(() => tree.Nodes.Count == 1 && tree.Nodes[0].Nodes.Count == 20, 30);
 				Assert.Equal("5.23", ((ToolStripItem)Get(form, "edFwVer")).Text);
 				Assert.Contains("DID:  07560047", ((TextBox)Get(form, "xsta")).Text);
 				Assert.Equal(20, tree.Nodes[0].Nodes.Count);
@@ -133,7 +114,7 @@ public class ProgramsUnitTests
 			((ToolStripItem)Get(form, "edPort")).Text = "38";
 			((ToolStripItem)Get(form, "btOpen")).PerformClick();
 			Assert.True(Until(() => log.Text.Length > 0), "no key logged");
-			Until(() => false); // more polls read the same key
+			Until(() => false, 2); // more polls read the same key
 			form.Close();
 		}
 		unit.Stop();
