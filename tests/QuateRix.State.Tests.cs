@@ -95,6 +95,17 @@ public class QuateRixStateTests : IDisposable
 	}
 
 	[Fact]
+	public void OverviewShowsTheUnitsSleepAndClock()
+	{
+		unit.clock = new DateTime(2031, 5, 6, 7, 8, 9, DateTimeKind.Utc) - DateTime.UtcNow;
+		unit.sleeping = true;
+		Online();
+		object sta = null;
+		ide.Ui(() => sta = Show("nSta"));
+		Until(() => (string)Get(sta, "Sleep") == "Sleeping" && ((string)Get(sta, "InternalTime")).StartsWith("2031-05-06 07:0"), "the unit's sleep and clock");
+	}
+
+	[Fact]
 	public void OldOverviewShowsTheUnit()
 	{
 		Online();

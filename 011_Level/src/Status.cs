@@ -398,13 +398,31 @@ namespace Level
 		}	}
 
 		/// <summary>
-		/// A status reply opens with the memory state; sys is set on every parse so ToString can
-		/// print it.
+		/// A status reply opens with the memory state (49 bytes). The status follows in the order and
+		/// sizes declared above, big-endian: the bytes gsm to gpsSusp, credit, bts, G, M, S, F, the
+		/// counters bytes to eep_wfer, ip, the flags fw508 to gpsExternal a byte each, time and local in
+		/// seconds from 2000, m3d, ptype, the firmware version, eksz to xcfgsz, then the four buttons
+		/// (address, name ended by a zero). A memory state alone keeps the defaults. sys is set on every
+		/// parse so ToString can print it.
 		/// </summary>
 		public override void Parse(byte[] data)
 		{	base.Parse(data);
 			sys = new SystemBlock();
+			if (data.Length <= 49) return;
+			var s = new System.IO.MemoryStream(data, 49, data.Length - 49);
+			gsm = s.b(); sim = s.b(); reg = s.b(); sig = s.b(); wac = s.b(); pwr = s.b(); warn = s.b(); slp = s.b(); grp = s.b(); gprs = s.b(); gpsSusp = s.b();
+			credit = s.F(); bts = s.W(); G = s.U(); M = s.U(); S = s.U(); F = s.U();
+			bytes = s.U(); glimit = s.U(); seconds = s.U(); p2time = s.U(); runsec = s.U(); sync = s.U(); centi = s.U(); incat = s.U(); delta = s.U();
+			eep_rerr = s.U(); eep_werr = s.U(); eep_rfer = s.U(); eep_wfer = s.U(); ip = s.U();
+			fw508 = s.b() != 0; fw510 = s.b() != 0; hasGps = s.b() != 0; hasCan = s.b() != 0; hasCanData = s.b() != 0; gpsExternal = s.b() != 0;
+			time = Packet.Year2000.AddSeconds(s.U()); local = Packet.Year2000.AddSeconds(s.U());
+			m3d.mg = s.b(); m3d.mx = s.sb(); m3d.my = s.sb(); m3d.mz = s.sb();
+			ptype = s.b(); fwMajor = s.b(); fwMinor = s.b(); fwBeta = s.b();
+			eksz = s.W(); cfgat = s.W(); cfgbsz = s.W(); xcfgsz = s.W();
+			currBtn = Btn(s); lastBtn = Btn(s); prevBtn = Btn(s); connBtn = Btn(s);
 		}
+
+		static DallasKeys.Button Btn(System.IO.Stream s) { return new DallasKeys.Button { addr = s.Q(), name = s.str() }; }
 
 		public override string ToString()
 		{

@@ -214,12 +214,23 @@ namespace LevelUnit
 					ms.b((byte)fwmajor).b((byte)fwminor).bigu(hwmajor).b((byte)hwminor).bigu(hwmajor).b((byte)hwminor).bigu(hwmajor).b((byte)hwminor)
 						.str("LevelUnit").bigw(1).bigw(0).bigw(ptid); // the name ends at the zero high byte of the boot major, where Versions.ID reads it
 					return Reply(rx, ms);
-				case SERVICE.status: // decoded as MemoryState by the host
+				case SERVICE.status: // the memory state, then its status in the layout of Status.Parse
 				case SERVICE.mem:
 				{
 					uint begin = recs.Count > 0 ? recs[0].offset : recEnd;
 					ms.b((byte)1).bigu(0x80000).bigu(0x80000).bigu((uint)(basic.Length + extended.Length)).bigu(recEnd - begin).bigu(0).bigu(begin)
 						.bigu(0).bigu(recEnd).bigu(begin).bigu(recEnd).bigu(0x40000).bigu((uint)recs.Count);
+					if (rx.Service == SERVICE.mem) return Reply(rx, ms);
+					// no modem, on main power, its sleep flags and groups; its clock (no time zone), up time; the fw 5.08 status
+					// (its 3D sensor in it), not the 5.10 one (CAN, GPS and keys by their own services); versions, sizes, its key
+					var t = DateTime.UtcNow + clock; uint secs = (uint)(t - Packet.Year2000).TotalSeconds; var m = M3d;
+					ms.b((byte)0).b((byte)0).b((byte)0).b((byte)0).b((byte)0).b(Status.PwrMain).b((byte)0).b(Slp).b((byte)groups).b((byte)0).b((byte)0)
+						.F(0f).W(0).U(groups).U(0).U(0).U(0)
+						.U(0).U(0).U(secs).U(Packet.ConvertP2Time(t)).U((uint)(DateTime.UtcNow - started).TotalSeconds).U(Centi).U(Centi).U(0).U(100)
+						.U(0).U(0).U(0).U(0).U(0).b((byte)1).b((byte)0).b((byte)0).b((byte)0).b((byte)0).b((byte)0).U(secs).U(secs)
+						.b(m.mg).b(m.mx).b(m.my).b(m.mz).b((byte)ptid).b((byte)fwmajor).b((byte)fwminor).b((byte)fwbeta)
+						.W(0).W(0).W((ushort)basic.Length).W((ushort)extended.Length)
+						.Q(Key).str("key").b((byte)0).Q(Key).str("key").b((byte)0).Q(0).b((byte)0).Q(0).b((byte)0);
 					return Reply(rx, ms);
 				}
 				// reports: state, range requests, deletion
