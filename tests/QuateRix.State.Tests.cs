@@ -106,6 +106,26 @@ public class QuateRixStateTests : IDisposable
 	}
 
 	[Fact]
+	public void DeleteInIdeDropsTheRecordsHeldUntilTheNextDownload()
+	{
+		unit.MakeRecords(20);
+		Online();
+		var dbase = (IDictionary)QuateRixIde.Get("DBASE");
+		Func<int> held = () => dbase.Contains(Id) ? ((ReportView.Buffer)dbase[Id]).TopRecords.Length : 0;
+		Until(() => held() == 20, "the records downloaded");
+		ide.Ui(() =>
+		{
+			var report = (ReportAndMap)Show("nLog");
+			Assert.Equal(20, report.Nodes.Count);
+			((ToolStripItem)Get(QuateRixIde.Get("LOGBAR"), "btDelHere")).PerformClick();
+			Assert.Equal(0, held());
+			((QuateRix.IStateView)report).RefreshView(QuateRix.StateViewRefresh.ViewChange);   // as the view refreshes
+			Assert.Equal(0, report.Nodes.Count);
+		});
+		Until(() => held() == 20, "the records downloaded again");
+	}
+
+	[Fact]
 	public void OldOverviewShowsTheUnit()
 	{
 		Online();

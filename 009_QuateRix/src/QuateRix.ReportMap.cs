@@ -15,5 +15,9 @@ partial class QuateRix
 			// The report bar shown with the tree follows it (load progress, export).
 			LOGBAR.RefreshView(reason);
 		}
+
+		/// <summary>Clears the tree and the buffers it is filled from, the records held for every unit: the next
+		/// download brings a unit's records anew (Delete in IDE, a changed record time format).</summary>
+		public new void Clear() { DBASE.Clear(); base.Clear(); }
 	}
 }
