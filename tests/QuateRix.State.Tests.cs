@@ -126,6 +126,21 @@ public class QuateRixStateTests : IDisposable
 	}
 
 	[Fact]
+	public void MultiUnitSwitchShownAsSoonAsOneUnitAtATimeIsOff()
+	{
+		Online();
+		ide.Ui(() =>
+		{
+			var ui = (QuateRix.UIStt)QuateRixIde.Get("UISTT");
+			var combo = (Control)Get(QuateRixIde.Get("TERM"), "modeCombo");
+			ui.OneUnit = false;   // as the Settings page sets it
+			Assert.True(combo.Visible);
+			ui.OneUnit = true;
+			Assert.False(combo.Visible);
+		});
+	}
+
+	[Fact]
 	public void OldOverviewShowsTheUnit()
 	{
 		Online();

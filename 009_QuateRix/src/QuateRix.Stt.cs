@@ -68,7 +68,7 @@ partial class QuateRix
 		public bool OneConn { get { return oneConn; } set { Set("OneConn", ref oneConn, value); } }
 
 		[Display("One Unit at a Time", "Jen jedna jednotka současně"), XmlA("oneUnit"), Default(true), Grid(Advanced=true)]
-		public bool OneUnit { get { return oneUnit; } set { Set("OneUnit", ref oneUnit, value); } }
+		public bool OneUnit { get { return oneUnit; } set { if (Set("OneUnit", ref oneUnit, value) && STT != null) TERM?.OneUnitChanged(); } }
 
 		[Display("Configuration Bar", "Lišta konfigurace"), XmlA("cfgbar"), Default(ShowCfgBar.Always), Grid(Advanced=true)]
 		public ShowCfgBar CfgBar { get { return cfgbar; } set { if (Set("CfgBar", ref cfgbar, value) && STT != null) TreeBase.CUR?.doselect(true); } }
