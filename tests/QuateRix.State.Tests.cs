@@ -95,6 +95,52 @@ public class QuateRixStateTests : IDisposable
 	}
 
 	[Fact]
+	public void OverviewShowsTheUnitsSleepAndClock()
+	{
+		unit.clock = new DateTime(2031, 5, 6, 7, 8, 9, DateTimeKind.Utc) - DateTime.UtcNow;
+		unit.sleeping = true;
+		Online();
+		object sta = null;
+		ide.Ui(() => sta = Show("nSta"));
+		Until(() => (string)Get(sta, "Sleep") == "Sleeping" && ((string)Get(sta, "InternalTime")).StartsWith("2031-05-06 07:0"), "the unit's sleep and clock");
+	}
+
+	[Fact]
+	public void DeleteInIdeDropsTheRecordsHeldUntilTheNextDownload()
+	{
+		unit.MakeRecords(20);
+		Online();
+		var dbase = (IDictionary)QuateRixIde.Get("DBASE");
+		Func<int> held = () => dbase.Contains(Id) ? ((ReportView.Buffer)dbase[Id]).TopRecords.Length : 0;
+		Until(() => held() == 20, "the records downloaded");
+		ide.Ui(() =>
+		{
+			var report = (ReportAndMap)Show("nLog");
+			Assert.Equal(20, report.Nodes.Count);
+			((ToolStripItem)Get(QuateRixIde.Get("LOGBAR"), "btDelHere")).PerformClick();
+			Assert.Equal(0, held());
+			((QuateRix.IStateView)report).RefreshView(QuateRix.StateViewRefresh.ViewChange);   // as the view refreshes
+			Assert.Equal(0, report.Nodes.Count);
+		});
+		Until(() => held() == 20, "the records downloaded again");
+	}
+
+	[Fact]
+	public void MultiUnitSwitchShownAsSoonAsOneUnitAtATimeIsOff()
+	{
+		Online();
+		ide.Ui(() =>
+		{
+			var ui = (QuateRix.UIStt)QuateRixIde.Get("UISTT");
+			var combo = (Control)Get(QuateRixIde.Get("TERM"), "modeCombo");
+			ui.OneUnit = false;   // as the Settings page sets it
+			Assert.True(combo.Visible);
+			ui.OneUnit = true;
+			Assert.False(combo.Visible);
+		});
+	}
+
+	[Fact]
 	public void OldOverviewShowsTheUnit()
 	{
 		Online();
