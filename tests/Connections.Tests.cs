@@ -16,7 +16,7 @@ using System.Windows.Forms;
 using Level;
 using Solvario;
 using Xunit;
-using static Shared;
+using static Helpers;
 
 /// <summary>The stand-ins of the tests: the link server, a display configuration in a unit.</summary>
 static class StandIns
@@ -55,7 +55,6 @@ public class QuateRixConnectionTests : IDisposable
 {
 	const uint Id = 7560151;
 	const string Psw = "con15";
-	const BindingFlags I = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
 	readonly QuateRixIde ide;
 	readonly LevelUnit.Unit unit = new LevelUnit.Unit(Id, Psw);
 	readonly List<Action> stop = new List<Action>();
@@ -64,41 +63,14 @@ public class QuateRixConnectionTests : IDisposable
 
 	public void Dispose()
 	{
-		ide.Ui(() => { foreach (QuateRix.Con c in (IEnumerable)QuateRixIde.Get("CONS")) c.Close(); });
-		Until(() => { foreach (QuateRix.Con c in (IEnumerable)QuateRixIde.Get("CONS")) if (c.IsOpen) return false; return Cur == null; }, "closed", 600);
+		ide.CloseAll();
 		foreach (var s in stop) s();
 		unit.Stop(); unit.StopUdp();
 	}
 
-	static object Get(object o, string name) => (object)o.GetType().GetField(name, I)?.GetValue(o) ?? o.GetType().GetProperty(name, I).GetValue(o);
-	static QuateRix.Unit Cur => (QuateRix.Unit)Get(QuateRixIde.Get("UNITS"), "Current");
+	static QuateRix.Unit Cur => QuateRixIde.Cur;
 	static string Bar => ((Control)QuateRixIde.Get("EVTBAR")).Text;
-
-	void Until(Func<bool> ok, string what, int tries = 300)
-	{
-		for (int i = 0; i < tries; i++) { bool b = false; ide.Ui(() => b = ok()); if (b) return; Thread.Sleep(100); }
-		Assert.Fail("not seen: " + what);
-	}
-
-	/// <summary>Connection > Add New, its type and settings, then the Open button.</summary>
-	void Open(QuateRix.Con.T type, Action<QuateRix.Con> set)
-	{
-		ide.Ui(() =>
-		{
-			QuateRixIde.Menu.Conn.DropDownItems[0].PerformClick();
-			Select("TCON", ((TreeView)QuateRixIde.Get("TCON")).SelectedNode); // the new connection's node
-			((QuateRix.Con)QuateRixIde.Get("CON")).Type = type; // the connection morphs into its kind
-			set((QuateRix.Con)QuateRixIde.Get("CON"));
-			ide.Ide.GetType().GetMethod("ConClick", I).Invoke(ide.Ide, new[] { QuateRixIde.Get("CONB"), EventArgs.Empty }); // the Open button
-		});
-	}
-
-	/// <summary>Selects a node of a tree (TCON, TSTA), as a click does.</summary>
-	static void Select(string tree, object node)
-	{
-		var t = (TreeView)QuateRixIde.Get(tree);
-		t.GetType().GetMethod("Select", new[] { typeof(TreeNode) }).Invoke(t, new[] { node is string ? Get(t, (string)node) : node });
-	}
+	void Until(Func<bool> ok, string what) => ide.Until(ok, what);
 
 	/// <summary>The unit announced, its version and position read, its state page showing it.</summary>
 	void Announced()
@@ -106,13 +78,13 @@ public class QuateRixConnectionTests : IDisposable
 		Until(() => Cur?.DeviceId == Id, "the unit announced");
 		var u = Cur;
 		Until(() => u.ver != null && u.gps != null, "its state");
-		ide.Ui(() => { Select("TSTA", "nSta"); Assert.StartsWith(Id.ToString("D8"), (string)Get(QuateRixIde.Get("CURSTA"), "DevID")); });
+		ide.Ui(() => { QuateRixIde.Select("TSTA", "nSta"); Assert.StartsWith(Id.ToString("D8"), (string)Get(QuateRixIde.Get("CURSTA"), "DevID")); });
 	}
 
 	[Fact]
 	public void AesUdpConnectionReceivesTheUnitAndFillsItsState()
 	{
-		Open(QuateRix.Con.T.UDP, c => { c.Ports = StandIns.UdpPort.ToString(); c.Password = Psw; c.Protocol = PROTOCOL.AES; c.Key = new Key128(StandIns.Key); });
+		ide.Open(QuateRix.Con.T.UDP, c => { c.Ports = StandIns.UdpPort.ToString(); c.Password = Psw; c.Protocol = PROTOCOL.AES; c.Key = new Key128(StandIns.Key); });
 		unit.SendUdp("127.0.0.1:" + StandIns.UdpPort + ":" + StandIns.Key);
 		Announced();
 	}
@@ -121,7 +93,7 @@ public class QuateRixConnectionTests : IDisposable
 	public void DialConnectionDialsConnectsAndAnnouncesTheUnit()
 	{
 		stop.Add(new Line(StandIns.ComPort - 20, unit.Listen(0)).Dispose);
-		Open(QuateRix.Con.T.Dial, c => { c.Ports = StandIns.ComPort.ToString(); c.PhoneNumber = "+420123456789"; c.Password = Psw; });
+		ide.Open(QuateRix.Con.T.Dial, c => { c.Ports = StandIns.ComPort.ToString(); c.PhoneNumber = "+420123456789"; c.Password = Psw; });
 		Announced();
 	}
 
@@ -131,10 +103,10 @@ public class QuateRixConnectionTests : IDisposable
 		int port;
 		var server = StandIns.Server(out port, unit);
 		stop.Add(server.Stop);
-		Open(QuateRix.Con.T.Tunnel, c => { c.Tunnel = "127.0.0.1:" + port; c._TunnelID = "demo"; c._TunnelKey = "demo15"; c.TunnelUnits = new uint[] { Id, 7560999 }; });
+		ide.Open(QuateRix.Con.T.Tunnel, c => { c.Tunnel = "127.0.0.1:" + port; c._TunnelID = "demo"; c._TunnelKey = "demo15"; c.TunnelUnits = new uint[] { Id, 7560999 }; });
 		Announced();
 		// the device ID the server does not have is denied, in the connections' log (its node selected)
-		ide.Ui(() => Select("TCON", QuateRixIde.Get("CONN")));
+		ide.Ui(() => QuateRixIde.Select("TCON", QuateRixIde.Get("CONN")));
 		Until(() => ((Control)QuateRixIde.Get("DLOG")).Text.Contains("NACK: 0A.00: 1 " + 7560999.ToString("X8")), "the unit denied");
 	}
 
@@ -144,7 +116,7 @@ public class QuateRixConnectionTests : IDisposable
 		int port;
 		var server = StandIns.Server(out port);
 		stop.Add(server.Stop);
-		Open(QuateRix.Con.T.TunnelUdp, c => { c.Tunnel = "127.0.0.1:" + port; c._TunnelID = "demo"; c._TunnelKey = "demo15"; c.Password = Psw; c.Protocol = PROTOCOL.Packet; });
+		ide.Open(QuateRix.Con.T.TunnelUdp, c => { c.Tunnel = "127.0.0.1:" + port; c._TunnelID = "demo"; c._TunnelKey = "demo15"; c.Password = Psw; c.Protocol = PROTOCOL.Packet; });
 		unit.SendUdp("127.0.0.1:" + port);
 		Announced();
 	}
@@ -155,7 +127,7 @@ public class QuateRixConnectionTests : IDisposable
 		int port;
 		var server = StandIns.Server(out port, unit);
 		stop.Add(server.Stop);
-		Open(QuateRix.Con.T.Tunnel, c => { c.Tunnel = "127.0.0.1:" + port; c._TunnelID = "demo"; c._TunnelKey = "wrong"; c.TunnelUnits = new uint[] { Id }; });
+		ide.Open(QuateRix.Con.T.Tunnel, c => { c.Tunnel = "127.0.0.1:" + port; c._TunnelID = "demo"; c._TunnelKey = "wrong"; c.TunnelUnits = new uint[] { Id }; });
 		Until(() => Bar.Contains("User denied"), "the refusal");
 		Assert.Null(Cur);
 	}
@@ -188,7 +160,7 @@ public class D7ConnectionTests : IDisposable
 		app.Show();
 		All(app).OfType<D7.App.ConBtn>().Single(b => b.Text == "Unit").PerformClick();
 		var view = All(app).OfType<D7.ExecView>().Single();
-		Assert.True(Shared.Until(() => view.Visible && view.Configuration != null, 30), "display configuration not loaded");
+		Assert.True(Helpers.Until(() => view.Visible && view.Configuration != null, 30), "display configuration not loaded");
 		Assert.Equal("main", view.Configuration.Pages.Single().Name);
 	}
 

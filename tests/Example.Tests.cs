@@ -12,8 +12,8 @@ using Xunit;
 
 public class ExampleTests
 {
-	static T Get<T>(object o, string name) => (T)Shared.Get(o, name);
-	static bool Until(Func<bool> done) => Shared.Until(done, 60);
+	static T Get<T>(object o, string name) => (T)Helpers.Get(o, name);
+	static bool Until(Func<bool> done) => Helpers.Until(done, 60);
 
 	/// <summary>The example connected to the unit over a serial line; the job runs; the line is taken down.</summary>
 	static void Connected(LevelUnit.Unit unit, int port, string[] args, Action<LinkExample> job)

@@ -13,7 +13,7 @@ using System.Windows.Forms;
 using Level;
 using Solvario;
 using Xunit;
-using static Shared;
+using static Helpers;
 
 public class ProgramsTests
 {

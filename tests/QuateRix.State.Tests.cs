@@ -11,13 +11,13 @@ using System.Windows.Forms;
 using Level;
 using Solvario;
 using Xunit;
+using static Helpers;
 
 [Collection("QuateRix")]
 public class QuateRixStateTests : IDisposable
 {
 	const uint Id = 7560321;
 	const string Psw = "state7";
-	const BindingFlags I = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
 	readonly QuateRixIde ide;
 	// a product with CAN (BlueWire) so the CAN page is polled too
 	readonly LevelUnit.Unit unit = new LevelUnit.Unit(Id, Psw) { ptid = 0xC5 };
@@ -25,38 +25,15 @@ public class QuateRixStateTests : IDisposable
 
 	public QuateRixStateTests(QuateRixIde ide) { this.ide = ide; port = unit.Listen(0); }
 
-	public void Dispose()
-	{
-		ide.Ui(() => { foreach (QuateRix.Con c in (IEnumerable)QuateRixIde.Get("CONS")) c.Close(); });
-		// every link down too, so the next test's unit (same id) is not taken for this one
-		Until(() => { foreach (QuateRix.Con c in (IEnumerable)QuateRixIde.Get("CONS")) if (c.IsOpen) return false; return Cur == null; }, "closed", 600);
-		unit.Stop();
-	}
+	public void Dispose() { ide.CloseAll(); unit.Stop(); }
 
-	static object Get(object o, string name) => (object)o.GetType().GetField(name, I)?.GetValue(o) ?? o.GetType().GetProperty(name, I).GetValue(o);
-	static object Call(object o, string name, params object[] a) => o.GetType().GetMethod(name, I).Invoke(o, a);
-	static QuateRix.Unit Cur => (QuateRix.Unit)Get(QuateRixIde.Get("UNITS"), "Current");
-
-	void Until(Func<bool> ok, string what, int tries = 300)
-	{
-		for (int i = 0; i < tries; i++) { bool b = false; ide.Ui(() => b = ok()); if (b) return; Thread.Sleep(100); }
-		Assert.Fail("not seen: " + what);
-	}
+	static QuateRix.Unit Cur => QuateRixIde.Cur;
+	void Until(Func<bool> ok, string what, int tries = 300) => ide.Until(ok, what, tries);
 
 	/// <summary>Connection > Add New, type TCP, the stand-in's address and the password, then the Open button.</summary>
 	void Connect(string psw)
 	{
-		ide.Ui(() =>
-		{
-			QuateRixIde.Menu.Conn.DropDownItems[0].PerformClick();
-			var tree = (TreeView)QuateRixIde.Get("TCON"); // the new connection's node is selected, as a click does
-			tree.GetType().GetMethod("Select", new[] { typeof(TreeNode) }).Invoke(tree, new object[] { tree.SelectedNode });
-			((QuateRix.Con)QuateRixIde.Get("CON")).Type = QuateRix.Con.T.TCP; // the connection morphs into its TCP kind
-			var con = (QuateRix.Con)QuateRixIde.Get("CON");
-			con.Address = new IPEndPoint(IPAddress.Loopback, port);
-			con.Password = psw;
-			Call(ide.Ide, "ConClick", QuateRixIde.Get("CONB"), EventArgs.Empty); // the Open button (the test window is not shown, so no PerformClick)
-		});
+		ide.Open(QuateRix.Con.T.TCP, c => { c.Address = new IPEndPoint(IPAddress.Loopback, port); c.Password = psw; });
 		Until(() => Cur?.DeviceId == Id, "unit");
 	}
 
@@ -71,20 +48,23 @@ public class QuateRixStateTests : IDisposable
 	/// <summary>Selects a node of the state tree, as a click does, and returns the view it shows.</summary>
 	static object Show(string node)
 	{
-		var tree = (TreeView)QuateRixIde.Get("TSTA");
-		tree.GetType().GetMethod("Select", new[] { typeof(TreeNode) }).Invoke(tree, new[] { Get(tree, node) });
+		QuateRixIde.Select("TSTA", node);
 		return QuateRixIde.Get("CURSTA");
 	}
 
 	[Fact]
 	public void TcpConnectionFromMenuFillsStatePages()
 	{
+		unit.clock = new DateTime(2031, 5, 6, 7, 8, 9, DateTimeKind.Utc) - DateTime.UtcNow;
+		unit.sleeping = true;
 		var u = Online();
 		ide.Ui(() =>
 		{
 			Assert.Equal("5.23", u.ver.FirmVerStr());
 			Assert.StartsWith("07560321", (string)Get(Show("nSta"), "DevID"));
 			Assert.Contains("12.00 V", (string)Get(Show("nSta"), "Power"));
+			Assert.Equal("Sleeping", (string)Get(Show("nSta"), "Sleep"));  // the unit's status
+			Assert.StartsWith("2031-05-06 07:0", (string)Get(Show("nSta"), "InternalTime"));
 			Assert.Equal("000000007560321", ((string)Get(Show("nStaGsm"), "IMEI")).Trim());
 			Assert.Contains("50.0755", (string)Get(Show("nStaGps"), "Latitude"));
 			Assert.Contains("km/h", (string)Get(Show("nStaCan"), "Speed"));
@@ -92,17 +72,6 @@ public class QuateRixStateTests : IDisposable
 			Assert.Equal("12.00", Get(io[0], "Value"));
 			Assert.Equal(0, ((IList)Show("nRun")).Count); // no action run yet
 		});
-	}
-
-	[Fact]
-	public void OverviewShowsTheUnitsSleepAndClock()
-	{
-		unit.clock = new DateTime(2031, 5, 6, 7, 8, 9, DateTimeKind.Utc) - DateTime.UtcNow;
-		unit.sleeping = true;
-		Online();
-		object sta = null;
-		ide.Ui(() => sta = Show("nSta"));
-		Until(() => (string)Get(sta, "Sleep") == "Sleeping" && ((string)Get(sta, "InternalTime")).StartsWith("2031-05-06 07:0"), "the unit's sleep and clock");
 	}
 
 	[Fact]

@@ -62,6 +62,38 @@ public sealed class QuateRixIde : IDisposable
 	public static QuateRix.MainMenu Menu => (QuateRix.MainMenu)Get("MENU");
 	public static FileBar Bar(string field) => (FileBar)Get(field);
 	public static object It(FileBar bar) => bar.GetType().GetField("it", I | BindingFlags.FlattenHierarchy).GetValue(bar);
+	internal static QuateRix.Unit Cur => (QuateRix.Unit)Helpers.Get(Get("UNITS"), "Current");
+
+	/// <summary>Runs ok on the window's thread until it holds; the test fails after the tries.</summary>
+	public void Until(Func<bool> ok, string what, int tries = 300)
+	{
+		for (int i = 0; i < tries; i++) { bool b = false; Ui(() => b = ok()); if (b) return; Thread.Sleep(100); }
+		Assert.Fail("not seen: " + what);
+	}
+
+	/// <summary>Connection > Add New, its kind and settings, then the Open button.</summary>
+	internal void Open(QuateRix.Con.T type, Action<QuateRix.Con> set) => Ui(() =>
+	{
+		Menu.Conn.DropDownItems[0].PerformClick();
+		Select("TCON", ((TreeView)Get("TCON")).SelectedNode); // the new connection's node
+		((QuateRix.Con)Get("CON")).Type = type; // the connection morphs into its kind
+		set((QuateRix.Con)Get("CON"));
+		((Button)Get("CONB")).PerformClick();
+	});
+
+	/// <summary>Every connection closed and every link down, so that the next test's unit is not taken for this one.</summary>
+	public void CloseAll()
+	{
+		Ui(() => { foreach (QuateRix.Con c in (IEnumerable)Get("CONS")) c.Close(); });
+		Until(() => { foreach (QuateRix.Con c in (IEnumerable)Get("CONS")) if (c.IsOpen) return false; return Cur == null; }, "closed", 600);
+	}
+
+	/// <summary>Selects a node of a tree (TCON, TSTA; the node or the name of its field), as a click does.</summary>
+	public static void Select(string tree, object node)
+	{
+		var t = (TreeView)Get(tree);
+		t.GetType().GetMethod("Select", new[] { typeof(TreeNode) }).Invoke(t, new[] { node as TreeNode ?? Helpers.Get(t, (string)node) });
+	}
 
 	/// <summary>The bar's own Save button, with the file path it would get from its Save dialog.</summary>
 	public string SaveAs(FileBar bar, string name)
