@@ -255,3 +255,63 @@ public class QuateRixTransferTests : IClassFixture<QuateRixOnline>
 		app.Close();
 	});
 }
+
+/// <summary>Two units on serial lines (socat at /dev/ttyACM6 and /dev/ttyACM7 = ports 26, 27), both connections open at
+/// once: "All to USB" writes the configuration to both.</summary>
+[Collection("QuateRix")]
+public class QuateRixMultiUnitTests : IDisposable
+{
+	readonly QuateRixIde ide = QuateRixIde.Shared;
+	readonly LevelUnit.Unit[] units = { new LevelUnit.Unit(7560086, "multi"), new LevelUnit.Unit(7560087, "multi") };
+	readonly System.Diagnostics.Process[] lines = new System.Diagnostics.Process[2];
+	readonly QuateRix.UIStt ui = (QuateRix.UIStt)QuateRixIde.Get("UISTT");
+
+	public QuateRixMultiUnitTests()
+	{
+		for (int i = 0; i < 2; i++)
+		{
+			string tty = "/dev/ttyACM" + (6 + i);
+			File.Delete(tty);
+			lines[i] = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("socat", "PTY,link=" + tty + ",raw,echo=0 TCP:127.0.0.1:" + units[i].Listen(0)) { UseShellExecute = false });
+			for (int k = 0; k < 100 && !File.Exists(tty); k++) Thread.Sleep(50);
+		}
+	}
+
+	public void Dispose()
+	{
+		ide.Ui(() =>
+		{
+			foreach (QuateRix.Con c in (IEnumerable)QuateRixIde.Get("CONS")) c.Close();
+			QuateRixOnline.Until(() => QuateRixOnline.Current == null);
+			ui.OneConn = ui.OneUnit = true;
+		});
+		for (int i = 0; i < 2; i++) { lines[i].Kill(); lines[i].WaitForExit(); File.Delete("/dev/ttyACM" + (6 + i)); units[i].Stop(); }
+	}
+
+	[Fact]
+	public void AllToUsbWritesTheConfigurationToBothLocalUnits() => ide.Ui(() =>
+	{
+		ui.OneConn = ui.OneUnit = false;   // as the Settings page sets them
+		foreach (var port in new[] { "26", "27" })
+		{
+			QuateRixIde.Menu.Conn.DropDownItems[0].PerformClick(); // Add New, a serial connection to the port
+			var con = (QuateRix.Con)QuateRixIde.Get("CON");
+			con.Type = QuateRix.Con.T.Serial;
+			con = (QuateRix.Con)QuateRixIde.Get("CON");
+			con.Ports = port;
+			con.Password = "multi";
+			((Button)QuateRixIde.Get("CONB")).PerformClick();
+		}
+		var open = ((IDictionary)QuateRixIde.Get("UNITS")).Values;
+		Assert.True(QuateRixOnline.Until(() => open.Count == 2 && open.Cast<QuateRix.Unit>().All(u => u.ver != null), 30), "the units did not connect");
+		((ComboBox)QuateRixOnline.Member(QuateRixIde.Get("TERM"), "modeCombo")).SelectedIndex = (int)QuateRix.Multi.USB;
+		var bar = QuateRixIde.Bar("C7BAR");
+		var cfg = (C7)QuateRixIde.It(bar);
+		cfg.UnitType = UT.GC73;
+		cfg.Apn = "usb.all";
+		QuateRixIde.Menu.CfgWrite.PerformClick();
+		var btWrite = (ToolStripItem)QuateRixOnline.Member(bar, "btWrite");
+		Assert.True(QuateRixOnline.Until(() => btWrite.Enabled, 30), "write did not finish");
+		Assert.All(units, u => Assert.Contains("usb.all", System.Text.Encoding.ASCII.GetString(u.basic)));
+	});
+}

@@ -14,11 +14,12 @@ partial class QuateRix : FireForm, ILangAware, IMessageFilter
 		internal object cfgLock = new object();
 		internal object dispLock = new object();
 
-		public bool MultiSkip { get { return this != UNITS.Current && !local && MULTI < QuateRix.Multi.USB; } }
-		public bool MultiLast { get { var cur = UNITS.Current; return (cur == null || !cur.local || MULTI < QuateRix.Multi.All); } }
+		// Other remote units are skipped unless All to all; the loop goes on past a local current unit from All to USB on.
+		public bool MultiSkip { get { return this != UNITS.Current && !local && MULTI < QuateRix.Multi.All; } }
+		public bool MultiLast { get { var cur = UNITS.Current; return (cur == null || !cur.local || MULTI < QuateRix.Multi.USB); } }
 
-		public bool MultiSkipFw { get { return this != UNITS.Current && !local && MULTI < QuateRix.Multi.USB && MULTI != QuateRix.Multi.Firmware; } }
-		public bool MultiLastFw { get { var cur = UNITS.Current; return MULTI == QuateRix.Multi.Firmware ? false : (cur == null || !cur.local || MULTI < QuateRix.Multi.All); } }
+		public bool MultiSkipFw { get { return this != UNITS.Current && !local && MULTI < QuateRix.Multi.All && MULTI != QuateRix.Multi.Firmware; } }
+		public bool MultiLastFw { get { var cur = UNITS.Current; return MULTI == QuateRix.Multi.Firmware ? false : (cur == null || !cur.local || MULTI < QuateRix.Multi.USB); } }
 
 		public enum OPN : int { No, Ignore, Disabled, Close };
 		public int slowdiv = 5;
