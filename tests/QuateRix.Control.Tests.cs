@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using Level;
 using Solvario;
 using Xunit;
+using static Helpers;
 
 [Collection("QuateRix")]
 public class QuateRixControlTests : IClassFixture<QuateRixOnline>
@@ -18,7 +19,7 @@ public class QuateRixControlTests : IClassFixture<QuateRixOnline>
 
 	/// <summary>The unit-control toolbar (Tools.STATE).</summary>
 	static object Bar => typeof(QuateRix).GetNestedType("Tools", BindingFlags.NonPublic).GetField("STATE", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-	static ToolStripItem Button(string field) => (ToolStripItem)QuateRixOnline.Member(Bar, field);
+	static ToolStripItem Button(string field) => (ToolStripItem)Get(Bar, field);
 	static void Click(string field) => Button(field).PerformClick();
 	static string Events => ((Control)QuateRixIde.Get("EVTBAR")).Text;
 
@@ -28,13 +29,13 @@ public class QuateRixControlTests : IClassFixture<QuateRixOnline>
 		var u = on.Unit;
 		u.io = 5; u.clock = TimeSpan.FromHours(1);
 		Click("btSleep");
-		Assert.True(QuateRixOnline.Until(() => u.sleeping), "not asleep");
+		Assert.True(Until(() => u.sleeping), "not asleep");
 		Click("btWake");
-		Assert.True(QuateRixOnline.Until(() => !u.sleeping && Events.Contains("Unit woken up")), "not awake");
+		Assert.True(Until(() => !u.sleeping && Events.Contains("Unit woken up")), "not awake");
 		Click("btSync");
-		Assert.True(QuateRixOnline.Until(() => Math.Abs(u.clock.TotalSeconds) < 2 && Events.Contains("Time synchronized")), "time not set");
+		Assert.True(Until(() => Math.Abs(u.clock.TotalSeconds) < 2 && Events.Contains("Time synchronized")), "time not set");
 		Click("btReset");
-		Assert.True(QuateRixOnline.Until(() => u.resets == 1), "not reset");
+		Assert.True(Until(() => u.resets == 1), "not reset");
 		Assert.Equal(0, u.io);
 	});
 
@@ -43,7 +44,7 @@ public class QuateRixControlTests : IClassFixture<QuateRixOnline>
 	{
 		var menu = QuateRixIde.Menu.Ctrl.DropDown;
 		menu.Show(); menu.Close();
-		return (ToolStripItem)QuateRixOnline.Member(menu, field);
+		return (ToolStripItem)Get(menu, field);
 	}
 
 	[Fact]
@@ -55,12 +56,12 @@ public class QuateRixControlTests : IClassFixture<QuateRixOnline>
 		try
 		{
 			MenuItem("miCal3d").PerformClick();
-			Assert.True(QuateRixOnline.Until(() => MenuItem("miContinue").Available), "no step: lay flat");
+			Assert.True(Until(() => MenuItem("miContinue").Available), "no step: lay flat");
 			MenuItem("miContinue").PerformClick();
-			Assert.True(QuateRixOnline.Until(() => Events.Contains("Turn the unit upside down")), "no step: turn over");
+			Assert.True(Until(() => Events.Contains("Turn the unit upside down")), "no step: turn over");
 			u.roll = 180;
 			MenuItem("miContinue").PerformClick();
-			Assert.True(QuateRixOnline.Until(() => Events.Contains("Calibration written")), "not written: " + Button("lbStep").Text);
+			Assert.True(Until(() => Events.Contains("Calibration written")), "not written: " + Button("lbStep").Text);
 		}
 		finally { QuateRixIde.Menu.SttFullMode.PerformClick(); }
 		// the sensor's own offset (3, -2, 4) and gain 1.1 are taken out: lying flat it reads 1 g down
@@ -86,8 +87,8 @@ public class QuateRixControlTests : IClassFixture<QuateRixOnline>
 		t.Tick += (s, e) => { var f = Application.OpenForms.OfType<FirmSelect>().FirstOrDefault(); if (f?.Selected == null) return; t.Stop(); f.DialogResult = DialogResult.OK; };
 		t.Start();
 		try { Click("btFw"); } finally { t.Dispose(); File.Delete(path); }
-		Assert.True(QuateRixOnline.Until(() => on.Unit.fwminor == 31 && Events.Contains("Firmware upgraded to 5.31"), 30), "not written: " + Events);
-		var cur = QuateRixOnline.Current;
-		Assert.True(QuateRixOnline.Until(() => cur.ver?.fwminor == 31, 40), "version read " + cur.ver?.FirmVerStr());
+		Assert.True(Until(() => on.Unit.fwminor == 31 && Events.Contains("Firmware upgraded to 5.31"), 30), "not written: " + Events);
+		var cur = QuateRixIde.Cur;
+		Assert.True(Until(() => cur.ver?.fwminor == 31, 40), "version read " + cur.ver?.FirmVerStr());
 	});
 }

@@ -13,12 +13,12 @@ using System.Windows.Forms;
 using Level;
 using Solvario;
 using Xunit;
+using static Helpers;
 
 /// <summary>The shared IDE with a TCP connection added from its Connection menu and opened (its Open button) to the
 /// stand-in unit, which holds 20 records; closed again when the test class is done.</summary>
 public sealed class QuateRixOnline : IDisposable
 {
-	const BindingFlags I = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public;
 	static uint next = 7560102;
 	/// <summary>Each class has a unit of its own: the IDE keeps a unit's records by its id.</summary>
 	public readonly uint Id = next++;
@@ -30,40 +30,12 @@ public sealed class QuateRixOnline : IDisposable
 		Unit = new LevelUnit.Unit(Id, "2468");
 		int port = Unit.Listen(0);
 		Unit.MakeRecords(20);
-		Ide.Ui(() =>
-		{
-			QuateRixIde.Menu.Conn.DropDownItems[0].PerformClick(); // Add New
-			var con = Con();
-			Set(con, "Type", Enum.Parse(con.GetType().GetProperty("Type").PropertyType, "TCP"));
-			con = Con();  // the new type is a new object
-			Set(con, "Address", new IPEndPoint(IPAddress.Loopback, port));
-			Set(con, "Password", "2468");
-			((Button)QuateRixIde.Get("CONB")).PerformClick();
-			Assert.True(Until(() => Current?.ver != null), "the unit did not connect");
-		});
-	}
-
-	static object Con() => QuateRixIde.Get("CON");
-	static void Set(object o, string p, object v) => o.GetType().GetProperty(p).SetValue(o, v);
-	public static object Member(object o, string name) => (object)o.GetType().GetField(name, I | BindingFlags.FlattenHierarchy)?.GetValue(o) ?? o.GetType().GetProperty(name, I).GetValue(o);
-	/// <summary>The current unit of the IDE.</summary>
-	internal static QuateRix.Unit Current => (QuateRix.Unit)Member(QuateRixIde.Get("UNITS"), "Current");
-
-	/// <summary>Pumps the window's messages until ok holds; the unit's answers come back through Invoke.</summary>
-	public static bool Until(Func<bool> ok, int seconds = 15)
-	{
-		for (var end = DateTime.Now.AddSeconds(seconds); !ok() && DateTime.Now < end; Thread.Sleep(20)) Application.DoEvents();
-		return ok();
+		Ide.Open(QuateRix.Con.T.TCP, c => { c.Address = new IPEndPoint(IPAddress.Loopback, port); c.Password = "2468"; });
+		Ide.Until(() => QuateRixIde.Cur?.ver != null, "the unit connected");
 	}
 
 	/// <summary>The connections are closed and the unit is gone from the IDE's list before the next class connects.</summary>
-	public void Dispose()
-	{
-		bool closed = false;
-		Ide.Ui(() => { foreach (QuateRix.Con c in (IEnumerable)QuateRixIde.Get("CONS")) c.Close(); closed = Until(() => Current == null); });
-		Unit.Stop();
-		Assert.True(closed, "the unit stays open");
-	}
+	public void Dispose() { Ide.CloseAll(); Unit.Stop(); }
 }
 
 [Collection("QuateRix")]
@@ -75,18 +47,18 @@ public class QuateRixTransferTests : IClassFixture<QuateRixOnline>
 	/// <summary>A click on a button of the bar, as a user can make it: only when it is enabled.</summary>
 	static void Click(ToolStrip bar, string field)
 	{
-		var b = (ToolStripItem)QuateRixOnline.Member(bar, field);
+		var b = (ToolStripItem)Get(bar, field);
 		Assert.True(b.Enabled, field + " is disabled");
 		b.PerformClick();
 	}
-	static ToolStripButton Btn(FileBar bar, string field) => (ToolStripButton)QuateRixOnline.Member(bar, field);
+	static ToolStripButton Btn(FileBar bar, string field) => (ToolStripButton)Get(bar, field);
 
 	/// <summary>The bar's Write (from the menu item given), until its button shows the result.</summary>
 	static void Write(FileBar bar, ToolStripItem item)
 	{
 		item.PerformClick();
-		Assert.True(QuateRixOnline.Until(() => Btn(bar, "btWrite").Enabled), "write did not finish");
-		Assert.True((bool)QuateRixOnline.Member(bar, "writeOk"));
+		Assert.True(Until(() => Btn(bar, "btWrite").Enabled), "write did not finish");
+		Assert.True((bool)Get(bar, "writeOk"));
 	}
 
 	/// <summary>What the bar holds counts as saved: no question before New or Read.</summary>
@@ -97,7 +69,7 @@ public class QuateRixTransferTests : IClassFixture<QuateRixOnline>
 	{
 		Saved(bar);
 		item.PerformClick();
-		Assert.True(QuateRixOnline.Until(() => Btn(bar, "btRead").Enabled), "read did not finish");
+		Assert.True(Until(() => Btn(bar, "btRead").Enabled), "read did not finish");
 	}
 
 	static byte[] Bytes(C7 c) { var ms = new MemoryStream(); c.Write(ms); return ms.ToArray(); }
@@ -107,18 +79,20 @@ public class QuateRixTransferTests : IClassFixture<QuateRixOnline>
 	{
 		var bar = QuateRixIde.Bar("C7BAR");
 		var menu = QuateRixIde.Menu;
-		// the unit's configuration: a GC073 one with an APN and an action
+		// the unit's configuration: a GC073 one from a template (more than one block to read), with an APN and an action
 		var cfg = (C7)QuateRixIde.It(bar);
+		Assert.True(cfg.Read(C7.Embedded.UNI15));
 		cfg.UnitType = UT.GC73;
 		cfg.Apn = "internet";
 		menu.AddAction.PerformClick();
+		int actions = cfg.Actions.Count;
 		Write(bar, menu.CfgWrite);
 		Saved(bar); menu.CfgNew.PerformClick();
 		// read into the editor, changed, written back and read again
 		Read(bar, menu.CfgRead);
 		cfg = (C7)QuateRixIde.It(bar);
 		Assert.Equal("internet", cfg.Apn);
-		Assert.Single(cfg.Actions);
+		Assert.Equal(actions, cfg.Actions.Count);
 		cfg.Apn = "apn.level";
 		var sent = Bytes(cfg);
 		Write(bar, menu.CfgWrite);
@@ -158,8 +132,6 @@ public class QuateRixTransferTests : IClassFixture<QuateRixOnline>
 		Assert.Equal(-5, ic.M3Zc);
 	});
 
-	static System.Collections.Generic.IEnumerable<Control> All(Control c) { foreach (Control k in c.Controls) { yield return k; foreach (var x in All(k)) yield return x; } }
-
 	/// <summary>Answers the next file dialog the program opens as a user does: the file name typed, Save/Open pressed
 	/// (and OK to Mono's note that the folder it remembered is gone).</summary>
 	static void Answer(string path)
@@ -187,7 +159,7 @@ public class QuateRixTransferTests : IClassFixture<QuateRixOnline>
 	public void ReportsDownloadedExportedImportedDeleted() => on.Ide.Ui(() =>
 	{
 		var dbase = (IDictionary)QuateRixIde.Get("DBASE");
-		Assert.True(QuateRixOnline.Until(() => dbase.Contains(on.Id) && ((ReportView.Buffer)dbase[on.Id]).TopRecords.Length == 20, 30), "records not downloaded");
+		Assert.True(Until(() => dbase.Contains(on.Id) && ((ReportView.Buffer)dbase[on.Id]).TopRecords.Length == 20, 30), "records not downloaded");
 		var log = (ReportView.Buffer)dbase[on.Id];
 		// the Report node of the tree shows them in the report tree; with the map on, a record's position is shown on the map
 		var tree = (TreeView)QuateRixIde.Get("TSTA");
@@ -205,7 +177,7 @@ public class QuateRixTransferTests : IClassFixture<QuateRixOnline>
 		// the unit's records exported as CSV and GPX (Export Selected: the tree's unit)
 		string csv = Path.Combine(on.Ide.Dir, "rep.csv"), gpx = Path.Combine(on.Ide.Dir, "rep.gpx");
 		// (the dialog starts in the test's folder, not in the one Mono remembered from an earlier run)
-		((FileDialog)QuateRixOnline.Member(bar, "dlgExport")).InitialDirectory = on.Ide.Dir;
+		((FileDialog)Get(bar, "dlgExport")).InitialDirectory = on.Ide.Dir;
 		Answer(csv);
 		Click(bar, "btExportSel");
 		Assert.Equal(21, File.ReadAllLines(csv).Length);
@@ -220,7 +192,7 @@ public class QuateRixTransferTests : IClassFixture<QuateRixOnline>
 		Assert.Same(log.imported.Last(), report.Nodes[0].Tag);  // newest at the top, as the downloaded ones
 		// deleted in the unit
 		Click(bar, "btDelete");
-		Assert.True(QuateRixOnline.Until(() => on.Unit.recs.Count == 0), "records not deleted in the unit");
+		Assert.True(Until(() => on.Unit.recs.Count == 0), "records not deleted in the unit");
 	});
 
 	/// <summary>A key pressed in the IDE's window (its dialog keys: F5, Shift+F5).</summary>
@@ -233,7 +205,7 @@ public class QuateRixTransferTests : IClassFixture<QuateRixOnline>
 		QuateRixIde.Menu.AddPage.PerformClick();
 		var d = (D7)QuateRixIde.It(bar);
 		d.Pages[0].Rows.Add(new D7.Button { Text = "Output 1 on", Exec = "out1 1" });
-		var node = (TreeNode)QuateRixOnline.Member(bar, "node");
+		var node = (TreeNode)Get(bar, "node");
 		node.TreeView.SelectedNode = node;
 		on.Unit.io = 0;
 		Press(Keys.F5);
@@ -241,7 +213,7 @@ public class QuateRixTransferTests : IClassFixture<QuateRixOnline>
 		try
 		{
 			All(exec).OfType<D7.ViewButtonBase>().First(b => b.Text == "Output 1 on").PerformClick();
-			Assert.True(QuateRixOnline.Until(() => (on.Unit.io & 1) != 0), "output 1 not set in the unit");
+			Assert.True(Until(() => (on.Unit.io & 1) != 0), "output 1 not set in the unit");
 		}
 		finally { exec.Close(); }
 	});
@@ -263,55 +235,36 @@ public class QuateRixMultiUnitTests : IDisposable
 {
 	readonly QuateRixIde ide = QuateRixIde.Shared;
 	readonly LevelUnit.Unit[] units = { new LevelUnit.Unit(7560086, "multi"), new LevelUnit.Unit(7560087, "multi") };
-	readonly System.Diagnostics.Process[] lines = new System.Diagnostics.Process[2];
+	readonly Line[] lines;
 	readonly QuateRix.UIStt ui = (QuateRix.UIStt)QuateRixIde.Get("UISTT");
 
-	public QuateRixMultiUnitTests()
-	{
-		for (int i = 0; i < 2; i++)
-		{
-			string tty = "/dev/ttyACM" + (6 + i);
-			File.Delete(tty);
-			lines[i] = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("socat", "PTY,link=" + tty + ",raw,echo=0 TCP:127.0.0.1:" + units[i].Listen(0)) { UseShellExecute = false });
-			for (int k = 0; k < 100 && !File.Exists(tty); k++) Thread.Sleep(50);
-		}
-	}
+	public QuateRixMultiUnitTests() { lines = new[] { new Line(6, units[0].Listen(0)), new Line(7, units[1].Listen(0)) }; }
 
 	public void Dispose()
 	{
-		ide.Ui(() =>
-		{
-			foreach (QuateRix.Con c in (IEnumerable)QuateRixIde.Get("CONS")) c.Close();
-			QuateRixOnline.Until(() => QuateRixOnline.Current == null);
-			ui.OneConn = ui.OneUnit = true;
-		});
-		for (int i = 0; i < 2; i++) { lines[i].Kill(); lines[i].WaitForExit(); File.Delete("/dev/ttyACM" + (6 + i)); units[i].Stop(); }
+		ide.CloseAll();
+		ide.Ui(() => ui.OneConn = ui.OneUnit = true);
+		for (int i = 0; i < 2; i++) { lines[i].Dispose(); units[i].Stop(); }
 	}
 
 	[Fact]
-	public void AllToUsbWritesTheConfigurationToBothLocalUnits() => ide.Ui(() =>
+	public void AllToUsbWritesTheConfigurationToBothLocalUnits()
 	{
-		ui.OneConn = ui.OneUnit = false;   // as the Settings page sets them
-		foreach (var port in new[] { "26", "27" })
+		ide.Ui(() => ui.OneConn = ui.OneUnit = false);   // as the Settings page sets them
+		foreach (var port in new[] { "26", "27" }) ide.Open(QuateRix.Con.T.Serial, c => { c.Ports = port; c.Password = "multi"; });
+		ide.Ui(() =>
 		{
-			QuateRixIde.Menu.Conn.DropDownItems[0].PerformClick(); // Add New, a serial connection to the port
-			var con = (QuateRix.Con)QuateRixIde.Get("CON");
-			con.Type = QuateRix.Con.T.Serial;
-			con = (QuateRix.Con)QuateRixIde.Get("CON");
-			con.Ports = port;
-			con.Password = "multi";
-			((Button)QuateRixIde.Get("CONB")).PerformClick();
-		}
-		var open = ((IDictionary)QuateRixIde.Get("UNITS")).Values;
-		Assert.True(QuateRixOnline.Until(() => open.Count == 2 && open.Cast<QuateRix.Unit>().All(u => u.ver != null), 30), "the units did not connect");
-		((ComboBox)QuateRixOnline.Member(QuateRixIde.Get("TERM"), "modeCombo")).SelectedIndex = (int)QuateRix.Multi.USB;
-		var bar = QuateRixIde.Bar("C7BAR");
-		var cfg = (C7)QuateRixIde.It(bar);
-		cfg.UnitType = UT.GC73;
-		cfg.Apn = "usb.all";
-		QuateRixIde.Menu.CfgWrite.PerformClick();
-		var btWrite = (ToolStripItem)QuateRixOnline.Member(bar, "btWrite");
-		Assert.True(QuateRixOnline.Until(() => btWrite.Enabled, 30), "write did not finish");
-		Assert.All(units, u => Assert.Contains("usb.all", System.Text.Encoding.ASCII.GetString(u.basic)));
-	});
+			var open = ((IDictionary)QuateRixIde.Get("UNITS")).Values;
+			Assert.True(Until(() => open.Count == 2 && open.Cast<QuateRix.Unit>().All(u => u.ver != null), 30), "the units did not connect");
+			((ComboBox)Get(QuateRixIde.Get("TERM"), "modeCombo")).SelectedIndex = (int)QuateRix.Multi.USB;
+			var bar = QuateRixIde.Bar("C7BAR");
+			var cfg = (C7)QuateRixIde.It(bar);
+			cfg.UnitType = UT.GC73;
+			cfg.Apn = "usb.all";
+			QuateRixIde.Menu.CfgWrite.PerformClick();
+			var btWrite = (ToolStripItem)Get(bar, "btWrite");
+			Assert.True(Until(() => btWrite.Enabled, 30), "write did not finish");
+			Assert.All(units, u => Assert.Contains("usb.all", System.Text.Encoding.ASCII.GetString(u.basic)));
+		});
+	}
 }

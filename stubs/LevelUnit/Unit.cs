@@ -90,7 +90,7 @@ namespace LevelUnit
 		/// <summary>One host connection: bytes go into the code's EmulParser, answers go back.</summary>
 		void Serve(Socket s)
 		{
-			var ses = new Session();
+			var ses = new Session { stream = true };
 			var parser = new Packet.EmulParser();
 			parser.Rx += (o, rx) =>
 			{
@@ -106,8 +106,9 @@ namespace LevelUnit
 			finally { s.Close(); }
 		}
 
-		/// <summary>Per connection: access granted or not.</summary>
-		public class Session { public bool access; }
+		/// <summary>Per connection: access granted or not; a stream line (a whole block read, length 0, is 512 bytes
+		/// there and 1024 in packets).</summary>
+		public class Session { public bool access, stream; }
 
 		/// <summary>Reply of the unit (Packet.Emul) to service sv with code and body.</summary>
 		Packet Reply(SERVICE sv, PacketCode conf, Payload body) { return new Packet.Emul(LevelSecurity.Stream, devid, sv, 0, conf, body); }
@@ -144,7 +145,7 @@ namespace LevelUnit
 				{
 					var q = rx.Service == SERVICE.getCFG ? new CfgRead() : new CfgReadEx(); q.Parse(Pad(d, 3 + d[2])); // a read request is a CfgRead without data
 					byte[] src = rx.Service == SERVICE.getCFG ? basic : extended;
-					int len = d[2] == 0 ? 1024 : d[2], at = (int)Math.Min(q.offset, (uint)src.Length);
+					int len = d[2] == 0 ? (ses.stream ? 512 : 1024) : d[2], at = (int)Math.Min(q.offset, (uint)src.Length);
 					len = Math.Min(len, src.Length - at);
 					ms.bigw(rx.Service == SERVICE.getCFG ? q.offset : q.offset + 0x100).b((byte)(len >= 256 ? 0 : len)).Write(src, at, len);
 					return Reply(rx, ms);
