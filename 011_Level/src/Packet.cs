@@ -1960,15 +1960,17 @@ namespace Level
 						if (conf == 0 || (ushort)service>= 0x100) crc = CRC.crc16c((byte)service, crc);
 						crc = CRC.crc16c(data, 0, data.Length, crc);
 						for (int i=data.Length; i<freespace; i++) crc = CRC.crc16c(0, crc);
-						ms.bigw(crc);
 						checksum = crc;
-						if ((ushort)service >= 0x100) ms.WriteByte((byte)((ushort)service>>8));
-						ms.WriteByte((byte)service);
+						// The prefixes are written above; the service suffix follows as in the binary protocol.
+						if (conf == 0 || (ushort)service>= 0x100) ms.WriteByte((byte)service);
 						ms.Write(data, 0, data.Length);
 						// Unlike the transmit constructor, padding here is written into the frame,
 						// and encryption starts after the axe id bytes, which stay in clear.
 						for (int i=data.Length; i<freespace; i++) ms.WriteByte(0);
-						raw = ms.ToArray();
+						// The crc goes right after the id bytes, before the prefixes, where the parser reads it.
+						var body = ms.ToArray();
+						raw = new byte[body.Length + 2];
+						Array.Copy(body, raw, axe); ARR.bigw(raw, axe, crc); Array.Copy(body, axe, raw, axe + 2, body.Length - axe);
 						lsec.Cipher.emsg(raw, axe, raw, axe, raw.Length - axe);
 					}
 				}
