@@ -37,15 +37,10 @@ static class StandIns
 	/// <summary>A display configuration of one page written into the unit, the way a host sends it.</summary>
 	public static void Display(LevelUnit.Unit unit, string psw)
 	{
-		var link = new Link.Tcp { Address = new IPEndPoint(IPAddress.Loopback, unit.Listen(0)), SecurityProvider = new LevelSecurity(psw, PROTOCOL.Stream) };
-		link.Open();
-		for (int i = 0; i < 100 && !link.IsOn; i++) Thread.Sleep(50);
 		var d = new D7();
 		var main = new D7.Page { Name = "main", Caption = "Home" }; d.Pages.Add(main);
 		main.Rows.Add(new D7.Button { Text = "Output 1 on", Exec = "out1 1" });
-		using (var tx = new Transmitter { Link = link, DeviceId = unit.devid })
-			for (XtraTx t = new XfOpen(new XtraFile(d.ToArray())); t != null; t = t.CreateNext()) Assert.True(tx.Send(t)?.Good);
-		link.Close();
+		using (var host = new Host(unit.Listen(0), unit.devid, psw)) host.Display(d);
 		unit.Stop();
 	}
 }
@@ -174,10 +169,10 @@ public class D7ConnectionTests : IDisposable
 	}
 
 	[Fact]
-	public void UdpConnectionLoadsTheDisplay()
+	public void AesUdpConnectionLoadsTheDisplay()
 	{
-		unit.SendUdp("127.0.0.1:" + (StandIns.UdpPort + 1));
-		Connects(new D7.App.Con.Udp("Unit", Psw, (ushort)(StandIns.UdpPort + 1)));
+		unit.SendUdp("127.0.0.1:" + (StandIns.UdpPort + 1) + ":" + StandIns.Key);
+		Connects(new D7.App.Con.Udp("Unit", Psw, new Key128(StandIns.Key), (ushort)(StandIns.UdpPort + 1)));
 	}
 
 	[Fact]

@@ -22,22 +22,17 @@ public class D7OnlineTests : IDisposable
 	const string Psw = "4321";
 	readonly LevelUnit.Unit unit = new LevelUnit.Unit(Id, Psw);
 	readonly int port;
-	readonly Link.Tcp link;
-	readonly Transmitter tx;
+	readonly Host host;
 	readonly D7.App app;
 
 	public D7OnlineTests()
 	{
-		link = new Link.Tcp { Address = new IPEndPoint(IPAddress.Loopback, port = unit.Listen(0)), SecurityProvider = new LevelSecurity(Psw, PROTOCOL.Stream) };
-		link.Open();
-		for (int i = 0; i < 100 && !link.IsOn; i++) Thread.Sleep(50);
-		tx = new Transmitter { Link = link, DeviceId = Id };
+		host = new Host(port = unit.Listen(0), Id, Psw);
 		// the unit's configuration with a time switch on 6-7 h and 16-21 h
 		var c = new C7();
 		var ts = new C7.TimeSwitch { Name = "tsw1", Mode = C7.TimeSwitch.MODE.Hour };
 		c.Timers.Add(ts); ts.Bits = new byte[] { 0xC0, 0x00, 0x3F };
-		var ms = new MemoryStream(); c.Write(ms);
-		for (CfgTx t = new CfgOpen(new CfgFile(ms.ToArray())); t != null; t = t.CreateNext()) Assert.True(tx.Send(t)?.Good);
+		host.Configuration(c);
 		// the display configuration: a button, the state it sets, the schedules on a second page
 		var d = new D7();
 		var main = new D7.Page { Name = "main", Caption = "Home" }; d.Pages.Add(main);
@@ -47,11 +42,11 @@ public class D7OnlineTests : IDisposable
 		var sched = new D7.Page { Name = "sched", Caption = "Schedules" }; d.Pages.Add(sched);
 		sched.Rows.Add(new D7.TimeSwitch { Item = "tsw1" });
 		sched.Rows.Add(new D7.AnalogSched { Item = "asch1" });
-		for (XtraTx t = new XfOpen(new XtraFile(d.ToArray())); t != null; t = t.CreateNext()) Assert.True(tx.Send(t)?.Good);
+		host.Display(d);
 		// an analog schedule of 3 points with one value each: 6:00 21.0, 22:00 18.0, 24:00 17.0
 		var a = new byte[70 + 3 * 3]; a[0] = 3; a[1] = 1;
 		a[70] = 36; a.setw(71, 210); a[73] = 132; a.setw(74, 180); a[76] = 144; a.setw(77, 170);
-		Assert.True(tx.Send(new SetObject(33, "asch1", 10, a))?.Good);
+		Assert.True(host.Tx.Send(new SetObject(33, "asch1", 10, a))?.Good);
 		// the App's connection list holds the unit's TCP connection
 		var st = new D7.App.Settings();
 		st.Connections.Add(new D7.App.Con.Tcp("Unit", Psw, "127.0.0.1:" + port));
@@ -60,7 +55,7 @@ public class D7OnlineTests : IDisposable
 		app.Show();
 	}
 
-	public void Dispose() { app.Close(); app.Dispose(); tx.Dispose(); link.Close(); unit.Stop(); }
+	public void Dispose() { app.Close(); app.Dispose(); host.Dispose(); unit.Stop(); }
 
 	D7.ExecView View => All(app).OfType<D7.ExecView>().Single();
 
@@ -129,7 +124,7 @@ public class D7OnlineTests : IDisposable
 		All(v).OfType<D7.App.EditBox>().First(b => b.Text == "22:00").Text = "21:30";
 		Click(v, "Save");
 		Assert.True(Until(() => !v.Dirty && v.Enabled));
-		var got = tx.Send(new GetObject(33, 10, 79, "asch1"))?.Payload as GetObject;
+		var got = host.Tx.Send(new GetObject(33, 10, 79, "asch1"))?.Payload as GetObject;
 		Assert.Equal(new byte[] { 129, 185, 0 }, got.data.Skip(73).Take(3).ToArray());
 	}
 }

@@ -56,13 +56,8 @@ public class ExampleTests
 	[Fact]
 	public void UpdaterWritesFirmwareAndUnitReportsNewVersion()
 	{
-		// a firmware image of 5.31 for hardware 7300.00..7399.99 that FirmFile parses
-		const uint fwBase = 0x10000; var img = new byte[12000];
-		ARR.setu(img, 32, fwBase); ARR.setu(img, 36, (uint)img.Length); ARR.setu(img, 40, fwBase + 64); ARR.setu(img, 48, 0x55334488);
-		ARR.setw(img, 64, 5); ARR.setw(img, 66, 31); ARR.setw(img, 80, 7300); ARR.setw(img, 84, 7399); ARR.setw(img, 86, 99);
-		ARR.bigw(img, img.Length - 2, CRC.crc16c(img, 0, img.Length - 2));
 		var path = Path.GetTempFileName() + ".fw";
-		File.WriteAllBytes(path, img);
+		File.WriteAllBytes(path, Helpers.Firmware(31));
 		var unit = new LevelUnit.Unit(7560048, "1234");
 		Connected(unit, 36, new[] { path }, form =>
 		{

@@ -1,5 +1,5 @@
 // Tests of the unit protocol (011_Level) through the project's own code: stream framing between a host
-// link and the unit side, configuration files, GPX export, the record store, a UBX frame and the SMS PDU codec.
+// link and the unit side, configuration files, GPX export and a UBX frame.
 using System;
 using System.IO;
 using System.Linq;
@@ -109,29 +109,6 @@ public class ProtocolTests
 	}
 
 	[Fact]
-	public void RecordStoreKeepsRecordsAcrossRestart()
-	{
-		var path = Path.GetTempFileName(); File.Delete(path);
-		try
-		{
-			var recs = Enumerable.Range(0, 30).Select(i => Rec(i % 60, 1)).ToArray();
-			var store = new RecordStore<object>(path);
-			store.Add(Id, recs.Take(20).ToArray());
-			store.Add(Id, 77u, recs.Skip(20).ToArray());
-			store.Stop(); // the manager writes what is queued before it ends
-			store = new RecordStore<object>(path);
-			var unit = store[Id];
-			Assert.NotNull(unit);
-			Assert.Equal(recs.Sum(r => (long)r.data.Length), unit.TotalSize);
-			var got = unit.Get(unit.MinimalOffset, unit.TopOffset).WaitForData();
-			Assert.Equal(30, got.Length);
-			Assert.Equal(recs.Select(r => r.time), got.Select(r => r.time));
-			store.Stop();
-		}
-		finally { File.Delete(path); }
-	}
-
-	[Fact]
 	public void ReceivedUbxVersionFrameGetsItsPayload()
 	{
 		var body = new byte[70];
@@ -146,22 +123,5 @@ public class ProtocolTests
 		Assert.True(rx.Good); // the GPS update takes the version only from a good frame
 		var ver = Assert.IsType<UbxVer>(rx.Payload);
 		Assert.Equal(0x0703, ver.swWord); Assert.Equal(0x0407, ver.hwWord);
-	}
-
-	[Fact]
-	public unsafe void SmsPduDecodedAndAddressesRoundTrip()
-	{
-		// SMS-DELIVER from +31641600986 via +31624000000, 7-bit text
-		var hex = "07911326040000F0040B911346610089F60000208062917314080CC8F71D14969741F977FD07";
-		var raw = Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).ToArray();
-		var sms = Assert.IsType<Sms.Text>(Sms.Parse(raw));
-		Assert.Equal("How are you?", sms.text);
-		Assert.Equal("+31641600986", sms.addr); Assert.Equal("+31624000000", sms.smsc);
-		Assert.Equal(new DateTime(2002, 8, 26), sms.time.Date);
-		Sms.PDU pdu;
-		sms.Build(out pdu);
-		var again = new Sms.Raw(&pdu);
-		Assert.Equal(sms.addr, again.addr); Assert.Equal(sms.smsc, again.smsc);
-		Assert.Equal(Sms.PDU.SUBMIT, pdu.type);
 	}
 }

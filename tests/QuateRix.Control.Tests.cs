@@ -74,14 +74,9 @@ public class QuateRixControlTests : IClassFixture<QuateRixOnline>
 	[Fact]
 	public void FirmwareChosenInFirmSelectWrittenAndNewVersionRead() => on.Ide.Ui(() =>
 	{
-		// a firmware 5.31 for the hardware 7000-7999 beside the program, where FirmSelect lists them
-		const uint fwBase = 0x10000; var img = new byte[12000];
-		ARR.setu(img, 32, fwBase); ARR.setu(img, 36, (uint)img.Length); ARR.setu(img, 40, fwBase + 64); ARR.setu(img, 48, 0x55334488);
-		ARR.setw(img, 64, 5); ARR.setw(img, 66, 31); ARR.setu(img, 72, fwBase + 128); ARR.setu(img, 76, fwBase + 144);
-		ARR.setw(img, 80, 7000); ARR.setw(img, 84, 7999); ARR.setw(img, 86, 99);
-		ARR.bigw(img, img.Length - 2, CRC.crc16c(img, 0, img.Length - 2));
+		// a firmware 5.31 beside the program, where FirmSelect lists them
 		string path = Path.Combine(WinApi.AppExeDir, "nxlevel-5.31.fw");
-		File.WriteAllBytes(path, img);
+		File.WriteAllBytes(path, Firmware(31));
 		// the dialog's Upgrade with the listed file chosen, once it shows
 		var t = new Timer { Interval = 100 };
 		t.Tick += (s, e) => { var f = Application.OpenForms.OfType<FirmSelect>().FirstOrDefault(); if (f?.Selected == null) return; t.Stop(); f.DialogResult = DialogResult.OK; };

@@ -154,13 +154,7 @@ public class QuateRixStateTests : IDisposable
 			t.Period = 60; timer = t.Name;
 		});
 		// the unit holds the editor's configuration, sent the way a host writes it
-		var link = new Link.Tcp { Address = new IPEndPoint(IPAddress.Loopback, port), SecurityProvider = new LevelSecurity(Psw, PROTOCOL.Stream) };
-		link.Open();
-		for (int i = 0; i < 100 && !link.IsOn; i++) Thread.Sleep(50);
-		var tx = new Transmitter { Link = link, DeviceId = Id };
-		var ms = new MemoryStream(); cfg.Write(ms);
-		for (CfgTx t = new CfgOpen(new CfgFile(ms.ToArray())); t != null; t = t.CreateNext()) Assert.True(tx.Send(t)?.Good);
-		link.Close();
+		using (var host = new Host(port, Id, Psw)) host.Configuration(cfg);
 		ide.Ui(() => { u.actcmd = name + " 1"; u.Once += u.runact; });
 		Until(() => unit.ran.Count == 1, "the action run");
 		ide.Ui(() => { u.txtcmd = timer + " 1"; u.Once += u.sendtxt; });
