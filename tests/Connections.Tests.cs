@@ -1,16 +1,11 @@
-// Tests of the connection kinds beside serial and TCP, from the programs' own connection lists against the stand-ins:
-// the stand-in unit (stubs/LevelUnit) sending over UDP and answering a dial on a serial line (socat PTY at
-// /dev/ttyACM10 = port 30, LD_PRELOAD=bin/ptyioctl.so), and the stand-in link server (stubs/LinkServer) holding units
-// for tunnels. QuateRix: a connection added from the Connection menu and opened with its Open button; D7: a connection
-// of its list clicked, until the unit's display configuration shows. Needs a display (xvfb).
+// Tests of the connection kinds beside serial and TCP, from the programs' own connection lists, against the stand-in
+// unit (stubs/LevelUnit) over UDP or on a serial line (/dev/ttyACM10 = port 30) and the stand-in link server
+// (stubs/LinkServer). Needs a display (xvfb).
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Level;

@@ -1,9 +1,7 @@
-// Tests of D7.exe (006_Level) with a unit, through its own classes against the stand-in unit
-// (stubs/LevelUnit) on 127.0.0.1: the App connects over TCP (a click on the connection in its list, kept in
-// its settings file) and loads the unit's display configuration,
-// a button sends its command, a time switch and an analog schedule are read, changed and written back.
-// The unit gets its configuration (with the time switch), the display configuration and the analog
-// schedule the way a host sends them. Needs a display (xvfb).
+// Tests of D7.exe (006_Level) against the stand-in unit (stubs/LevelUnit) on 127.0.0.1, which holds a configuration
+// with a time switch, a display configuration and an analog schedule: the App connects over TCP (a click on the
+// connection in its list) and shows the display, a button sends its command, the time switch and the analog schedule
+// are read, changed and written back. Needs a display (xvfb).
 using System;
 using System.Collections.Generic;
 using System.IO;

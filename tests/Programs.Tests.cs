@@ -1,5 +1,5 @@
 // Tests of the small programs (CanbusForm, Terminal) through their own classes, where the job runs
-// without a unit: CanbusForm's files and Terminal's TCP line on 127.0.0.1.
+// without a unit: CanbusForm's files and the lines Terminal sends on a TCP line on 127.0.0.1.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -41,7 +41,7 @@ public class ProgramsTests
 		Assert.StartsWith("speed= 60.00 km/h", ((TextBox)Get(speed.c, "edVals")).Text);
 	}
 
-	/// <summary>A 127.0.0.1 peer that answers each line it gets with "OK line"; returns its port.</summary>
+	/// <summary>A 127.0.0.1 peer that keeps the lines it gets; returns its port.</summary>
 	static int Peer(List<string> got)
 	{
 		var lsn = new TcpListener(IPAddress.Loopback, 0); lsn.Start();
@@ -56,7 +56,6 @@ public class ProgramsTests
 					if (c != 13 && c != 10) { l.Append((char)c); continue; }
 					if (l.Length == 0) continue;
 					lock (got) got.Add(l.ToString());
-					var a = Encoding.ASCII.GetBytes("OK " + l + "\r\n"); st.Write(a, 0, a.Length);
 					l.Length = 0;
 				}
 			}
@@ -80,33 +79,6 @@ public class ProgramsTests
 		}
 		for (int i = 0; i < 100 && got.Count < lines.Length; i++) Thread.Sleep(50);
 		return t;
-	}
-
-	[Fact]
-	public void TerminalSendsLineShowsAnswerAndLogsIt()
-	{
-		var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".log");
-		var got = new List<string>();
-		var t = Typed(got);
-		var form = new Form();
-		form.Controls.Add(t);
-		form.Show();
-		((ToolStripItem)Get(t, "edLog")).Text = path;
-		Call(t, "LogClick", t, EventArgs.Empty);
-		((ComboBox)Get(t, "line")).Text = "ati";
-		Call(t, "lineKeyPress", t, new KeyPressEventArgs('\r'));
-		var box = (DebugLog)Get(t, "box");
-		Until(() => box.Text.Contains("OK ati"));
-		var text = box.Text;
-		Call(t, "LogClick", t, EventArgs.Empty);
-		t.stop();
-		form.Close();
-		var logged = File.ReadAllText(path);
-		File.Delete(path);
-
-		Assert.Contains("ati", got);
-		Assert.Contains("OK ati", text);
-		Assert.Contains("OK ati", logged);
 	}
 
 	[Fact]

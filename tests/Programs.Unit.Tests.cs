@@ -123,8 +123,9 @@ public class ProgramsUnitTests
 	}
 
 	[Fact]
-	public void TerminalRunsAMacroOnTheSerialLine()
+	public void TerminalRunsAMacroOnTheSerialLineAndLogsIt()
 	{
+		var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".log");
 		var unit = new LevelUnit.Unit(7560047, "1234");
 		var macro = TerminalForm.settings.Macros.Add("out2on", "login 1234\nout2 1");
 		var t = new Terminal { settings = TerminalForm.settings.Main };
@@ -136,8 +137,11 @@ public class ProgramsUnitTests
 			t.edPort.Text = "38";
 			((ToolStripItem)Get(t, "btOpen")).PerformClick();
 			Assert.True(Until(() => ((Link)Get(t, "link")).IsOn), "the line is not open");
+			((ToolStripItem)Get(t, "edLog")).Text = path;
+			Call(t, "LogClick", t, EventArgs.Empty);
 			((ToolStrip)Get(t, "cmds")).Items.OfType<ToolStripButton>().Single(b => b.Tag == macro).PerformClick();
 			Until(() => ((Control)Get(t, "box")).Text.Contains("WELCOME") && unit.io == 2);
+			Call(t, "LogClick", t, EventArgs.Empty);
 			t.stop();
 			form.Close();
 		}
@@ -146,5 +150,7 @@ public class ProgramsUnitTests
 
 		Assert.Contains("WELCOME", ((Control)Get(t, "box")).Text); // the unit's answer to the login line
 		Assert.Equal(2, unit.io); // out2 1
+		Assert.Contains("WELCOME", File.ReadAllText(path));
+		File.Delete(path);
 	}
 }

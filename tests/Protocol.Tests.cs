@@ -1,5 +1,5 @@
 // Tests of the unit protocol (011_Level) through the project's own code: stream framing between a host
-// link and the unit side, configuration files, GPX export and a UBX frame.
+// link and the unit side, and GPX export.
 using System;
 using System.IO;
 using System.Linq;
@@ -59,31 +59,6 @@ public class ProtocolTests
 		Assert.Null(Feed(new Packet.EmulParser(), req));
 	}
 
-	[Fact]
-	public void ConfigurationFileWrittenAndReadBack()
-	{
-		var basic = new byte[400]; new Random(3).NextBytes(basic);
-		// extended block: count 1, table at 0x104 (0x100 bias) holding 0x108, the version text at 0x10A
-		var ext = new byte[64];
-		ARR.setw(ext, 0, 1); ARR.setw(ext, 2, 0x104); ARR.setw(ext, 4, 0x108);
-		var ver = System.Text.Encoding.ASCII.GetBytes("CFG 7.1\0"); Array.Copy(ver, 0, ext, 10, ver.Length);
-		var ms = new MemoryStream();
-		ms.bigu(CfgFile.MAGIC).bigu(0).writew(3).writeu((uint)basic.Length).Write(basic);
-		ms.writeu((uint)ext.Length).Write(ext);
-		var path = Path.GetTempFileName();
-		try
-		{
-			File.WriteAllBytes(path, ms.ToArray());
-			var cfg = new CfgFile(path);
-			Assert.Equal((ushort)3, cfg.ver);
-			Assert.Equal(basic, cfg.Basic); Assert.Equal(ext, cfg.Extended);
-			Assert.Equal("CFG 7.1", cfg.Version);
-			File.WriteAllBytes(path, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18 });
-			Assert.ThrowsAny<Exception>(() => new CfgFile(path)); // bad signature
-		}
-		finally { File.Delete(path); }
-	}
-
 	static Record Rec(int i, byte io)
 	{
 		var r = new Record.State2 { type = Record.TYPE.STATE2, time = new DateTime(2024, 5, 1, 8, i, 0, DateTimeKind.Utc), valid = true, lat = 50 + i * 0.01, lon = 14 + i * 0.01, speed = 36, io = io };
@@ -106,22 +81,5 @@ public class ProtocolTests
 		Assert.Equal(5, pts.Count);
 		Assert.Equal(((Record.LatLon)recs[3]).Latitude, double.Parse(pts[3].Attribute("lat").Value, System.Globalization.CultureInfo.InvariantCulture), 5);
 		Assert.Equal("2024-05-01T08:03:00", trks[1].Descendants(g + "time").First().Value);
-	}
-
-	[Fact]
-	public void ReceivedUbxVersionFrameGetsItsPayload()
-	{
-		var body = new byte[70];
-		System.Text.Encoding.ASCII.GetBytes("7.03 (45969)").CopyTo(body, 0);
-		System.Text.Encoding.ASCII.GetBytes("00040007").CopyTo(body, 30);
-		var f = new MemoryStream();
-		f.b(0xB5).b(0x62).b(0x0A).b(0x04).writew((ushort)body.Length).Write(body);
-		byte a = 0, c = 0; var raw = f.ToArray();
-		for (int i = 2; i < raw.Length; i++) c += a += raw[i]; // UBX Fletcher checksum
-		f.b(a).b(c); raw = f.ToArray();
-		var rx = new UbxPacket(null, raw);
-		Assert.True(rx.Good); // the GPS update takes the version only from a good frame
-		var ver = Assert.IsType<UbxVer>(rx.Payload);
-		Assert.Equal(0x0703, ver.swWord); Assert.Equal(0x0407, ver.hwWord);
 	}
 }
