@@ -95,9 +95,7 @@ public class QuateRixConnectionTests : IDisposable
 		stop.Add(server.Stop);
 		ide.Open(QuateRix.Con.T.Tunnel, c => { c.Tunnel = "127.0.0.1:" + port; c._TunnelID = "demo"; c._TunnelKey = "demo15"; c.TunnelUnits = new uint[] { Id, 7560999 }; });
 		Announced();
-		// the device ID the server does not have is denied, in the connections' log (its node selected)
-		ide.Ui(() => QuateRixIde.Select("TCON", QuateRixIde.Get("CONN")));
-		Until(() => ((Control)QuateRixIde.Get("DLOG")).Text.Contains("NACK: 0A.00: 1 " + 7560999.ToString("X8")), "the unit denied");
+		Until(() => Bar.Contains("Missing rights for 07560999"), "the unit the server does not have denied");
 	}
 
 	[Fact]

@@ -229,7 +229,7 @@ public partial class QuateRix
 						: (e.DeviceId == 0 ? "Do jednotky je již někdo spojen" : "Do jednotky {0:D8} je již někdo spojen")
 						, e.DeviceId);
 					break;
-				case Link.StateCode.CommandDenied:
+				case Link.StateCode.UnitDenied:
 					token = EVTBAR.push (-1, !Lang.cz
 						?         (e.DeviceId == 0 ? "Insufficient rights" : "Missing rights for {0:D8}")
 						: (e.DeviceId == 0 ? "Nedostatečná práva" : "Nedostatečná práva pro {0:D8}")
