@@ -216,9 +216,8 @@ namespace Solvario
 		// pad bytes
 		public static Stream align(this Stream s, int sz ) {
 			// Pads with zero bytes up to the next multiple of sz, which must be a power of two.
-			// For example, Position 13 and sz 8 gives 13 & 7 = 5 bytes written. This matches the
-			// padding needed to reach 16 only when the remainder is 0 or half of sz.
-			for (sz = (int)(s.Position & (sz-1)); sz-- > 0; )
+			// For example, Position 13 and sz 8 gives -13 & 7 = 3 bytes written, which reaches 16.
+			for (sz = (int)(-s.Position & (sz-1)); sz-- > 0; )
 				s.WriteByte(0);
 			return s;
 		}
@@ -901,7 +900,7 @@ namespace Solvario
 			// The destination window is clipped to dst: a negative j drops the head and an overrun
 			// drops the tail. src itself is bounds-handled by the pointer overload, which
 			// zero-fills.
-			if (j < 0) { n += j; j = 0; }
+			if (j < 0) { i -= j; n += j; j = 0; }
 			if (n <= 0) return;
 			int le = dst.Length; if (j >= le) return;
 			if (j + n > le) n = le - j;
@@ -910,7 +909,7 @@ namespace Solvario
 
 		public static unsafe void copy(void* src, byte[] dst, int i, int n) {
 			byte* s = (byte*)src;
-			if (i < 0) { n += i; i = 0; }
+			if (i < 0) { s -= i; n += i; i = 0; }
 			if (n <= 0) return;
 			int le = dst.Length; if (i >= le) return;
 			if (i + n > le) n = le - i;
@@ -927,7 +926,7 @@ namespace Solvario
 			if (n <= 0) return;
 			// The leading zeros cover the part of the requested window that lies before index 0.
 			// Then the window is shifted so that it starts at src[0].
-			if (i < 0) { zero(dst, Math.Min(-i, n)); n += i; i = 0; if (n <= 0) return; }
+			if (i < 0) { zero(dst, Math.Min(-i, n)); d -= i; n += i; i = 0; if (n <= 0) return; }
 			int ls = src.Length;
 			if (i < ls) {
 				fixed (byte* p = src) {
