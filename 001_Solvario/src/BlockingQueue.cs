@@ -116,8 +116,8 @@ namespace Solvario
             }
 
             // Reached only after Dispose released the semaphore and set array to null; the waiter
-            // closes the semaphore and reports disposal.
-            qsem.Close();
+            // passes the count on to the next waiter and reports disposal.
+            qsem.Release();
             throw new ObjectDisposedException(nameof(BlockingQueue));
         }
 
@@ -153,24 +153,24 @@ namespace Solvario
                                 head = 0;
                             if ((--size) == 0)
                                 break;
-                            // Under the lock the count must match size, so failing to take it
-                            // means the invariant was broken.
+                            // A count already taken by a waiter outside the lock leaves its item
+                            // in place for that waiter.
                             if (!qsem.WaitOne(0, false))
-                                Throw.State();
+                                break;
                         } while (true);
                         return list.ToArray();
                     }
                 }
             }
 
-            qsem.Close();
+            qsem.Release();
             throw new ObjectDisposedException(nameof(BlockingQueue));
         }
 
         public virtual void Clear()
         {
-            // Returns at once when empty; otherwise it takes one count per item so the semaphore
-            // ends at zero with size.
+            // Returns at once when empty; otherwise it takes one count per removed item so the
+            // semaphore keeps matching the items left for waiters.
             if (!qsem.WaitOne(0, false))
                 return;
 
@@ -184,14 +184,17 @@ namespace Solvario
                     }
                     else do
                         {
+                            if (++head == array.Length)
+                                head = 0;
                             if ((--size) == 0)
                                 break;
                             if (!qsem.WaitOne(0, false))
-                                Throw.State();
+                                break;
                         } while (true);
                     // Slots are not cleared, so the old items stay referenced until they are
                     // overwritten.
-                    head = tail = 0;
+                    if (size == 0)
+                        head = tail = 0;
                 }
             }
         }
@@ -239,7 +242,7 @@ namespace Solvario
                                 if ((--size) == 0)
                                     break;
                                 if (!qsem.WaitOne(0, false))
-                                    Throw.State();
+                                    break;
                             } while (true);
                         else do
                         {
@@ -249,21 +252,21 @@ namespace Solvario
                             if ((--size) == 0)
                                 break;
                             if (!qsem.WaitOne(0, false))
-                                Throw.State();
+                                break;
                         } while (true);
                         return;
                     }
                 }
             }
 
-            qsem.Close();
+            qsem.Release();
             throw new ObjectDisposedException(nameof(BlockingQueue));
         }
 
         protected override void Dispose(bool disposing)
         {
-            // Releases one count so a single blocked Pop wakes, finds array null and throws
-            // ObjectDisposedException.
+            // Releases one count so a blocked Pop wakes, finds array null, passes the count on to
+            // the next waiter and throws ObjectDisposedException.
             if (disposing)
                 lock (qsem)
                 {
