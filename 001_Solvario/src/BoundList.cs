@@ -131,10 +131,13 @@ namespace Solvario
         public void RefreshItems()
         {
             // Empties the backing list directly and then adds every converted item; ResetBindings
-            // runs only when a bound list exists.
+            // runs whether or not a bound list exists.
             list.Clear();
             if (boundTo == null)
+            {
+                ResetBindings();
                 return;
+            }
 
             foreach (var i in boundTo)
                 Add(Convert(i));
