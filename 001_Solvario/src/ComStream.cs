@@ -146,12 +146,15 @@ namespace Solvario
 
         protected void SetCommState()
         {
-            if (serport != null)
-                return;
-
             // A zero rate, from the constructor without a rate, falls back to 115200.
             if (dcb.BaudRate == 0)
                 dcb.BaudRate = 115200;
+
+            if (serport != null)
+            {
+                serport.BaudRate = (int)dcb.BaudRate;
+                return;
+            }
 
             if (!WinApi.SetCommState(handle, ref dcb))
                 Throw.WinIO("COM{0} set settings", port);
@@ -174,6 +177,7 @@ namespace Solvario
                 // construction changes which branch runs.
                 if (UseSerialPort)
                 {
+                    SetCommState();
                     serport.Open();
                     return;
                 }
@@ -219,6 +223,8 @@ namespace Solvario
             dcb.Flags |= flow.HasFlag(Handshake.RequestToSend) ? 0x2000u : 0x1000u;
             if (flow.HasFlag(Handshake.XOnXOff))
                 dcb.Flags |= 0x300u;
+            if (serport != null)
+                serport.Handshake = flow;
 
             dcb.BaudRate = rate > 0 ? rate : 115200;
             Init();
