@@ -233,7 +233,7 @@ namespace Solvario {
             if (vinfo.display.DisplayName == value) return vinfo.value;
 
             if (vinfo.localized != null) {
-              if (vinfo.localized.CZ == value || vinfo.localized.XX == value) return vinfo.value;
+              if (vinfo.localized.CZ == value || vinfo.localized.XX == value || vinfo.localized.EN == value) return vinfo.value;
 
               // The lower-cased code name is accepted only for entries that have localization.
               if (STR.ToLower(vinfo.name, XmlPropsAttribute.DefaultLowerMode) == value) return vinfo.value;
@@ -258,7 +258,7 @@ namespace Solvario {
             if (vinfo.display != null) {
               if (vinfo.display.DisplayName == name) { longval |= vinfo.longval; found = true; }
               else if (vinfo.localized != null) {
-                if (vinfo.localized.CZ == name || vinfo.localized.XX == name) { longval |= vinfo.longval; found = true; }
+                if (vinfo.localized.CZ == name || vinfo.localized.XX == name || vinfo.localized.EN == name) { longval |= vinfo.longval; found = true; }
                 else if (STR.ToLower(vinfo.name, XmlPropsAttribute.DefaultLowerMode) == name) { longval |= vinfo.longval; found = true; }
                 else if (!vinfo.localized.Alt.IsEmptyOrNull()) {
                   foreach (string name2 in vinfo.localized.Alt.SplitPipes()) {
