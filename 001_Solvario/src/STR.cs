@@ -186,13 +186,13 @@ namespace Solvario
                // class.
                return str.ToLower();
             case TextLower.Dashed:
-               // Returns the same instance when there are no capitals. Each later capital becomes
-               // "-" plus lower case, and the first one gets no dash: "myHTTPValue" ->
+               // Returns the same instance when there are no capitals. Each capital becomes
+               // "-" plus lower case, and one at position 0 gets no dash: "myHTTPValue" ->
                // "my-h-t-t-p-value", "Foo" -> "foo".
                for( int i = 0; i < str.Length; i++ ) {
                   if( char.IsUpper( str[i] ) ) {
                      StringBuilder sb = new StringBuilder();
-                     sb.Append( str, 0, i ).Append( char.ToLower( str[i] ) );
+                     sb.Append( str, 0, i ).Append( i > 0 ? "-" : "" ).Append( char.ToLower( str[i] ) );
                      i++;
                      for( ; i < str.Length; i++ ) {
                         if( !char.IsUpper( str, i ) ) sb.Append( str[i] );
