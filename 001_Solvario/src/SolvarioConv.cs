@@ -199,8 +199,9 @@ public class IPEndPointConverter: IpAddressConverter
       int i = s.LastIndexOf(":");
       IPAddress[] addrs = Dns.GetHostAddresses(s.Substring(0, i));
       UInt16 port = UInt16.Parse(s.Substring(i+1));
-      // Takes the first address returned, whatever its address family.
-      return new IPEndPoint(addrs[0], port);
+      // Takes the first IPv4 address returned, or the first address when none is IPv4.
+      IPAddress addr = Array.Find(addrs, x => x.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork) ?? addrs[0];
+      return new IPEndPoint(addr, port);
     }
   }
 }
@@ -549,10 +550,9 @@ public class IntArrayConverter: TypeConverter
     StringBuilder sb = new StringBuilder();
     foreach (int i in a)
     {
-      uint u = (uint)i;
       if (sb.Length > 0)
         sb.Append(", ");
-      sb.Append(u.ToString());
+      sb.Append(i.ToString());
     }
     return sb.ToString();
   }
