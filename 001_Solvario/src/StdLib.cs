@@ -1755,7 +1755,7 @@ namespace Solvario
 			// indices the underlying list received.
 			T r = list.Move(from, to);
 
-			OnListChanged(new ListChangedEventArgs(ListChangedType.ItemMoved, from, to));
+			OnListChanged(new ListChangedEventArgs(ListChangedType.ItemMoved, to, from));
 			return r;
 		}
 
