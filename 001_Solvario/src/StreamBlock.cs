@@ -32,8 +32,8 @@ public class StreamBlock : Stream {
 		if (!inner.CanSeek)
 			return this;
 		var rest = inner.Length - inner.Position;
-		if (max > rest)
-			max = (int)rest;
+		if (max - start > rest)
+			this.max = start + (int)rest;
 		return this;
 	}
 
@@ -100,7 +100,7 @@ public class StreamBlock : Stream {
 
 	public override void Write(byte[] buffer, int offset, int count) {
 		if (count > max - pos)
-			count = max - pos;
+			Throw.InvOp("Write after EOF");
 		inner.Write(buffer, offset, count);
 		pos += count;
 	}
