@@ -286,7 +286,12 @@ public class SyncDict<K, V> : ISyncDict<K, V>, IDictionary<K, V>, ISyncDict, IDi
 	}
 
 	object IDictionary.this[ object key ] {
-		get => IsCompatibleKey( key ) ? this[ (K) key ] : null;
+		get {
+			if ( !IsCompatibleKey( key ) )
+				return null;
+			try { return this[ (K) key ]; }
+			catch ( KeyNotFoundException ) { return null; }
+		}
 		set {
 			VerifyPair( key, value );
 			this[ (K) key ] = (V) value;
