@@ -12,9 +12,9 @@ namespace Solvario
       /// </summary>
       public static bool IsCompatible(object value)
       {
-         // Null fits only a reference T; for a Nullable<T> value type it gives false, since
-         // IsValueType is true.
-         return value == null && !typeof( T ).IsValueType || value is T;
+         // Null fits a reference T or a Nullable<T> value type.
+         // Any other value type rejects null.
+         return value == null && ( !typeof( T ).IsValueType || System.Nullable.GetUnderlyingType( typeof( T ) ) != null ) || value is T;
       }
 
       /// <summary>
