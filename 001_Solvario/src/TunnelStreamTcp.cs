@@ -60,6 +60,7 @@ partial class TunnelStream
 			write(ip.Length + 2);
 			write(ip, 0, ip.Length);
 			write(port >> 8); write(port);
+			base.Flush();
 
 			int v = read();
 			if (v != OPEN) {
@@ -149,6 +150,9 @@ partial class TunnelStream
 		{
 			int n;
 			for (n = 0; n < count; n++) {
+				if (n > 0 && rxi >= rxn) {
+					break;
+				}
 				int v = this.tcpRead();
 				if (v < 0) {
 					break;
