@@ -247,7 +247,7 @@ namespace Solvario
 
         bool ICollection<KeyValuePair<K, V>>.Remove(KeyValuePair<K, V> item)
         {
-            return Remove(item.Key);
+            return Remove(item.Key, item.Value);
         }
 
         public new IEnumerator<KeyValuePair<K, V>> GetEnumerator()
