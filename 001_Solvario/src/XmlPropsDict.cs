@@ -61,15 +61,15 @@ namespace Solvario {
     }
 
     /// <summary>
-    /// Collects the leading run of items of type T, drops those marked Internal, and sorts by
-    /// Index. The loop stops at the first item that is not a T, so anything after it is ignored.
+    /// Collects the items of type T, drops those marked Internal, and sorts by
+    /// Index. Items that are not a T are skipped.
     /// </summary>
     public static T[] NoInternals<T, O>(IEnumerable<O> list) where T : XmlArrayItemAttribute {
       if (list == null) return TYPE<T>.EmptyArray;
       FireList<T> alist = new FireList<T>();
       foreach (O o in list) {
         T aa = o as T;
-        if (aa == null) break;
+        if (aa == null) continue;
         XmlItemAttribute xa = aa as XmlItemAttribute;
         if (xa == null || !xa.Internal)
           alist.Add(aa);
