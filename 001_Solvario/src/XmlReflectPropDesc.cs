@@ -139,6 +139,7 @@ namespace Solvario {
       }
       bool useStr = false;
       bool defAttr = false;
+      ptype = (pi != null ? pi.PropertyType : fi.FieldType);
       TypeConverterAttribute tcv = TYPE.GetAttribute<TypeConverterAttribute>(mi);
       // The member's own converter is checked first. The type's converter is used only if the
       // member has none or it resolves to null.
