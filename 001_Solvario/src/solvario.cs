@@ -56,7 +56,7 @@ private bool inGetName;public virtual string GetLongName(){if (this.inGetName) r
 /// Re-links root and parent on child fields after deserialization, since both are non-serialized.
 /// This runs before the children's own callbacks, so they see the links already set.
 /// </summary>
-public virtual void OnDeserialization(object sender){foreach (FieldInfo f in TYPE.SerializedFields<T>(this.GetType())){T child=f.GetValue(this) as T;if (child!=null) {child.root=this.root;child.parent=(T)this;}}foreach (FieldInfo f in TYPE.SerializedFields<IDeserializationCallback>(this.GetType())){IDeserializationCallback child=f.GetValue(this) as IDeserializationCallback;if (child!=null) child.OnDeserialization(sender);}}
+public virtual void OnDeserialization(object sender){foreach (FieldInfo f in TYPE.SerializedFields<T>(this.GetType())){T child=f.GetValue(this) as T;if (child!=null) {child.root=this.root;child.parent=(T)this;}}foreach (FieldInfo f in TYPE.SerializedFields<IDeserializationCallback>(this.GetType())){IDeserializationCallback child=f.GetValue(this) as IDeserializationCallback;ObjectList<T,R> lst=child as ObjectList<T,R>;if (lst!=null) lst.parent=(T)this;if (child!=null) child.OnDeserialization(sender);}}
 public override void Validate(IValidationLog log){foreach (FieldInfo f in TYPE.SerializedFields<IValidating>(this.GetType())){IValidating child=f.GetValue(this) as IValidating;if (child!=null) this.root.Validate(child);}}
 /// <summary>
 /// A null prop, as from IsDirty=true, only marks this object dirty. It does not dirty or
@@ -76,9 +76,9 @@ protected override void Hook(T item){R rt=this.parent.root;item.root=rt;item.par
 /// </summary>
 protected override void OnListChanged(ListChangedEventArgs e){if (this.parent!=null && this.parent.root!=null && e.ListChangedType==ListChangedType.ItemMoved && e.NewIndex>=0 && e.OldIndex>=0) this.parent.root.IsDirty=true;base.OnListChanged(e);}
 /// <summary>
-/// Assumes parent and root are non-null. After a removal the whole root is re-validated.
+/// Assumes parent is non-null. If a root exists, after a removal the whole root is re-validated.
 /// </summary>
-protected override void RemoveItem(int index){base.RemoveItem(index);this.parent.root.Validate((IValidating)this.parent.root);this.parent.root.IsDirty=true;}
+protected override void RemoveItem(int index){base.RemoveItem(index);if (this.parent.root!=null) {this.parent.root.Validate((IValidating)this.parent.root);this.parent.root.IsDirty=true;}}
 public virtual void OnDeserialization(object sender){foreach (T child in this) {child.root=this.parent.root;child.parent=this.parent;}foreach (T child in this) child.OnDeserialization(sender);}
 public virtual void Validate(IValidationLog log){foreach (T child in this) this.parent.root.Validate(child);}}
 public class ObjEdAttribute:Attribute{private ObjEdKind kind;
