@@ -323,7 +323,12 @@ namespace Solvario.Commander
             }
 
             // Clear runs before the async branch, so the worker starts with an empty list.
-            infos.Clear();
+            lock (infos)
+            {
+                if (flags[fAsync])
+                    this.version++;
+                infos.Clear();
+            }
 
             if (flags[fAsync])
             {
