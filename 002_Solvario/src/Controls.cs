@@ -64,7 +64,7 @@ public class MaskedBox: MaskedTextBox {
         case Keys.Delete: if (SelectionLength==0) { e.Handled=e.SuppressKeyPress=true; return; } break;
         case Keys.Back:   if (SelectionLength==0) { e.Handled=e.SuppressKeyPress=true; return; }break;
       }
-    } else if (InsertKeyMode==InsertKeyMode.Insert) {
+    } else if (InsertKeyMode==InsertKeyMode.Insert && e.KeyData==Keys.Insert) {
       InsertKeyMode=InsertKeyMode.Overwrite;
       e.Handled=true;
     }
