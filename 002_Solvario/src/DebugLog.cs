@@ -358,7 +358,7 @@ namespace Solvario
 						break;
 					// At most 30 messages are taken per pass, and fewer for small MaxLines, so
 					// each UI update stays short. Example: MaxLines 100 gives 10.
-					int maxpack = Math.Min(30, MaxLines / 10);
+					int maxpack = Math.Max(1, Math.Min(30, MaxLines / 10));
 
 					// Before the handle exists, everything is processed at once, because no later
 					// UI callback would come.
