@@ -244,10 +244,10 @@ namespace Solvario {
 		///Full path for the specified MRU string.
 		///</summary>
 		protected virtual string GetPathForMru(string mru) {
-			int i = mru.IndexOf('@');
+			int i = mru.IndexOf("    @", StringComparison.Ordinal) + 4;
 			// Assumes the MRU string layout of GetMruString: the name, four spaces, '@', then the
-			// directory; the 4 removes those spaces. A string without '@' makes the index -1 and
-			// Substring throws.
+			// directory; the 4 removes those spaces. A string without that separator makes the
+			// index 3 and Substring throws.
 			return Path.Combine(mru.Substring(i + 1), mru.Substring(0, i - 4));
 		}
 
@@ -350,9 +350,9 @@ namespace Solvario {
 					if(ShowSaveDialog(true) != DialogResult.OK) return false;
 					SetPath(SaveFileName);
 				}
-				// Save reports errors through OnIOError only, so a failed save still returns true
-				// here.
-				Save();
+				// CheckedSave reports errors through OnIOError, and a failed save cancels the
+				// operation.
+				if(!CheckedSave(path)) return false;
 			}
 			
 			return true;
@@ -519,7 +519,7 @@ namespace Solvario {
 				if(ShowSaveDialog(true) != DialogResult.OK) return;
 				SetPath(SaveFileName);
 			}
-			Save();
+			if(!CheckedSave(path)) return;
 			NotDirty();
 		}
 
@@ -535,7 +535,7 @@ namespace Solvario {
 			if(ShowSaveDialog(true) != DialogResult.OK) return;
 
 			SetPath(SaveFileName);
-			Save();
+			if(!CheckedSave(path)) return;
 			NotDirty();
 		}
 
