@@ -181,8 +181,8 @@ namespace Solvario {
 				if((Icon) f.GetValue(this) == value) return;
 				f.SetValue(this, value);
 				// A live window does not reread the field, so the icon is sent with WM_SETICON; a
-				// null value would throw on Handle.
-				if(IsHandleCreated) WinApi.SendMessage(this, WinApi.WM_SETICON, IntPtr.Zero, value.Handle);
+				// null value sends a zero handle.
+				if(IsHandleCreated) WinApi.SendMessage(this, WinApi.WM_SETICON, IntPtr.Zero, value?.Handle ?? IntPtr.Zero);
 			}
 		}
 
