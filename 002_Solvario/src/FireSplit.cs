@@ -146,8 +146,8 @@ public class FireSplit: Control {
   /// minimums and panel 1 width 50, unfixed panels give 0.25.
   /// </summary>
   protected internal void CalcRatio() {
-    if (p1.Fixed) ratio=horiz ? p1.Height : p1.Width;
-    else if (p2.Fixed) ratio=horiz ? p2.Height : p2.Width;
+    if (p1.Fixed) ratio=Math.Max(0, (horiz ? p1.Height : p1.Width) - p1.MinSize);
+    else if (p2.Fixed) ratio=Math.Max(0, (horiz ? p2.Height : p2.Width) - p2.MinSize);
     else {
       int min=p1.MinSize + p2.MinSize + swidth;
       int total=horiz ? Height : Width;
