@@ -140,10 +140,10 @@ namespace Solvario {
       if(item == this.selected) this.flags[fSelNotVis] = false;
       if(!this.ScrollBarVisible || item == null) return;
       int i = item.index;
-      // In table mode a cell (level 2) scrolls to its parent row's line. A column header (level 1)
-      // maps to the parent index minus one, and anything else maps to the top. The minus one
-      // offsets the fixed header row.
-      if(this.TableMode && item.Level != 0) i = item.Level == 1 ? item.Parent.index - 1 : 0;
+      // In table mode a data row (level 0) maps to its own index minus one, a cell (level 1) to
+      // its parent row's index minus one, and anything else to the top. The minus one offsets the
+      // fixed header row.
+      if(this.TableMode) i = item.Level == 0 ? item.index - 1 : item.Level == 1 ? item.Parent.index - 1 : 0;
       if(i < 0) return;
       int v = this.vscroll.Value;
       int l = this.vscroll.LargeChange;
