@@ -571,7 +571,7 @@ namespace Solvario
     var child = this.selected;
     var par = child.Parent;
     int thick = style.NavLineWidth;
-    Pen pen = new Pen(style.NavLineColor, thick);
+    using(Pen pen = new Pen(style.NavLineColor, thick))
     while(par != null && par != root)
     {
      float fx = margin + par.Level * indent + y + (indent - thick + 1) / 2;
