@@ -777,9 +777,9 @@ namespace Solvario {
         while(r <= size - c 
            && r <= props.Count - c 
            && ((Reflected)items[size-r]).descriptor.Equals(props[props.Count-r])
-           && Equals(((Reflected)items[c]).value, ((PropertyDescriptor)props[c]).GetValue(value))) {
-          items[r].RefreshRows(); 
-          items[r++].RefreshText();
+           && Equals(((Reflected)items[size-r]).value, ((PropertyDescriptor)props[props.Count-r]).GetValue(value))) {
+          items[size-r].RefreshRows(); 
+          items[size-r++].RefreshText();
         }
         r--;
 
