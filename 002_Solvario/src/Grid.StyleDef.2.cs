@@ -1123,7 +1123,7 @@ namespace Solvario
 				}
 				set
 				{
-					if (ReadOnly == value) return;
+					if (flags[0x08] == value) return;
 					SetReadOnly(value);
 				}
 			}
