@@ -405,7 +405,7 @@ namespace Solvario {
 				get { return  Inherits( StyleInherit.LblOddBackEx ) ? Source.OddLabelBackEx : lblBackY; }
 				set {
 					Inherits( StyleInherit.LblOddBackEx, false );
-					Set( "LabelOddBackEx", ref lblBackY, value );
+					Set( "OddLabelBackEx", ref lblBackY, value );
 				}
 			}
 
