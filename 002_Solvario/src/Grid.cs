@@ -122,9 +122,9 @@ namespace Solvario {
 
 			object owner = selected.Parent.Value;
 
-			src = obj as IListSource;
+			src = owner as IListSource;
 
-			list = src != null && src.ContainsListCollection ? src.GetList() : obj as IList;
+			list = src != null && src.ContainsListCollection ? src.GetList() : owner as IList;
 
 
 			if (list == null || list.IsReadOnly)
