@@ -40,28 +40,33 @@ namespace Solvario
 			};
 			// Removes the current row; DataChanged disables this button when the position is -1,
 			// so an empty list is never asked to remove anything.
-			this.deleteButton = new ToolStripButton("Delete Selected", FireImgs.Delete, (s, e) => dataManager.RemoveAt(dataManager.Position))
+			this.deleteButton = new ToolStripButton("Delete Selected", FireImgs.Delete, (s, e) => {
+				if (dataManager != null)
+				{
+					dataManager.RemoveAt(dataManager.Position);
+				}
+			})
 			{
 				DisplayStyle = ToolStripItemDisplayStyle.Image,
 				ImageScaling = ToolStripItemImageScaling.None
 			};
 			this.moveSeparator = new ToolStripSeparator();
-			this.moveFirstButton = new ToolStripButton("Make First", FireImgs.MoveTop, (s, e) => ListUtil.MakeFirst(dataManager))
+			this.moveFirstButton = new ToolStripButton("Make First", FireImgs.MoveTop, (s, e) => { if (dataManager != null) ListUtil.MakeFirst(dataManager); })
 			{
 				DisplayStyle = ToolStripItemDisplayStyle.Image,
 				ImageScaling = ToolStripItemImageScaling.None
 			};
-			this.movePrevButton = new ToolStripButton("Move Up", FireImgs.MoveUp, (s, e) => ListUtil.MoveLeft(dataManager))
+			this.movePrevButton = new ToolStripButton("Move Up", FireImgs.MoveUp, (s, e) => { if (dataManager != null) ListUtil.MoveLeft(dataManager); })
 			{
 				DisplayStyle = ToolStripItemDisplayStyle.Image,
 				ImageScaling = ToolStripItemImageScaling.None
 			};
-			this.moveNextButton = new ToolStripButton("Move Down", FireImgs.MoveDown, (s, e) => ListUtil.MoveRight(dataManager))
+			this.moveNextButton = new ToolStripButton("Move Down", FireImgs.MoveDown, (s, e) => { if (dataManager != null) ListUtil.MoveRight(dataManager); })
 			{
 				DisplayStyle = ToolStripItemDisplayStyle.Image,
 				ImageScaling = ToolStripItemImageScaling.None
 			};
-			this.moveLastButton = new ToolStripButton("Make Last", FireImgs.MoveBottom, (s, e) => ListUtil.MakeLast(dataManager))
+			this.moveLastButton = new ToolStripButton("Make Last", FireImgs.MoveBottom, (s, e) => { if (dataManager != null) ListUtil.MakeLast(dataManager); })
 			{
 				DisplayStyle = ToolStripItemDisplayStyle.Image,
 				ImageScaling = ToolStripItemImageScaling.None
