@@ -51,7 +51,7 @@ namespace Solvario {
     }
     public ObjEditor(Object editedObject, Control parent, BindingContext bctx) : this(editedObject, bctx) { parent.Controls.Add(this); }
     public override Size GetPreferredSize(Size proposedSize) {
-      var width = 0;
+      var width = listWidth;
       var height = proposedSize.Height;
       // Heights below DefaultHeight, or at least Int16.MaxValue (a layout request meaning
       // "unbounded"), fall back to DefaultHeight.
