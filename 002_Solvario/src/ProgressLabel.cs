@@ -158,7 +158,7 @@ public class ProgressLabel : ProgressBar {
       case PBM_SETRANGE32:
         // The range and value are read as unsigned so the arithmetic below cannot go negative.
         range = (uint)(Maximum - Minimum);
-        val = (uint)Value;
+        val = (uint)(Value - Minimum);
         // Above 0x400000 the value shifted left by 10 would overflow 32 bits, so both are scaled
         // down by 1024 first; the ratio stays about the same.
         if (range >= 0x400000) {
@@ -505,7 +505,7 @@ public class ProgressLabel : ProgressBar {
       uint range = (uint)(Maximum - Minimum), val = (uint)value;
       // For ranges above 0x2800000 the range is divided first, so that multiplying by a value up
       // to 100 cannot overflow.
-      Value = (int)(range > 0x2800000 ? (range / 100) * val : (range * val) / 100);
+      Value = Minimum + (int)(range > 0x2800000 ? (range / 100) * val : (range * val) / 100);
     }
   }
   [Browsable(false)]
@@ -519,7 +519,7 @@ public class ProgressLabel : ProgressBar {
       uint range = (uint)(Maximum - Minimum), val = (uint)value;
       // For ranges above 0x400000 the range is shifted first, so that multiplying by up to 1024
       // stays within 32 bits.
-      Value = (int)(range > 0x400000 ? ((range >> 10) * val) : ((range * val) >> 10));
+      Value = Minimum + (int)(range > 0x400000 ? ((range >> 10) * val) : ((range * val) >> 10));
     }
   }
   [Browsable(true)]
