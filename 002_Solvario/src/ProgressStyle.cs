@@ -62,7 +62,7 @@ namespace Solvario {
 		protected override void SetSource( ProgressStyle value ) {
 			// Clearing every bit while the old Source is still attached copies all inherited
 			// values locally, so the style looks the same after it is detached.
-			if (value==null) Inherits( ProgressInherit.None );
+			if (value==null) Inherit = ProgressInherit.None;
 			base.SetSource(value);
 		}
 
