@@ -378,7 +378,7 @@ namespace Solvario
                 return;
             }
             
-            object[] objs = prevSelectedObjects;
+            object[] objs = prevSelectedObjects != null ? (object[]) prevSelectedObjects.Clone() : null;
             if (objs != null)
             {
                 for (int i = 0; i < objs.Length; i++)
