@@ -70,9 +70,9 @@ namespace Solvario
 				if (type != null && typeof(Style).IsAssignableFrom(type))
 				{
 					// When the context instance is not a style, the current property value
-					// supplies the registry; if that value is null, the call below throws.
+					// supplies the registry; if that value is null, the lists stay as they are.
 					if (si == null) si = pdes.GetValue(context.Instance) as Style;
-					if (keys == null) // we cache styles but not controls - lists refreshed just once, on the first use, on a custom control
+					if (keys == null && si != null) // we cache styles but not controls - lists refreshed just once, on the first use, on a custom control
 					{
 						// Both arrays are taken from the same registry one after the other, so
 						// their order matches as long as the registry does not change in between.
