@@ -433,8 +433,16 @@ namespace Solvario
 		public static TreeNode FirstVisibleNode(this TreeNodeCollection nodes)
 		{
 			foreach (TreeNode n in nodes)
+			{
 				if (n.IsVisible)
 					return n;
+				if (n.IsExpanded)
+				{
+					var c = FirstVisibleNode(n.Nodes);
+					if (c != null)
+						return c;
+				}
+			}
 			return null;
 		}
 
