@@ -648,7 +648,7 @@ namespace Level
 
 				protected override void UnhookItem(T item)
 				{
-					Root.ains.Global.Remove(item);
+					C7 cfg = Root; if (cfg != null) cfg.ains.Global.Remove(item);
 					item.device = null;
 					base.UnhookItem(item);
 				}
