@@ -296,6 +296,7 @@ namespace Level
 								else if (logic.Source2.Gps==poly.paired) logic.Source2.Gps = null;
 								poly.paired.Dispose();
 								poly.paired = null;
+								poly.copyFrom(result);
 							}
 							poly.Notify(null);
 						}
