@@ -428,16 +428,16 @@ namespace Level
 
 			bool System.Collections.IList.Contains(object value)
 			{
-				var ain = (FreeValue)value;
-				return sys.Contains(ain) || free.Contains(ain);
+				var ain = (Analog)value;
+				return sys.Contains(ain) || free.Contains(ain as FreeValue);
 			}
 
 			int System.Collections.IList.IndexOf(object value)
 			{
-				var ain = (FreeValue)value;
+				var ain = (Analog)value;
 				int index = sys.IndexOf(ain);
 				if(index >= 0) return index;
-				index = free.IndexOf(ain);
+				index = free.IndexOf(ain as FreeValue);
 				// A position in the free list is shifted by sys.Count to give the combined index;
 				// -1 is passed through unchanged.
 				return index < 0 ? index : sys.Count + index;
