@@ -39,7 +39,7 @@ public partial class RunTimer : Command
         if (code == CMD.RunBigTimer)
             ARR.u(s, (uint)period);
         else
-            ARR.w(s, (ushort)(period * (code == CMD.RunPrecTmr ? 100 : 10)));
+            ARR.w(s, (ushort)Math.Round(period * (code == CMD.RunPrecTmr ? 100 : 10)));
     }
     public override void OnDeserialization(object sender)
     {
