@@ -496,7 +496,7 @@ namespace Level {
             } else {
               // A number can become an IP address only if it has no action and was empty or unset
               // before, so an action never ends up on an IP entry.
-              if (!this.act.IsEmpty || (this.addr != null && (this.addr.Length == 0 || this.addr[0] != '@')))
+              if (!this.act.IsEmpty || (this.addr != null && this.addr.Length > 0 && this.addr[0] != '@'))
                 this.Error(this.name + ".addr", Lang.CzUi ? "Nelze změnit tel. číslo na IP adresu" : "Cannot change phone number to IP address");
               if (value == "@")
                 value = "@0.0.0.0:32768";
