@@ -331,7 +331,7 @@ namespace Level {
 		public class OnlineServer : ServerBase {
 			public OnlineServer(C7 root) : base(root, 2) { }
 			public override string Addr {
-				get { return root.server.obj?.Addr ?? ""; }
+				get { return root.server.obj != this ? root.server.obj?.Addr ?? "" : "!! error: self-reference !!"; }
 				set { }
 			}
 			public override string Name {
@@ -559,7 +559,7 @@ namespace Level {
 				// one event per item; they get a single reset at the end.
 				var lh = listHandler; listHandler = null;
 				Clear();
-				if (n <= 0) return;
+				if (n <= 0) { listHandler += lh; ResetBindings(); return; }
 				s.Position = tab;
 				var offs = new ushort[n];
 				// The offset table is read completely first because each item read moves the
