@@ -295,7 +295,7 @@ namespace Level
         [NonSerialized]
         bool _updating = true;
 
-        public C7(Embedded which)
+        public C7(Embedded which) : this()
         {
             Read(which);
         }
