@@ -139,17 +139,17 @@ namespace Level
                                 RemoveAt(7);
                                 // Which leftover slot is removed depends on where the AKL96 branch
                                 // put buzz, which in turn depends on the HwOut2 option.
-                                RemoveAt((owner.ext.opts & XO.HwOut2) != 0 ? 6 : 7);
+                                RemoveAt((owner.ext.opts & XO.HwOut2) != 0 ? 7 : 6);
                                 break;
                             case UT.ExpF: 
                                 // out1 moves to index 5 after in6 is removed; then out3, out4 and
-                                // buzz at index 6 are removed before out2 shifts to 6; the final
+                                // buzz at index 7 are removed while out2 stays at 6; the final
                                 // RemoveAt drops sysled.
                                 RemoveAt(5);
                                 ((HwInOut)this[5]).toOut();
-                                RemoveAt(6);
-                                RemoveAt(6);
-                                RemoveAt(6);
+                                RemoveAt(7);
+                                RemoveAt(7);
+                                RemoveAt(7);
                                 ((HwInOut)this[6]).toOut();
                                 RemoveAt(7);
                                 break;
@@ -174,11 +174,17 @@ namespace Level
                                 RemoveAt(6);
                                 Insert(10, new HwOut2("buzz"));
                                 break;
+                            case UT.AKL96:
+                                Insert(5, new HwIn());
+                                if (this[8].Name == "pull3") this[8].Name = "out3";
+                                if (this[9].Name == "pull4") this[9].Name = "out4";
+                                Insert(11, new HwOut2("sysled"));
+                                break;
                             default:
                                 Insert(5, new HwIn());
                                 ((HwInOut)this[6]).toOut2();
-                                Insert(7, new HwOut2()); Insert(8, new HwOut2()); Insert(9, new HwOut2());
-                                ((HwInOut)this[10]).toOut2();
+                                ((HwInOut)this[7]).toOut2();
+                                Insert(8, new HwOut2()); Insert(9, new HwOut2()); Insert(10, new HwOut2("buzz"));
                                 Insert(11, new HwOut2("sysled"));
                                 break;
                         }
@@ -191,7 +197,7 @@ namespace Level
                         if (utype == UT.GSM65) ((HwInOut)this[4]).toVOut(); 
                         switch (old)
                         {
-                            case UT.GSM65: ((HwInOut)this[4]).toIn(); break;
+                            case UT.GSM65: ((HwInOut)this[4]).toIn55(); break;
                             case UT.GSM56: break;
                             default:
                                 // The two extra inputs in6 and in7 are added unnamed; the old
