@@ -245,10 +245,10 @@ public partial class C7 : Notifying.WithDirtyFlag, IDeserializationCallback, IMa
 
 			protected override void SetTextValue(string value)
 			{
-				// Parses the prefixes in the order ToString writes them reversed: "!" is checked
-				// first here, while ToString puts "x:" outermost, so "x:! a" parses only the "x:".
-				if (value.StartsWith("!")) { Invert = true; value = value.Substring(1).TrimStart(); } else Invert = false;
+				// Parses the prefixes in the order ToString writes them: "x:" is outermost and is
+				// checked first, then "!".
 				if (value.StartsWith("x:")) { Change = true; value = value.Substring(2).TrimStart(); } else Change = false;
+				if (value.StartsWith("!")) { Invert = true; value = value.Substring(1).TrimStart(); } else Invert = false;
 				base.SetTextValue(value);
 			}
 			
@@ -270,7 +270,7 @@ public partial class C7 : Notifying.WithDirtyFlag, IDeserializationCallback, IMa
 				if (poly != null)
 				{
 					if (poly.paired != null) { poly.paired.paired = null; poly.paired = null; }
-					if (poly.logic == this) poly.logic = null;
+					if (poly.logic == Owner) poly.logic = null;
 				}
 
 				base.Unhook();
@@ -433,7 +433,7 @@ public partial class C7 : Notifying.WithDirtyFlag, IDeserializationCallback, IMa
 		protected override void SetNodeIndex()		{ SetNodeIndex(mode==MODE.Input?1 : mode==MODE.Output0 || mode==MODE.Output1?3 : 0); }
 		
 		[XmlA("ini"), Display("After Reset", "Po resetu")]
-		public Logic.I IniVal { get { return (Logic.I)((flg>>4) & 1); } set { if (mode == MODE.Input && (byte)value > 1) return; Set<ushort>("IniVal", ref flg, (ushort)((flg&~0x0030) | ((byte)value<<4))); } }
+		public Logic.I IniVal { get { return (Logic.I)((flg>>4) & 3); } set { if (mode == MODE.Input && (byte)value > 1) return; Set<ushort>("IniVal", ref flg, (ushort)((flg&~0x0030) | ((byte)value<<4))); } }
 
 		[XmlNo, Default((object)null)]
 		[Display("When going high", "Při vzestupné hraně", XX="onhigh")]
