@@ -239,11 +239,10 @@ namespace Level {
 					// Non-analog expanders drop the last 3 type descriptors, so those three must
 					// stay last in the descriptor order.
 					if (iox.Kind != IoExpander.K.Analog) xlen -= 3;
-					PropertyDescriptor[] odx = new PropertyDescriptor[xlen + iox.Count];
+					PropertyDescriptor[] odx = new PropertyDescriptor[xlen + (iox.Kind == IoExpander.K.Analog ? 1 : iox.Count)];
 					Array.Copy(dsx, odx, xlen);
 					// An analog expander gets one fixed entry for item 0, shown as "8.". The array
-					// has room for Count entries after the attributes, but only the first of those
-					// is filled.
+					// has room for just that one entry after the attributes.
 					if (iox.Kind == IoExpander.K.Analog) odx[xlen] = new Desc.ExtA8(iox);
 					else for (int i = 0, j = xlen; j < odx.Length; ++i, ++j) odx[j] = new Desc.Fixed(iox, i);
 					return new PropertyDescriptorCollection(odx);
