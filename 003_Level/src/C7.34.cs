@@ -613,6 +613,7 @@ namespace Level
                     // Equal values return early, so no change events are raised.
                     if (size == value) return;
                     size = value;
+                    if (root != null) root.MarkSizeDirty(true);
                     // Shrinking size below the text's byte count truncates the text to fit;
                     // growing it leaves the text as is.
                     string s = STR.LimitUtf8ByteCount(text, value);
