@@ -21,9 +21,9 @@ namespace Level
 		public ushort MinimalVersion
 		{
 			// Each later check overwrites the version rather than taking a maximum, so the order
-			// matters. A later rule yielding a lower number wins: the accmPrec/accmRate rule
-			// (0x204) runs after the hit-wake and battery rule (0x205), and the high-G/jamming
-			// rule then raises the value back to 0x205.
+			// matters. A later rule yielding a lower number would win, so the accmPrec/accmRate
+			// rule (0x204) only applies when the value is still lower and keeps the 0x205 from
+			// the hit-wake and battery rule.
 			get
 			{
 				lock (this)
@@ -49,7 +49,7 @@ namespace Level
                     if(io.Count-io.StableCount+timers.Count+gps.Count+devs.Count+mons.Count>=0x100) v = 0x1FE;
                     if(forceExt || !ext.IsDefault(this)) v = 0x201;
                     if(ext.hitWakeCnt!=0 || ext.hitWakeThs!=0 || !sysact.hitWake.IsEmpty || ext.gpsFreq<0 || ext.gpsFreq>1 || ext.gpsFreq2<0 || ext.gpsFreq2>1 || ext.batChrg2!=0 || ext.batOk2!=0) v = 0x205;
-                    if(ext.accmPrec!=0 || ext.accmRate!=0) v = 0x204;
+                    if((ext.accmPrec!=0 || ext.accmRate!=0) && v<0x204) v = 0x204;
                     if(!sysact.highG3.IsEmpty || !sysact.highG4.IsEmpty || !sysact.jamEarly.IsEmpty || !sysact.jamSure.IsEmpty || !sysact.jamMaybe.IsEmpty || ext.hiGTmo1!=0 || ext.hiGTmo2!=0 || ext.hiGTmo3!=0 || ext.hiGTmo4!=0)
                         v = 0x205;
                     if(bsmSnap>200 || canmde>=17) v = 0x207;
@@ -259,9 +259,9 @@ namespace Level
 				{
 					if(c=='!') F |= F2.InvVIP;
 					else if(c>='0' && c<='9') n = n*10 + (uint)(c-'0');
-					else if(n>=10000)
+					else
 					{
-						vips.Add(n);
+						if(n>=10000) vips.Add(n);
 						n = 0;
 					}
 				}
@@ -294,11 +294,11 @@ namespace Level
 				foreach(char c in value)
 				{
 					if(c>='0' && c<='9') n = n*10 + (uint)(c-'0');
-					else if(n>=10000)
+					else
 					{
 						// Inserting at nroamNum keeps the national entries at the front, in their
 						// typed order, ahead of the VIPs. Values below 10000 are ignored here too.
-						vips.Insert((int)nroamNum++, n);
+						if(n>=10000) vips.Insert((int)nroamNum++, n);
 						n = 0;
 					}
 				}
