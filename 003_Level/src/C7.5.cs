@@ -249,7 +249,7 @@ namespace Level
             // 1..54); everything else is stored in 5-minute steps with integer division, so 7
             // gives 207 and 60 gives 12. The getter reverses this, so 63 is rounded down to 60 on
             // read-back.
-            set { Set("BsmSnap", ref bsmSnap, value < 55 && value % 5 != 0 ? (byte)(value + 200) : (byte)(value / 5)); }
+            set { Set("BsmSnap", ref bsmSnap, value < 55 && value % 5 != 0 ? (byte)(value + 200) : (byte)Math.Min(value / 5, 200)); }
         }
 
         [Display("RTC Alarm #2 [minutes] (UNI 2.0: GSM)", "Budík #2 [minut] (UNI 2.0: GSM)")]
