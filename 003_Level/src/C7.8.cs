@@ -275,7 +275,7 @@ namespace Level
             if(m15adj != null)
               m15adj.Period = (uint)gsmMin * 60 - 5;
             }
-          else if(gsmMin > Motion)
+          else if(gsmMin > Motion && Motion != 0)
             {
             CntMon mod15 = cfg["bulkCnt"] as CntMon;
             if(mod15 != null)
@@ -469,7 +469,7 @@ namespace Level
               {
               if(Config == null)
                 {
-                Config = new C7();
+                Cfg = new C7();
                 }
               else if(CreateNew?.Invoke() == false)
                 {
