@@ -89,8 +89,19 @@ namespace Level {
           String name = item.Name;
           if (STR.IsEmptyOrNull(name))
             item.Name = name = item.GetUniqueName<C7.Named>(space);
-          if (!STR.IsEmptyOrNull(name))
+          if (!STR.IsEmptyOrNull(name)) {
+            C7.Named clash;
+            if (space.TryGetValue(name, out clash) && clash != item) {
+              String oldName = name;
+              bool allUpper = Named.IsAllUpper(name);
+              name = item.GetUniqueName<C7.Named>(space);
+              if (allUpper)
+                name = name.ToUpperInvariant();
+              item.Name = name;
+              Root?.LogRenamed(oldName, item);
+            }
             space[name] = item;
+          }
         }
 
         if (Node != null) {
