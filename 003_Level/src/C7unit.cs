@@ -626,7 +626,7 @@ namespace Level
       {
         // Group memberships are dropped under the old root and rebuilt under the new one, so lists
         // do not keep entries from a previous project.
-        if (root != null) { src.Detach(); src2.Detach(); output.Detach(); }
+        src.Detach(); src2.Detach(); output.Detach();
         base.SetRoot(root);
         if (root == null) return;
         src.Attach(); src2.Attach(); output.Attach();
