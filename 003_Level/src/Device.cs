@@ -96,15 +96,15 @@ namespace Level {
 				var b5 = buf.Length <= 5 ? 0 : Lang.pfloat(buf[5]);
 
 				bytes     = b0;
-				// Scales to hundredths and truncates toward zero, so "1.239s" becomes 123 and the
+				// Scales to hundredths and rounds to the nearest, so "1.239s" becomes 124 and the
 				// last digit is lost.
-				delay     = (int)(b1 * 100.0);
-				linear    = (int)(b2 * 100.0);
-				quadratic = (int)(b3 * 100.0);
+				delay     = (int)Math.Round(b1 * 100.0);
+				linear    = (int)Math.Round(b2 * 100.0);
+				quadratic = (int)Math.Round(b3 * 100.0);
         // The cast to uint of a negative value is unspecified in C#, so a negative first or
         // maximal has no defined result.
-        first     = (uint)(b4 * 100.0);
-        maximal   = (uint)(b5 * 100.0);
+        first     = (uint)Math.Round(b4 * 100.0);
+        maximal   = (uint)Math.Round(b5 * 100.0);
       }
 
 			/// <summary>
@@ -167,7 +167,7 @@ namespace Level {
 						float f;
 						if (!FltConverter.Convert(box.Text, out f)) return;
 						// With hundredths, typing 1.5 sets the bar to 150.
-						try { bar.Value = bytes ? (int)f : (int)(f * 100); } catch { }
+						try { bar.Value = bytes ? (int)f : (int)Math.Round(f * 100); } catch { }
 					}
 
 					public override Size GetPreferredSize(Size proposedSize) { return new Size(proposedSize.Width, box.GetPreferredSize(proposedSize).Height); }
@@ -215,8 +215,8 @@ namespace Level {
 						bset.Enabled = false;
             bset.Click += ButtonClick;
 						bnot.Click += ButtonClick;
-						// A change to bytes is not wired to updateOutput. Changing only bytes
-						// therefore neither refreshes cfg nor enables Set It.
+						// A change to any line, bytes included, refreshes cfg and enables Set It.
+						bytes     .ValueChanged += updateOutput;
 						delay     .ValueChanged += updateOutput;
 						linear    .ValueChanged += updateOutput;
 						quadratic .ValueChanged += updateOutput;
