@@ -59,7 +59,7 @@ namespace Level
           blocks[i].Read(s);
           if(blocks[i].speed == 0) break;
         }
-        while(i < blocks.Length) blocks[i++].Clear();
+        while(++i < blocks.Length) blocks[i].Clear();
       }
 
       public override void Prepare(ref int off)
