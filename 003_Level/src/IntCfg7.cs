@@ -331,6 +331,7 @@ namespace Level
 				if (value.Length == 0) {
 					if (raw.ip != 0) {
 						server = value;
+						packed = null;
 						raw.ip = 0;
 						raw.port = 0;
 						raw.roam = 0;
@@ -346,6 +347,7 @@ namespace Level
 				if (a.Length >= 4) roam = Byte.Parse(a[3]);
 				else if (a.Length >= 3) Byte.TryParse(a[2], out roam);
 				server = null;
+				packed = null;
 				raw.ip = ip;
 				raw.port = port;
 				raw.roam = roam;
@@ -469,7 +471,7 @@ namespace Level
 		[XmlA("m3cval")]
 		[Display("3D: Click/Transient Threshold", "3D: Citlivost na otřes")]
 		[Help("Minimal acceleration (per axis) to recognise click. Lower value mean more sensitive.", "Minimální zrychlení (na osu) k identifikaci otřesu. Nižší hodnota znamená vyšší citlivost.")]
-		public Byte M3CVal { get { return raw.m3cval; } set { base.Set("M3CVal", ref raw.m3cval, value, (Byte)0, (Byte)0xF, true); } }
+		public Byte M3CVal { get { return raw.m3cval; } set { base.Set("M3CVal", ref raw.m3cval, value, (Byte)0, (Byte)0xF, true); packed = null; } }
 		[Default((Byte)50)]
 		[XmlA("m3ctime")]
 		[Display("3D: Click Window / Debounce", "3D: Časové okno otřesu")]
