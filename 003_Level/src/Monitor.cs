@@ -48,7 +48,7 @@ namespace Level {
             internal CounterRef(CntMon owner,string prop) : base(owner,prop) { off = -1; }
             /// <summary>
             /// Resolves the stored name after deserialization. A name in the symbol space must be a
-            /// hardware input. A "[counterN]" name sets off to N. Any other name throws.
+            /// hardware input. A "[counterN]" name sets off to N-1. Any other name throws.
             /// </summary>
             void IDeserializationCallback.OnDeserialization(object sender) {
                 C7 rt = owner.Root;
@@ -58,7 +58,7 @@ namespace Level {
                     Named n;
                     if(!rt.space.TryGetValue(name,out n)) {
                         if(name.StartsWith("[counter") && name[name.Length - 1] == ']' &&
-                            int.TryParse(name.Substring(8, name.Length - 9), out off)) ;
+                            int.TryParse(name.Substring(8, name.Length - 9), out off)) off--;
                         else Throw.IO("Bad Reference Name");
                     } else {
                         obj = n as HwIn;
@@ -353,7 +353,7 @@ namespace Level {
         protected override void SetRoot(C7 root) {
             // Detaches output and inhibit before the root changes and attaches them again only
             // under a non-null root, so they register with the new root alone.
-            if(root != null) {
+            if(this.root != null) {
                 output.Detach();
                 andin.Detach();
             }
