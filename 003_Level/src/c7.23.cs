@@ -461,7 +461,7 @@ public partial class C7 : Solvario.Notifying.WithDirtyFlag, IDeserializationCall
       if (mode == MODE.Big)
         ARR.u(s,(uint)period);
       else
-        ARR.w(s,(ushort)(period * ((mode == MODE.Precise)? 100 : 10)));
+        ARR.w(s,(ushort)Math.Round(period * ((mode == MODE.Precise)? 100 : 10)));
       action.Write(s);
     }
 
