@@ -359,6 +359,7 @@ namespace Level
 					btDelete.Visible = false;
 					cons.Remove(con);
 					Done(con = null);
+					ResumeLayout(false);
 					PerformLayout();
 				}
 
