@@ -247,7 +247,8 @@ namespace Level
         // A null unit keeps design mode; a given unit switches to run mode before the first page
         // is prepared, so PrepareExec wires the remote handlers.
         Styles.Design = unit == null;
-        view.SetDefinition(cfg, null);
+        Configuration = cfg;
+        if (unit != null) unit.Fast += ExecQuery;
         GoTo(def, false);
       }
 
@@ -268,10 +269,12 @@ namespace Level
         }
         // Assigns the unit and derives design mode from it in one step: a null receiver means
         // design mode.
+        bool design = unit == null;
         Styles.Design = (unit = rx) == null;
         OnStylesChanged("Design");
         // Only the fast polling is attached here; one-shot handlers are attached per user action.
         if (rx != null) rx.Fast += ExecQuery;
+        if (rx != null && design) GoTo(Definition as D7.Page, false);
       }
 
       /// <summary>Gets or sets configuration to display and use. May be null.</summary>
@@ -354,10 +357,10 @@ namespace Level
           // no values to monitor, no query to battle with unit
           shortQuery.Clear(); longQuery.Clear(); specialCare.Clear(); specIdx = longIdx = shortIdx = 0;
           // Bar items are prepared first so their queries come before the page ones in the short
-          // list; the page is reached through this view's enumeration, which also yields the bar.
+          // list; the page view is prepared on its own, so the bar is not walked a second time.
           if (bar != null && bar.Definition != null)
             PrepareExec(bar);
-          PrepareExec(this);
+          PrepareExec(view);
         }
       }
 
@@ -374,7 +377,7 @@ namespace Level
         }
         else if (Definition == main)
         {
-          Main(this, EventArgs.Empty);
+          if (Main != null) Main(this, EventArgs.Empty);
           return;
         }
         if (back == null)
