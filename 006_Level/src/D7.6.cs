@@ -226,7 +226,7 @@ namespace Level
 						return;
 
                     int thin = 1;
-                    int wide = 2;
+                    int wide = 1;
 					if (value != null && value.Length > 0)
 					{
 						int pos = value.IndexOf('/');
