@@ -345,7 +345,7 @@ namespace Level
 				bool mob = Mobile;
 				// When there is no ';', aidx is -1, so any slash takes this branch.
 				if (sslash >= 0 && sslash > aidx)
-					spc = (mob ? spc.Substring(0, sslash) : spc.Substring(sslash + 1)).Trim();
+					spc = (mob ? spc.Substring(0, sslash) : spc.Substring(0, aidx + 1) + spc.Substring(sslash + 1)).Trim();
 				if (aidx < 0)
 				{
 					args = "";
@@ -724,7 +724,7 @@ namespace Level
 
 			public void UpdateStyles(Size sz, D7.Styles styles)
 			{
-				if (sz.Width <= 0 || sz.Height <= 0)
+				if (styles == null || sz.Width <= 0 || sz.Height <= 0)
 					return;
 				// Portrait is treated as mobile. A square size counts as desktop.
 				bool mobb = sz.Width < sz.Height;
