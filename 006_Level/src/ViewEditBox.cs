@@ -123,6 +123,7 @@ namespace Level
 				// editor is not of that type.
 				num = (sta = (cvt = edi as Converter) as State) as Numeric;
 				box.ForeColor = Styles.BoxFore;
+				box.ReadOnly = false;
 				// A State that is not Numeric is read-only with the second background; Numeric and
 				// plain editors stay editable.
 				if (sta == null || num != null) box.BackColor = Styles.BoxBack;
