@@ -107,12 +107,20 @@ namespace Level
 			}
 			if (InvokeRequired == false)
 			{
-				Nodes.Clear();
+				ClearNodes();
 			}
 			else
 			{
-				BeginInvoke(new Action(Nodes.Clear));
+				BeginInvoke(new Action(ClearNodes));
 			}
+		}
+		private void ClearNodes()
+		{
+			Nodes.Clear();
+			map.Clear();
+			lastRx = lastTx = null;
+			lastRx0 = lastRx1 = lastTx0 = lastTx1 = null;
+			lastRxId = lastTxId = 0;
 		}
 		/// <summary>
 		/// Called on link threads; only queues the packet, the tree is updated later on the UI
@@ -397,8 +405,13 @@ namespace Level
 		{
 			TreeNode node = Nodes[idx];
 			Nodes.RemoveAt(idx);
-			Packet pkt = node.Tag as Packet;
+			Unmap(node);
+		}
+		private void Unmap(TreeNode node)
+		{
+			Packet pkt = PacketForNode(node, false);
 			if (pkt != null) map.Remove(pkt);
+			foreach (TreeNode child in node.Nodes) Unmap(child);
 		}
 		private void CheckCapacity()
 		{
@@ -596,7 +609,7 @@ namespace Level
 
 						// Only packets that start a new exchange become the last known packet for
 						// their device and direction.
-						if (pnod == null || (srefp != null && (emul ? (sbyte)srefp.State > 0 : (sbyte)srefp.State < 0)))
+						if (state != PacketState.New && (pnod == null || (srefp != null && (emul ? (sbyte)srefp.State > 0 : (sbyte)srefp.State < 0))))
 						{
 							if ((sbyte)state > 0)
 							{
@@ -861,7 +874,10 @@ namespace Level
 						}
 					}
 				}
-				catch { }
+				catch
+				{
+					Interlocked.CompareExchange(ref PQ, null, this);
+				}
 			}
 		}
 	}
