@@ -177,7 +177,7 @@ namespace Level
       }
       else if (all || before || log.prevTopRecs != toprecs) {
         if (!before) log.prevTopRecs = toprecs;
-        if (all) { if (!change) { change = true; BeginUpdate(); } nodes.Clear(); }
+        if (all || !before && log.imported != null) { if (!change) { change = true; BeginUpdate(); } nodes.Clear(); }
         // next walks the existing nodes in step with toprecs; a matching Tag is kept and anything
         // else is inserted at j.
         var next = nodes.Count > 0 ? nodes[0] : null;
