@@ -107,7 +107,7 @@ public partial class QuateRix: FireForm, ILangAware, IMessageFilter
                 int j = str.IndexOf(' ', i+15);
                 lon = str.Substring(i+13, j-i-13).pdouble();
                 lon += str.Substring(j+1, 7).pdouble() / 60;
-                if(str[j+8] == 'W') lon = -lon;
+                if(str[j+9] == 'W') lon = -lon;
                 return true;
             }
             // In this form the minutes are written as "07.44.44" and rebuilt as "07.4444" before
