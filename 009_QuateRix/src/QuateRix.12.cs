@@ -135,7 +135,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
 					}
 					UI.AddControl<LangLabel> (MDIV.Panel1, StatusControl.HDR);
 					StatusControl.HDR.Visible = StatusControl.nshown>0;
-					foreach (Control od in XDIV.Panel2.Controls)
+					foreach (Control od in new System.Collections.ArrayList (XDIV.Panel2.Controls))
 					{
 						StatusControl sc = od as StatusControl;
 						if (sc != null)
@@ -157,7 +157,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
 					TERM.Visible = StatusControl.nshown > 0;
 					UI.AddControl<LangLabel> (XDIV.Panel2, StatusControl.HDR);
 					UI.AddControl<Terminal> (XDIV.Panel2, TERM);
-					foreach (Control od in MDIV.Panel1.Controls)
+					foreach (Control od in new System.Collections.ArrayList (MDIV.Panel1.Controls))
 					{
 						StatusControl sc = od as StatusControl;
 						if (sc != null)
