@@ -269,7 +269,7 @@ public partial class QuateRix
 	{
 		TCON.BeginUpdate();
 		CONC.BeginUpdate();
-		TreeNodeCollection tn = TCON.Nodes; ComboBox.ObjectCollection cn = CONC.Items;
+		TreeNodeCollection tn = CONN.Nodes; ComboBox.ObjectCollection cn = CONC.Items;
 		tn.Clear(); cn.Clear();
 		foreach(Con conn in this)
 		{
