@@ -304,8 +304,8 @@ public partial class QuateRix: FireForm, ILangAware, IMessageFilter
       // means limit is never zero and the division below cannot throw.
       uint limit = sta.glimit != 0? sta.glimit: (gsm != null && gsm.glimit != 0)? gsm.glimit: 5 * 1024*1024;
       // Integer percent. Example: 1048576 bytes of a 5242880 limit gives 20. Note that sum*100 is
-      // uint and wraps once sum passes about 42.9 million.
-      return Lang.lfmt("{0:D}% ({1:D})", sum * 100 / limit, sum, limit);
+      // computed as ulong, so it does not wrap for any uint sum.
+      return Lang.lfmt("{0:D}% ({1:D})", (ulong)sum * 100 / limit, sum, limit);
     }}
     /*------------------------------------------------------------------------*/
     [Display("Signal Strength", "Síla signálu")]
