@@ -392,9 +392,9 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
 						case "G": case "X": case "Y": case "Z":
 							base.DrawString(gra, text.Substring(0, 5), fnt, color, new Rectangle(rc.X, rc.Y, 40, rc.Height), row, label, HorizontalAlignment.Right);
 							if (text.Length <= 5) return;
-							// Texts of exactly 10 characters pass the checks above, yet
-							// Substring(6, 5) needs 11 characters.
-							base.DrawString(gra, text.Substring(6, 5), fnt, color, new Rectangle(rc.X + 50, rc.Y, 50, rc.Height), row, label, HorizontalAlignment.Right);
+							// Texts of exactly 10 characters pass the checks above, so the
+							// second column takes at most the characters that remain.
+							base.DrawString(gra, text.Substring(6, Math.Min(5, text.Length - 6)), fnt, color, new Rectangle(rc.X + 50, rc.Y, 50, rc.Height), row, label, HorizontalAlignment.Right);
 							if (text.Length <= 11) return;
 							int ifw = text.IndexOf(']');
 							// Characters from 11 up to and including the first ']' go to the third
