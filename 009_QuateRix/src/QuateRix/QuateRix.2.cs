@@ -119,8 +119,8 @@ using static Level.D7;
 			if (TCON!=TSTA) GDIV.Add2(TCON); else GDIV.Panel2Collapsed=true;
 			TDIV.Add2(IDIV);
 			// A shared TINT and TCFG means there is no separate interface tree, so the upper panel
-			// of TDIV is collapsed.
-			if (TINT!=TCFG) IDIV.Add1(TINT); else TDIV.Panel1Collapsed=true;
+			// of IDIV is collapsed.
+			if (TINT!=TCFG) IDIV.Add1(TINT); else IDIV.Panel1Collapsed=true;
 			IDIV.Add2(CDIV);
 			CDIV.Add1(TCFG);
 			if (TACT!=TCFG) CDIV.Add2(TACT); else CDIV.Panel2Collapsed=true;
