@@ -268,6 +268,7 @@ public partial class QuateRix :FireForm,ILangAware,IMessageFilter {
             PROPS.Selected=root[A.Index+(root.Count-P.Commands.Count)];
             PROPS.Focus();
             HIST.Add(obj);
+            return;
         }else
         if(node==null) {
             // Objects without a tree node can only be shown if they are the configuration root or
