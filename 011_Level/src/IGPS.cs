@@ -201,10 +201,10 @@ namespace Level {
 			sb.AppendFormat( NumberFormatInfo.InvariantInfo, "pos:    {0:F6}° {1:F6}° {2:0} m ({3:0} m)",
 					pos.lat * 1e-7, pos.lon * 1e-7, pos.alt * 0.001, pos.geo * 0.001 ).AppendLine();
 
-			// Speeds are in cm/s but are printed as km/h with no conversion.
+			// Speeds are in cm/s and are converted to km/h for printing.
 			sb.AppendFormat( NumberFormatInfo.InvariantInfo,
 					"speed:  {0:F1} km/h ({1:F1} km/h) course: {2:0}° hdop: {3:F2} pdop: {4:F2}",
-					vel.gspeed * 0.01, vel.speed3D * 0.01, vel.course * 1e-5, dop.h * 0.01, dop.p * 0.01 ).AppendLine();
+					vel.gspeed * 0.036, vel.speed3D * 0.036, vel.course * 1e-5, dop.h * 0.01, dop.p * 0.01 ).AppendLine();
 
 			sb.AppendFormat( NumberFormatInfo.InvariantInfo,
 					"fix:    {0} sat: {1} hacc: {2:F2} m pacc: {3:F2} m sacc: {4:F2} m/s",
