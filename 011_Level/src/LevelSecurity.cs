@@ -512,7 +512,7 @@ namespace Level
             [F("key"), Display("Cipher Key", "Šifrovací klíč"), Default(typeof(Key128), "00000000000000000000000000000000")]
             public Key128 Key { get { return key; } set { SetSec("Key", ref key, value); } }
             [XmlIgnore, Browsable(false), ReadOnly(true)]
-            public AES Cipher { get { return Security.Cipher; } set { if (key != value.Key) Security = new LevelSecurity(psw, proto, value); } }
+            public AES Cipher { get { return Security.Cipher; } set { if (key != value.Key) Security = new LevelSecurity(face, psw, proto, value); } }
             [XmlIgnore, Browsable(false), ReadOnly(true)]
             public LevelSecurity Security
             {
