@@ -56,10 +56,10 @@ namespace Level {
                 if(!Double.TryParse(par[idx++], NumberStyles.Currency, Lang.XxInfo, out lon)) lon = Double.NaN;
                 if(!Double.TryParse(par[idx++], NumberStyles.Currency, Lang.XxInfo, out lat)) lat = Double.NaN;
                 ParseTime(par[idx++], out time);
-                // Cell identifiers are hexadecimal in the message, unlike the decimal speed,
-                // course and altitude.
-                UInt16.TryParse(par[idx++], NumberStyles.HexNumber, Lang.XxInfo, out mcc);
-                UInt16.TryParse(par[idx++], NumberStyles.HexNumber, Lang.XxInfo, out mnc);
+                // Area and cell identifiers are hexadecimal in the message, unlike the decimal
+                // speed, course, altitude, country and network codes.
+                UInt16.TryParse(par[idx++], out mcc);
+                UInt16.TryParse(par[idx++], out mnc);
                 UInt16.TryParse(par[idx++], NumberStyles.HexNumber, Lang.XxInfo, out lac);
                 UInt16.TryParse(par[idx++], NumberStyles.HexNumber, Lang.XxInfo, out bts);
                 Double.TryParse(par[idx++], NumberStyles.Currency, Lang.XxInfo, out odo);
