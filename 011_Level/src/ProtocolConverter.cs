@@ -106,7 +106,7 @@ namespace Level
 				{
 					s=s.Substring(0,x);
 				}
-				s=s.ToLower(culture);
+				s=s.ToLower(culture ?? System.Globalization.CultureInfo.InvariantCulture);
 				// The short codes "p2c" and "p2p" are accepted here even though ConvertTo never
 				// produces them.
 				if (s=="aes"  ||  s=="p2c")
