@@ -273,7 +273,9 @@ public abstract partial class RecordStore<Store,Unit> : RecordStoreBase, IDispos
 	/// The finalizer only queues the stop marker. It never joins the thread or closes the disk.
 	/// </summary>
 	protected virtual void Dispose(bool disposing) {
-		if (mthread != null)
+		if (disposing)
+			Stop();
+		else if (mthread != null)
 			syncq.Push(default(Unit));
 	}
 
@@ -565,7 +567,7 @@ public abstract partial class RecordStore<Store,Unit> : RecordStoreBase, IDispos
 		/// so a later Schedule must cover these bytes.
 		/// </summary>
 		public void Prepare(byte[] src, int at) {
-			Ensure(src.Length);
+			Ensure(at + src.Length);
 			ARR.copy(src, 0, buf, this.at+at, src.Length);
 		}
 		public unsafe void Prepare(uint v) {
