@@ -374,11 +374,14 @@ namespace Level
 			// blocks. The blocks are collapsed into one slot.
 			if(hi2>lo2+1 || off<items[lo2].off || end>items[hi2].end)
 			{	if(log!=null) log.Print(this,2,"{0:D8}: Big Report Bulk: {1:D}+{2:D}={3:D}, span {4}-{5}",devid,off,bulk.size,end,lo2+1,hi2+1);
+				Bulk lo = items[lo2], hi = items[hi2];
 				RemoveRangeCore(lo2+1,hi2-lo2);
-				// The chunk's records alone are used, except when it abuts the lower block
-				// exactly.
-				if(items[lo2].end==off)	{ items[lo2].rc = ARR.Merge(items[lo2].rc,bulk.recs); items[lo2].end=end; items[lo2].sz=end-items[lo2].off; }
-				else					{  items[lo2]   = new Bulk{rc=bulk.recs,off=off,sz=bulk.size,end=end};  }
+				// The chunk's records are used, with records of the lower block before the chunk
+				// and of the upper block after it kept.
+				Record[] rc = lo.off<off ? ARR.Merge(lo.rc,bulk.recs,off==lo.end?0:Record.FindByOffset(bulk.recs,lo.end)) : bulk.recs;
+				if(end < hi.end) rc = ARR.Merge(rc,hi.rc,end<=hi.off?0:Record.FindByOffset(hi.rc,end));
+				uint o = Math.Min(off,lo.off), e = Math.Max(end,hi.end);
+				items[lo2] = new Bulk{rc=rc,off=o,sz=e-o,end=e};
 				return true;
 			}
 
