@@ -446,8 +446,9 @@ namespace Level
 				}
 			}
 
-			// Reads sys unconditionally, so sys must be set before ToString is called.
-			b.add(" [{0:X2}/{1,3:D}:{2:X6}]", sys.fwupState, sys.recsState, sys.recsErrAddr);
+			// Printed only when the system block has been decoded.
+			if (sys != null)
+				b.add(" [{0:X2}/{1,3:D}:{2:X6}]", sys.fwupState, sys.recsState, sys.recsErrAddr);
 
 			// GSM status
 			b.ln().add("gsm:    {0} sim:{1} reg:{2} sig:{3} bts:{4:X4} credit:{5:F2}\ngprs:   {6} sleep: {7:X2} wac:{8} ppp:{9}/{10}",
