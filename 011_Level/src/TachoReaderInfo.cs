@@ -91,7 +91,7 @@ namespace Level {
         /// </summary>
         public TachoReaderDrivers(Byte[] data) {
             TcoFlags = data.bigu(1);
-            var ary = data.str(2).Split('*');
+            var ary = data.str(5).Split('*');
             Driver1 = ary.Length > 0 ? ary[0] : "";
             Driver2 = ary.Length > 1 ? ary[1] : "";
         }
