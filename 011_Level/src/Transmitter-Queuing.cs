@@ -129,7 +129,7 @@ namespace Level
 
                         // Unlike the base class, only Denied gets one extra attempt here.
                         // BadDeviceId is returned to the caller as a normal reply.
-                        if( tx_i <= 1 && rx != null &&
+                        if( tx_i <= 1 && ( tx_i + 1 < rep || !bd ) && rx != null &&
                             rx.conf == PacketCode.Denied
                         )
                         {
@@ -402,7 +402,11 @@ namespace Level
 
                 if( currOnce != null )
                 {
-                    if( link == null ) return;
+                    if( link == null )
+                    {
+                        lock( exec ) { once = currOnce + once; currOnce = null; }
+                        return;
+                    }
 
                     //	Сначала выполним делегат и заодно проверим отсутствие
                     // генерации исключения
@@ -445,7 +449,7 @@ namespace Level
                                 if( _link == null || ( invocations == null && _fast == null && once == null ) ) break;
 
                                 try {
-                                        if( invocations == null ) Exec( _fast );
+                                        if( invocations == null ) { if( restart ) restart = false; else Exec( _fast ); }
                                         else
                                             foreach( Delegate invocation in invocations )
                                                 {
