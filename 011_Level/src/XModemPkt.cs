@@ -54,14 +54,15 @@ public class XModemPkt : Packet
         this.raw = raw;
         data = TYPE<byte>.EmptyArray;
 
-        // 132 is the smallest full block (3 header bytes, 128 data, 1 sum), so even a one-byte
-        // control reply must arrive in a buffer this long.
-        if (raw == null || raw.Length < 132) TooShort();
+        if (raw == null || raw.Length < 1) TooShort();
 
         hdr = raw[0];
 
         // Control replies carry only the header byte, so parsing stops here.
         if (hdr == CCC || hdr == ACK || hdr == NAK || hdr == EOT || hdr == CAN) return;
+
+        // 132 is the smallest full block (3 header bytes, 128 data, 1 sum).
+        if (raw.Length < 132) TooShort();
 
         blk = raw[1];
 
