@@ -507,7 +507,7 @@ namespace Solvario {
     protected static bool IsGood(object item) {
       // Null is accepted only for reference or nullable T, since boxing a null Nullable gives null
       // and IsValueType is true for Nullable too.
-      return item == null && !typeof(T).IsValueType || item is T;
+      return item == null && (!typeof(T).IsValueType || Nullable.GetUnderlyingType(typeof(T)) != null) || item is T;
     }
 
     protected static void Verify(object item) {

@@ -657,7 +657,7 @@ public class SyncDict<K, V> : ISyncDict<K, V>, IDictionary<K, V>, ISyncDict, IDi
 	{
 		if ( value is V )
 			return;
-		if ( value == null && !typeof( V ).IsValueType )
+		if ( value == null && ( !typeof( V ).IsValueType || Nullable.GetUnderlyingType( typeof( V ) ) != null ) )
 			return;
 		ThrowBadValue( value );
 	}
