@@ -777,7 +777,7 @@ namespace Solvario
    protected override void SetSource(Behave value)
    {
     // Without a source nothing can be inherited, so all inheritance is cleared first.
-    if(value == null) Inherits(BehaveInherit.None);
+    if(value == null) Inherit = BehaveInherit.None;
     base.SetSource(value);
    }
 

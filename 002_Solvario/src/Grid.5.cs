@@ -148,7 +148,7 @@ namespace Solvario {
             public void Inherits(StyleInherit flags, bool value) { Inherit = value ? Inherit | flags : Inherit & ~flags; }
             // Detaching the source first clears inheritance so that properties read their own
             // fields instead of a missing Source.
-            protected override void SetSource(StyleDef value) { if (value == null) Inherits(StyleInherit.None); base.SetSource(value); }
+            protected override void SetSource(StyleDef value) { if (value == null) Inherit = StyleInherit.None; base.SetSource(value); }
         }
         /// <summary>Hostitel rozbalovacího ovladače (private class DropDownHost).</summary>
         protected class DropDownHost: Form {
