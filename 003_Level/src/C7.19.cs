@@ -127,7 +127,7 @@ namespace Level {
 				output = new Analog (this) {from=float.NegativeInfinity,to=float.PositiveInfinity};
 			}
 			protected override void SetRoot (C7 root) {
-				if (root != null) select.Detach ();
+				if (this.root != null) select.Detach ();
 				base.SetRoot (root);
 				if (root == null) return;
 				select.Attach ();

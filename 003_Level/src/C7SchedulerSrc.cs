@@ -406,7 +406,7 @@ namespace Level
 			{
 				// The output reference is detached while the root changes and reattached after, so
 				// it resolves against the new root.
-				if (root != null) output.Detach();
+				if (this.root != null) output.Detach();
 				base.SetRoot(root);
 				if (root != null) output.Attach();
 			}

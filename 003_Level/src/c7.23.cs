@@ -538,7 +538,7 @@ public partial class C7 : Solvario.Notifying.WithDirtyFlag, IDeserializationCall
     /// </summary>
     protected override void SetRoot(C7 root)
     {
-      if (root != null) output.Detach();
+      if (this.root != null) output.Detach();
       base.SetRoot(root);
       if (root == null) return;
       output.Attach();
