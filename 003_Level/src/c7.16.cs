@@ -425,7 +425,7 @@ namespace Level
           if (value > 40000000) value = 40000000;
           // Keeps Inner <= Outer by pushing Outer out when Set reports a change. Outer's setter
           // pulls Inner in the same way, so the two never cross.
-          if (Set("Inner", ref inner, (uint)(value * 100)) && Inner > Outer)
+          if (Set("Inner", ref inner, (uint)Math.Round(value * 100)) && Inner > Outer)
             Outer = Inner;
         }
       }
@@ -440,7 +440,7 @@ namespace Level
           if (value < 0) value = -value;
           if (value > 40000000) value = 40000000;
           // The mirror of Inner's rule: shrinking Outer below Inner drags Inner down with it.
-          if (Set("Outer", ref outer, (uint)(value * 100)) && Inner > Outer)
+          if (Set("Outer", ref outer, (uint)Math.Round(value * 100)) && Inner > Outer)
             Inner = Outer;
         }
       }
