@@ -127,10 +127,10 @@ public partial class QuateRix {
                 sb.Append(", LIM: ");
                 // When neither the status nor the GSM block carries a data limit, 5242880 bytes (5
                 // × 1024 × 1024) is used. As an example, 1048576 bytes used against that default
-                // shows "1048576 ~ 20%". The percentage is computed in uint arithmetic, so it
+                // shows "1048576 ~ 20%". The percentage is computed in ulong arithmetic, so it
                 // truncates toward zero.
                 uint limit = status.glimit != 0u ? status.glimit : gsm.glimit != 0u ? gsm.glimit : 5242880u;
-                sb.AppendFormat("{0:D} ~ {1:D}%", (object)status.bytes, (object)(status.bytes * 100u / limit));
+                sb.AppendFormat("{0:D} ~ {1:D}%", (object)status.bytes, (object)((ulong)status.bytes * 100u / limit));
                 return sb.ToString();
             }
         }

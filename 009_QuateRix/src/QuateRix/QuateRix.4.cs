@@ -217,7 +217,7 @@ using System.ComponentModel;
                             // The limit falls back from the status value to the modem value and
                             // then to 5242880 bytes; for example 1048576 bytes used against that
                             // default prints 20%.
-                            state.Add("{0:D} ~ {1:D}%", sta.bytes, sta.bytes * 100u / (sta.glimit != 0 ? sta.glimit : gsm != null && gsm.glimit != 0 ? gsm.glimit : 5242880u));
+                            state.Add("{0:D} ~ {1:D}%", sta.bytes, (ulong)sta.bytes * 100u / (sta.glimit != 0 ? sta.glimit : gsm != null && gsm.glimit != 0 ? gsm.glimit : 5242880u));
 
                             if (gsm != null)
                             {
