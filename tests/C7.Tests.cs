@@ -2,6 +2,7 @@
 // blocks, the embedded UNI templates, and a few rules they rest on.
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Xml;
 using Level;
@@ -38,6 +39,7 @@ public class C7Tests
 		var fm = new C7.FlowMeter { Name = "flow" }; c.Timers.Add(fm); fm.Input = 3; fm.Target = fv;
 		var sr = new C7.SunRise { Name = "sun" }; c.Timers.Add(sr); sr.Latitude = 49.5; sr.OutputGroup = 7; sr.OnRise = b;
 		var am = new C7.AinMon { Name = "mon" }; c.Monitors.Add(am); am.Source = fv;
+		c.Timers.Add(new C7.Timer(C7.Timer.MODE.Precise) { Name = "tprec", Period = 0.29 }); // 29 hundredths, not 28
 		return c;
 	}
 
@@ -79,6 +81,19 @@ public class C7Tests
 		var file = new MemoryStream(); c.Write(file); file.Position = 0;
 		var d = new C7(file);
 		Assert.Same(d.Ains[d.Ains.Count - 1], ((C7.AinMon)d.Monitors[0]).Source);
+	}
+
+	[Fact]
+	public void UnitTypeSwitchKeepsTheOutputs()
+	{
+		var c = new C7();
+		c.Extended.VtHwOut2 = true; // the second output is the HW out2, not the buzzer
+		var names = string.Join(",", c.InOuts.Select(x => x.Name));
+		c.UnitType = UT.AKL96; c.UnitType = UT.SD4;
+		Assert.Equal(names, string.Join(",", c.InOuts.Select(x => x.Name)));
+		c.UnitType = UT.AKL96; c.UnitType = UT.ExpF;
+		Assert.Equal(12, c.InOuts.Count);
+		Assert.Equal("out2", c.InOuts[7].Name);
 	}
 
 	[Fact]

@@ -51,6 +51,35 @@ public class SolvarioTests
 		Assert.Throws<ArgumentOutOfRangeException>(() => list.Last(2, 5, 1));
 	}
 
+	[Fact]
+	public void BlockingQueueDisposeWakesEveryWaiter()
+	{
+		var q = new BlockingQueue<int>();
+		var got = new Exception[3];
+		var ts = new Thread[3];
+		for (int i = 0; i < ts.Length; i++)
+		{
+			int k = i;
+			ts[k] = new Thread(() => { try { q.Pop(); } catch (Exception e) { got[k] = e; } }) { IsBackground = true };
+			ts[k].Start();
+		}
+		Thread.Sleep(300);
+		q.Dispose();
+		foreach (var t in ts) Assert.True(t.Join(5000), "a waiter still blocks");
+		Assert.All(got, e => Assert.IsType<ObjectDisposedException>(e));
+	}
+
+	[Fact]
+	public void ArrCopyClipsANegativeIndexOnEitherSide()
+	{
+		var dst = new byte[4];
+		ARR.copy(new byte[] { 1, 2, 3, 4, 5 }, 0, dst, -2, 5);
+		Assert.Equal(new byte[] { 3, 4, 5, 0 }, dst);
+		var win = new byte[] { 9, 9, 9, 9, 9 };
+		unsafe { fixed (byte* p = win) ARR.copy(new byte[] { 7, 8, 9 }, -2, p, 5); }
+		Assert.Equal(new byte[] { 0, 0, 7, 8, 9 }, win);
+	}
+
 	static void Pump(int ms)
 	{
 		for (var end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(10)) Application.DoEvents();

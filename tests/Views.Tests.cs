@@ -63,6 +63,29 @@ public class ViewsTests
 		Assert.Empty(nodes[2].Nodes.Cast<TreeNode>());
 	}
 
+	/// <summary>A report transfer of n key records starting at record number first (offsets count in record sizes).</summary>
+	static ReportBulk Bulk(int first, int n)
+	{
+		var ms = new MemoryStream();
+		for (int i = first; i < first + n; i++) { var r = Key(i, 0); r.Build(); if (i == first) ms.bigu((uint)(first * r.data.Length)); ms.Write(r.data, 0, r.data.Length); }
+		var bulk = new ReportBulk();
+		bulk.Parse(ms.ToArray());
+		return bulk;
+	}
+
+	[Fact]
+	public void ReportBufferChunkOverSeveralGapsKeepsTheRecordsAroundIt()
+	{
+		var buf = new ReportView.Buffer(42);
+		buf.Add(Bulk(0, 10), null); buf.Add(Bulk(100, 10), null);
+		buf.Add(Bulk(20, 10), null); buf.Add(Bulk(40, 10), null); buf.Add(Bulk(60, 10), null);
+		// records 25-64 span the three blocks between the bottom and the top: 20-29 and 65-69 stay too
+		buf.Add(Bulk(25, 40), null);
+		var mid = buf.Cast<ReportBuffer.Bulk>().Single(b => b.off > buf.OldStart && b.off < buf.TopStart);
+		Assert.Equal(50, mid.rc.Length);
+		Assert.Equal(70u, buf.TotalSize / (uint)mid.rc[0].data.Length);
+	}
+
 	[Fact]
 	public void PacketViewListsSentAndReceivedPackets()
 	{
