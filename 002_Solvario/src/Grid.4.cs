@@ -571,7 +571,7 @@ namespace Solvario
     var child = this.selected;
     var par = child.Parent;
     int thick = style.NavLineWidth;
-    Pen pen = new Pen(style.NavLineColor, thick);
+    using(Pen pen = new Pen(style.NavLineColor, thick))
     while(par != null && par != root)
     {
      float fx = margin + par.Level * indent + y + (indent - thick + 1) / 2;
@@ -777,7 +777,7 @@ namespace Solvario
    protected override void SetSource(Behave value)
    {
     // Without a source nothing can be inherited, so all inheritance is cleared first.
-    if(value == null) Inherits(BehaveInherit.None);
+    if(value == null) Inherit = BehaveInherit.None;
     base.SetSource(value);
    }
 
