@@ -1,4 +1,4 @@
-// Tests of the C7 unit configuration (003_Level) through the project's own code: the unit image
+// Tests of the C7 unit configuration (Level) through the project's own code: the unit image
 // blocks, the embedded UNI templates, and a few rules they rest on.
 using System;
 using System.IO;

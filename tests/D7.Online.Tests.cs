@@ -1,4 +1,4 @@
-// Tests of D7.exe (006_Level) against the stand-in unit (stubs/LevelUnit) on 127.0.0.1, which holds a configuration
+// Tests of D7.exe (D7) against the stand-in unit (stubs/LevelUnit) on 127.0.0.1, which holds a configuration
 // with a time switch, a display configuration and an analog schedule: the App connects over TCP (a click on the
 // connection in its list) and shows the display, a button sends its command, the time switch and the analog schedule
 // are read, changed and written back. Needs a display (xvfb).

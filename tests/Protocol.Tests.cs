@@ -1,4 +1,4 @@
-// Tests of the unit protocol (011_Level) through the project's own code: stream framing between a host
+// Tests of the unit protocol (Level) through the project's own code: stream framing between a host
 // link and the unit side, and GPX export.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Tests of QuateRix.exe (009_QuateRix) through its own classes: the IDE window is built once (needs a
+// Tests of QuateRix.exe (QuateRix) through its own classes: the IDE window is built once (needs a
 // display, xvfb), items are added from its menu, its configuration bars save and reopen their files,
 // and its settings file keeps the language and mode from its close to its next start.
 using System;

@@ -1,4 +1,4 @@
-// Tests of QuateRix.exe (009_QuateRix) transfers with a unit, through its own bars and menus against the
+// Tests of QuateRix.exe (QuateRix) transfers with a unit, through its own bars and menus against the
 // stand-in unit (stubs/LevelUnit) over TCP: the configuration, the display configuration and the internal
 // configuration written and read back, reports downloaded, exported, imported and deleted, F5 and
 // Shift+F5. Needs a display (xvfb).

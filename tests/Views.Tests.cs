@@ -1,4 +1,4 @@
-// Tests of the views in Level.dll (008_Level): the report tree and the packet list. Records are built and
+// Tests of the views in Level.dll: the report tree and the packet list. Records are built and
 // parsed by Record as the unit sends them; packets come from a real exchange with the stand-in unit
 // (stubs/LevelUnit). Needs a display (xvfb).
 using System;

@@ -117,6 +117,6 @@ namespace GMap.NET.WindowsForms.Markers
 
 namespace GMap.NET.WindowsForms.ToolTips
 {
-   // 009_QuateRix only imports this namespace (no tooltip is used), so it holds just the type name.
+   // QuateRix only imports this namespace (no tooltip is used), so it holds just the type name.
    public class GMapToolTip {}
 }
