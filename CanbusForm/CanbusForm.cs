@@ -634,7 +634,7 @@ namespace Level
                 // While the slider looks at an earlier moment, new frames go into the buffers but
                 // the row texts are not overwritten. The rows keep showing the selected point in
                 // time.
-                bool efffast = add && tbTime.Value < tmax;
+                bool viewingPast = add && tbTime.Value < tmax;
                 foreach (var it in mylist)
                 {
                     foreach (var itm in it)
@@ -723,7 +723,7 @@ namespace Level
                         // From here on the code only refreshes the row's visible texts and the
                         // decoded line. Everything above must already have run so the history
                         // stays complete.
-                        if (efffast) continue;
+                        if (viewingPast) continue;
                         hi = itm.hi;
                         lo = itm.lo;
                         dta = itm.dta;

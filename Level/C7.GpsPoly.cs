@@ -259,22 +259,22 @@ namespace Level
 						GpsPoly other= result.paired;
 						C7 root = poly.Root;
 						LogicInput logic = poly.logic;
-						GpsPoly organa = poly.paired;
+						GpsPoly partner = poly.paired;
 						// A polygon with no logic input gets one that ORs it with its pair.
 						if (logic==null)
 						{	logic = new LogicInput();
 							root.InOuts.Add(logic);
 							logic.Source1.Gps = poly;
-							logic.Source2.Gps = organa;
+							logic.Source2.Gps = partner;
 							logic.Type = LogicInput.O.Or;
 						}
 						// The result was split. An existing partner is overwritten in place.
 						// Otherwise the new half is registered, paired both ways and joined to the
 						// logic input.
 						if (other!=null)
-						{	if (organa!=null)
+						{	if (partner!=null)
 							{	poly.copyFrom(result);
-								organa.copyFrom(other);
+								partner.copyFrom(other);
 							}
 							else
 							{	root.Gps.Add(other);

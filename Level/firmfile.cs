@@ -271,11 +271,11 @@ namespace Level
 
         for (;;)
         {
-          var bloem = ARR.getw (data, offset + 0);
-          if (bloem == 0)
+          var startHi = ARR.getw (data, offset + 0);
+          if (startHi == 0)
             break;
 
-          list.Add (((uint) bloem << 8) | ARR.getw (data, offset + 2));
+          list.Add (((uint) startHi << 8) | ARR.getw (data, offset + 2));
           list.Add (((uint) ARR.getw (data, offset + 4) << 8) | ARR.getw (data, offset + 6));
           offset += 8;
         }

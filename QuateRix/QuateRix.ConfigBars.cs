@@ -137,7 +137,7 @@ partial class QuateRix {
         internal abstract EventHandler GetReadHandler(Unit unit);
         internal int writeCount;
         internal bool writeOk;
-        internal abstract bool PrepareRead(object sener, EventArgs e);
+        internal abstract bool PrepareRead(object sender, EventArgs e);
         internal abstract bool PrepareWrite(object sender, EventArgs e);
         internal readonly Scheduler.Signal enableWrite, enableRead;
         internal double resched = 30.0;

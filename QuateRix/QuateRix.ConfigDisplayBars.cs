@@ -497,7 +497,7 @@ internal override EventHandler GetWriteHandler(Unit unit)
     return eh;
 }
 
-internal override bool PrepareRead(object sener, EventArgs e)
+internal override bool PrepareRead(object sender, EventArgs e)
 {
     token = EVTBAR.push(2, Lang.cz?
 	    "Načítám konfiguraci...":
@@ -813,7 +813,7 @@ internal override EventHandler GetReadHandler(Unit unit)
     return new EventHandler(unit.xfr);
 }
 
-internal override bool PrepareRead(object sener, EventArgs e)
+internal override bool PrepareRead(object sender, EventArgs e)
 {
     token = EVTBAR.push(2, Lang.cz?
 	    "Načítám konfiguraci zobrazení...":

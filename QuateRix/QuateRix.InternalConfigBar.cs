@@ -466,7 +466,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
             catch (Exception x) { EVTBAR.push(-1, cz ? "Chyba parsování interní konfigurace: {0}" : "Error while parsing Internal Configuration: {0}", x); }
         }
 
-        internal override bool PrepareRead(Object sener, EventArgs e)
+        internal override bool PrepareRead(Object sender, EventArgs e)
         {
             EVTBAR.push(2, cz ? "Načítám interní konfiguraci..." : "Reading internal configuration...");
             return true;

@@ -101,22 +101,22 @@ partial class QuateRix
 				return;
 
 			bool dev = root is DeviceList;
-			bool doit = false;
-			bool banana = false;
+			bool hasExpanders = false;
+			bool hasDallas = false;
 
 			foreach (DlsBtn b in DallasButtons)
 			{
 				bool ex = false;
 				if (b.type == typeof(IoExpander))
 				{
-					doit = true;
+					hasExpanders = true;
 
 					foreach (InOut device in C7BAR.it.InOuts)
 						if (device is IoExpander && ((IoExpander)device).Address == b.addr) { ex = true; break; }
 				}
 				else
 				{
-					banana = true;
+					hasDallas = true;
 
 					foreach (Device device in C7BAR.it.Devices)
 						if (device is Dallas && ((Dallas)device).Address == b.addr) { ex = true; break; }
@@ -149,7 +149,7 @@ partial class QuateRix
 			// When both IO expanders and other devices are listed, the block below rotates the
 			// list so the group that matches the current view comes first: IO expanders when a
 			// DeviceList is the root, the rest otherwise.
-			if (doit && banana && DallasButtons[0].type == typeof(IoExpander) == dev)
+			if (hasExpanders && hasDallas && DallasButtons[0].type == typeof(IoExpander) == dev)
 			{
 				int index = Items.IndexOf(SearchDallasButton) + 1;
 				// Each pass moves the first button to the end, so the loop rotates until the first

@@ -250,7 +250,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
             // EndOffset lies before it.
             regular = (uint)Math.Max(begin, rb.TopStart) - begin;
             load = (uint)Math.Max(begin, rb.EndOffset) - begin;
-            var struseful = i as MemoryState; if (struseful != null) RSpace = struseful.ReportSpace;
+            var mem = i as MemoryState; if (mem != null) RSpace = mem.ReportSpace;
          }
          Progress.Update(load - regular, downKB , total, RSpace, count);
       }

@@ -114,12 +114,12 @@ public partial class QuateRix : Solvario.FireForm, Solvario.ILangAware, System.W
             }
           }
 #line 86 "QuateRix.cs"
-          bool enterTheWorld = addinn || addsib;
+          bool canAdd = addinn || addsib;
 #line 87 "QuateRix.cs"
           // The walk stops at the first level with something to offer. It also stops at a
           // top-level device or IO list, even when that list offers nothing, so the device search
           // buttons can still be shown.
-          if (canDelete || movable || enterTheWorld || (prow == null && (parent is Level.C7.DeviceList || parent is Level.C7.IOList))) {
+          if (canDelete || movable || canAdd || (prow == null && (parent is Level.C7.DeviceList || parent is Level.C7.IOList))) {
 #line 93 "QuateRix.cs"
             break;
           }
