@@ -14,8 +14,8 @@ using static System.Drawing.StringAlignment;
 using DI = System.Drawing.Imaging;
 using GP = System.Drawing.Drawing2D.GraphicsPath;
 using LB = System.Drawing.Drawing2D.LinearGradientBrush;
-using W32 = System.Windows.Forms;
-using W64 = System.Drawing;
+using WF = System.Windows.Forms;
+using Drawing = System.Drawing;
 
 
 public static class Draw
@@ -24,11 +24,11 @@ public static class Draw
     /// <param name="g">Graphics to check is the smoothing on or not</param>
     /// <param name="r">radius to reduce</param>
     /// <returns>fixed radius</returns> 
-    public static float ReduceRadius( W64.Graphics g, float r )
+    public static float ReduceRadius( Drawing.Graphics g, float r )
     {
         // Without anti-aliasing the radius is cut by 2.25 px, otherwise by 1.25 px. The result is
         // clamped at 0, so a radius of 2 with no smoothing gives 0.
-        return Max( 0, ( g.SmoothingMode == W64.Drawing2D.SmoothingMode.Default || g.SmoothingMode == W64.Drawing2D.SmoothingMode.None ) ? r - 2.25f : r - 1.25f );
+        return Max( 0, ( g.SmoothingMode == Drawing.Drawing2D.SmoothingMode.Default || g.SmoothingMode == Drawing.Drawing2D.SmoothingMode.None ) ? r - 2.25f : r - 1.25f );
     }
 
     /// <summary>
@@ -38,7 +38,7 @@ public static class Draw
     /// <param name="r">radius to reduce</param>
     /// <param name="rc">rectangle to shrink of 1 px</param>
     /// <returns>fixed radius</returns> 
-    public static float ReduceRadius( W64.Graphics g, float r, ref W64.Rectangle rc )
+    public static float ReduceRadius( Drawing.Graphics g, float r, ref Drawing.Rectangle rc )
     {
         // This shrinks the rectangle by one pixel on every side, so the inner border sits just
         // inside the outer one.
@@ -49,24 +49,24 @@ public static class Draw
     /// <summary>Convert Rectangle to RectangleF</summary>
     /// <param name="rc"></param>
     /// <returns></returns>
-    public static W64.RectangleF ToF( this W64.Rectangle rc )
+    public static Drawing.RectangleF ToF( this Drawing.Rectangle rc )
     {
-        return new W64.RectangleF( rc.Left, rc.Top, rc.Width, rc.Height );
+        return new Drawing.RectangleF( rc.Left, rc.Top, rc.Width, rc.Height );
     }
 
     /// <summary>Inflate the border to fill the 2px uncovered bottom and right line</summary>
     /// <remarks>To calculate this the Draw.mX/mY/mW/mH fileds are used so it can be changed if needed</remarks>
     /// <param name="rc"></param>
     /// <returns></returns>
-    public static W64.RectangleF ToM( this W64.Rectangle rc )
+    public static Drawing.RectangleF ToM( this Drawing.Rectangle rc )
     {
-        return new W64.RectangleF( rc.Left - mX, rc.Top - mY, rc.Width - mW, rc.Height - mH );
+        return new Drawing.RectangleF( rc.Left - mX, rc.Top - mY, rc.Width - mW, rc.Height - mH );
     }
 
     /// <summary>Check if the graphic object have smoothing</summary>
     /// <param name="g"></param>
     /// <returns></returns>
-    public static bool Smooth( this W64.Graphics g )
+    public static bool Smooth( this Drawing.Graphics g )
     {
         var m = g.SmoothingMode;
         return m == AntiAlias || m == HighQuality;
@@ -76,9 +76,9 @@ public static class Draw
     /// <param name="g">Graphic to affect</param>
     /// <param name="value">On / Off</param>
     /// <returns></returns>
-    public static W64.Graphics Smooth( this W64.Graphics g, bool value )
+    public static Drawing.Graphics Smooth( this Drawing.Graphics g, bool value )
     {
-        g.SmoothingMode = value ? AntiAlias : W64.Drawing2D.SmoothingMode.None;
+        g.SmoothingMode = value ? AntiAlias : Drawing.Drawing2D.SmoothingMode.None;
         return g;
     }
 
@@ -86,57 +86,57 @@ public static class Draw
     /// <param name="c">ARGB color</param>
     /// <param name="percOfDarkDark">darker percent</param>
     /// <returns>Darkeded color</returns>
-    public static W64.Color Dark( this W64.Color c, float percOfDarkDark )
+    public static Drawing.Color Dark( this Drawing.Color c, float percOfDarkDark )
     {
-        return W32.ControlPaint.Dark( c, percOfDarkDark );
+        return WF.ControlPaint.Dark( c, percOfDarkDark );
     }
 
     /// <summary>Get a lighter color like ControlPaint.Light</summary>
     /// <param name="c">ARGB color</param>
     /// <param name="percOfLightLight">lighter percent</param>
     /// <returns>Lighteded color</returns>
-    public static W64.Color Light( this W64.Color c, float percOfLightLight )
+    public static Drawing.Color Light( this Drawing.Color c, float percOfLightLight )
     {
-        return W32.ControlPaint.Light( c, percOfLightLight );
+        return WF.ControlPaint.Light( c, percOfLightLight );
     }
 
     /// <summary>Get a darker color like ControlPaint.Dark</summary>
     /// <param name="c">ARGB color</param>
     /// <returns>Darkeded color</returns>
-    public static W64.Color Dark( this W64.Color c )
+    public static Drawing.Color Dark( this Drawing.Color c )
     {
-        return W32.ControlPaint.Dark( c );
+        return WF.ControlPaint.Dark( c );
     }
 
     /// <summary>Get a lighter color like ControlPaint.Light</summary>
     /// <param name="c">ARGB color</param>
     /// <returns>Lighteded color</returns>
-    public static W64.Color Light( this W64.Color c )
+    public static Drawing.Color Light( this Drawing.Color c )
     {
-        return W32.ControlPaint.Light( c );
+        return WF.ControlPaint.Light( c );
     }
 
     /// <summary>Get a darker color like ControlPaint.DarkDark</summary>
     /// <param name="c">ARGB color</param>
     /// <returns>Super Darkeded color</returns>
-    public static W64.Color Darker( this W64.Color c )
+    public static Drawing.Color Darker( this Drawing.Color c )
     {
-        return W32.ControlPaint.DarkDark( c );
+        return WF.ControlPaint.DarkDark( c );
     }
 
     /// <summary>Get a lighter color like ControlPaint.LightLigth</summary>
     /// <param name="c">ARGB color</param>
     /// <returns>Super ligthted color</returns>
-    public static W64.Color Lighter( this W64.Color c )
+    public static Drawing.Color Lighter( this Drawing.Color c )
     {
-        return W32.ControlPaint.LightLight( c );
+        return WF.ControlPaint.LightLight( c );
     }
 
     /// <summary>Get a darker color like ControlPaint.DarkDark</summary>
     /// <param name="c">ARGB color</param>
     /// <param name="percent">lighter percent 0-100</param>
     /// <returns>Darkeded color</returns>
-    public static W64.Color Darker( this W64.Color c, int percent )
+    public static Drawing.Color Darker( this Drawing.Color c, int percent )
     {
         // percent scales each channel toward 0. With 30, each channel is kept at 70%, so R = 200
         // becomes 140. Values of 100 or more give black, negatives lighten, and alpha is kept.
@@ -147,14 +147,14 @@ public static class Draw
         percent = 100 - percent;
         if( percent <= 0 )
             return Black;
-        return W64.Color.FromArgb( c.A, c.R * percent / 100, c.G * percent / 100, c.B * percent / 100 );
+        return Drawing.Color.FromArgb( c.A, c.R * percent / 100, c.G * percent / 100, c.B * percent / 100 );
     }
 
     /// <summary>Get a lighter color like ControlPaint.LightLigth</summary>
     /// <param name="c">ARGB color</param>
     /// <param name="percent">lighter percent 0-100</param>
     /// <returns>Super ligthted color</returns>
-    public static W64.Color Lighter( this W64.Color c, int percent )
+    public static Drawing.Color Lighter( this Drawing.Color c, int percent )
     {
         if( percent == 0 )
             return c;
@@ -166,7 +166,7 @@ public static class Draw
         percent = 100 - percent;
         if( percent <= 0 )
             return White;
-        return W64.Color.FromArgb(
+        return Drawing.Color.FromArgb(
             c.A,
             Min( 255, ( c.R * percent + light ) / 100 ),
             Min( 255, ( c.G * percent + light ) / 100 ),
@@ -177,9 +177,9 @@ public static class Draw
     /// <summary>Get a brush with a solid color</summary>
     /// <param name="c">ARGB color</param>
     /// <returns>Solid color brush</returns>
-    public static W64.SolidBrush ToBrush( this W64.Color c )
+    public static Drawing.SolidBrush ToBrush( this Drawing.Color c )
     {
-        return new W64.SolidBrush( c );
+        return new Drawing.SolidBrush( c );
     }
 
     /// <summary>Get a brush with a gradient of color</summary>
@@ -187,7 +187,7 @@ public static class Draw
     /// <param name="to">ARGB color</param>
     /// <param name="rc">Area size</param>
     /// <returns>Gradient color brush</returns> 
-    public static LB ToBrush( this W64.Color from, W64.Color to, W64.Rectangle rc )
+    public static LB ToBrush( this Drawing.Color from, Drawing.Color to, Drawing.Rectangle rc )
     {
         return new LB( rc, from, to, Vertical );
     }
@@ -198,7 +198,7 @@ public static class Draw
     /// <param name="rc">Area size</param>
     /// <param name="mode">LinearGradientMode collor span</param>
     /// <returns>Gradient color brush</returns> 
-    public static LB ToBrush( this W64.Color from, W64.Color to, W64.Rectangle rc, W64.Drawing2D.LinearGradientMode mode )
+    public static LB ToBrush( this Drawing.Color from, Drawing.Color to, Drawing.Rectangle rc, Drawing.Drawing2D.LinearGradientMode mode )
     {
         return new LB( rc, from, to, mode );
     }
@@ -218,9 +218,9 @@ public static class Draw
     /// <param name="grad">gradient color level</param>
     /// <param name="rc">rect to work with</param>
     /// <returns>A new color brush to use</returns>
-    public static W64.Brush ToBrush( this W64.Color c, int grad, W64.Rectangle rc )
+    public static Drawing.Brush ToBrush( this Drawing.Color c, int grad, Drawing.Rectangle rc )
     {
-        return ToBrush( c, grad, rc, W64.Drawing2D.LinearGradientMode.Vertical );
+        return ToBrush( c, grad, rc, Drawing.Drawing2D.LinearGradientMode.Vertical );
     }
 
     /// <summary>Allow to create ligther and/or gradient shades of color</summary>
@@ -239,13 +239,13 @@ public static class Draw
     /// <param name="rc">rect to work with</param>
     /// <param name="mode">accept nevative and positive gradient color for LinearGradientMode.Vertival and the otherside</param>
     /// <returns>A new color brush to use</returns>
-    public static W64.Brush ToBrush( this W64.Color c, int grad, W64.Rectangle rc, W64.Drawing2D.LinearGradientMode mode )
+    public static Drawing.Brush ToBrush( this Drawing.Color c, int grad, Drawing.Rectangle rc, Drawing.Drawing2D.LinearGradientMode mode )
     {
         // grad 0 gives a solid brush. A magnitude above 400 also falls back to solid. The sign is
         // kept in grad, so negative values reverse the direction of each gradient.
         if( grad == 0 )
         {
-            return new W64.SolidBrush( c );
+            return new Drawing.SolidBrush( c );
         }
 
         int gn = grad;
@@ -265,10 +265,10 @@ public static class Draw
         {
             //From Dark to Dark and Back to Normal →Normal->Dark↓Dark→Normal
             grad -= m * 100; //grad =  Abs(grad) - 100
-            W64.Color a = c.Lighter( grad );
-            W64.Color b = c.Darker( grad );
+            Drawing.Color a = c.Lighter( grad );
+            Drawing.Color b = c.Darker( grad );
             var brush = new LB( rc, a, b, mode );
-            W64.Drawing2D.ColorBlend cb = new W64.Drawing2D.ColorBlend( );
+            Drawing.Drawing2D.ColorBlend cb = new Drawing.Drawing2D.ColorBlend( );
             // The three stops put the base colour c in the middle, at position 0.5, between the
             // two shaded ends.
             cb.Positions = blendPositions;
@@ -286,17 +286,17 @@ public static class Draw
         {
             //From Ligth to Ligth and Back to Normal →Normal->Ligth↑Ligth→Normal
             float p = ( grad - m * 300 ) * 0.01f;
-            W64.Color a = c.Light( p );
-            W64.Color b = c.Dark( p );
+            Drawing.Color a = c.Light( p );
+            Drawing.Color b = c.Dark( p );
             var brush = new LB( rc, a, b, mode );
-            W64.Drawing2D.ColorBlend cb = new W64.Drawing2D.ColorBlend( );
+            Drawing.Drawing2D.ColorBlend cb = new Drawing.Drawing2D.ColorBlend( );
             cb.Positions = blendPositions;
             cb.Colors = new[] { a, c, b };
             brush.InterpolationColors = cb;
             return brush;
         }
         // unknow return solid
-        return new W64.SolidBrush( c );
+        return new Drawing.SolidBrush( c );
     }
 
     #region DrawRoundRect(g, b, c, rc, r)
@@ -308,7 +308,7 @@ public static class Draw
     /// <param name="c">Color of the border</param>
     /// <param name="r">radius of the round corners</param>
     /// <returns></returns>
-    public static W64.Graphics RoundRect( this W64.Graphics g,  W64.Rectangle rc, Border b, W64.Color c, float r )
+    public static Drawing.Graphics RoundRect( this Drawing.Graphics g,  Drawing.Rectangle rc, Border b, Drawing.Color c, float r )
     {
         // Transparent, zero-width or zero-height borders draw nothing. The couple border kinds
         // (BoldLt and later) and None fall through to default and draw nothing.
@@ -352,7 +352,7 @@ public static class Draw
     /// <param name="ic">Color of the border</param>
     /// <param name="r">radius of the round corners</param>
     /// <returns></returns>
-    public static W64.Graphics RoundRect( this W64.Graphics g, W64.Rectangle rc, Border ob, W64.Color oc, Border ib, W64.Color ic, float r )
+    public static Drawing.Graphics RoundRect( this Drawing.Graphics g, Drawing.Rectangle rc, Border ob, Drawing.Color oc, Border ib, Drawing.Color ic, float r )
     {
         if( ob != Border.None )
         {
@@ -372,10 +372,10 @@ public static class Draw
     /// <param name="r">radius of the round corners</param>
     /// <param name="bg">Background/filling color (if not Transparent)</param>
     /// <returns></returns>
-    public static W64.Graphics RoundRect( this W64.Graphics g, W64.Rectangle rc, Border b, W64.Color c, float r, W64.Color bg )
+    public static Drawing.Graphics RoundRect( this Drawing.Graphics g, Drawing.Rectangle rc, Border b, Drawing.Color c, float r, Drawing.Color bg )
     {
         if( bg != Transparent )
-            using( var br = new W64.SolidBrush( bg ) )
+            using( var br = new Drawing.SolidBrush( bg ) )
                 g.FillRoundRect( br, rc, r );
         return g.RoundRect( rc, b, c, r );
     }
@@ -390,10 +390,10 @@ public static class Draw
     /// <param name="r">radius of the round corners</param>
     /// <param name="bg">Background/filling color (if not Transparent)</param>
     /// <returns></returns>
-    public static W64.Graphics RoundRect( this W64.Graphics g, W64.Rectangle rc, Border ob, W64.Color oc, Border ib, W64.Color ic, float r, W64.Color bg )
+    public static Drawing.Graphics RoundRect( this Drawing.Graphics g, Drawing.Rectangle rc, Border ob, Drawing.Color oc, Border ib, Drawing.Color ic, float r, Drawing.Color bg )
     {
         if( bg != Transparent )
-            using( var br = new W64.SolidBrush( bg ) )
+            using( var br = new Drawing.SolidBrush( bg ) )
                 g.FillRoundRect( br, rc, r );
         return g.RoundRect( rc, ob, oc, ib, ic, r );
     }
@@ -408,14 +408,14 @@ public static class Draw
     /// <param name="r">radius of the round corners</param>
     /// <param name="bg">Background/filling color (if not Transparent)</param>
     /// <returns></returns>
-    public static W64.Graphics RoundRect( this W64.Graphics g, W64.Rectangle rc, Border ob, W64.Color oc, Border ib, W64.Color ic, float r, W64.Color bg, int grad, int gradex )
+    public static Drawing.Graphics RoundRect( this Drawing.Graphics g, Drawing.Rectangle rc, Border ob, Drawing.Color oc, Border ib, Drawing.Color ic, float r, Drawing.Color bg, int grad, int gradex )
     {
         if( bg != Transparent )
             g.FillRoundRect( bg, rc, r, grad, gradex );
         return g.RoundRect( rc, ob, oc, ib, ic, r );
     }
 
-    public static W64.Graphics FillRoundRect( this W64.Graphics g, W64.Color c, W64.Rectangle r, float a )
+    public static Drawing.Graphics FillRoundRect( this Drawing.Graphics g, Drawing.Color c, Drawing.Rectangle r, float a )
     {
         if( r.Width <= 0 || r.Height <= 0 ) return g;
         // Without smoothing, GDI+ fills end one pixel short of the right and bottom edges of a
@@ -427,12 +427,12 @@ public static class Draw
         }
         gp.Reset( );
         gp.RoundRect( r.Left, r.Top, r.Width, r.Height, a );
-        using( var br = new W64.SolidBrush( c ) )
+        using( var br = new Drawing.SolidBrush( c ) )
             g.FillPath( br, gp );
         return g;
     }
 
-    public static W64.Graphics FillRoundRect( this W64.Graphics g, W64.Brush b, W64.Rectangle r, float a )
+    public static Drawing.Graphics FillRoundRect( this Drawing.Graphics g, Drawing.Brush b, Drawing.Rectangle r, float a )
     {
         if( r.Width <= 0 || r.Height <= 0 ) return g;
         if( !g.Smooth( ) )
@@ -446,7 +446,7 @@ public static class Draw
         return g;
     }
 
-    public static W64.Graphics FillRoundRect( this W64.Graphics g, W64.Color c, W64.Rectangle r, float a, int grad, int gradex )
+    public static Drawing.Graphics FillRoundRect( this Drawing.Graphics g, Drawing.Color c, Drawing.Rectangle r, float a, int grad, int gradex )
     {
         // Zero size
         if( r.Width <= 0 || r.Height <= 0 ) return g;
@@ -467,7 +467,7 @@ public static class Draw
         if( !g.Smooth( ) ) r.Height--;
         // The top band gets the lower half of an odd height and the bottom band the upper half. A
         // height of 11 splits into 5 and 6.
-        var rctop = new W64.Rectangle( r.X, r.Y, r.Width, r.Height >> 1 );
+        var rctop = new Drawing.Rectangle( r.X, r.Y, r.Width, r.Height >> 1 );
         // A negative gradex selects the diagonal style, in which the lower band runs in reverse
         // order. A negative grad flips gradex so both ends shade the same way.
         var diag = gradex < 0;
@@ -477,24 +477,24 @@ public static class Draw
         // The brush rectangle is grown past the clip band so the gradient ends do not show a seam
         // at the band edge.
         rctop.Inflate( 1, 1 ); // Make a 2 px down overlap to make magic
-        using( var brt = new W64.Drawing2D.LinearGradientBrush( rctop, c.Lighter( grad ), c.Lighter( gradex ), W64.Drawing2D.LinearGradientMode.Vertical ) )
+        using( var brt = new Drawing.Drawing2D.LinearGradientBrush( rctop, c.Lighter( grad ), c.Lighter( gradex ), Drawing.Drawing2D.LinearGradientMode.Vertical ) )
             g.FillPath( brt, gp );
         // The clip is restored after each band. Otherwise the lower band would be intersected with
         // the upper one and draw nothing.
         g.Clip = oldclip;
 
         // Lower part
-        var rcbot = new W64.Rectangle( r.X, r.Y + (r.Height >> 1), r.Width, ( r.Height + 1 ) >> 1 );
+        var rcbot = new Drawing.Rectangle( r.X, r.Y + (r.Height >> 1), r.Width, ( r.Height + 1 ) >> 1 );
         g.SetClip( rcbot, Intersect );
         rcbot.Inflate( 1, 1 ); // Make a 2 px down overlap to make magic
-        using( var brb = new W64.Drawing2D.LinearGradientBrush( rcbot, c.Darker( diag ? grad : gradex ), c.Darker( diag ? gradex : grad ), W64.Drawing2D.LinearGradientMode.Vertical ) )
+        using( var brb = new Drawing.Drawing2D.LinearGradientBrush( rcbot, c.Darker( diag ? grad : gradex ), c.Darker( diag ? gradex : grad ), Drawing.Drawing2D.LinearGradientMode.Vertical ) )
             g.FillPath( brb, gp );
         // Reset clip
         g.Clip = oldclip;
         return g;
     }
 
-    public static W64.Graphics DrawRoundRect( this W64.Graphics g, W64.Pen p, W64.Rectangle r, float a )
+    public static Drawing.Graphics DrawRoundRect( this Drawing.Graphics g, Drawing.Pen p, Drawing.Rectangle r, float a )
     {
         gp.Reset( );
         gp.RoundRect( r.Left, r.Top, r.Width, r.Height, a );
@@ -502,25 +502,25 @@ public static class Draw
         return g;
     }
 
-    public static W64.Graphics DrawRoundRect( this W64.Graphics g, W64.Color c, W64.Rectangle r, float a )
+    public static Drawing.Graphics DrawRoundRect( this Drawing.Graphics g, Drawing.Color c, Drawing.Rectangle r, float a )
     {
         gp.Reset( );
         gp.RoundRect( r.Left, r.Top, r.Width, r.Height, a );
-        using( W64.Pen p = new W64.Pen( c ) )
+        using( Drawing.Pen p = new Drawing.Pen( c ) )
             g.DrawPath( p, gp );
         return g;
     }
 
-    public static W64.Graphics DrawRoundRect( this W64.Graphics g, W64.Color c, W64.Rectangle r, float a, float t )
+    public static Drawing.Graphics DrawRoundRect( this Drawing.Graphics g, Drawing.Color c, Drawing.Rectangle r, float a, float t )
     {
         gp.Reset( );
         gp.RoundRect( r.Left, r.Top, r.Width, r.Height, a );
-        using( W64.Pen p = new W64.Pen( c, t ) )
+        using( Drawing.Pen p = new Drawing.Pen( c, t ) )
             g.DrawPath( p, gp );
         return g;
     }
 
-    public static W64.Graphics DrawRoundTopLeft( this W64.Graphics g, W64.Pen p, W64.Rectangle r, float a )
+    public static Drawing.Graphics DrawRoundTopLeft( this Drawing.Graphics g, Drawing.Pen p, Drawing.Rectangle r, float a )
     {
         gp.Reset( );
         gp.RoundTopLeft( r.Left, r.Top, r.Width, r.Height, a );
@@ -528,25 +528,25 @@ public static class Draw
         return g;
     }
 
-    public static W64.Graphics DrawRoundTopLeft( this W64.Graphics g, W64.Color c, W64.Rectangle r, float a )
+    public static Drawing.Graphics DrawRoundTopLeft( this Drawing.Graphics g, Drawing.Color c, Drawing.Rectangle r, float a )
     {
         gp.Reset( );
         gp.RoundTopLeft( r.Left, r.Top, r.Width, r.Height, a );
-        using( W64.Pen p = new W64.Pen( c ) )
+        using( Drawing.Pen p = new Drawing.Pen( c ) )
             g.DrawPath( p, gp );
         return g;
     }
 
-    public static W64.Graphics DrawRoundTopLeft( this W64.Graphics g, W64.Color c, W64.Rectangle r, float a, float t )
+    public static Drawing.Graphics DrawRoundTopLeft( this Drawing.Graphics g, Drawing.Color c, Drawing.Rectangle r, float a, float t )
     {
         gp.Reset( );
         gp.RoundTopLeft( r.Left, r.Top, r.Width, r.Height, a );
-        using( W64.Pen p = new W64.Pen( c, t ) )
+        using( Drawing.Pen p = new Drawing.Pen( c, t ) )
             g.DrawPath( p, gp );
         return g;
     }
 
-    public static W64.Graphics DrawRoundBottomRight( this W64.Graphics g, W64.Pen p, W64.Rectangle r, float a )
+    public static Drawing.Graphics DrawRoundBottomRight( this Drawing.Graphics g, Drawing.Pen p, Drawing.Rectangle r, float a )
     {
         gp.Reset( );
         gp.RoundBottomRight( r.Left, r.Top, r.Width, r.Height, a );
@@ -554,35 +554,35 @@ public static class Draw
         return g;
     }
 
-    public static W64.Graphics DrawRoundBottomRight( this W64.Graphics g, W64.Color c, W64.Rectangle r, float a )
+    public static Drawing.Graphics DrawRoundBottomRight( this Drawing.Graphics g, Drawing.Color c, Drawing.Rectangle r, float a )
     {
         gp.Reset( );
         gp.RoundBottomRight( r.Left, r.Top, r.Width, r.Height, a );
-        using( W64.Pen p = new W64.Pen( c ) )
+        using( Drawing.Pen p = new Drawing.Pen( c ) )
             g.DrawPath( p, gp );
         return g;
     }
 
-    public static W64.Graphics DrawRoundBottomRight( this W64.Graphics g, W64.Color c, W64.Rectangle r, float a, float t )
+    public static Drawing.Graphics DrawRoundBottomRight( this Drawing.Graphics g, Drawing.Color c, Drawing.Rectangle r, float a, float t )
     {
         gp.Reset( );
         gp.RoundBottomRight( r.Left, r.Top, r.Width, r.Height, a );
-        using( W64.Pen p = new W64.Pen( c, t ) )
+        using( Drawing.Pen p = new Drawing.Pen( c, t ) )
             g.DrawPath( p, gp );
         return g;
     }
 
-    public static GP RoundTopLeft( this GP o, W64.Rectangle r, float a )
+    public static GP RoundTopLeft( this GP o, Drawing.Rectangle r, float a )
     {
         return o.RoundTopLeft( r.Left, r.Top, r.Width, r.Height, a );
     }
 
-    public static GP RoundBottomRight( this GP o, W64.Rectangle r, float a )
+    public static GP RoundBottomRight( this GP o, Drawing.Rectangle r, float a )
     {
         return o.RoundBottomRight( r.Left, r.Top, r.Width, r.Height, a );
     }
 
-    public static GP RoundRect( this GP o, W64.Rectangle r, float a )
+    public static GP RoundRect( this GP o, Drawing.Rectangle r, float a )
     {
         return o.RoundRect( r.Left, r.Top, r.Width, r.Height, a );
     }
@@ -718,85 +718,85 @@ public static class Draw
     /// <summary>
     /// These formats are shared static objects, so callers must not change them.
     /// </summary>
-    public readonly static W64.StringFormat sfCenter =
-                new W64.StringFormat { Alignment = Center, LineAlignment = Center };
+    public readonly static Drawing.StringFormat sfCenter =
+                new Drawing.StringFormat { Alignment = Center, LineAlignment = Center };
 
-    public readonly static W64.StringFormat sfLeft =
-                new W64.StringFormat { Alignment = Near, LineAlignment = Center };
+    public readonly static Drawing.StringFormat sfLeft =
+                new Drawing.StringFormat { Alignment = Near, LineAlignment = Center };
 
-    public readonly static W64.StringFormat sfRight =
-                new W64.StringFormat { Alignment = Far, LineAlignment = Center };
+    public readonly static Drawing.StringFormat sfRight =
+                new Drawing.StringFormat { Alignment = Far, LineAlignment = Center };
 
-    public readonly static W64.StringFormat sfEllipsis =
-                new W64.StringFormat( LineLimit ) { Alignment = Near, LineAlignment = Center, Trimming = EllipsisCharacter };
+    public readonly static Drawing.StringFormat sfEllipsis =
+                new Drawing.StringFormat( LineLimit ) { Alignment = Near, LineAlignment = Center, Trimming = EllipsisCharacter };
 
-    public readonly static W64.StringFormat sfCenterElli =
-                new W64.StringFormat( LineLimit ) { Alignment = Center, LineAlignment = Center, Trimming = EllipsisCharacter };
+    public readonly static Drawing.StringFormat sfCenterElli =
+                new Drawing.StringFormat( LineLimit ) { Alignment = Center, LineAlignment = Center, Trimming = EllipsisCharacter };
 
-    public readonly static W64.StringFormat sfRightElli =
-                new W64.StringFormat { Alignment = Far, LineAlignment = Center, Trimming = EllipsisCharacter };
+    public readonly static Drawing.StringFormat sfRightElli =
+                new Drawing.StringFormat { Alignment = Far, LineAlignment = Center, Trimming = EllipsisCharacter };
 
     #endregion
 
     #region DrawString
 
     // Method to draw with color a string... centered vertically
-    public static W64.Graphics DrawString( this W64.Graphics g, string text, W64.Font font, W64.Color c, W64.RectangleF rc  )
+    public static Drawing.Graphics DrawString( this Drawing.Graphics g, string text, Drawing.Font font, Drawing.Color c, Drawing.RectangleF rc  )
     {
-        using( var b = new W64.SolidBrush( c ) )
+        using( var b = new Drawing.SolidBrush( c ) )
             g.DrawString( text, font, b, rc, sfCenter );
         return g;
     }
     
     // Method to draw with color a string
-    public static W64.Graphics DrawString( this W64.Graphics g, string text, W64.Font font, W64.Color c, W64.RectangleF rc, W64.StringFormat sf )
+    public static Drawing.Graphics DrawString( this Drawing.Graphics g, string text, Drawing.Font font, Drawing.Color c, Drawing.RectangleF rc, Drawing.StringFormat sf )
     {
-        using( var b = new W64.SolidBrush( c ) )
+        using( var b = new Drawing.SolidBrush( c ) )
             g.DrawString( text, font, b, rc, sf );
         return g;
     }
 
     // Method to draw with color a string via interop by using TextRenderer.DrawText direct way
-    public static G DrawText<G>( this G g, string text, W64.Font font, W64.Color c, int x, int y ) where G : W64.IDeviceContext
+    public static G DrawText<G>( this G g, string text, Drawing.Font font, Drawing.Color c, int x, int y ) where G : Drawing.IDeviceContext
     {
-        W32.TextRenderer.DrawText( g, text, font, new W64.Point( x, y ), c );
+        WF.TextRenderer.DrawText( g, text, font, new Drawing.Point( x, y ), c );
         return g;
     }
 
     // Method to draw with color a string via interop by using TextRenderer.DrawText direct way
-    public static G DrawText<G>( this G g, string text, W64.Font font, W64.Color c, W64.Point pt ) where G : W64.IDeviceContext
+    public static G DrawText<G>( this G g, string text, Drawing.Font font, Drawing.Color c, Drawing.Point pt ) where G : Drawing.IDeviceContext
     {
-        W32.TextRenderer.DrawText( g, text, font, pt, c );
+        WF.TextRenderer.DrawText( g, text, font, pt, c );
         return g;
     }
 
     // Method to draw with color a string via interop by using TextRenderer.DrawText direct way
-    public static G DrawText<G>( this G g, string text, W64.Font font, W64.Color c, W64.Rectangle rc ) where G : W64.IDeviceContext
+    public static G DrawText<G>( this G g, string text, Drawing.Font font, Drawing.Color c, Drawing.Rectangle rc ) where G : Drawing.IDeviceContext
     {
-        W32.TextRenderer.DrawText( g, text, font, rc, c );
+        WF.TextRenderer.DrawText( g, text, font, rc, c );
         return g;
     }
 
     // Method to draw on check state
-    public static W64.Graphics Blur( this W64.Graphics g, string text, W64.Font font, W64.Color c, W64.RectangleF rc )
+    public static Drawing.Graphics Blur( this Drawing.Graphics g, string text, Drawing.Font font, Drawing.Color c, Drawing.RectangleF rc )
     {
         // The brush is disposed only after the returned call has finished drawing.
-        using( var b = new W64.SolidBrush( c ) )
+        using( var b = new Drawing.SolidBrush( c ) )
             return g.Blur( text, font, b, rc, sfCenter );
     }
 
-    public static W64.Graphics Blur( this W64.Graphics g, string text, W64.Font font, W64.Color c, W64.RectangleF rc, W64.StringFormat sf )
+    public static Drawing.Graphics Blur( this Drawing.Graphics g, string text, Drawing.Font font, Drawing.Color c, Drawing.RectangleF rc, Drawing.StringFormat sf )
     {
-        using( var b = new W64.SolidBrush( c ) )
+        using( var b = new Drawing.SolidBrush( c ) )
             return g.Blur( text, font, b, rc, sf );
     }
 
-    public static W64.Graphics Blur( this W64.Graphics g, string text, W64.Font font, W64.Brush br, W64.RectangleF rc )
+    public static Drawing.Graphics Blur( this Drawing.Graphics g, string text, Drawing.Font font, Drawing.Brush br, Drawing.RectangleF rc )
     {
         return g.Blur( text, font, br, rc, sfCenter );
     }
 
-    public static W64.Graphics Blur( this W64.Graphics g, string text, W64.Font font, W64.Brush br, W64.RectangleF rc, W64.StringFormat sf )
+    public static Drawing.Graphics Blur( this Drawing.Graphics g, string text, Drawing.Font font, Drawing.Brush br, Drawing.RectangleF rc, Drawing.StringFormat sf )
     {
         // The text is drawn four times, shifted left, right, up and down by one pixel, to give a
         // soft halo. rc is a copy, so the last step only tidies the local value.
@@ -813,18 +813,18 @@ public static class Draw
     }
 
     // Method to draw on check state display interop way
-    public static W64.Graphics Blur( this W64.Graphics g, string text, W64.Font font, W64.Color c, W64.Rectangle rc, W32.TextFormatFlags xf )
+    public static Drawing.Graphics Blur( this Drawing.Graphics g, string text, Drawing.Font font, Drawing.Color c, Drawing.Rectangle rc, WF.TextFormatFlags xf )
     {
         // This is the same one-pixel halo as above, using GDI text. It is drawn left, right, up
         // and down.
         rc.X--;
-        W32.TextRenderer.DrawText( g, text, font, rc, c, xf );
+        WF.TextRenderer.DrawText( g, text, font, rc, c, xf );
         rc.X += 2;
-        W32.TextRenderer.DrawText( g, text, font, rc, c, xf );
+        WF.TextRenderer.DrawText( g, text, font, rc, c, xf );
         rc.Y--; rc.X--;
-        W32.TextRenderer.DrawText( g, text, font, rc, c, xf );
+        WF.TextRenderer.DrawText( g, text, font, rc, c, xf );
         rc.Y += 2;
-        W32.TextRenderer.DrawText( g, text, font, rc, c, xf );
+        WF.TextRenderer.DrawText( g, text, font, rc, c, xf );
         rc.Y--;
         return g;
     }
@@ -832,7 +832,7 @@ public static class Draw
     #endregion
 
     internal static readonly GP gp = new GP( );
-    internal static readonly W64.Drawing2D.Matrix IdentityMatrix = new W64.Drawing2D.Matrix( );
+    internal static readonly Drawing.Drawing2D.Matrix IdentityMatrix = new Drawing.Drawing2D.Matrix( );
 
     // Constantes para corrección del Path
     public static float mX = 0.02f, mY = 0.01f;// corregir X y Y <mas es menos>
@@ -843,27 +843,27 @@ public static class Draw
     public static float mR = 0.5f, mD = 2;     // radio diag
 
     #region GDI Helpers
-    public static void FillRectangle( this W64.Graphics g, W64.Color c, W64.Rectangle rect )
+    public static void FillRectangle( this Drawing.Graphics g, Drawing.Color c, Drawing.Rectangle rect )
     {
-        using var bru = new W64.SolidBrush( c );
+        using var bru = new Drawing.SolidBrush( c );
         g.FillRectangle( bru, rect );
     }
 
-    public static void FillRectangle( this W64.Graphics g, W64.Color c, W64.RectangleF rect )
+    public static void FillRectangle( this Drawing.Graphics g, Drawing.Color c, Drawing.RectangleF rect )
     {
-        using var bru = new W64.SolidBrush( c );
+        using var bru = new Drawing.SolidBrush( c );
         g.FillRectangle( bru, rect );
     }
 
-    public static void FillRectangle( this W64.Graphics g, W64.Color c, float x, float y, float width, float height )
+    public static void FillRectangle( this Drawing.Graphics g, Drawing.Color c, float x, float y, float width, float height )
     {
-        using var bru = new W64.SolidBrush( c );
+        using var bru = new Drawing.SolidBrush( c );
         g.FillRectangle( bru, x, y, width, height );
     }
 
-    public static void FillRectangle( this W64.Graphics g, W64.Color c, int x, int y, int width, int height )
+    public static void FillRectangle( this Drawing.Graphics g, Drawing.Color c, int x, int y, int width, int height )
     {
-        using var bru = new W64.SolidBrush( c );
+        using var bru = new Drawing.SolidBrush( c );
         g.FillRectangle( bru, x, y, width, height );
     }
     #endregion
