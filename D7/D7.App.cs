@@ -435,7 +435,7 @@ namespace Level
                             server.Name = edName.Text;
 							server.UserName = edUser.Text;
 							server.Password = edPass.Text;
-							server.DeviceId = (uint)devId;
+							server.DeviceId = devId;
 							Done(server);
 						}
 					} else if (btUsb.Checked) {
@@ -447,12 +447,12 @@ namespace Level
                             port == 0 || port > 99
                         )    { edPort.Focus(); return; }
 						if (con == null)
-							Done(new Con.Usb(edName.Text, edPass.Text, (byte)port));
+							Done(new Con.Usb(edName.Text, edPass.Text, port));
 						else {
 							var usb = (Con.Usb)con.Morph(Con.T.USB);
                             usb.Name = edName.Text;
 							usb.Password = edPass.Text;
-							usb.Port = (byte)port;
+							usb.Port = port;
 							Done(usb);
 						}
 					} else if (btTcp.Checked) {
@@ -497,7 +497,7 @@ namespace Level
 							udp.Password = edPass.Text;
 							udp.Protocol = edKey.TextLength > 0 ? PROTOCOL.AES : PROTOCOL.Packet;
 							udp.Key = key;
-							udp.Port = (ushort)port;
+							udp.Port = port;
 							Done(udp);
 						}
 					}

@@ -151,7 +151,7 @@ public partial class C7 : WithDirtyFlag, IDeserializationCallback, IMassUpdate, 
                 case OID.PIDREG:
                 case OID.FILTER:
                 case OID.PTIMER:
-                case OID.SUN_RISE: timers.Add((Named)node); break;
+                case OID.SUN_RISE: timers.Add(node); break;
 
                 case OID.GPSMON:
                 case OID.XTR:

@@ -359,7 +359,7 @@ public partial class C7 : Solvario.Notifying.WithDirtyFlag, IDeserializationCall
 			get { return root.ext.canAddress; }
 			// Any address below 128 is stored as 0, so only 0 or 128..255 can reach the
 			// configuration.
-			set { Set("CanAddr", ref root.ext.canAddress, value < 128 ? (byte)0 : (byte)value); }
+			set { Set("CanAddr", ref root.ext.canAddress, value < 128 ? (byte)0 : value); }
 		}
 		[Solvario.Display("Addresses for SOFT Query [HEX]", "Adresy pro zjišťování verze [HEX]")]
 		[Solvario.XmlNo, TypeConverter(typeof(Solvario.ByteArrayConverter))]

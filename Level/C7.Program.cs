@@ -139,7 +139,7 @@ namespace Level
 				foreach(Command cmd in a.cmds)
 				{	if(! (cmd is RunAction ra) || ra.Action!=this) continue;	// must already be cloned
 					var ct = ra.Command;
-					if(ct==null) ra.Action = (Program)a;
+					if(ct==null) ra.Action = a;
 					else         ra.Command = a.cmds[cmds.IndexOf(ct)];
 				}
 				return a;

@@ -28,7 +28,7 @@ namespace Level
 			// tested first, so it wins if both match.
 			b.b(!proto.fire() ? !proto.teltonika() ? 2 : 1 : 3);                                    //transmitMode
 			b.b(1).b(1).b(1);                                                                       //gprsValueEnable, gprsModeChoice, gpsLBS, irqDiskInit, 
-			b.w((ushort) orTime);                                                                    //orGlobal
+			b.w(orTime);                                                                    //orGlobal
 			server.Write(b);                                                                        //orServer1
 			b.u(orLimit);
 			switch (utype)
@@ -85,7 +85,7 @@ namespace Level
             sysact.beOnRoad.Write(b);  // old Magic20
             b.b(m3mode).b(m3cval).b(m3ctime).b(m3gval);
             //stable size
-            b.w((ushort)ringTmo);
+            b.w(ringTmo);
             sysact.ring.Write(b);
 			b.b((byte)m3xc).b((byte)m3yc).b((byte)m3zc).b((byte)m3gc).b(canbus).b(canmde).w((canflg));
 			sysact.gsmGood.Write(b);
@@ -146,7 +146,7 @@ namespace Level
 			sysact.batCon.Write(b);
 			sysact.batDis.Write(b);
 
-			b.u(crIp).w(crPort).w((ushort)crPktSize).w(crBadSize).b(crBadAfter).b(0);
+			b.u(crIp).w(crPort).w(crPktSize).w(crBadSize).b(crBadAfter).b(0);
 			crHomeConfig.Write(b);
 			crVipConfig.Write(b);
 			crRoamConfig.Write(b);
@@ -186,7 +186,7 @@ namespace Level
 			sysact.sdAcc1.Write(b);
 			sysact.sdAcc2.Write(b);
 			
-			b.b((sbyte)timeOff).b((byte)timeDst).str(interPfx, 8).str(localPfx, 7).b((byte)nroamNum);
+			b.b(timeOff).b((byte)timeDst).str(interPfx, 8).str(localPfx, 7).b(nroamNum);
 			sysact.natRoam.Write(b);
 			sysact.noNatRoam.Write(b);
 			crNatConfig.Write(b);

@@ -55,7 +55,7 @@ namespace Level
         return new FirmClose (file, true) { fwState = fwState }; // Wait, then Close-and-reconnect
       }
 
-      start += length + (uint) copySize;
+      start += length + copySize;
       var next = new FirmWrite (file, start) { fwState = fwState };
       next.maxlen = maxlen;
       start += next.Length;

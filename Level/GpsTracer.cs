@@ -49,7 +49,7 @@ namespace Level
         s.b(); //res
         s.b(); //mvarea
         action.Read(s);
-        flg = (byte)s.b();
+        flg = s.b();
         ic = s.b();
         low.Read(s);
         // Blocks are stored until the first one whose speed is 0; that block is still read, then

@@ -581,11 +581,11 @@ namespace Level
 				{
 					// Set-access and password prefixes both carry the password as a
 					// zero-terminated string. Set-access takes precedence when both flags are set.
-					ms.b((SERVICE)SERVICE.access).str(lsec.Password).b(0);
+					ms.b(SERVICE.access).str(lsec.Password).b(0);
 				}
 				else if (PfxPsw)
 				{
-					ms.b((SERVICE)SERVICE.psw).str(lsec.Password).b(0);
+					ms.b(SERVICE.psw).str(lsec.Password).b(0);
 				}
 				if (PfxClrAcc) ms.b((byte)SERVICE.clrAccess);
 

@@ -410,7 +410,7 @@ namespace Level
         else
         {
           int lo = -id;
-          int hi = (int) locks [j++];
+          int hi = locks [j++];
           if (i >= lo && i <= hi)
             return true;
         }

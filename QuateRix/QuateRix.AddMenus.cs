@@ -308,7 +308,7 @@ public partial class QuateRix : FireForm, ILangAware, System.Windows.Forms.IMess
 						if (rcm.Contains(e.Location)) {
 							// Each of the 24 cells owns one bit: the first column uses bits 0..11
 							// and the second bits 12..23, so row 3 of column 1 flips bit 15.
-							motDraw ^= (Props.MotDraw)((int)1 << (rmot + cmot * 12));
+							motDraw ^= (Props.MotDraw)(1 << (rmot + cmot * 12));
 							Invalidate();
 						}
 					}

@@ -615,7 +615,7 @@ partial class QuateRix
 						{
 							// desc.Index is zero-based, but the label shows it one-based: index 2
 							// reads as "name.3".
-							name = STR.Invariant("{0}.{1}", name, (phgi = (int)desc.Index)+1);
+							name = STR.Invariant("{0}.{1}", name, (phgi = desc.Index)+1);
 							btPhgWrite.EnText = "Overwrite from\n" + name;
 							btPhgWrite.CzText = "Přepiš od\n" + name;
 

@@ -248,8 +248,8 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
             count = i.count;
             // Offsets are clamped to begin so that the subtraction cannot wrap when TopStart or
             // EndOffset lies before it.
-            regular = (uint)Math.Max(begin, rb.TopStart) - begin;
-            load = (uint)Math.Max(begin, rb.EndOffset) - begin;
+            regular = Math.Max(begin, rb.TopStart) - begin;
+            load = Math.Max(begin, rb.EndOffset) - begin;
             var mem = i as MemoryState; if (mem != null) RSpace = mem.ReportSpace;
          }
          Progress.Update(load - regular, downKB , total, RSpace, count);

@@ -198,7 +198,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter
 							if (C7BAR.it[toff = run_tmr.addr] is C7.Timer tmr) {
 								timer = tmr.Name;
 								if (tmr.Action is C7.Program prg) {
-									taoff = (ushort)prg.ObjectOffset;
+									taoff = prg.ObjectOffset;
 									tact = prg.GetLongName();
 									tena = prg.Enabled ? TriState.Yes : TriState.No;
 									// The group byte's bit 7 is the level that disables, and its

@@ -463,14 +463,14 @@ using System.ComponentModel;
                             if (wid) state.ln();
                             // A chip address prints as family byte, 48-bit serial and top byte;
                             // this label opens a tab-stop group that the last chip line closes.
-                            staLabel("Přihlášený čip", "Logged-in Chip", @"{\tx2000\tx4900\tx6400").Add("{0:X2}/{1:X12}*{2:X2} ", (byte)sta.currBtn.addr, sta.currBtn.addr >> (int)8 & 0xFFFFFFFFFFFF, (byte)(sta.currBtn.addr >> 56)).Add(sta.currBtn.name.IsEmptyOrNull() ? "-" : sta.currBtn.name);
+                            staLabel("Přihlášený čip", "Logged-in Chip", @"{\tx2000\tx4900\tx6400").Add("{0:X2}/{1:X12}*{2:X2} ", (byte)sta.currBtn.addr, sta.currBtn.addr >> 8 & 0xFFFFFFFFFFFF, (byte)(sta.currBtn.addr >> 56)).Add(sta.currBtn.name.IsEmptyOrNull() ? "-" : sta.currBtn.name);
                             if (wid) staLabel("Poslední čip", "Last Chip");
                             else inlLabel(";\t", "Poslední", @"{\b Last:}", "\t");
-                            state.Add("{0:X2}/{1:X12}*{2:X2} ", (byte)sta.lastBtn.addr, sta.lastBtn.addr >> (int)8 & 0xFFFFFFFFFFFF, (byte)(sta.lastBtn.addr >> 56)).Add(sta.lastBtn.name.IsEmptyOrNull() ? "-" : sta.lastBtn.name);
-                            staLabel("Předchozí čip", "Previous Chip").Add("{0:X2}/{1:X12}*{2:X2} ", (byte)sta.prevBtn.addr, sta.prevBtn.addr >> (int)8 & 0xFFFFFFFFFFFF, (byte)(sta.prevBtn.addr >> 56)).Add(sta.prevBtn.name.IsEmptyOrNull() ? "-" : sta.prevBtn.name);
+                            state.Add("{0:X2}/{1:X12}*{2:X2} ", (byte)sta.lastBtn.addr, sta.lastBtn.addr >> 8 & 0xFFFFFFFFFFFF, (byte)(sta.lastBtn.addr >> 56)).Add(sta.lastBtn.name.IsEmptyOrNull() ? "-" : sta.lastBtn.name);
+                            staLabel("Předchozí čip", "Previous Chip").Add("{0:X2}/{1:X12}*{2:X2} ", (byte)sta.prevBtn.addr, sta.prevBtn.addr >> 8 & 0xFFFFFFFFFFFF, (byte)(sta.prevBtn.addr >> 56)).Add(sta.prevBtn.name.IsEmptyOrNull() ? "-" : sta.prevBtn.name);
                             if (wid) staLabel("Přiložený čip", "Connected Chip");
                             else inlLabel(";\t", "Přiložený", "Connected", "\t");
-                            state.Add("{0:X2}/{1:X12}*{2:X2} ", (byte)sta.connBtn.addr, sta.connBtn.addr >> (int)8 & 0xFFFFFFFFFFFF, (byte)(sta.connBtn.addr >> 56)).Add(sta.connBtn.name.IsEmptyOrNull() ? "-" : sta.connBtn.name).Add('}');
+                            state.Add("{0:X2}/{1:X12}*{2:X2} ", (byte)sta.connBtn.addr, sta.connBtn.addr >> 8 & 0xFFFFFFFFFFFF, (byte)(sta.connBtn.addr >> 56)).Add(sta.connBtn.name.IsEmptyOrNull() ? "-" : sta.connBtn.name).Add('}');
 
                             Level.Status.BleDetect[] detec = unit.bledet;
 
@@ -487,14 +487,14 @@ using System.ComponentModel;
                         else if (key != null)
                         {
                             if (wid) state.ln();
-                            staLabel("Přihlášený čip", "Logged-in Chip", @"{\tx2000\tx4900\tx6400").Add("{0:X2}/{1:X12}*{2:X2} ", (byte)key.curr.addr, key.curr.addr >> (int)8 & 0xFFFFFFFFFFFF, (byte)(key.curr.addr >> 56)).Add(key.curr.name.IsEmptyOrNull() ? "-" : key.curr.name);
+                            staLabel("Přihlášený čip", "Logged-in Chip", @"{\tx2000\tx4900\tx6400").Add("{0:X2}/{1:X12}*{2:X2} ", (byte)key.curr.addr, key.curr.addr >> 8 & 0xFFFFFFFFFFFF, (byte)(key.curr.addr >> 56)).Add(key.curr.name.IsEmptyOrNull() ? "-" : key.curr.name);
                             if (wid) staLabel("Poslední čip", "Last Chip");
                             else inlLabel(";\t", "Poslední", @"{\b Last:}", "\t");
-                            state.Add("{0:X2}/{1:X12}*{2:X2} ", (byte)key.last.addr, key.last.addr >> (int)8 & 0xFFFFFFFFFFFF, (byte)(key.last.addr >> 56)).Add(key.last.name.IsEmptyOrNull() ? "-" : key.last.name);
-                            staLabel("Předchozí čip", "Previous Chip").Add("{0:X2}/{1:X12}*{2:X2} ", (byte)key.prev.addr, key.prev.addr >> (int)8 & 0xFFFFFFFFFFFF, (byte)(key.prev.addr >> 56)).Add(key.prev.name.IsEmptyOrNull() ? "-" : key.prev.name);
+                            state.Add("{0:X2}/{1:X12}*{2:X2} ", (byte)key.last.addr, key.last.addr >> 8 & 0xFFFFFFFFFFFF, (byte)(key.last.addr >> 56)).Add(key.last.name.IsEmptyOrNull() ? "-" : key.last.name);
+                            staLabel("Předchozí čip", "Previous Chip").Add("{0:X2}/{1:X12}*{2:X2} ", (byte)key.prev.addr, key.prev.addr >> 8 & 0xFFFFFFFFFFFF, (byte)(key.prev.addr >> 56)).Add(key.prev.name.IsEmptyOrNull() ? "-" : key.prev.name);
                             if (wid) staLabel("Přiložený čip", "Connected Chip");
                             else inlLabel(";\t", "Přiložený", "Connected", "\t");
-                            state.Add("{0:X2}/{1:X12}*{2:X2} ", (byte)key.conn.addr, key.conn.addr >> (int)8 & 0xFFFFFFFFFFFF, (byte)(key.conn.addr >> 56)).Add(key.conn.name.IsEmptyOrNull() ? "-" : key.conn.name).Add('}');
+                            state.Add("{0:X2}/{1:X12}*{2:X2} ", (byte)key.conn.addr, key.conn.addr >> 8 & 0xFFFFFFFFFFFF, (byte)(key.conn.addr >> 56)).Add(key.conn.name.IsEmptyOrNull() ? "-" : key.conn.name).Add('}');
                         }
 
                         state.ln();

@@ -291,7 +291,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter {
 			}
 		}
 		void OnNewAction(object sender, EventArgs e) {
-			TACT.Select(((Program)CFG.Actions.AddNew()).node);
+			TACT.Select(CFG.Actions.AddNew().node);
 		}
 		void OnClone(object sender, EventArgs e) {
 			IDE.select(((Obj)it).Clone());
@@ -318,7 +318,7 @@ public partial class QuateRix : FireForm, ILangAware, IMessageFilter {
 					// A new Command selects its parent Program, because commands have no tree node
 					// of their own.
 					if (named is Command) { // fce ma vlastni
-						TACT.Select(((Program)((Level.C7.Named)named).Parent).node);
+						TACT.Select(((Program)named.Parent).node);
 					} else {
 						named.node.TreeView.SelectedNode = named.node;
 					}

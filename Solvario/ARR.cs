@@ -91,7 +91,7 @@ namespace Solvario
 
 		// big-endian 16-bit int
 		public static ushort W        (this Stream s) { return bigw(s); }
-		public static Stream W        (this Stream s, ushort v) { bigw(s, (ushort)v); return s; }
+		public static Stream W        (this Stream s, ushort v) { bigw(s, v); return s; }
 
 		// big-endian 64-bit int
 		public static long   L(this Stream s) { return bigl(s); }

@@ -50,7 +50,7 @@ namespace Solvario
         [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public int VScrollPos
             {
-            get { return (int)(IntPtr)WinApi.SendMessage(this, EM_GETFIRSTVISIBLELINE); }
+            get { return (int)WinApi.SendMessage(this, EM_GETFIRSTVISIBLELINE); }
             // EM_LINESCROLL takes a relative count, so the delta from the current first visible
             // line is sent.
             set { WinApi.SendMessage(this, EM_LINESCROLL, 0, value - VScrollPos); }
@@ -71,8 +71,7 @@ namespace Solvario
                 var lk = k == n ? -1 : GetLineFromCharIndex(k);
                 var ci = li < 0 ? 0 : i - GetFirstCharIndexFromLine(li);
                 var ck = lk < 0 ? 0 : k - GetFirstCharIndexFromLine(lk);
-                var s = new SEL { StartLine = li, StartChar = ci, EndLine = lk, EndChar = ck };
-                return s;
+                return new SEL { StartLine = li, StartChar = ci, EndLine = lk, EndChar = ck };
                 }
             set
                 {

@@ -1026,7 +1026,7 @@ namespace Solvario {
                     if (ShowContextMenu(hit, e))
                         return;
                 }
-                AsyncMessage(MSG.DefaultAction, (int)e.Button | (int)e.Clicks);
+                AsyncMessage(MSG.DefaultAction, (int)e.Button | e.Clicks);
             }
 		}
 

@@ -514,8 +514,7 @@ public class IntArrayConverter: TypeConverter
   {
     if (destinationType == typeof(string) && value != null && value is int[])
     {
-      int[] a = (int[])value;
-      return IntArrayConverter.Convert((int[])a);
+      return IntArrayConverter.Convert((int[])value);
     }
     else
       return base.ConvertTo(context, culture, value, destinationType);
