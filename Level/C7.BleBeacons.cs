@@ -106,7 +106,7 @@ namespace Level
 				// 2. The sensor blocks that follow are packed and 60 bytes each, but only for
 				// flags that are set. With Batt and Temp1 only, batt sits at off+32 and temp at
 				// off+92, so the RAW.TEMP constant (152) matches only when all flags are set.
-				nxoff = 0; off += 32; // RAW.BATT
+				nxoff = 0; off += RAW.BATT;
 				if ((ains & AINS.Batt) != 0) { batt.off = off; off += 60; }
 				if ((ains & AINS.Humid) != 0) { humid.off = off; off += 60; }
 				if ((ains & AINS.Temp1) != 0) { temp.off = off; off += 60; }
@@ -394,7 +394,7 @@ namespace Level
 				root.wrctx.prevBeacon = this;
 				// batt's offset is fixed at 20 bytes into the record, and the addresses follow the
 				// 112-byte header.
-				nxoff = 0; batt.off = off + 20; off += 112; // 20=RAW.BATT
+				nxoff = 0; batt.off = off + RAW.BATT; off += RAW.SIZE;
 				off += 8 * macs.Length;
 			}
 
@@ -539,7 +539,7 @@ namespace Level
 				if (root.wrctx.fstBleFilter == null) root.wrctx.fstBleFilter = this;
 				root.wrctx.prevBleFilter = this;
 				// The header is 40 bytes, plus 8 per address. Count 0 gives 40, and 2 gives 56.
-				nxoff = 0; off += 40;
+				nxoff = 0; off += RAW.SIZE;
 				off += 8 * macs.Length;
 			}
 

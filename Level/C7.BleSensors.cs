@@ -64,10 +64,10 @@ namespace Level
 				if (root.wrctx.fstBleFuel == null) root.wrctx.fstBleFuel = this;
 				root.wrctx.prevBleFuel = this; nxoff = 0;
 				// Each Analog takes 60 bytes: 20 + 60 = 80, 80 + 60 = 140, 140 + 60 = 200.
-				batt.off = off + 20;
-				fuel.off = off + 80;
-				temp.off = off + 140;
-				off += 200;
+				batt.off = off + RAW.BATT;
+				fuel.off = off + RAW.FUEL;
+				temp.off = off + RAW.TEMP;
+				off += RAW.SIZE;
 			}
 			public override string ToString() => batt.ToString();
 			protected override void SetNodeIndex() => SetNodeIndex(5);

@@ -364,8 +364,8 @@ namespace Level
 				if(root.wrctx.fstBleDoor==null) root.wrctx.fstBleDoor = this;
 				root.wrctx.prevBleDoor = this;
 				nxoff = 0;
-				batt.off = off+20;												// Batt offset
-				off = off+88;													// delta
+				batt.off = off+RAW.BATT;												// Batt offset
+				off = off+RAW.SIZE;													// delta
 			}
 			public override string ToString()
 			{	return batt.ToString();
@@ -437,9 +437,9 @@ namespace Level
 				if(root.wrctx.fstBleTemp==null) root.wrctx.fstBleTemp = this;
 				root.wrctx.prevBleTemp = this;
 				nxoff = 0;
-				batt.off = off+20;												// Batt offset
-				temp.off = off+80;												// Temp offset
-				off = off+140;													// delta
+				batt.off = off+RAW.BATT;												// Batt offset
+				temp.off = off+RAW.TEMP;												// Temp offset
+				off = off+RAW.SIZE;													// delta
 			}
 			public override string ToString()
 			{	return batt.ToString();

@@ -610,12 +610,12 @@ namespace Solvario
 			{
 				get
 				{
-					return flags[0x400];
+					return flags[fAsLabel];
 				}
 				set
 				{
 					if (AsLabel == value) return;
-					flags[0x400] = value;
+					flags[fAsLabel] = value;
 					if (!grid.TableMode || grid.It == null) return;
 					grid.Invalidate();
 				}
@@ -625,12 +625,12 @@ namespace Solvario
 			{
 				get
 				{
-					return flags[0x200];
+					return flags[fExtra];
 				}
 				set
 				{
 					if (Extra == value) return;
-					flags[0x200] = value;
+					flags[fExtra] = value;
 					if (!grid.TableMode || grid.It == null) return;
 					grid.Invalidate();
 				}
@@ -655,12 +655,12 @@ namespace Solvario
 			{
 				get
 				{
-					return flags[0x4000];
+					return flags[fHeader];
 				}
 				set
 				{
 					if (Header == value) return;
-					flags[0x4000] = value;
+					flags[fHeader] = value;
 					if (!grid.TableMode || grid.It == null) return;
 					grid.Invalidate();
 				}
@@ -670,12 +670,12 @@ namespace Solvario
 			{
 				get
 				{
-					return flags[0x08];
+					return flags[fReadOnly];
 				}
 				// No repaint here, unlike the other flags. The change shows on the next paint.
 				set
 				{
-					flags[0x08] = value;
+					flags[fReadOnly] = value;
 				}
 			}
 
@@ -1104,7 +1104,7 @@ namespace Solvario
 			{
 				get
 				{
-					return flags[0x20];
+					return flags[fExpanded];
 				}
 				set
 				{
@@ -1119,11 +1119,11 @@ namespace Solvario
 				{
 					// A row with no grid, or in a read-only grid, reports read-only whatever its
 					// own flag says.
-					return flags[0x08] || grid == null || grid.ReadOnly;
+					return flags[fReadOnly] || grid == null || grid.ReadOnly;
 				}
 				set
 				{
-					if (flags[0x08] == value) return;
+					if (flags[fReadOnly] == value) return;
 					SetReadOnly(value);
 				}
 			}
@@ -1135,33 +1135,33 @@ namespace Solvario
 			{
 				get
 				{
-					return !flags[0x100];
+					return !flags[fNoOdd];
 				}
 				set
 				{
-					flags[0x100] = !value;
+					flags[fNoOdd] = !value;
 				}
 			}
 			public bool Extra
 			{
 				get
 				{
-					return flags[0x200];
+					return flags[fExtra];
 				}
 				set
 				{
-					flags[0x200] = value;
+					flags[fExtra] = value;
 				}
 			}
 			public bool AsLabel
 			{
 				get
 				{
-					return flags[0x400];
+					return flags[fAsLabel];
 				}
 				set
 				{
-					flags[0x400] = value;
+					flags[fAsLabel] = value;
 				}
 			}
 			public bool LabelOnly
@@ -1171,66 +1171,66 @@ namespace Solvario
 					// Reads true for header or empty rows as well as explicit label rows. The
 					// setter only touches the label bit, so setting false does not clear it for a
 					// header or empty row.
-					return flags.Any(0x4000 | 0x2000 | 0x0800);
+					return flags.Any(fHeader | fEmpty | fLabel);
 				}
 				set
 				{
-					flags[0x800] = value;
+					flags[fLabel] = value;
 				}
 			}
 			public bool ValueOnly
 			{
 				get
 				{
-					return flags[0x1000];
+					return flags[fValue];
 				}
 				set
 				{
-					flags[0x1000] = value;
+					flags[fValue] = value;
 				}
 			}
 			public bool Empty
 			{
 				get
 				{
-					return flags[0x2000];
+					return flags[fEmpty];
 				}
 				set
 				{
-					flags[0x2000] = value;
+					flags[fEmpty] = value;
 				}
 			}
 			public bool Header
 			{
 				get
 				{
-					return flags[0x4000];
+					return flags[fHeader];
 				}
 				set
 				{
-					flags[0x4000] = value;
+					flags[fHeader] = value;
 				}
 			}
 			public bool Advanced
 			{
 				get
 				{
-					return flags[0x8000];
+					return flags[fAdvanced];
 				}
 				set
 				{
-					flags[0x8000] = value;
+					flags[fAdvanced] = value;
 				}
 			}
 			public bool BasicOnly
 			{
 				get
 				{
-					return flags[0x10000];
+					return flags[fBasicOnly];
 				}
 				set
 				{
-					flags[0x10000] = value;
+					flags[fBasicOnly] = value;
 				}
 			}
 
