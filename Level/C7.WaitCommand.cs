@@ -285,7 +285,7 @@ public partial class C7 : WithDirtyFlag, System.Runtime.Serialization.IDeseriali
 				if (value != C7.CMD.Wait)
 					return;
 				this.Addr = null;
-				this.Output = 0;
+				this.Output = 255;
 				this.Timeout = -1;
 			}
 		}

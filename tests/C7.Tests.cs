@@ -97,6 +97,16 @@ public class C7Tests
 	}
 
 	[Fact]
+	public void WaitSetToTheShortFormDropsItsOutput()
+	{
+		var w = new C7.Wait { Output = 3, Timeout = 5 };
+		Assert.Equal(C7.CMD.WaitTmo, w.Code);
+		w.Code = C7.CMD.Wait;
+		Assert.Equal(C7.CMD.Wait, w.Code);
+		Assert.Equal(255, w.Output);
+	}
+
+	[Fact]
 	public void BadFileIsRejected()
 	{
 		var c = Make();
