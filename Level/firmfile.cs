@@ -237,8 +237,8 @@ namespace Level
             {
               ln.len = bi.addr - ln.addr;
               list.Add (ln);
-              ln = bi;
             }
+          ln = bi;
           if (bi.id == 0)
             break;
 
