@@ -1,5 +1,5 @@
 // Tests of the unit protocol (Level) through the project's own code: stream framing between a host
-// link and the unit side, and GPX export.
+// link and the unit side, GPX export, the GSM 7-bit text of SMS and a firmware file's blocks table.
 using System;
 using System.IO;
 using System.Linq;
@@ -81,5 +81,33 @@ public class ProtocolTests
 		Assert.Equal(5, pts.Count);
 		Assert.Equal(((Record.LatLon)recs[3]).Latitude, double.Parse(pts[3].Attribute("lat").Value, System.Globalization.CultureInfo.InvariantCulture), 5);
 		Assert.Equal("2024-05-01T08:03:00", trks[1].Descendants(g + "time").First().Value);
+	}
+
+	[Fact]
+	public void GsmTextEncodesLatinGreekAndEscapedCharacters()
+	{
+		const string text = "@$Aé{Ω€";
+		var bytes = GsmEncoding.GSM7.GetBytes(text);
+		Assert.Equal(new byte[] { 0x00, 0x02, 0x41, 0x05, 0x1B, 0x28, 0x15, 0x1B, 0x65 }, bytes);
+		Assert.Equal(text, new string(GsmEncoding.Chars(bytes)));
+		Assert.Equal(new byte[] { 0x3F }, GsmEncoding.GSM7.GetBytes("Ε")); // a Greek capital GSM lacks
+	}
+
+	[Fact]
+	public void FirmwareBlocksTableGivesEachBlockItsLength()
+	{
+		var img = Helpers.Firmware(31);
+		const uint fwBase = 0x10000;
+		ARR.setu(img, 100, fwBase + 200); // the blocks table: two blocks and the end mark
+		foreach (var (i, addr, id) in new[] { (0, 0x1000u, (byte)1), (1, 0x2000u, (byte)2), (2, 0x2800u, (byte)0) })
+		{
+			ARR.setu(img, 200 + i * 8, fwBase + addr); img[204 + i * 8] = id; img[205 + i * 8] = 3;
+		}
+		ARR.bigw(img, img.Length - 2, CRC.crc16c(img, 0, img.Length - 2));
+		var path = Path.GetTempFileName();
+		File.WriteAllBytes(path, img);
+		var fw = new FirmFile(path);
+		File.Delete(path);
+		Assert.Equal(new[] { (fwBase + 0x1000, 1, 0x1000u), (fwBase + 0x2000, 2, 0x800u) }, fw.blks.Select(b => (b.addr, (int)b.id, b.len)));
 	}
 }
