@@ -125,7 +125,7 @@ namespace Level
             {
                 if (m.task == null) return;
                 disable();
-                m.task.setbox = makecfg(true);
+                if ((m.task.setbox = makecfg(true)) == null) enable();
             }
 
             private void ReadClick(object sender, EventArgs e)
@@ -248,6 +248,7 @@ namespace Level
                     }
                     catch
                     {
+                        return null;
                     }
                 }
                 if (rx)
@@ -544,7 +545,7 @@ namespace Level
                     tm = edInfoTime.Value = sender == btInfoAddSel ? mytime : DateTime.Now;
                 }
                 info.Add(new ValueInfo() { time = tm, name = edInfoName.Text, value = edInfoValue.Text });
-                NotesUpdate(true);
+                NotesUpdate(false);
             }
 
             private void InfoTimeClick(object sender, EventArgs e)
@@ -2417,7 +2418,7 @@ namespace Level
                         }
                         else foreach (var l in m.cantools)
                             {
-                                Send(l.makecfg(true));
+                                if (l.makecfg(true) is CanMessage c) Send(c);
                                 if (m.onebox) break;
                             }
                     }

@@ -1,5 +1,5 @@
 // Tests of the small programs (CanbusForm, Terminal) through their own classes, where the job runs
-// without a unit: CanbusForm's files and the lines Terminal sends on a TCP line on 127.0.0.1.
+// without a unit: CanbusForm's files and box fields, and the lines Terminal sends on a TCP line on 127.0.0.1.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,6 +27,8 @@ public class ProgramsTests
 		foreach (var f in new[] { (ccvs, 0x320000ul, 0), (ccvs, 0x320000ul, 1), (ccvs, 0x3C0000ul, 2), (std, 0x0102ul, 3) })
 			a.toproc.Add(new CanbusForm.MA { it = new CanReceive.M { id = f.Item1, st = 8u << 16, dta = f.Item2 }, tm = t0.AddSeconds(f.Item3), ft = t0.AddSeconds(f.Item3) });
 		a.process();
+		((TextBox)Get(a, "edNotes")).Text = "typed";
+		Call(a, "InfoAddClick", Get(a, "btInfoAddNow"), EventArgs.Empty); // a value row added before saving
 		var path = Path.GetTempFileName();
 		a.save(path, 1);
 		var b = new CanbusForm.CanPanel(true);
@@ -39,6 +41,21 @@ public class ProgramsTests
 		var speed = b.byidm[CanbusForm.MSG.GetHash(ccvs, 8, CanbusForm.V.Any)];
 		Assert.Equal(new uint[] { 0, 1 }, speed.Select(m => m.rep).ToArray());
 		Assert.StartsWith("speed= 60.00 km/h", ((TextBox)Get(speed.c, "edVals")).Text);
+		Assert.Equal("typed", ((TextBox)Get(b, "edNotes")).Text);
+	}
+
+	[Fact]
+	public void CanbusBoxWithABadFieldIsNotWritten()
+	{
+		var p = new CanbusForm.CanPanel(true);
+		p.task = new CanbusForm.Task(p);
+		var box = p.cantools[1];
+		Assert.NotNull(box.makecfg(true));
+		((ToolStripTextBox)Get(box, "edId")).Text = "12G4";
+		Assert.Null(box.makecfg(true)); // not the filter built before
+		Call(box, "WriteClick", box, EventArgs.Empty);
+		Assert.Null(p.task.setbox);
+		Assert.True(box.Enabled, "the boxes stay disabled");
 	}
 
 	/// <summary>A 127.0.0.1 peer that keeps the lines it gets; returns its port.</summary>
