@@ -339,7 +339,7 @@ namespace Solvario {
     protected int SetIndexCore(T item, int to) {
       int from = IndexOfCore(item);
       if (from < 0) Throw.Arg("item", "Not in list");
-      // to is not range-checked here, unlike in MoveCore.
+      if (to < 0 || to >= size) throw new ArgumentOutOfRangeException("to");
       items.Move(from, to);
       return from;
     }

@@ -37,7 +37,7 @@ namespace Solvario
 		///
 		/// 	BitLen(0) == 0
 		/// 	BitLen(1) == 1
-		/// 	BitLen(-1) == 1
+		/// 	BitLen(-1) == 0
 		/// 	BitLen(2) == 2
 		/// 	BitLen(7) == 3
 		/// 	BitLen(8) == 4
@@ -49,6 +49,7 @@ namespace Solvario
 			// (16, 8, 4, 2, 1). For example, with n=8, the test against 12 gives c=2 and n=2, the
 			// test against 2 gives c=3 and n=1, and the return is 4.
 			int c = 0;
+			if (n < 0) n = ~n;
 
 			if (0 != (n & I32TopHalf)) {
 				n >>= c = 16;

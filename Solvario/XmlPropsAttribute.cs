@@ -435,7 +435,7 @@ namespace Solvario {
           return;
         }
         Type type = obj.GetType();
-        while(rd.NodeType != XmlNodeType.Element) rd.Read();
+        while(rd.NodeType != XmlNodeType.Element && rd.Read()) { }
         if(rd.HasAttributes) {
           Dictionary<string, XmlPropDesc> map = GetAttrsDict(type);
           while(rd.MoveToNextAttribute()) {
@@ -521,6 +521,7 @@ namespace Solvario {
         }
         while(rd.NodeType == XmlNodeType.Element) {
           string s = rd.LocalName;
+          int depth = rd.Depth;
           XmlPropDesc xp;
           try { xp = map2[s]; }
           catch(Exception ex) {
@@ -535,7 +536,7 @@ namespace Solvario {
             Error(err, new InvalidOperationException("Error reading element '" + s + "'", ex));
           }
         END:
-          if(rd.NodeType == XmlNodeType.EndElement) rd.ReadEndElement();
+          if(rd.NodeType == XmlNodeType.EndElement && rd.Depth >= depth) rd.ReadEndElement();
           rd.MoveToContent();
         }
       // Both branches meet here to consume obj's own end tag.
@@ -575,7 +576,7 @@ namespace Solvario {
     public static void Serialize(Stream s, object it) {
       Type type = it.GetType();
       XmlRootAttribute xa = TYPE.GetAttribute<XmlRootAttribute>(type);
-      Serialize(s, it, xa != null ? xa.ElementName : STR.ToLower(type.Name, XmlPropsAttribute.DefaultLowerMode));
+      Serialize(s, it, xa != null && xa.ElementName.Length != 0 ? xa.ElementName : STR.ToLower(type.Name, XmlPropsAttribute.DefaultLowerMode));
     }
     public static void Serialize(Stream s, object it, string root) {
       XmlWriterSettings xws = new XmlWriterSettings();
@@ -618,7 +619,7 @@ namespace Solvario {
     public static void Serialize(object it, string path) {
       Type type = it.GetType();
       XmlRootAttribute xa = TYPE.GetAttribute<XmlRootAttribute>(type);
-      Serialize(it, path, xa != null ? xa.ElementName : STR.ToLower(type.Name, XmlPropsAttribute.DefaultLowerMode));
+      Serialize(it, path, xa != null && xa.ElementName.Length != 0 ? xa.ElementName : STR.ToLower(type.Name, XmlPropsAttribute.DefaultLowerMode));
     }
     public static void Serialize(object it, string path, string root) {
       Serialize(it, path, root, Environment.SpecialFolder.ApplicationData);

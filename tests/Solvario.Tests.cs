@@ -1,11 +1,15 @@
-// Solvario on its own: the FireList change events that bound views follow, ListCore's search bounds, and the
-// property grid's drop-down list (needs a display, xvfb).
+// Solvario on its own: the FireList change events that bound views follow, ListCore's search and move bounds,
+// the XML reading and writing of the settings, and the property grid's drop-down list (needs a display, xvfb).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
+using System.Xml;
+using System.Xml.Serialization;
 using Solvario;
 using Xunit;
 
@@ -39,16 +43,59 @@ public class SolvarioTests
 		public int Last(int v) => LastIndexOfCore(v);
 		public int Last(int v, int start, int count) => LastIndexOfCore(v, start, count);
 		public int Search(int v, int index, int count) => SearchCore(v, index, count);
+		public void Add(int v) => AddCore(v);
+		public int SetIndex(int v, int to) => SetIndexCore(v, to);
 	}
 
 	[Fact]
-	public void ListCoreSearchesStayInsideTheList()
+	public void ListCoreSearchesAndMovesStayInsideTheList()
 	{
 		var list = new Ints(1, 2, 3, 4, 5);
 		Assert.Equal(-1, new Ints().Last(1));
 		Assert.Equal(3, list.Search(4, 2, 3));
 		Assert.Equal(1, list.Last(2, 3, 4));
 		Assert.Throws<ArgumentOutOfRangeException>(() => list.Last(2, 5, 1));
+		list.Add(6); // the storage grows past the count
+		Assert.Throws<ArgumentOutOfRangeException>(() => list.SetIndex(1, 6));
+		Assert.Equal(0, list.Last(1));
+		Assert.Equal(0, list.SetIndex(1, 5));
+		Assert.Equal(5, list.Last(1));
+	}
+
+	public class Inner { [XmlA("v")] public int V { get; set; } }
+	[XmlRoot(Namespace = "urn:level")]
+	public class Outer { [XmlA("x")] public int X { get; set; } [XmlE("in")] public Inner In { get; set; } = new Inner(); [XmlE("note")] public string Note { get; set; } }
+	public class Doc { [XmlE("outer")] public Outer Outer { get; set; } = new Outer(); [XmlE("tail")] public string Tail { get; set; } }
+
+	[Fact]
+	public void XmlPropsReadsUnindentedDocumentsAndNamesAnUnnamedRoot()
+	{
+		// an unknown element last, then a known one last, in a document without white space
+		var d = new Doc();
+		XmlPropsAttribute.Read(XmlReader.Create(new StringReader("<doc><outer x='1'><note>n</note><what/></outer><tail>t</tail></doc>")), d, e => true);
+		Assert.Equal(1, d.Outer.X); Assert.Equal("n", d.Outer.Note); Assert.Equal("t", d.Tail);
+		d = new Doc();
+		XmlPropsAttribute.Read(XmlReader.Create(new StringReader("<doc><outer><in v='2'/></outer><tail>t</tail></doc>")), d);
+		Assert.Equal(2, d.Outer.In.V); Assert.Equal("t", d.Tail);
+
+		// a reader with nothing left to read fails instead of spinning
+		var rd = XmlReader.Create(new StringReader("<doc/>")); rd.Read(); rd.Read();
+		var read = Task.Run(() => XmlPropsAttribute.Read(rd, new Doc()));
+		Assert.True(((IAsyncResult)read).AsyncWaitHandle.WaitOne(5000), "Read does not end");
+		Assert.IsType<XmlException>(read.Exception.InnerException);
+
+		// XmlRoot gives only a namespace: the root element takes the type's name
+		var ms = new MemoryStream();
+		XmlPropsAttribute.Serialize(ms, new Outer { X = 3 });
+		Assert.Contains("<outer x=\"3\"", System.Text.Encoding.UTF8.GetString(ms.ToArray()));
+	}
+
+	[Fact]
+	public void BitLenOfANegativeNumberCountsItsTwosComplementBits()
+	{
+		Assert.Equal(3, FireMath.BitLen(7));
+		Assert.Equal(3, FireMath.BitLen(-8));
+		Assert.Equal(0, FireMath.BitLen(-1));
 	}
 
 	[Fact]
