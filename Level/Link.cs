@@ -278,7 +278,7 @@ namespace Level
 						a[fAutoAccess] = false;
 						// Entries with no flags left are removed, so the dictionary only holds
 						// devices with pending automatic actions.
-						if (a.data == 0) auto.Remove(x);
+						if (a.data == 0) auto.Remove(x); else auto[x] = a;
 						if (pkt.service != SERVICE.access)
 						{
 							var acq = Access(pkt);
@@ -388,7 +388,7 @@ namespace Level
 				// arrive before the flag is cleared, only one reply is sent.
 				if (!auto.TryGetValue(id, out f) || !f[fAutoEcho]) return;
 				f[fAutoEcho] = false;
-				if (f.data == 0) auto.Remove(id);
+				if (f.data == 0) auto.Remove(id); else auto[id] = f;
 			}
 			var rsp = Echo(pkt);
 			if (rsp != null) Send(rsp);
@@ -1523,6 +1523,7 @@ namespace Level
 							}
 							catch (Exception e)
 							{
+								s?.Close();
 								if (erfreq == false)
 								{
 									erfreq = true;
@@ -1834,14 +1835,22 @@ namespace Level
 			protected virtual Socket CreateSocket()
 			{
 				var sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-				if (port != 0)
-					sock.Bind(new IPEndPoint(IPAddress.Any, port));
-				// The timeout bounds the handshake reads so a silent server does not hang the TX
-				// thread.
-				sock.ReceiveTimeout = 15000; // no need for KEEP; tunnel itself does
-				sock.Connect(addr);
-				if (sock.Connected == false)
-					Throw.IO("Could not connect to {0}", addr);
+				try
+				{
+					if (port != 0)
+						sock.Bind(new IPEndPoint(IPAddress.Any, port));
+					// The timeout bounds the handshake reads so a silent server does not hang the TX
+					// thread.
+					sock.ReceiveTimeout = 15000; // no need for KEEP; tunnel itself does
+					sock.Connect(addr);
+					if (sock.Connected == false)
+						Throw.IO("Could not connect to {0}", addr);
+				}
+				catch
+				{
+					sock.Close();
+					throw;
+				}
 				return sock;
 			}
 
@@ -3132,7 +3141,7 @@ namespace Level
 						if (auto.TryGetValue(x, out a) && a[fAutoAccess])
 						{
 							a[fAutoAccess] = false;
-							if (a.data == 0) auto.Remove(x);
+							if (a.data == 0) auto.Remove(x); else auto[x] = a;
 							if (pkt.service != SERVICE.access)
 							{
 								var acq = Access(pkt);

@@ -1,8 +1,13 @@
 // Tests of the unit protocol (Level) through the project's own code: stream framing between a host
-// link and the unit side, GPX export, the GSM 7-bit text of SMS and a firmware file's blocks table.
+// link and the unit side, the automatic access and echo of a host link, GPX export, the GSM 7-bit text of SMS and a
+// firmware file's blocks table.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Xml.Linq;
 using Level;
 using Solvario;
@@ -57,6 +62,33 @@ public class ProtocolTests
 		Assert.NotNull(Feed(new Packet.EmulParser(), req));
 		req[2] ^= 0x01;
 		Assert.Null(Feed(new Packet.EmulParser(), req));
+	}
+
+	[Fact]
+	public void HostLinkSendsOneAccessAfterADenialWhileItAnswersAPing()
+	{
+		var lsn = new TcpListener(IPAddress.Loopback, 0); lsn.Start();
+		var host = new Link.Tcp { Address = (IPEndPoint)lsn.LocalEndpoint, SecurityProvider = new LevelSecurity("pw", PROTOCOL.Stream), AutoEcho = true };
+		host.Open();
+		using (var unit = lsn.AcceptTcpClient())
+		{
+			var st = unit.GetStream();
+			var got = new List<SERVICE>();
+			var parser = new Packet.EmulParser();
+			parser.Rx += (s, p) => { lock (got) got.Add(p.Service); };
+			new Thread(() => { var b = new byte[512]; for (int n; (n = st.Read(b, 0, b.Length)) > 0;) parser.Write(b, 0, n); }) { IsBackground = true }.Start();
+			foreach (var raw in new[] { new Packet.Emul(LevelSecurity.Stream, Id, SERVICE.setGroup, 0, PacketCode.Denied, null).Raw,
+				new Packet.Emul(LevelSecurity.Stream, Id, SERVICE.ping, 0, 0, new PingLoad { time = DateTime.UtcNow }).Raw })
+				st.Write(raw, 0, raw.Length);
+			Assert.True(Helpers.Until(() => { lock (got) return got.Contains(SERVICE.ping); }), "no echo");
+			host.Send(new Packet(host, Id, new SetGroup(3, true)));
+			host.Send(new Packet(host, Id, new SetGroup(4, true)));
+			Assert.True(Helpers.Until(() => { lock (got) return got.Count(x => x == SERVICE.setGroup) == 2; }), "not sent");
+			SERVICE[] seen; lock (got) seen = got.ToArray();
+			host.Close(); lsn.Stop();
+			// the access goes once, before the echo that is sent first
+			Assert.Equal("access,ping,setGroup,setGroup", string.Join(",", seen.Skip(Array.IndexOf(seen, SERVICE.access))));
+		}
 	}
 
 	static Record Rec(int i, byte io)
