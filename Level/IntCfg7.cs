@@ -174,11 +174,11 @@ namespace Level
 				if (r.magic != MAGIC) Throw.Arg("magic");
 				if (r.ver != 12) Throw.Arg("ver");
 				if (r.len != 248) Throw.Arg("len");
-				pin = new String(r.pin);
-				psw = new String(r.psw);
-				apn = new String(r.apn);
-				gusr = new String(r.gusr);
-				gpsw = new String(r.gpsw);
+				pin = new String(r.pin, 0, 8).Split('\0')[0];
+				psw = new String(r.psw, 0, 16).Split('\0')[0];
+				apn = new String(r.apn, 0, 48).Split('\0')[0];
+				gusr = new String(r.gusr, 0, 48).Split('\0')[0];
+				gpsw = new String(r.gpsw, 0, 48).Split('\0')[0];
 				// Clearing the cached text makes the Server getter rebuild it from the new ip,
 				// port and roam.
 				server = null;
@@ -434,6 +434,13 @@ namespace Level
 					for (var i = 1; i < 5 && p[i] != 0; i++ ) s += " " + STR.ToInvariantString(p[i], "X16");
 					return s;
 				}
+			}
+			set {
+				var a = (value ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				fixed (UInt64* p = &raw.da) for (var i = 0; i < 5; i++) p[i] = i < a.Length ? UInt64.Parse(a[i], System.Globalization.NumberStyles.AllowHexSpecifier) : 0;
+				packed = null;
+				chkdls();
+				OnPropertyChanged("");
 			}
 		}
 

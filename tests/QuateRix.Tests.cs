@@ -192,7 +192,7 @@ public class QuateRixTests
 	{
 		var bar = QuateRixIde.Bar("ICBAR");
 		var ic = (IntCfg7)QuateRixIde.It(bar);
-		ic.M3Xc = 7; ic.M3Zc = -3;
+		ic.M3Xc = 7; ic.M3Zc = -3; ic.Pin = "12345678"; ic.Psw = "0123456789abcdef"; ic.DA1 = 0x2800000012345628UL;
 		foreach (var name in new[] { "int.ic7", "int.ix7" })
 		{
 			string path = ide.SaveAs(bar, name);
@@ -202,6 +202,7 @@ public class QuateRixTests
 			ic = (IntCfg7)QuateRixIde.It(bar);
 			Assert.Equal(7, ic.M3Xc);
 			Assert.Equal(-3, ic.M3Zc);
+			Assert.Equal("12345678 0123456789abcdef 2800000012345628", ic.Pin + " " + ic.Psw + " " + ic.Dallas);
 		}
 	});
 }
