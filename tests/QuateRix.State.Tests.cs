@@ -82,15 +82,19 @@ public class QuateRixStateTests : IDisposable
 		var dbase = (IDictionary)QuateRixIde.Get("DBASE");
 		Func<int> held = () => dbase.Contains(Id) ? ((ReportView.Buffer)dbase[Id]).TopRecords.Length : 0;
 		Until(() => held() == 20, "the records downloaded");
-		ide.Ui(() =>
+		lock (unit)   // the unit answers nothing meanwhile, so no bulk refills the buffer between the delete and the checks
 		{
-			var report = (ReportAndMap)Show("nLog");
-			Assert.Equal(20, report.Nodes.Count);
-			((ToolStripItem)Get(QuateRixIde.Get("LOGBAR"), "btDelHere")).PerformClick();
-			Assert.Equal(0, held());
-			((QuateRix.IStateView)report).RefreshView(QuateRix.StateViewRefresh.ViewChange);   // as the view refreshes
-			Assert.Equal(0, report.Nodes.Count);
-		});
+			Thread.Sleep(300);   // a bulk already sent is taken in first
+			ide.Ui(() =>
+			{
+				var report = (ReportAndMap)Show("nLog");
+				Assert.Equal(20, report.Nodes.Count);
+				((ToolStripItem)Get(QuateRixIde.Get("LOGBAR"), "btDelHere")).PerformClick();
+				Assert.Equal(0, held());
+				((QuateRix.IStateView)report).RefreshView(QuateRix.StateViewRefresh.ViewChange);   // as the view refreshes
+				Assert.Equal(0, report.Nodes.Count);
+			});
+		}
 		Until(() => held() == 20, "the records downloaded again");
 	}
 
